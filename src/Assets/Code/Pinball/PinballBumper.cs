@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class PinballBumper : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

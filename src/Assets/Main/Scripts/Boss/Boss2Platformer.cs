@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class Boss2Platformer : MonoBehaviour
+{
+
+
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,108 @@
+using UnityEngine;
+
+public class Mall : MonoBehaviour
+{
+    public GameObject bystander;
+    public GameObject player;
+    public GameObject cam;
+    public GameObject camTarget;
+
+    public float bystanderSpeed = -2;
+    public float timeOnArcade = 1;
+    public float speedToArcade = 2;
+
+    public SpriteAnimation anim2;
+
+    public GameObject[] arcades;
+
+    public Sprite lookingSprite;
+    public Sprite jumpingSprite;
+
+    Vector3 bsOrigin;
+    int playerState = 0; // 0 is in arcade
+    int arcadeNo = 0;
+    float timer = 0;
+    void Start()
+    {
+        bsOrigin = bystander.transform.position;
+    }
+
+    void Update()
+    {
+        cam.transform.position = camTarget.transform.position;
+        bystander.transform.position += new Vector3(bystanderSpeed*Time.deltaTime, 0, 0);
+
+        switch (playerState)
+        {
+            case 0: // Stopped at an arcade
+                player.GetComponent <SpriteAnimation>().enabled = false;
+                anim2.enabled = true;
+                timer += Time.deltaTime;
+                if (timer > timeOnArcade)
+                {
+                    timer = 0;
+                    playerState = 1;
+                    for (int i = 0; i < 4; i++)
+                    {
+                        arcades[i].GetComponent<SpriteAnimation>().enabled = false;
+                    }
+                }
+            break;
+            case 1:
+                player.GetComponent<SpriteAnimation>().enabled = true;
+                anim2.enabled = false;
+
+                timer += Time.deltaTime;
+
+                int no1 = 0;
+                int no2 = 0;
+                switch (arcadeNo)
+                {
+                    case 0:
+                        no1 = 0;
+                        no2 = 2;
+                    break;
+                    case 1:
+                        no1 = 2;
+                        no2 = 3;
+                    break;
+                    case 2:
+                        no1 = 3;
+                        no2 = 1;
+                    break;
+                    case 3:
+                        no1 = 1;
+                        no2 = 0;
+                    break;
+                }
+                if (arcades[no2].transform.position.x >= arcades[no1].transform.position.x)
+                {
+                    player.transform.localScale = new Vector3(-1, 1, 1);
+                }
+                else
+                {
+                    player.transform.localScale = new Vector3(1, 1, 1);
+                }
+
+                Vector3 pos = player.transform.position;
+                pos.x = Mathf.MoveTowards(pos.x, arcades[no2].transform.position.x, Time.deltaTime*speedToArcade);
+                
+                player.transform.position = pos;
+
+                if (Mathf.Abs(pos.x-arcades[no2].transform.position.x) < float.Epsilon)
+                {
+                    playerState = 0;
+                    timer = 0;
+                    arcadeNo++;
+                    arcadeNo = arcadeNo % 4;
+                    if (arcadeNo == 0)
+                    {
+                        bystander.transform.position = bsOrigin;
+                    }
+
+                    arcades[no2].GetComponent <SpriteAnimation>().enabled = true;
+                }
+            break;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class Toggle : MonoBehaviour
+{
+    public virtual void Toggled()
+    {
+
+    }
+}

@@ -1,0 +1,172 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+public class ArcadeGame : InputListener
+{
+    public Tilemap bg;
+    public Tilemap title;
+    public Tilemap insertCoin;
+    public Tilemap hiScore;
+    public Tilemap gameover;
+    public Sprite life;
+    public AudioClip gameoverClip;
+
+    public enum State
+    {
+        titleScreen,
+        insertCoin,
+        highScoreShown,
+        highScoreEnter,
+        gameover
+    }
+
+    List<Utils.SpriteLocations> hsLoc;
+    List<Utils.SpriteLocations> ticketWin;
+
+    SaveSystem.ArcadeData aData;
+    ArcadeSystem.ArcadeGameDef aDef;
+    ArcadeSystem system;
+
+    State state;
+    float timerV;
+    int idx;
+    int numPendingTickets;
+    bool savePending;
+
+    List<string> initials;
+    List<int> hiScores;
+
+    // Start is called before the first frame update
+    void Start()
+    {
+        MainGameSystem.isArcadeMode = true;
+        InputManager.Instance.listeners.Add(this);
+    }
+
+    void OnDestroy()
+    {
+        InputManager.Instance.listeners.Remove(this);
+        MainGameSystem.isArcadeMode = false;
+        if (savePending)
+        {
+            SaveSystem.Instance.SaveGame();
+        }
+    }
+
+    public override void ButtonPressed()
+    {
+        base.ButtonPressed();
+        if (state == State.titleScreen || state == State.highScoreShown)
+        {
+            if (SaveSystem.Instance.GetSaveData().numCoins > 0)
+            {
+                InputManager.PlaySFX(system.coin, false);
+                state = State.insertCoin;
+                timerV = 0;
+                SaveSystem.Instance.GetSaveData().numCoins--;
+                savePending = true;
+            }
+        }
+    }
+
+    public void FinishedGame()
+    {
+        state = State.gameover;
+        timerV = 0;
+        InputManager.PlaySFX(gameoverClip, true);
+        int numTickets = (int)(MainGameSystem.score / 100);
+        Utils.OutputString(gameover, ticketWin[0].x, ticketWin[0].y, "YOU WON " + numTickets + "|!", 30, Color.white);
+        numPendingTickets = numTickets;
+        system.baseTickets = (int)SaveSystem.Instance.GetSaveData().numTickets;
+        SaveSystem.Instance.GetSaveData().numTickets += numTickets;
+    }
+
+    public void Initialize(SaveSystem.ArcadeData arcadeData, ArcadeSystem.ArcadeGameDef def, ArcadeSystem sys)
+    {
+        aData = arcadeData;
+        aDef= def;
+        system = sys;
+        system.InstantiateGame();
+
+        hsLoc = Utils.FindSprites(hiScore, InputManager.Instance.globalReplaceSprite);
+        Utils.ReplaceSprites(hiScore, hsLoc, InputManager.Instance.globalBlankSprite);
+
+        ticketWin = Utils.FindSprites(gameover, InputManager.Instance.globalReplaceSprite);
+        Utils.ReplaceSprites(gameover, ticketWin, InputManager.Instance.globalBlankSprite);
+
+        initials = new List<string>();
+        if (arcadeData.highScores != null && arcadeData.initials != null && arcadeData.highScores.Length == 10 && arcadeData.initials.Length == 10)
+        {
+            initials = new List<string>(arcadeData.initials);
+            hiScores = new List<int>(arcadeData.highScores);
+        }
+        else
+        {
+            initials = new List<string>(def.defaultInitials);
+            hiScores = new List<int>(def.defaultHighScores);
+        }
+        UpdateHiScores();
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        timerV += Time.deltaTime;
+        bool showInstruction = false;
+        switch (state)
+        {
+            case State.insertCoin:
+                timerV += Time.deltaTime;
+                if (timerV > 0.5f)
+                {
+                    state = State.titleScreen;
+                    system.PlayGame();
+                }
+                break;
+            case State.titleScreen:
+                title.gameObject.SetActive(true);
+                hiScore.gameObject.SetActive(false);
+                insertCoin.gameObject.SetActive(Utils.AlternateWithinTimer(timerV, 0.25f));
+                gameover.gameObject.SetActive(false);
+                showInstruction = true;
+                break;
+            case State.highScoreShown:
+                title.gameObject.SetActive(false);
+                hiScore.gameObject.SetActive(true);
+                insertCoin.gameObject.SetActive(false);
+                gameover.gameObject.SetActive(false);
+                if (timerV > 5)
+                {
+                    state = State.titleScreen;
+                    timerV = 0;
+                }
+                showInstruction = true;
+                break;
+            case State.gameover:
+                title.gameObject.SetActive(false);
+                hiScore.gameObject.SetActive(false);
+                insertCoin.gameObject.SetActive(false);
+                gameover.gameObject.SetActive(true);
+                timerV += Time.deltaTime;
+                if (timerV >= 3)
+                {
+                    system.pendingTickets = numPendingTickets;
+                    state = State.titleScreen;
+                }
+                break;
+        }
+        if (showInstruction && InputManager.Instance.movement.y < -0.5f)
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+        }
+    }
+    void UpdateHiScores()
+    {
+        for (int i = 0; i < 10; i++)
+        {
+            Utils.OutputString(hiScore, hsLoc[i * 2].x, hsLoc[i * 2].y, hiScores[i].ToString(), 7, aDef.scoreColor);
+            Utils.OutputString(hiScore, hsLoc[i * 2 + 1].x, hsLoc[i * 2 + 1].y, initials[i], 4, aDef.initialColor);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.Tilemaps;
+
+public class MonsterAttackPlane : MonoBehaviour
+{
+}
