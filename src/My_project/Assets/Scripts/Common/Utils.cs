@@ -1040,6 +1040,10 @@ public static class Utils
         }
         return null;
     }
+    public static void OutputString(Tilemaps.Tilemap tilemap, int x, int y, string str, int maxLen)
+    {
+        OutputString(tilemap, x, y, str, maxLen, Color.white);
+    }
     public static void OutputString(Tilemaps.Tilemap tilemap,int x,int y,string str,int maxLen,Color col)
     {
         Sprite blank = GetCharacter(' ');
