@@ -5,7 +5,7 @@ using System;
 using System.IO;
 using UnityEngine;
 
-class Start
+class Example
 {
     static void Main(string[] args)
     {

@@ -25,17 +25,19 @@ namespace UnityEngine
 
     public static class Debug
     {
-        sealed class ConsoleLog : ILogHandler, ILogger
+        sealed class Logger : ILogger
         {
             public ILogHandler logHandler { get; set; }
+        }
+
+        sealed class ConsoleLogHandler : ILogHandler
+        {
             public void LogFormat(LogType logType, Object context, string format, params object[] args) =>
                 Console.WriteLine(logType == LogType.Log ? format : logType + ": " + format, args);
             public void LogException(Exception exception, Object context) => Console.WriteLine("Exception: " + exception);
         }
 
-        static readonly ConsoleLog console = new ConsoleLog();
-
-        public static ILogger unityLogger { get; } = new ConsoleLog { logHandler = console };
+        public static ILogger unityLogger { get; } = new Logger { logHandler = new ConsoleLogHandler() };
 
         public static void Log(object message) => unityLogger.logHandler?.LogFormat(LogType.Log, null, "{0}", message);
         public static void LogWarning(object message) => unityLogger.logHandler?.LogFormat(LogType.Warning, null, "{0}", message);

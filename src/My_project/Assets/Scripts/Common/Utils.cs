@@ -407,7 +407,7 @@ public static class Utils
         }
         targetMap.RefreshAllTiles();
     }
-    public static List<GameObject> ReplaceObjects(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap targetObjectMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude)
+    public static List<GameObject> ReplaceObjects(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap targetObjectMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int YMin = objectMap.cellBounds.yMin;
@@ -445,7 +445,7 @@ public static class Utils
 
         return ret;
     }
-    public static List<GameObject> ReplaceObjects(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap refMap, ObjectReplace[] objr, Transform objectParent, List<Sprite> include, List<Sprite> exclude)
+    public static List<GameObject> ReplaceObjects(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap refMap, ObjectReplace[] objr, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int YMin = objectMap.cellBounds.yMin;
@@ -556,7 +556,7 @@ public static class Utils
         return ret;
     }
 
-    public static void CopyTilemapV(Tilemaps.Tilemap sourceMap, List<SectionData> sectionData, int sectionIdx, Tilemaps.Tilemap targetMap, int x, int y,List<Sprite> include, List<Sprite> exclude, Dictionary<Sprite,Sprite> replace = null, bool setTileRotation = false)
+    public static void CopyTilemapV(Tilemaps.Tilemap sourceMap, List<SectionData> sectionData, int sectionIdx, Tilemaps.Tilemap targetMap, int x, int y,List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite,Sprite> replace = null, bool setTileRotation = false)
     {
         int XMin = sourceMap.cellBounds.xMin;
         int XMax = sourceMap.cellBounds.xMax;
@@ -598,7 +598,7 @@ public static class Utils
         }
         targetMap.RefreshAllTiles();
     }
-    public static void CopyTilemap(Tilemaps.Tilemap sourceMap,  Tilemaps.Tilemap targetMap, List<Sprite> include, List<Sprite> exclude, Dictionary<Sprite, Sprite> replace = null, bool setTileRotation = false)
+    public static void CopyTilemap(Tilemaps.Tilemap sourceMap,  Tilemaps.Tilemap targetMap, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null, bool setTileRotation = false)
     {
         int XMin = sourceMap.cellBounds.xMin;
         int XMax = sourceMap.cellBounds.xMax;
@@ -639,7 +639,7 @@ public static class Utils
         }
         targetMap.RefreshAllTiles();
     }
-    public static List<GameObject> ReplaceObjectsV(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsV(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
@@ -676,7 +676,7 @@ public static class Utils
 
         return ret;
     }
-    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, Tilemaps.Tile tileToSet, List<SectionData> sectionData, int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, Tilemaps.Tile tileToSet, List<SectionData> sectionData, int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include = null, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
@@ -714,7 +714,7 @@ public static class Utils
 
         return ret;
     }
-    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData, int sectionIdx, ObjectAndTileReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData, int sectionIdx, ObjectAndTileReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
@@ -838,7 +838,7 @@ public static class Utils
         return true;
     }
 
-    public static bool AlternateWithinTimer(float time,float timeBetween)
+    public static bool AlternateWithinTimer(float time,float timeBetween = 0.05f)
     {
         return (((int)(time / timeBetween)) % 2 == 0);
     }
@@ -1166,7 +1166,7 @@ public static class Utils
             return rewards[0].rewardItem;
         return ret;
     }
-    public static void ClearObjects(List<GameObject> objects, Vector3 camPos, int xofs, int yofs)
+    public static void ClearObjects(List<GameObject> objects, Vector3 camPos, int xofs = -10, int yofs = 0)
     {
         for (int i = objects.Count - 1; i >= 0; i--)
         {
