@@ -45,20 +45,10 @@ namespace Steamworks
 
     public struct LeaderboardScoresDownloaded_t
     {
-        internal SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
-        internal int m_cEntryCount;
     }
 
-    public struct LeaderboardScoreUploaded_t
-    {
-        internal byte m_bSuccess;
-        internal SteamLeaderboard_t m_hSteamLeaderboard;
-        internal int m_nScore;
-        internal byte m_bScoreChanged;
-        internal int m_nGlobalRankNew;
-        internal int m_nGlobalRankPrevious;
-    }
+    public struct LeaderboardScoreUploaded_t { }
 
     public sealed class CallResult<T>
     {
@@ -111,7 +101,6 @@ namespace Steamworks
         {
             internal ulong user;
             internal int score;
-            internal int[] details;
         }
 
         // Handles of all kinds come from one counter that Clear does not reset, so stale handles never alias new ones.
@@ -119,7 +108,7 @@ namespace Steamworks
         static readonly Dictionary<ulong, object> s_Results = new Dictionary<ulong, object>();
         static readonly Dictionary<string, ulong> s_BoardIds = new Dictionary<string, ulong>();
         static readonly Dictionary<ulong, List<Row>> s_Boards = new Dictionary<ulong, List<Row>>();
-        static readonly Dictionary<ulong, (LeaderboardEntry_t entry, int[] details)[]> s_Downloads = new Dictionary<ulong, (LeaderboardEntry_t, int[])[]>();
+        static readonly Dictionary<ulong, LeaderboardEntry_t[]> s_Downloads = new Dictionary<ulong, LeaderboardEntry_t[]>();
         static readonly Dictionary<string, int> s_Stats = new Dictionary<string, int>();
 
         internal static void Clear()
@@ -165,7 +154,7 @@ namespace Steamworks
         // Global: ranks nRangeStart..nRangeEnd (1-based, inclusive). GlobalAroundUser: offsets from the user's own rank.
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
-            var found = new List<(LeaderboardEntry_t, int[])>();
+            var found = new List<LeaderboardEntry_t>();
             if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out List<Row> rows))
             {
                 long first = nRangeStart, last = nRangeEnd;
@@ -183,17 +172,14 @@ namespace Steamworks
                 for (long rank = Math.Max(first, 1); rank <= Math.Min(last, rows.Count); rank++)
                 {
                     Row row = rows[(int)rank - 1];
-                    var entry = new LeaderboardEntry_t { m_steamIDUser = new CSteamID(row.user), m_nGlobalRank = (int)rank, m_nScore = row.score };
-                    found.Add((entry, row.details));
+                    found.Add(new LeaderboardEntry_t { m_steamIDUser = new CSteamID(row.user), m_nGlobalRank = (int)rank, m_nScore = row.score });
                 }
             }
             ulong entriesId = s_NextHandle++;
             s_Downloads[entriesId] = found.ToArray();
             return NewCall(new LeaderboardScoresDownloaded_t
             {
-                m_hSteamLeaderboard = hSteamLeaderboard,
                 m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t { m_SteamLeaderboardEntries = entriesId },
-                m_cEntryCount = found.Count,
             });
         }
 
@@ -201,36 +187,26 @@ namespace Steamworks
         {
             pLeaderboardEntry = default;
             if (!s_Downloads.TryGetValue(hSteamLeaderboardEntries.m_SteamLeaderboardEntries, out var entries) || index < 0 || index >= entries.Length) return false;
-            pLeaderboardEntry = entries[index].entry;
-            int[] details = entries[index].details;
-            if (pDetails != null) Array.Copy(details, pDetails, Math.Max(0, Math.Min(details.Length, Math.Min(cDetailsMax, pDetails.Length))));
+            pLeaderboardEntry = entries[index];
             return true;
         }
 
         // Method 2 (Steam's ForceUpdate) replaces the user's score; anything else keeps the best (highest) one.
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
-            var result = new LeaderboardScoreUploaded_t { m_hSteamLeaderboard = hSteamLeaderboard, m_nScore = nScore };
             if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out List<Row> rows))
             {
                 int old = rows.FindIndex(r => r.user == SteamUser.LocalId);
-                result.m_bSuccess = 1;
-                result.m_nGlobalRankPrevious = old + 1;
                 if (old < 0 || (int)eLeaderboardUploadScoreMethod == 2 || nScore > rows[old].score)
                 {
-                    if (old < 0 || rows[old].score != nScore) result.m_bScoreChanged = 1;
-                    int count = pScoreDetails == null ? 0 : Math.Max(0, Math.Min(cScoreDetailsCount, pScoreDetails.Length));
-                    int[] details = new int[count];
-                    if (count > 0) Array.Copy(pScoreDetails, details, count);
                     if (old >= 0) rows.RemoveAt(old);
-                    rows.Add(new Row { user = SteamUser.LocalId, score = nScore, details = details });
+                    rows.Add(new Row { user = SteamUser.LocalId, score = nScore });
                     List<Row> sorted = rows.OrderByDescending(r => r.score).ToList();
                     rows.Clear();
                     rows.AddRange(sorted);
                 }
-                result.m_nGlobalRankNew = rows.FindIndex(r => r.user == SteamUser.LocalId) + 1;
             }
-            return NewCall(result);
+            return NewCall(new LeaderboardScoreUploaded_t());
         }
 
         public static bool GetStat(string pchName, out int pData)
