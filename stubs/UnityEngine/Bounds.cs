@@ -9,8 +9,6 @@ namespace UnityEngine
         internal Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
         public Vector3 extents => m_Extents;
-        internal Vector3 center => m_Center;
-        internal Vector3 size => m_Extents * 2f;
         internal Vector3 min => m_Center - m_Extents;
         internal Vector3 max => m_Center + m_Extents;
 

@@ -89,12 +89,7 @@ namespace UnityEngine.Audio
 {
     public class AudioMixer : Object
     {
-        internal readonly System.Collections.Generic.Dictionary<string, float> values = new System.Collections.Generic.Dictionary<string, float>();
-        public bool SetFloat(string name, float value)
-        {
-            values[name] = value;
-            return true;
-        }
+        public bool SetFloat(string name, float value) => true;
     }
 }
 

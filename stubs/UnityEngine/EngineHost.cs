@@ -23,9 +23,6 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the game's messages; like Unity, the frame logs them and goes on.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
-        /// <summary>True once the game called Application.Quit.</summary>
-        public static bool QuitRequested { get; internal set; }
-
         /// <summary>Application.persistentDataPath.</summary>
         public static string DataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin");
 
@@ -88,7 +85,6 @@ namespace UnityEngine
             Exceptions.Clear();
             pendingScene = null;
             activeScene = "";
-            QuitRequested = false;
             Time.timeScale = 1;
             Steamworks.SteamUserStats.Clear();
         }

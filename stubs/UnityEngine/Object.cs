@@ -73,19 +73,13 @@ namespace UnityEngine
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
+            t.SetParent(parent, false);
+            if (worldStays) place = (source.transform.position, source.transform.rotation);
             if (place is object)
             {
-                t.SetParent(parent, false);
                 t.position = place.Value.Item1;
                 t.rotation = place.Value.Item2;
             }
-            else if (worldStays)
-            {
-                t.SetParent(parent, false);
-                t.position = source.transform.position;
-                t.rotation = source.transform.rotation;
-            }
-            else t.SetParent(parent, false);
             EngineHost.Refresh(clone);
             return (T)map[original];
         }
