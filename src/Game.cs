@@ -4,6 +4,12 @@ using Unity.VisualScripting;
 
 public class Game : MonoBehaviour
 {
+    public enum Layer
+    {
+        Misc = 7,
+        Enemy = 9
+    }
+
     public enum MusicMode
     {
         Normal,

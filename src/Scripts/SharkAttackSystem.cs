@@ -84,8 +84,8 @@ public class SharkAttackSystem : MonoBehaviour
 		target.gameObject.SetActive(true);
 		targetCollision.gameObject.SetActive(true);
 		targetCollision2.gameObject.SetActive(true);
-		sections = source.BreakupTilemapVUp(separator, out startY);
-		sections2 = source2.BreakupTilemapVUp(separator, out _);
+		sections = Utils.BreakupTilemapVUp(source, separator, out startY);
+		sections2 = Utils.BreakupTilemapVUp(source2, separator, out _);
 		y = startY;
 		x = source.cellBounds.xMin;
 		x2 = source2.cellBounds.xMin;

@@ -200,7 +200,7 @@ public class Asteroids : MonoBehaviour
         }
         if(bullets == 1)
         {
-            GameObject item = weaponDouble.Spawn(baseTransform, pos);
+            GameObject item = Utils.Spawn(weaponDouble, baseTransform, pos);
             curItem = item;
             items.Add(item);
         }
@@ -220,7 +220,7 @@ public class Asteroids : MonoBehaviour
 
         if (gem != null)
         {
-            GameObject gem2 = gem.Spawn(baseTransform, pos);
+            GameObject gem2 = Utils.Spawn(gem, baseTransform, pos);
             items.Add(gem2);
         }
     }

@@ -44,6 +44,6 @@ namespace UnityEngine
         public int xMin => position.x;
         public int yMin => position.y;
         public int xMax => position.x + m_Size.x;
-        public int yMax => position.y + m_Size.y;
+        public int yMax { get => position.y + m_Size.y; set => m_Size.y = value - position.y; }
     }
 }

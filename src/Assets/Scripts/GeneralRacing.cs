@@ -50,7 +50,7 @@ public class GeneralRacing : Racing {
         return MainGameSystem.isArcadeMode;
     }
 
-    public void PlaySFX(AudioClip clip, bool priority, float pitch = 1.0f)
+    public void PlaySFX(AudioClip clip, bool priority = false, float pitch = 1.0f)
     {
         if(prioritySound && audioSource.isPlaying && priority == false)
         {

@@ -212,7 +212,7 @@ public class HShooterArcade : MonoBehaviour
     {
         bool press = Utils.ButtonPressedThisFrame(-1, ref held);
         Vector2 dir = InputManager.Instance.GetMovement(-1);
-        Vector2 button = InputManager.Instance.GetButton(-1);
+        bool button = InputManager.Instance.GetButton(-1);
         switch (state)
         {
             case GameState.TitleScreen:

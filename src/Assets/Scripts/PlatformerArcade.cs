@@ -186,7 +186,7 @@ public class PlatformerArcade : MonoBehaviour
     {
         bool press = Utils.ButtonPressedThisFrame(-1, ref held);
         Vector2 dir = InputManager.Instance.GetMovement(-1);
-        Vector2 button = InputManager.Instance.GetButton(-1);
+        bool button = InputManager.Instance.GetButton(-1);
         switch (state)
         {
             case GameState.TitleScreen:

@@ -113,8 +113,8 @@ public class MonsterAttackFire : MonoBehaviour
                     Destroy(gameObject);
                     if(state == 2)
                     {
-                        Vector3Int coord = sys.target.WorldToCell(transform.position);
-                        int i = sys.game.GetRandInt(0, 20, Mathf.Abs(coord.x + coord.y));
+                        Vector3Int gemCoord = sys.target.WorldToCell(transform.position);
+                        int i = sys.game.GetRandInt(0, 20, Mathf.Abs(gemCoord.x + gemCoord.y));
                         if (i >= 19)
                         {
                             Utils.Spawn(sys.gemGreen, gameObject);

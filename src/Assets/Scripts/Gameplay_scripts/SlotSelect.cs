@@ -3,7 +3,6 @@ using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
-using static HDPixelPerfectCamera;
 using static Utils;
 public class SlotSelect : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Shooter;
 using UnityEngine.Tilemaps;
 
 public class SkateboardRacing : GeneralRacing
@@ -249,7 +248,7 @@ public class SkateboardRacing : GeneralRacing
                 PlayerHurt();
             }
 
-            float dist = Utils.GetDist(new Vector3(0f, -0.66666f, 0f), player.transform, playerColl, 64, 2f);
+            float dist = Utils.GetDist(new Vector3(0f, -0.66666f, 0f), player.transform, playerColl, 64, 2);
 
             if (dist < 0 && velY < 0.5f)
             {

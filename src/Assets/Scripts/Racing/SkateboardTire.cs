@@ -17,7 +17,7 @@ public class SkateboardTire : MonoBehaviour
         }
 
         transform.position += new Vector3(xvel * Time.deltaTime, 0f, 0f);
-        float dist = Utils.GetDist(new Vector3(0f, -0.66666f, 0f), transform, coll, 64, 2f);
+        float dist = Utils.GetDist(new Vector3(0f, -0.66666f, 0f), transform, coll, 64, 2);
 
         if (dist < 0 && velY < 0.5f)
         {

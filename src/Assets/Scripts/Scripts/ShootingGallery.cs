@@ -177,7 +177,7 @@ public class ShootingGallery : MonoBehaviour
             adjSpeed *= 0.75f;
         }
 
-        player.transform.position += movement * Time.deltaTime * adjSpeed;
+        player.transform.position += (Vector3)movement * Time.deltaTime * adjSpeed;
         player.transform.position = Utils.ClampPosition( player.transform.position, topLeft.position, bottomRight.position );
 
         var cols = Physics2D.OverlapBoxAll( player.transform.position, new Vector2(0.25f, 0.25f), 0, 1 << (int)Game.Layer.Misc );

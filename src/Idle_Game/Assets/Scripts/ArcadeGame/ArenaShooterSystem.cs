@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using GeneralArcade;
+using static GeneralArcade;
 using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Events;
