@@ -1,81 +1,22 @@
-// The engine's part for the example: the objects of the game's first scene (InputManager, SaveSystem, a player's
-// GameInputHandler) and the standalone Platformer level, built in code with blank placeholders for the art, as the
-// scene and its prefabs would hold them.
+// The standalone Platformer level, built in code with blank placeholders for the art, as its prefab would hold it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using static Build;
 
 public class PlatformerLevel
 {
-    public InputManager input;
-    public SaveSystem save;
-    public GameInputHandler handler;
     public PlatformerSystem system;
     public PlatformerCharacter character;
 
-    public static Sprite Blank(string name) => new Sprite { name = name };
+    public static void Register() =>
+        Registry.Scene("Platformer", () => Current = new PlatformerLevel().BuildPlatformer(), () => Current == null || Current.system == null ? "" : Current.State());
 
-    static Sprite[] Font(string prefix, int count)
-    {
-        var sprites = new Sprite[count];
-        for (int i = 0; i < count; i++) sprites[i] = Blank(prefix + i);
-        return sprites;
-    }
-
-    static GameObject Child(GameObject parent, string name, float x, float y, int layer = 0)
-    {
-        var go = new GameObject(name) { layer = layer };
-        go.transform.parent = parent.transform;
-        go.transform.localPosition = new Vector3(x, y, 0);
-        return go;
-    }
-
-    static BoxCollider2D Box(GameObject parent, string name, float x, float y, float w, float h, int layer)
-    {
-        var box = Child(parent, name, x, y, layer).AddComponent<BoxCollider2D>();
-        box.size = new Vector2(w, h);
-        return box;
-    }
-
-    // The first scene: InputManager, SaveSystem (saving under dataPath) and player 1's GameInputHandler.
-    public static PlatformerLevel StartGame(string dataPath)
-    {
-        EngineHost.DataPath = dataPath;
-        var level = new PlatformerLevel();
-
-        var im = new GameObject("InputManager");
-        im.SetActive(false);
-        level.input = im.AddComponent<InputManager>();
-        level.input.numbers = Font("number", 10);
-        level.input.numbersTransparent = Font("numberT", 10);
-        level.input.smallNumbers = Font("small", 10);
-        level.input.letters = Font("letter", 26);
-        level.input.lettersTransparent = Font("letterT", 26);
-        level.input.smallLetters = Font("smallLetter", 26);
-        level.input.additionalFonts = new InputManager.FontSprite[0];
-        level.input.additionalSmallFonts = new InputManager.FontSprite[0];
-        level.input.globalBlankSprite = Blank("blank");
-        level.input.coinClip = new AudioClip { name = "coin" };
-
-        var score = EngineHost.Prefab("Score");
-        var popup = score.AddComponent<Score>();
-        popup.digit = Child(score, "Digit", 0, 0).AddComponent<SpriteRenderer>();
-        level.input.scorePrefab = score;
-        im.SetActive(true);
-
-        level.save = new GameObject("SaveSystem").AddComponent<SaveSystem>();
-
-        var player = new GameObject("Player1");
-        player.SetActive(false);
-        level.handler = player.AddComponent<GameInputHandler>();
-        level.handler.playerInput = EngineHost.JoinPlayer(player);
-        player.SetActive(true);
-        return level;
-    }
+    public static PlatformerLevel Current;
 
     // The standalone Platformer level: ground with a pit, a coin, and the finish button at the far end.
-    public void BuildPlatformer()
+    public PlatformerLevel BuildPlatformer()
     {
         var root = new GameObject("Platformer");
         root.SetActive(false);
@@ -134,6 +75,7 @@ public class PlatformerLevel
         system.character = character;
 
         root.SetActive(true);
+        return this;
     }
 
     // What the player sees: the screen shown, the HUD's score and lives, and where the character is.
@@ -152,7 +94,7 @@ public class PlatformerLevel
         for (int i = 0; pos != null && i < length; i++)
         {
             var tile = system.HUD.GetTile<Tile>(new Vector3Int(pos[0].x + i, pos[0].y, 0));
-            s += tile == null ? "" : Array.IndexOf(input.numbers, tile.sprite).ToString();
+            s += tile == null ? "" : Array.IndexOf(InputManager.Instance.numbers, tile.sprite).ToString();
         }
         return s;
     }
@@ -162,38 +104,5 @@ public class PlatformerLevel
         Vector3 p = character.transform.position;
         return $"screen={Screen()} score={HudDigits(system.scorePos, 7)} lives={HudDigits(system.lifePos, 1)} " +
                $"x={(int)Math.Round(p.x)} y={(int)Math.Round(p.y)}";
-    }
-
-    // Plays PlayerInput's part for one typed line: a direction is held until another or "stop", the button and pause
-    // are pressed and let go. Returns the frames to advance.
-    public IEnumerable<int> Command(string line)
-    {
-        string[] words = line.Trim().ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (words.Length == 0) yield break;
-        var move = new Dictionary<string, Vector2>
-        {
-            ["left"] = new Vector2(-1, 0), ["right"] = new Vector2(1, 0), ["up"] = new Vector2(0, 1), ["down"] = new Vector2(0, -1)
-        };
-        if (move.TryGetValue(words[0], out Vector2 dir) || words[0] == "stop")
-        {
-            handler.OnMove(EngineHost.Input(dir));
-            yield return 30;
-        }
-        else if (words[0] == "button")
-        {
-            handler.OnButton(EngineHost.Input(true));
-            yield return 20;
-            handler.OnButton(EngineHost.Input(false));
-        }
-        else if (words[0] == "pause")
-        {
-            handler.OnPause(EngineHost.Input(true));
-            yield return 1;
-            handler.OnPause(EngineHost.Input(false));
-        }
-        else if (words[0] == "wait" && words.Length > 1 && int.TryParse(words[1], out int frames))
-            yield return frames;
-        else
-            Console.Error.WriteLine("unknown command: " + line + " (left, right, up, down, stop, button, pause, wait N)");
     }
 }

@@ -1,34 +1,43 @@
-// Starts the game's first scene and the standalone Platformer level, then plays PlayerInput's part: each line typed
-// on standard input (left, right, up, down, stop, button, pause, wait N) becomes input to GameInputHandler, frames advance
-// at 60 per second, and the state the player sees is printed whenever it changes.
+// The start: `dotnet run --project example -- [SCENE [GAME...]]`. It builds the game's first scene (InputManager,
+// SaveSystem, player 1's GameInputHandler) with every scene and prefab registered, then loads SCENE (the first scene,
+// SlotSelect, when none is named); `MainGame GAME...` hands the named games on to the session as the hub's pipes do.
+// It then plays PlayerInput's part: each line typed on standard input (left, right, up, down, stop, button, pause,
+// wait N, p2 LINE) becomes input to GameInputHandler, frames advance at 60 a second, and the state the player sees is
+// printed whenever it changes. The save folder is $ARCADE_DATA, or a temporary folder.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 class Example
 {
     static void Main(string[] args)
     {
-        string dataPath = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "arcade-example");
+        string dataPath = Environment.GetEnvironmentVariable("ARCADE_DATA");
+        if (string.IsNullOrEmpty(dataPath)) dataPath = Path.Combine(Path.GetTempPath(), "arcade-example-" + Guid.NewGuid());
         Directory.CreateDirectory(dataPath);
         Debug.unityLogger.logHandler = new ErrorLog();
 
-        var level = PlatformerLevel.StartGame(dataPath);
-        level.BuildPlatformer();
+        var host = Host.Start(dataPath);
+        string scene = args.Length > 0 ? args[0] : "SlotSelect";
+        if (scene.StartsWith("MainGame")) MainGameScene.Hand(args.Skip(1).ToArray());
+        SceneManager.LoadScene(scene);
+
         string last = null;
         void Frames(int n)
         {
             for (int i = 0; i < n; i++)
             {
                 EngineHost.Step();
-                string state = level.State();
+                string state = Host.State();
                 if (state != last) Console.WriteLine(last = state);
             }
         }
         Frames(1);
         string line;
         while ((line = Console.ReadLine()) != null)
-            foreach (int frames in level.Command(line)) Frames(frames);
+            foreach (int frames in host.Command(line)) Frames(frames);
     }
 
     // The game's Debug output goes to standard error, so that standard output holds only the state.

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -10,7 +9,7 @@ using Xunit;
 public abstract class GameTest : IDisposable
 {
     protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "arcade-test-" + Guid.NewGuid());
-    protected readonly PlatformerLevel level;
+    protected readonly Host host;
 
     protected GameTest()
     {
@@ -19,7 +18,7 @@ public abstract class GameTest : IDisposable
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
-        level = PlatformerLevel.StartGame(dataPath);
+        host = Host.Start(dataPath);
     }
 
     public void Dispose()
@@ -37,7 +36,7 @@ public abstract class GameTest : IDisposable
     protected void Type(params string[] lines)
     {
         foreach (string line in lines)
-            foreach (int frames in level.Command(line)) Frames(frames);
+            foreach (int frames in host.Command(line)) Frames(frames);
     }
 
     protected static GameObject Child(GameObject parent, string name)
@@ -64,35 +63,10 @@ public abstract class GameTest : IDisposable
         return prefab;
     }
 
-    // The main session scene: MainGameSystem with its HUD, static screen and pause menu, switching the named games.
+    // The main session scene as the hub's pipes start it, switching the named games.
     protected static MainGameSystem Session(params string[] games)
     {
         foreach (string name in games) MicroGame(name);
-        var root = new GameObject("MainGame");
-        root.SetActive(false);
-        var session = root.AddComponent<MainGameSystem>();
-        session.testGameList = games;
-        session.testGameRacing = "";
-        session.testRunIterations = 1;
-        session.testRunNumGames = games.Length;
-        session.testTimeBetweenMin = 2;
-        session.testTimeBetweenMax = 2;
-        session.staticScreen = Child(root, "Static");
-        session.mainCamera = Child(root, "MainCamera");
-        session.staticAudio = Child(root, "StaticAudio").AddComponent<AudioSource>();
-        session.canvas = Child(root, "Canvas");
-        session.flashProgress = Child(session.canvas, "Flash");
-        session.flashProgress2 = Child(session.canvas, "Flash2");
-        session.raceProgress = Child(session.canvas, "RaceProgress").transform;
-        session.trophyProgress = Child(session.canvas, "TrophyProgress").transform;
-        session.trophyImage = Child(session.canvas, "Trophy").AddComponent<Image>();
-        session.trophies = new[] { PlatformerLevel.Blank("bronze"), PlatformerLevel.Blank("silver"), PlatformerLevel.Blank("gold") };
-        session.scoreImages = new Image[4];
-        for (int i = 0; i < 4; i++) session.scoreImages[i] = Child(session.canvas, "Digit" + i).AddComponent<Image>();
-        session.scoreSprites = new Sprite[10];
-        for (int i = 0; i < 10; i++) session.scoreSprites[i] = PlatformerLevel.Blank(i.ToString());
-        session.pauseMenu = Child(root, "PauseMenu").AddComponent<PauseMenu>();
-        root.SetActive(true);
-        return session;
+        return MainGameScene.Create(games);
     }
 }

@@ -29,7 +29,7 @@ public class InputTests : GameTest
         Listener any = Listen(-1), first = Listen(0), other = Listen(1), hidden = Listen(1);
         hidden.gameObject.SetActive(false);
 
-        level.handler.OnMove(EngineHost.Input(new Vector2(1, 0)));
+        host.handler.OnMove(EngineHost.Input(new Vector2(1, 0)));
         handler2.OnMove(EngineHost.Input(new Vector2(0, -1)));
         handler2.OnButton(EngineHost.Input(true));
         handler2.OnButton(EngineHost.Input(true));
@@ -50,11 +50,11 @@ public class InputTests : GameTest
     [Fact]
     public void ALostControllerLeavesTheActivePlayers()
     {
-        level.handler.OnButton(EngineHost.Input(true));
-        level.handler.OnDeviceLost();
+        host.handler.OnButton(EngineHost.Input(true));
+        host.handler.OnDeviceLost();
         Assert.Equal(new[] { false }, InputManager.Instance.GetPlayerActiveList());
         Assert.False(InputManager.Instance.GetButton(-1));
-        level.handler.OnDeviceRegained();
+        host.handler.OnDeviceRegained();
         Assert.Equal(new[] { true }, InputManager.Instance.GetPlayerActiveList());
     }
 }

@@ -3,9 +3,11 @@ using Xunit;
 // The scene the example runs, played by typed input as the example plays it.
 public class PlatformerTests : GameTest
 {
+    readonly PlatformerLevel level;
+
     public PlatformerTests()
     {
-        level.BuildPlatformer();
+        level = new PlatformerLevel().BuildPlatformer();
         Frames(1);
     }
 

@@ -57,13 +57,13 @@ public class SessionTests : GameTest
         Frames(40);
         float speed = Time.timeScale;
 
-        level.handler.OnPause(EngineHost.Input(true));
+        host.handler.OnPause(EngineHost.Input(true));
         Frames(5);
         Assert.True(session.pauseMenu.gameObject.activeSelf);
         Assert.False(session.canvas.activeSelf);
         Assert.Equal(0f, Time.timeScale);
 
-        level.handler.OnButton(EngineHost.Input(true));
+        host.handler.OnButton(EngineHost.Input(true));
         Frames(1);
         Assert.False(session.pauseMenu.gameObject.activeSelf);
         Assert.True(session.canvas.activeSelf);

@@ -93,7 +93,8 @@ namespace UnityEngine
 
         internal static T LoadResource<T>(string path) where T : Object => resources.TryGetValue(path, out Object o) ? o as T : null;
 
-        internal static IEnumerable<T> Live<T>() =>
+        /// <summary>The live components of type T: enabled, on active objects of the scene.</summary>
+        public static IEnumerable<T> Live<T>() =>
             objects.Where(g => g.activeInHierarchy && g.InScene).SelectMany(g => g.components)
                 .Where(c => !c.destroyed && !(c is Behaviour b && !b.enabled)).OfType<T>().ToList();
 
