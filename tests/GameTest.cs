@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,7 +64,16 @@ public abstract class GameTest : IDisposable
         return prefab;
     }
 
-    // The main session scene as the hub's pipes start it, switching the named games.
+    // A main session of registered games, handed on and loaded as the hub's pipes do: one round, switching games
+    // every timeBetween seconds.
+    protected static void PlaySession(int timeBetween, params string[] games)
+    {
+        MainGameScene.Hand(games, 1, timeBetween);
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+    }
+
+    // The main session scene with its own test list, switching the named test games.
     protected static MainGameSystem Session(params string[] games)
     {
         foreach (string name in games) MicroGame(name);
