@@ -23,6 +23,7 @@ class Example
         string scene = args.Length > 0 ? args[0] : "SlotSelect";
         if (scene.StartsWith("MainGame")) MainGameScene.Hand(args.Skip(1).ToArray());
         SceneManager.LoadScene(scene);
+        if (scene == "MainGameMP") MainGameMPScene.Hand(args.Skip(1).ToArray());
 
         string last = null;
         void Frames(int n)

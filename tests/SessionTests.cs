@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.U2D;
 using Xunit;
 
 public class SessionTests : GameTest
@@ -32,7 +35,6 @@ public class SessionTests : GameTest
     [Fact]
     public void TheSessionSwitchesGamesOnItsTimerThenEnds()
     {
-        EngineHost.Scene("EndGame", () => new GameObject("EndScreen"));
         var session = Session("Coins", "Stars");
         Frames(40);
         string first = CoinOnScreen().transform.parent.name;
@@ -68,5 +70,119 @@ public class SessionTests : GameTest
         Assert.False(session.pauseMenu.gameObject.activeSelf);
         Assert.True(session.canvas.activeSelf);
         Assert.Equal(speed, Time.timeScale);
+    }
+
+    // A two-player micro-game as Resources serves it: a character who walks the ground to a coin, seen through the
+    // camera that a two-player game renders from.
+    static GameObject Walk(string name)
+    {
+        var prefab = EngineHost.Prefab(name);
+        var game = prefab.AddComponent<Game>();
+        game.bgm = Build.Child<AudioSource>(prefab, "Music");
+        game.cam = Build.Child<Camera>(prefab, "Camera");
+        game.cam.gameObject.AddComponent<PixelPerfectCamera>();
+        game.cam.gameObject.AddComponent<AudioListener>();
+        game.useMPCameraFix = true;
+        Build.Box(prefab, "Ground", 0, -0.5f, 20, 1, 6);
+        Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
+        var walker = Build.Child<PlatformerCharacter>(prefab, "Character");
+        walker.game = game;
+        walker.platCamera = game.cam;
+        walker.gravity = -40;
+        walker.xVelMax = 5;
+        walker.xAccel = 20;
+        walker.velocityScaler = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        walker.footPos = new[] { Build.Child(walker.gameObject, "Foot").transform };
+        walker.topPos = new[] { Build.Child(walker.gameObject, "Top", 0, 1).transform };
+        walker.rightPositions = new[] { Build.Child(walker.gameObject, "Right", 0.25f, 0.5f).transform };
+        walker.leftPositions = new[] { Build.Child(walker.gameObject, "Left", -0.25f, 0.5f).transform };
+        walker.charSprite = Build.Sprite(walker.gameObject, "Sprite");
+        walker.walking = walker.charSprite.gameObject.AddComponent<SpriteAnimation>();
+        walker.walking.spr = Build.Blanks("walk", 2);
+        walker.dizzy = walker.charSprite.gameObject.AddComponent<SpriteAnimation>();
+        walker.dizzy.spr = Build.Blanks("dizzy", 2);
+        EngineHost.Resource("Gamepacks/" + name, prefab);
+        return prefab;
+    }
+
+    // Plays the session on screen until its scene is left: the coin of each game on screen is collected as the
+    // player's character would; adds the games to seen in the order they come on screen.
+    static void PlayAndCollect(int maxFrames, List<string> seen = null)
+    {
+        seen ??= new List<string>();
+        for (int i = 0; i < maxFrames && SceneManager.GetActiveScene().name == "MainGame"; i++)
+        {
+            Frames(1);
+            var game = EngineHost.Live<Game>().SingleOrDefault();
+            if (game == null) continue;
+            if (seen.LastOrDefault() != game.name) seen.Add(game.name);
+            foreach (var coin in Physics2D.OverlapBoxAll(Vector2.zero, new Vector2(1, 1), 0f, 1 << 7))
+                coin.GetComponent<Collectable>().Collect(new GameObject("Character"));
+        }
+    }
+
+    [Fact]
+    public void ASessionPlaysItsGamesWithTheRaceBetweenRoundsAndReachesTheResultsWithEachScore()
+    {
+        MicroGame("Coins");
+        MicroGame("Stars");
+        MicroGame("Race_Test");
+        MainGameScene.Hand(new[] { "Coins", "Stars", "Race_Test" }, 2, 2);
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+
+        var seen = new List<string>();
+        PlayAndCollect(60, seen);
+        Assert.Equal(100, MainGameSystem.score);
+        Assert.InRange(MainGameSystem.Instance.trophyProgress.localScale.x, 0.01f, 0.1f);
+        PlayAndCollect(1500, seen);
+
+        Assert.Equal(7, seen.Count);
+        Assert.Equal(new[] { 0, 2, 6 }, Enumerable.Range(0, 7).Where(i => seen[i] == "Race_Test"));
+        Assert.Equal("EndGame", SceneManager.GetActiveScene().name);
+        Assert.Equal(new Dictionary<string, int> { ["Coins"] = 100, ["Stars"] = 100, ["Race_Test"] = 100 }, InputManager.Instance.lastScoreTracker);
+        Frames(90);
+        Assert.StartsWith("scene=EndGame score=300 gold=", Host.State());
+        Assert.EndsWith("trophy=none try again", Host.State());
+    }
+
+    [Fact]
+    public void TheResultsScreenSavesTheSessionAndAHeldButtonReturnsToTheHub()
+    {
+        MicroGame("Coins");
+        PlaySession(2, "Coins");
+        PlayAndCollect(300);
+        Frames(30);
+        Assert.Equal("scene=EndGame static", Host.State());
+
+        Type("wait 60", "button");
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        EngineHost.Reset();
+        new GameObject("SaveSystem").AddComponent<SaveSystem>();
+        Assert.Equal(1, SaveSystem.Instance.GetSaveDataAtIndex(0).numGameSwitches);
+    }
+
+    [Fact]
+    public void ATwoPlayerSessionCountsEachPlayersScoreApartAndTheResultsNameTheWinner()
+    {
+        Walk("Walk");
+        MainGameMPScene.Hand(new[] { "Walk" }, 1, 3);
+        SceneManager.LoadScene("MainGameMP");
+        Type("p2 stop", "wait 30", "right", "wait 60", "stop");
+
+        var session = MainGameSystem.Instance;
+        Assert.Equal(100, session.scoreTrackerMP[0]["Walk"]);
+        Assert.Equal(0, session.scoreTrackerMP[1]["Walk"]);
+        Assert.Equal(2, EngineHost.Live<MPCameraFix>().Count());
+
+        Frames(180);
+        Assert.Equal("EndGameMP", SceneManager.GetActiveScene().name);
+        Frames(180);
+        Assert.Equal("scene=EndGameMP left=100 right=0 winner=left press-left press-right", Host.State());
+        Type("button");
+        Assert.Equal("scene=EndGameMP left=100 right=0 winner=left press-right", Host.State());
+        Type("p2 button");
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        Assert.Equal(1, SaveSystem.Instance.GetSaveData().mpLeftSideWon);
     }
 }

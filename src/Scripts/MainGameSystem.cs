@@ -701,6 +701,7 @@ public class MainGameSystem : InputListener
             } else
             {
                 UnityEngine.Random.InitState((int)System.DateTime.Now.Ticks);
+                ReportScores();
 
                 if (isMultiplayer)
                 {
