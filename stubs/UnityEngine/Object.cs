@@ -157,6 +157,7 @@ namespace UnityEngine
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly && type.IsValueType) return value;
             if (!engine && !Serializable(type)) return null;
+            engine |= type.Assembly == typeof(Object).Assembly;
             object copy = type.IsValueType ? value
                 : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is object
                 ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);

@@ -47,7 +47,7 @@ public class PlatformerEnemyFlying : PlatformerEnemy
 
 				// Destroy
 				if(game != null &&
-					transform.position.y > (game.cam.transform.position.y + 8.0f))
+					transform.position.y < (game.cam.transform.position.y - 8.0f))
 				{
 					Destroy(gameObject);
 				}
