@@ -1,0 +1,52 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+public class DiggerTests : GameTest
+{
+    // A seeded main session (as the daily challenge hands one on), so that the pickups lie where they lay before.
+    static DiggerSystem Play(int seed)
+    {
+        MainGameScene.Hand(new[] { "Digger" }, 1, 30);
+        MainGameSystem.gameplayListData.deterministic = true;
+        MainGameSystem.deterministicValue = seed;
+        SceneManager.LoadScene("MainGame");
+        Frames(60);
+        return EngineHost.Live<DiggerSystem>().Single();
+    }
+
+    static Vector3Int Cell(DiggerSystem sys) => sys.targetCollision2.WorldToCell(sys.player.transform.position);
+
+    static int DirtAround(DiggerSystem sys, Vector3Int at)
+    {
+        int n = 0;
+        for (int i = -3; i <= 3; i++)
+            for (int j = -3; j <= 3; j++)
+                if (new Vector3(i, j, 0).magnitude <= 3.01f && sys.targetCollision2.GetTile<Tile>(at + new Vector3Int(i, j, 0)) != null)
+                    n++;
+        return n;
+    }
+
+    [Fact]
+    public void DiggingScoresTwentyATileAndAPickedUpBombBlastsTheDirtAround()
+    {
+        var sys = Play(5);
+        Type("left", "stop");
+        Assert.Equal(100, MainGameSystem.score);
+        Assert.Equal(-5, Cell(sys).x);
+
+        Type("down", "stop", "down", "stop");
+        Assert.Single(sys.player.bombs);
+        var at = Cell(sys);
+        int dirt = DirtAround(sys, at);
+        long score = MainGameSystem.score;
+        Assert.True(dirt > 10);
+
+        Type("button");
+        Assert.Empty(sys.player.bombs);
+        Assert.Equal(0, DirtAround(sys, at));
+        Assert.Equal(score + 20 * dirt, MainGameSystem.score);
+    }
+}
