@@ -199,11 +199,11 @@ public class BreakoutSystem : InputListener {
                     chance = 7;
                     break;
                 case 1:
-                    selectedBlock = blocks[game.GetRandInt(0, blocks2.Length, -1)];
+                    selectedBlock = blocks2[game.GetRandInt(0, blocks2.Length, -1)];
                     chance = 10;
                     break;
                 case 2:
-                    selectedBlock = blocks[(i + powerUpAlt) % 2];
+                    selectedBlock = blocks3[(i + powerUpAlt) % 2];
                     chance = 10;
                     break;
             }
