@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Tilemaps;
 using UnityEngine.U2D;
 using Xunit;
 
@@ -85,9 +86,18 @@ public class SessionTests : GameTest
         game.useMPCameraFix = true;
         Build.Box(prefab, "Ground", 0, -0.5f, 20, 1, 6);
         Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
-        var walker = Build.Child<PlatformerCharacter>(prefab, "Character");
+        Walker(prefab, game, game.cam);
+        EngineHost.Resource("Gamepacks/" + name, prefab);
+        return prefab;
+    }
+
+    // A character who walks the ground (layer 6) of its game or of the hub and collects what it touches.
+    static PlatformerCharacter Walker(GameObject parent, Game game, Camera cam)
+    {
+        Build.Box(parent, "Ground", 0, -0.5f, 20, 1, 6);
+        var walker = Build.Child<PlatformerCharacter>(parent, "Character");
         walker.game = game;
-        walker.platCamera = game.cam;
+        walker.platCamera = cam;
         walker.gravity = -40;
         walker.xVelMax = 5;
         walker.xAccel = 20;
@@ -101,8 +111,80 @@ public class SessionTests : GameTest
         walker.walking.spr = Build.Blanks("walk", 2);
         walker.dizzy = walker.charSprite.gameObject.AddComponent<SpriteAnimation>();
         walker.dizzy.spr = Build.Blanks("dizzy", 2);
-        EngineHost.Resource("Gamepacks/" + name, prefab);
-        return prefab;
+        return walker;
+    }
+
+    // The hub's part that banks a session and levels the player up, as the hub scene (MainMenu) holds it: HUDManager
+    // with its HUD (level, next score, total score, coins), GameProgression, and the character who announces a new
+    // level (MOMSpeak) with the world map it shows the player's place on.
+    static void Hub()
+    {
+        var root = new GameObject("MainMenu");
+        root.SetActive(false);
+        var cam = Build.Child<Camera>(root, "Camera");
+        var progression = root.AddComponent<GameProgression>();
+        var hud = Build.Child<HUDManager>(root, "HUDManager");
+        hud.isMainMenu = true;
+        hud.gameProgression = progression;
+        hud.coinHUD = Build.Blank("coinHUD");
+        hud.ticketHUD = Build.Blank("ticketHUD");
+        hud.HUD = Build.Tiles(hud.gameObject, "HUD", hud.coinHUD, 0, 1, 0, 1);
+        Build.Fill(hud.HUD, hud.ticketHUD, 0, 0, 0, 0);
+        hud.closer = Build.Tiles(hud.gameObject, "Closer");
+        hud.coinSprite = Build.Blank("coin");
+        hud.coinXSprite = Build.Blank("coinX");
+        hud.coinFly = Build.Sprite(root, "CoinFly").gameObject;
+        hud.coinFly.SetActive(false);
+        var player = Walker(root, null, cam);
+        hud.player = player.gameObject;
+
+        var mom = Build.Child<MOMSpeak>(root, "Mom");
+        mom.gameProgression = progression;
+        mom.player = player;
+        mom.baseGameObject = mom.gameObject;
+        mom.digit = Build.Sprite(mom.gameObject, "Letter");
+        mom.momFace = Build.Sprite(mom.gameObject, "Face");
+        mom.momAnim = mom.momFace.gameObject.AddComponent<SpriteAnimation>();
+        mom.momAnim.spr = Build.Blanks("mom", 2);
+        mom.baseDialog = Build.Child(mom.gameObject, "Dialog");
+        mom.dialogsfx = Build.Child<AudioSource>(mom.gameObject, "DialogSFX");
+        mom.levelUpSFX = Build.Child<AudioSource>(mom.gameObject, "LevelUpSFX");
+        mom.mainMusic = Build.Child<AudioSource>(root, "Music");
+        mom.playreCelebrate = Build.Child(root, "PlayerCelebrate");
+        mom.levelUpObject = Build.Child(mom.gameObject, "LevelUp");
+        mom.levelUpDest = Build.Child(mom.gameObject, "LevelUpDest", 0, 3);
+        mom.momTalkLight = Build.Child(mom.gameObject, "TalkLight");
+        mom.momBodyNormal = Build.Child(mom.gameObject, "Body");
+        mom.momBodyArmUp = Build.Child(mom.gameObject, "BodyArmUp");
+        mom.levelUpBGA = Build.Child(root, "LevelUpBGA");
+        mom.levelUpBGB = Build.Child(root, "LevelUpBGB");
+        mom.confetti = Build.Sprite(root, "Confetti").gameObject;
+        mom.confettiStart = Build.Child(root, "ConfettiStart", -5, 5).transform;
+        mom.confettiEnd = Build.Child(root, "ConfettiEnd", 5, 5).transform;
+        mom.confettiColors = new[] { Color.white, Color.yellow };
+        mom.celebrationDirectors = new UnityEngine.Playables.PlayableDirector[0];
+        mom.disableWhenEvil = new GameObject[0];
+        foreach (var go in new[] { mom.playreCelebrate, mom.levelUpObject, mom.levelUpBGA, mom.levelUpBGB, mom.confetti })
+            go.SetActive(false);
+
+        mom.mapSystem = Build.Child<MapSystem>(root, "MapSystem");
+        mom.mapSystem.mapObject = Build.Child(root, "Map");
+        mom.mapSystem.miniPlayer = Build.Child(root, "MiniPlayer");
+        mom.mapSystem.mapNode = Build.Blank("node");
+        mom.mapSystem.bossNode = Build.Blank("bossNode");
+        mom.mapSystem.mapTileMap = Build.Tiles(mom.mapSystem.mapObject, "MapTiles", mom.mapSystem.mapNode, 0, 0, 2, 0);
+        mom.mapSystem.mapObject.SetActive(false);
+        mom.mapSystem.miniPlayer.SetActive(false);
+        root.SetActive(true);
+    }
+
+    // A line of the hub's HUD as its tile font shows it, from the marked cell (the coin's line or the score's).
+    static string HudLine(int y)
+    {
+        var im = InputManager.Instance;
+        return string.Concat(Enumerable.Range(0, 22).Select(x => HUDManager.instance.HUD.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite).Select(sprite =>
+            System.Array.IndexOf(im.numbersTransparent, sprite) is int d && d >= 0 ? (char)('0' + d) :
+            System.Array.IndexOf(im.lettersTransparent, sprite) is int l && l >= 0 ? (char)('A' + l) : ' ')).TrimEnd();
     }
 
     // Plays the session on screen until its scene is left: the coin of each game on screen is collected as the
@@ -155,7 +237,7 @@ public class SessionTests : GameTest
         Frames(30);
         Assert.Equal("scene=EndGame static", Host.State());
 
-        Type("wait 60", "button");
+        Type("wait 90", "button");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         EngineHost.Reset();
         new GameObject("SaveSystem").AddComponent<SaveSystem>();
@@ -184,5 +266,43 @@ public class SessionTests : GameTest
         Type("p2 button");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1, SaveSystem.Instance.GetSaveData().mpLeftSideWon);
+    }
+
+    [Fact]
+    public void BankedScoreLevelsThePlayerUpInTheHubAndTheNextSessionHoldsTheUnlockedGame()
+    {
+        EngineHost.Scene("MainMenu", Hub);
+        foreach (string name in new[] { "Coins", "Stars", "Race_Test", "Gems" }) MicroGame(name);
+        InputManager.Instance.progression = new[] { ("Coins", 1), ("Stars", 1), ("Race_Test", 1), ("Gems", 2), ("Ruby", 3) }
+            .Select(g => new InputManager.GameProgression { gameName = g.Item1, unlockLevel = g.Item2, genre = g.Item1.StartsWith("Race_") ? "Racing" : "Action" })
+            .ToList();
+        var save = SaveSystem.Instance.GetSaveData();
+        save.totalScore = save.unlockNextScore = 9900;
+
+        PlaySession(2, "Coins");
+        PlayAndCollect(300);
+        Type("wait 90", "button");
+        Frames(2);
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        Assert.NotEqual("SCORE 10000", HudLine(0));
+        Frames(60);
+        Assert.Equal("SCORE 10000", HudLine(0));
+        Assert.Equal("LEVEL 2   NEXT 10000", HudLine(1));
+        Assert.Equal("Gems", InputManager.Instance.GetUnlockedLevelName());
+
+        Frames(180);
+        string[] list = HUDManager.instance.gameProgression.GetGameList(out string race, out _);
+        Assert.Contains("Gems", list);
+        MainGameScene.Hand(list.Append(race).ToArray(), 1, 1);
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+        PlayAndCollect(1000);
+        Type("wait 90", "button");
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+
+        EngineHost.Reset();
+        new GameObject("SaveSystem").AddComponent<SaveSystem>();
+        Assert.Equal(1, SaveSystem.Instance.GetSaveDataAtIndex(0).unlockIndex);
+        Assert.Equal(10400, SaveSystem.Instance.GetSaveDataAtIndex(0).totalScore);
     }
 }
