@@ -116,7 +116,7 @@ public class SessionTests : GameTest
 
     // The hub's part that banks a session and levels the player up, as the hub scene (MainMenu) holds it: HUDManager
     // with its HUD (level, next score, total score, coins), GameProgression, and the character who announces a new
-    // level (MOMSpeak) with the world map it shows the player's place on.
+    // level (MainMenuMom).
     static void Hub()
     {
         var root = new GameObject("MainMenu");
@@ -138,43 +138,7 @@ public class SessionTests : GameTest
         var player = Walker(root, null, cam);
         hud.player = player.gameObject;
 
-        var mom = Build.Child<MOMSpeak>(root, "Mom");
-        mom.gameProgression = progression;
-        mom.player = player;
-        mom.baseGameObject = mom.gameObject;
-        mom.digit = Build.Sprite(mom.gameObject, "Letter");
-        mom.momFace = Build.Sprite(mom.gameObject, "Face");
-        mom.momAnim = mom.momFace.gameObject.AddComponent<SpriteAnimation>();
-        mom.momAnim.spr = Build.Blanks("mom", 2);
-        mom.baseDialog = Build.Child(mom.gameObject, "Dialog");
-        mom.dialogsfx = Build.Child<AudioSource>(mom.gameObject, "DialogSFX");
-        mom.levelUpSFX = Build.Child<AudioSource>(mom.gameObject, "LevelUpSFX");
-        mom.mainMusic = Build.Child<AudioSource>(root, "Music");
-        mom.playreCelebrate = Build.Child(root, "PlayerCelebrate");
-        mom.levelUpObject = Build.Child(mom.gameObject, "LevelUp");
-        mom.levelUpDest = Build.Child(mom.gameObject, "LevelUpDest", 0, 3);
-        mom.momTalkLight = Build.Child(mom.gameObject, "TalkLight");
-        mom.momBodyNormal = Build.Child(mom.gameObject, "Body");
-        mom.momBodyArmUp = Build.Child(mom.gameObject, "BodyArmUp");
-        mom.levelUpBGA = Build.Child(root, "LevelUpBGA");
-        mom.levelUpBGB = Build.Child(root, "LevelUpBGB");
-        mom.confetti = Build.Sprite(root, "Confetti").gameObject;
-        mom.confettiStart = Build.Child(root, "ConfettiStart", -5, 5).transform;
-        mom.confettiEnd = Build.Child(root, "ConfettiEnd", 5, 5).transform;
-        mom.confettiColors = new[] { Color.white, Color.yellow };
-        mom.celebrationDirectors = new UnityEngine.Playables.PlayableDirector[0];
-        mom.disableWhenEvil = new GameObject[0];
-        foreach (var go in new[] { mom.playreCelebrate, mom.levelUpObject, mom.levelUpBGA, mom.levelUpBGB, mom.confetti })
-            go.SetActive(false);
-
-        mom.mapSystem = Build.Child<MapSystem>(root, "MapSystem");
-        mom.mapSystem.mapObject = Build.Child(root, "Map");
-        mom.mapSystem.miniPlayer = Build.Child(root, "MiniPlayer");
-        mom.mapSystem.mapNode = Build.Blank("node");
-        mom.mapSystem.bossNode = Build.Blank("bossNode");
-        mom.mapSystem.mapTileMap = Build.Tiles(mom.mapSystem.mapObject, "MapTiles", mom.mapSystem.mapNode, 0, 0, 2, 0);
-        mom.mapSystem.mapObject.SetActive(false);
-        mom.mapSystem.miniPlayer.SetActive(false);
+        MainMenuMom.Create(root, progression, player);
         root.SetActive(true);
     }
 
