@@ -38,6 +38,14 @@ public static class Registry
     public static void Game(string name, int unlockLevel, GameObject prefab, Func<Game, string> shows = null, string genre = "Action")
     {
         Prefab("Gamepacks/" + name, prefab);
+        // Its camera carries what every micro-game's camera does: the pixel-perfect view and the listener, which Game
+        // turns off when the game plays on one screen of a two-player session.
+        Camera cam = prefab.GetComponent<Game>()?.cam;
+        if (cam != null && cam.GetComponent<UnityEngine.U2D.PixelPerfectCamera>() == null)
+        {
+            cam.gameObject.AddComponent<UnityEngine.U2D.PixelPerfectCamera>();
+            cam.gameObject.AddComponent<AudioListener>();
+        }
         Progression.Add(new InputManager.GameProgression { gameName = name, genre = genre, unlockLevel = unlockLevel });
         Icons.Add(new InputManager.GameIcons
         {

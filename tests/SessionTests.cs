@@ -4,7 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
-using UnityEngine.U2D;
 using Xunit;
 
 public class SessionTests : GameTest
@@ -73,21 +72,18 @@ public class SessionTests : GameTest
         Assert.Equal(speed, Time.timeScale);
     }
 
-    // A two-player micro-game as Resources serves it: a character who walks the ground to a coin, seen through the
-    // camera that a two-player game renders from.
+    // A registered micro-game for two players: a character who walks the ground to a coin, seen through the camera that
+    // each screen of a two-player session renders from.
     static GameObject Walk(string name)
     {
         var prefab = EngineHost.Prefab(name);
         var game = prefab.AddComponent<Game>();
         game.bgm = Build.Child<AudioSource>(prefab, "Music");
         game.cam = Build.Child<Camera>(prefab, "Camera");
-        game.cam.gameObject.AddComponent<PixelPerfectCamera>();
-        game.cam.gameObject.AddComponent<AudioListener>();
         game.useMPCameraFix = true;
-        Build.Box(prefab, "Ground", 0, -0.5f, 20, 1, 6);
         Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
         Walker(prefab, game, game.cam);
-        EngineHost.Resource("Gamepacks/" + name, prefab);
+        Registry.Game(name, 1, prefab);
         return prefab;
     }
 
