@@ -72,14 +72,14 @@ public static class MainGameScene
     static Image[] Digits(GameObject parent, string name, int n) =>
         Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
-    // The session's score digits, its trophy, and the static screen between games, and pause.
+    // The session's score digits, the trophy once one is reached, and the static screen between games, and pause.
     public static string Shows()
     {
         var session = MainGameSystem.Instance;
         if (session == null) return "";
         string digits = string.Concat(session.scoreImages.Select(i => i.sprite == null ? "0" : i.sprite.name));
-        string trophy = session.trophyImage.enabled && session.trophyImage.sprite != null ? session.trophyImage.sprite.name : "none";
-        return $"score={MainGameSystem.score} digits={digits} trophy={trophy}" + (session.staticScreen.activeSelf ? " static" : "") +
+        string trophy = session.trophyImage.enabled && session.trophyImage.sprite != null ? " trophy=" + session.trophyImage.sprite.name : "";
+        return $"score={MainGameSystem.score} digits={digits}{trophy}" + (session.staticScreen.activeSelf ? " static" : "") +
                (session.pauseMenu.gameObject.activeSelf ? " paused" : "");
     }
 }
