@@ -1,9 +1,8 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.U2D;
+using UnityEngine.Tilemaps;
 using Xunit;
 
 public class SessionTests : GameTest
@@ -72,22 +71,28 @@ public class SessionTests : GameTest
         Assert.Equal(speed, Time.timeScale);
     }
 
-    // A two-player micro-game as Resources serves it: a character who walks the ground to a coin, seen through the
-    // camera that a two-player game renders from.
+    // A registered micro-game for two players: a character who walks the ground to a coin, seen through the camera that
+    // each screen of a two-player session renders from.
     static GameObject Walk(string name)
     {
         var prefab = EngineHost.Prefab(name);
         var game = prefab.AddComponent<Game>();
         game.bgm = Build.Child<AudioSource>(prefab, "Music");
         game.cam = Build.Child<Camera>(prefab, "Camera");
-        game.cam.gameObject.AddComponent<PixelPerfectCamera>();
-        game.cam.gameObject.AddComponent<AudioListener>();
         game.useMPCameraFix = true;
-        Build.Box(prefab, "Ground", 0, -0.5f, 20, 1, 6);
         Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
-        var walker = Build.Child<PlatformerCharacter>(prefab, "Character");
+        Walker(prefab, game, game.cam);
+        Registry.Game(name, 1, prefab);
+        return prefab;
+    }
+
+    // A character who walks the ground (layer 6) of its game or of the hub and collects what it touches.
+    static PlatformerCharacter Walker(GameObject parent, Game game, Camera cam)
+    {
+        Build.Box(parent, "Ground", 0, -0.5f, 20, 1, 6);
+        var walker = Build.Child<PlatformerCharacter>(parent, "Character");
         walker.game = game;
-        walker.platCamera = game.cam;
+        walker.platCamera = cam;
         walker.gravity = -40;
         walker.xVelMax = 5;
         walker.xAccel = 20;
@@ -101,8 +106,44 @@ public class SessionTests : GameTest
         walker.walking.spr = Build.Blanks("walk", 2);
         walker.dizzy = walker.charSprite.gameObject.AddComponent<SpriteAnimation>();
         walker.dizzy.spr = Build.Blanks("dizzy", 2);
-        EngineHost.Resource("Gamepacks/" + name, prefab);
-        return prefab;
+        return walker;
+    }
+
+    // The hub's part that banks a session and levels the player up, as the hub scene (MainMenu) holds it: HUDManager
+    // with its HUD (level, next score, total score, coins), GameProgression, and the character who announces a new
+    // level (MainMenuMom).
+    static void Hub()
+    {
+        var root = new GameObject("MainMenu");
+        root.SetActive(false);
+        var cam = Build.Child<Camera>(root, "Camera");
+        var progression = root.AddComponent<GameProgression>();
+        var hud = Build.Child<HUDManager>(root, "HUDManager");
+        hud.isMainMenu = true;
+        hud.gameProgression = progression;
+        hud.coinHUD = Build.Blank("coinHUD");
+        hud.ticketHUD = Build.Blank("ticketHUD");
+        hud.HUD = Build.Tiles(hud.gameObject, "HUD", hud.coinHUD, 0, 1, 0, 1);
+        Build.Fill(hud.HUD, hud.ticketHUD, 0, 0, 0, 0);
+        hud.closer = Build.Tiles(hud.gameObject, "Closer");
+        hud.coinSprite = Build.Blank("coin");
+        hud.coinXSprite = Build.Blank("coinX");
+        hud.coinFly = Build.Sprite(root, "CoinFly").gameObject;
+        hud.coinFly.SetActive(false);
+        var player = Walker(root, null, cam);
+        hud.player = player.gameObject;
+
+        MainMenuMom.Create(root, progression, player);
+        root.SetActive(true);
+    }
+
+    // A line of the hub's HUD as its tile font shows it, from the marked cell (the coin's line or the score's).
+    static string HudLine(int y)
+    {
+        var im = InputManager.Instance;
+        return string.Concat(Enumerable.Range(0, 22).Select(x => HUDManager.instance.HUD.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite).Select(sprite =>
+            System.Array.IndexOf(im.numbersTransparent, sprite) is int d && d >= 0 ? (char)('0' + d) :
+            System.Array.IndexOf(im.lettersTransparent, sprite) is int l && l >= 0 ? (char)('A' + l) : ' ')).TrimEnd();
     }
 
     // Plays the session on screen until its scene is left: the coin of each game on screen is collected as the
@@ -155,7 +196,7 @@ public class SessionTests : GameTest
         Frames(30);
         Assert.Equal("scene=EndGame static", Host.State());
 
-        Type("wait 60", "button");
+        Type("wait 90", "button");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         EngineHost.Reset();
         new GameObject("SaveSystem").AddComponent<SaveSystem>();
@@ -184,5 +225,43 @@ public class SessionTests : GameTest
         Type("p2 button");
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         Assert.Equal(1, SaveSystem.Instance.GetSaveData().mpLeftSideWon);
+    }
+
+    [Fact]
+    public void BankedScoreLevelsThePlayerUpInTheHubAndTheNextSessionHoldsTheUnlockedGame()
+    {
+        EngineHost.Scene("MainMenu", Hub);
+        foreach (string name in new[] { "Coins", "Stars", "Race_Test", "Gems" }) MicroGame(name);
+        InputManager.Instance.progression = new[] { ("Coins", 1), ("Stars", 1), ("Race_Test", 1), ("Gems", 2), ("Ruby", 3) }
+            .Select(g => new InputManager.GameProgression { gameName = g.Item1, unlockLevel = g.Item2, genre = g.Item1.StartsWith("Race_") ? "Racing" : "Action" })
+            .ToList();
+        var save = SaveSystem.Instance.GetSaveData();
+        save.totalScore = save.unlockNextScore = 9900;
+
+        PlaySession(2, "Coins");
+        PlayAndCollect(300);
+        Type("wait 90", "button");
+        Frames(2);
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+        Assert.NotEqual("SCORE 10000", HudLine(0));
+        Frames(60);
+        Assert.Equal("SCORE 10000", HudLine(0));
+        Assert.Equal("LEVEL 2   NEXT 10000", HudLine(1));
+        Assert.Equal("Gems", InputManager.Instance.GetUnlockedLevelName());
+
+        Frames(180);
+        string[] list = HUDManager.instance.gameProgression.GetGameList(out string race, out _);
+        Assert.Contains("Gems", list);
+        MainGameScene.Hand(list.Append(race).ToArray(), 1, 1);
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+        PlayAndCollect(1000);
+        Type("wait 90", "button");
+        Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+
+        EngineHost.Reset();
+        new GameObject("SaveSystem").AddComponent<SaveSystem>();
+        Assert.Equal(1, SaveSystem.Instance.GetSaveDataAtIndex(0).unlockIndex);
+        Assert.Equal(10400, SaveSystem.Instance.GetSaveDataAtIndex(0).totalScore);
     }
 }
