@@ -65,10 +65,12 @@ public abstract class GameTest : IDisposable
     }
 
     // A main session of registered games, handed on and loaded as the hub's pipes do: one round, switching games
-    // every timeBetween seconds.
+    // every timeBetween seconds, seeded (as a challenge hands one on) so that a run plays as the one before.
     protected static void PlaySession(int timeBetween, params string[] games)
     {
         MainGameScene.Hand(games, 1, timeBetween);
+        MainGameSystem.gameplayListData.deterministic = true;
+        MainGameSystem.deterministicValue = 2;
         SceneManager.LoadScene("MainGame");
         Frames(1);
     }
