@@ -61,4 +61,20 @@ public static class Build
     }
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
+
+    // The text that the game's tile fonts (Utils.OutputString and its transparent form) wrote into a row of cells.
+    public static string Text(Tilemap map, int x, int y, int length)
+    {
+        var im = InputManager.Instance;
+        string s = "";
+        for (int i = 0; i < length; i++)
+        {
+            Sprite sprite = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
+            int letter = System.Array.IndexOf(im.letters, sprite), letterT = System.Array.IndexOf(im.lettersTransparent, sprite);
+            int digit = System.Array.IndexOf(im.numbers, sprite), digitT = System.Array.IndexOf(im.numbersTransparent, sprite);
+            s += sprite == null ? ' ' : letter >= 0 ? (char)('A' + 25 - letter) : letterT >= 0 ? (char)('A' + letterT) :
+                digit >= 0 ? (char)('0' + digit) : digitT >= 0 ? (char)('0' + digitT) : '#';
+        }
+        return s.Trim();
+    }
 }
