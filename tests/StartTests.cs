@@ -59,6 +59,17 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void TheArcadeOnlySlotsPipeLoadsArcadeMode()
+    {
+        Load("SlotSelect");
+        Type("right", "stop", "right", "stop", "right", "wait 100");
+
+        Assert.Equal("ArcadeMode", Scene);
+        Assert.Equal(3, SaveSystem.Instance.saveIndex);
+        Assert.Equal(3, SaveSystem.Instance.GetMainSaveData().defaultSaveIndex);
+    }
+
+    [Fact]
     public void TheTrashCanDeletesASlotAfterYes()
     {
         Slot(0).unlockIndex = 4;
