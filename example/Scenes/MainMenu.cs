@@ -19,7 +19,7 @@ public class MainMenuScene
     public HUDManager hud;
     public MPMainMenu multiPlay;
     public PlatformerCharacter character;
-    public GameObject doorOpen, disablePipe, world2Pipe, world2Sale, duoPipe;
+    public GameObject doorOpen, disablePipe, world2Pipe;
     Camera cam;
     GameObject root;
 
@@ -94,7 +94,7 @@ public class MainMenuScene
         World("World1Pipe", WorldsRoom + Step, 0);
 
         world2Pipe = World("World2Pipe", WorldsRoom + 2 * Step, 1).gameObject;
-        world2Sale = Child(root, "World2Sale", WorldsRoom + 2 * Step, 0.5f);
+        var world2Sale = Child(root, "World2Sale", WorldsRoom + 2 * Step, 0.5f);
         var purchase = Box(world2Sale, "Purchase", 0, 0, 1, 1, 7).gameObject.AddComponent<PurchaseWorldTrigger>();
         purchase.cost = 50;
         purchase.worldNo = 1;
@@ -107,7 +107,7 @@ public class MainMenuScene
         manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 1, 0.5f, 2, 6).gameObject;
         manager.arcadeUnlock = Sprite(root, "ArcadeUnlock", WorldsRoom + 5.75f, 2.5f).gameObject;
         manager.arcadeUnlock.SetActive(false);
-        duoPipe = Pipe("DuoPipe", WorldsRoom + 6.25f, 1, HUDManager.HUDMode.Multiplayer, right: true).gameObject;
+        Pipe("DuoPipe", WorldsRoom + 6.25f, 1, HUDManager.HUDMode.Multiplayer, right: true);
 
         // The two-player room: back on the left wall; the left and right pipes that both players enter to start.
         multiPlay = Child<MPMainMenu>(root, "MultiPlay");
