@@ -19,6 +19,8 @@ public abstract class GameTest : IDisposable
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
+        MainMenuManager.returnState = 0;
+        MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         host = Host.Start(dataPath);
     }
 

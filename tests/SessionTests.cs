@@ -109,34 +109,6 @@ public class SessionTests : GameTest
         return walker;
     }
 
-    // The hub's part that banks a session and levels the player up, as the hub scene (MainMenu) holds it: HUDManager
-    // with its HUD (level, next score, total score, coins), GameProgression, and the character who announces a new
-    // level (MainMenuMom).
-    static void Hub()
-    {
-        var root = new GameObject("MainMenu");
-        root.SetActive(false);
-        var cam = Build.Child<Camera>(root, "Camera");
-        var progression = root.AddComponent<GameProgression>();
-        var hud = Build.Child<HUDManager>(root, "HUDManager");
-        hud.isMainMenu = true;
-        hud.gameProgression = progression;
-        hud.coinHUD = Build.Blank("coinHUD");
-        hud.ticketHUD = Build.Blank("ticketHUD");
-        hud.HUD = Build.Tiles(hud.gameObject, "HUD", hud.coinHUD, 0, 1, 0, 1);
-        Build.Fill(hud.HUD, hud.ticketHUD, 0, 0, 0, 0);
-        hud.closer = Build.Tiles(hud.gameObject, "Closer");
-        hud.coinSprite = Build.Blank("coin");
-        hud.coinXSprite = Build.Blank("coinX");
-        hud.coinFly = Build.Sprite(root, "CoinFly").gameObject;
-        hud.coinFly.SetActive(false);
-        var player = Walker(root, null, cam);
-        hud.player = player.gameObject;
-
-        MainMenuMom.Create(root, progression, player);
-        root.SetActive(true);
-    }
-
     // A line of the hub's HUD as its tile font shows it, from the marked cell (the coin's line or the score's).
     static string HudLine(int y)
     {
@@ -230,7 +202,6 @@ public class SessionTests : GameTest
     [Fact]
     public void BankedScoreLevelsThePlayerUpInTheHubAndTheNextSessionHoldsTheUnlockedGame()
     {
-        EngineHost.Scene("MainMenu", Hub);
         foreach (string name in new[] { "Coins", "Stars", "Race_Test", "Gems" }) MicroGame(name);
         InputManager.Instance.progression = new[] { ("Coins", 1), ("Stars", 1), ("Race_Test", 1), ("Gems", 2), ("Ruby", 3) }
             .Select(g => new InputManager.GameProgression { gameName = g.Item1, unlockLevel = g.Item2, genre = g.Item1.StartsWith("Race_") ? "Racing" : "Action" })
@@ -243,10 +214,10 @@ public class SessionTests : GameTest
         Type("wait 90", "button");
         Frames(2);
         Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-        Assert.NotEqual("SCORE 10000", HudLine(0));
+        Assert.NotEqual("SCORE 10000", HudLine(8));
         Frames(60);
-        Assert.Equal("SCORE 10000", HudLine(0));
-        Assert.Equal("LEVEL 2   NEXT 10000", HudLine(1));
+        Assert.Equal("SCORE 10000", HudLine(8));
+        Assert.Equal("LEVEL 2   NEXT 10000", HudLine(9));
         Assert.Equal("Gems", InputManager.Instance.GetUnlockedLevelName());
 
         Frames(180);

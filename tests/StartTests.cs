@@ -10,11 +10,8 @@ public class StartTests : GameTest
 {
     public StartTests()
     {
-        MainMenuManager.returnState = 0;
-        MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         MainGameSystem.progressionScore = false;
         MainGameSystem.rewardCoins = false;
-        InputManager.Instance.screenToPlayerNoMP = null;
     }
 
     static void Load(string scene, int frames = 10)
@@ -101,13 +98,10 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void TheHubsPipesLeadToTheSessionPipeWhichStartsTheUnlockedGames()
+    public void TheHubsSessionPipeStartsTheUnlockedGames()
     {
         Games();
         Load("MainMenu");
-        Type("right", "stop", "button", "wait 150");
-        Assert.Contains("room=worlds", State);
-
         Type("left", "stop", "button", "wait 80");
 
         Assert.Equal("MainGame", Scene);

@@ -1,8 +1,10 @@
-// The hub (MainMenu): rooms side by side, one camera that MainMenuManager's pipes move between them. The start room
-// (the intro door, the mall seen through a window, the pipe to the worlds); the worlds room (the session pipe, the world
-// pipes, a world for sale, the disable room's pipe behind its level gate, the two-player room's pipe behind the arcade
-// lock); the two-player room (MPMainMenu: its left and right pipes); the disable room. Settings, credits and the arcade
-// store have their camera and pipe places for their issues to fill. The HUD shows level, next score, score and coins.
+// The hub (MainMenu): rooms side by side, one camera that MainMenuManager's pipes move between them. The start room,
+// where the logo and each session return (MainMenuManager.returnState 0): the character who talks and raises the level
+// (MainMenuMom), the session pipe, the intro door, the mall seen through a window, the pipe to the worlds room; the
+// worlds room (the world pipes, a world for sale, the pipes of the settings and of the disable room, this one behind its
+// level gate, the two-player room's pipe behind the arcade lock); the two-player room (MPMainMenu: its left and right
+// pipes); the disable and settings rooms. Credits and the arcade store have their camera and pipe places for their
+// issues to fill. The HUD shows level, next score, score and coins.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -19,6 +21,7 @@ public class MainMenuScene
     public HUDManager hud;
     public MPMainMenu multiPlay;
     public PlatformerCharacter character;
+    public MOMSpeak mom;
     public GameObject doorOpen, disablePipe, world2Pipe;
     Camera cam;
     GameObject root;
@@ -51,7 +54,7 @@ public class MainMenuScene
         manager.disablePipePlayerPos = Place("DisablePipePlayer", DisableRoom, 0);
         manager.disablePipeReturnPos = Place("DisablePipeReturn", WorldsRoom - 2 * Step, 0);
         manager.settingsPipePlayerPos = Place("SettingsPipePlayer", SettingsRoom, 0);
-        manager.settingsPipeReturnPos = Place("SettingsPipeReturn", WorldsRoom, 0);
+        manager.settingsPipeReturnPos = Place("SettingsPipeReturn", WorldsRoom - Step, 0);
         manager.creditsPipePlayerPos = Place("CreditsPipePlayer", CreditsRoom, 0);
         manager.creditsPipeReturnPos = Place("CreditsPipeReturn", WorldsRoom, 0);
         manager.storeArcadePipePlayerPos = Place("StorePipePlayer", StoreRoom, 0);
@@ -59,17 +62,27 @@ public class MainMenuScene
         foreach (float x in new[] { StartRoom, WorldsRoom, DuoRoom, DisableRoom, SettingsRoom, CreditsRoom, StoreRoom })
             Box(root, "Ground", x, -0.5f, 14, 1, 6);
 
-        // The start room: the intro door on the left, the pipe to the worlds room, the mall in its window.
+        // The start room: the intro door on the left wall, the session pipe, the character who talks, the pipe to the
+        // worlds room, the mall in its window.
         var door = Box(root, "IntroDoor", StartRoom - 6.25f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<IntroDoor>();
         door.area1 = Sprite(door.gameObject, "DoorClosed").gameObject;
         doorOpen = door.area2 = Sprite(door.gameObject, "DoorOpen").gameObject;
         door.collectAudio = Clip("door");
+        var session = Collectable<MainMenuCollectable>("PlayPipe", StartRoom - Step);
+        session.gameProgression = progression;
+        session.playList = Child<GameList>(root, "PlayList");
+        session.saveOnEnter = true;
+        var arrow = Child<GameObjectAnimation>(session.gameObject, "Arrow", 0, 1.5f);
+        arrow.obj = new[] { Sprite(arrow.gameObject, "ArrowOn").gameObject, Sprite(arrow.gameObject, "ArrowOff").gameObject };
+        arrow.timeBetween = 0.5f;
+        arrow.useGlobalTimer = true;
+        mom = MainMenuMom.Create(root, progression, character);
         Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
         Mall();
         Child<PlaySFXOnAwake>(root, "HubJingle").audioClip = Clip("hub");
         Sprite(root, "Sky", StartRoom, 3).gameObject.AddComponent<FollowCamera>().cam = cam.transform;
 
-        // The worlds room: back to the start on the left wall; the disable room's pipe, open from level 6; the session
+        // The worlds room: back to the start on the left wall; the disable room's pipe, open from level 6; the settings
         // pipe; the first world; the second world for sale; the two-player room behind the arcade lock on the right wall.
         Pipe("StartPipe", WorldsRoom - 6.25f, 2, HUDManager.HUDMode.Play, down: true);
         disablePipe = Pipe("DisablePipe", WorldsRoom - 2 * Step, 4, HUDManager.HUDMode.Play).gameObject;
@@ -83,14 +96,7 @@ public class MainMenuScene
         icons.starIconOnly = Sprite(icons.gameObject, "StarIcon").gameObject;
         icons.bothIcons = Sprite(icons.gameObject, "BothIcons").gameObject;
 
-        var session = Collectable<MainMenuCollectable>("PlayPipe", WorldsRoom - Step);
-        session.gameProgression = progression;
-        session.playList = Child<GameList>(root, "PlayList");
-        session.saveOnEnter = true;
-        var arrow = Child<GameObjectAnimation>(session.gameObject, "Arrow", 0, 1.5f);
-        arrow.obj = new[] { Sprite(arrow.gameObject, "ArrowOn").gameObject, Sprite(arrow.gameObject, "ArrowOff").gameObject };
-        arrow.timeBetween = 0.5f;
-        arrow.useGlobalTimer = true;
+        Pipe("SettingsPipe", WorldsRoom - Step, 6, HUDManager.HUDMode.Play);
         World("World1Pipe", WorldsRoom + Step, 0);
 
         world2Pipe = World("World2Pipe", WorldsRoom + 2 * Step, 1).gameObject;
@@ -140,8 +146,9 @@ public class MainMenuScene
         multiPlay.speak.dialogsfx = Child<AudioSource>(multiPlay.speak.gameObject, "Voice");
         Pipe("DuoBackPipe", DuoRoom - 6.25f, 3, HUDManager.HUDMode.Play, down: true);
 
-        // The disable room: back on the left wall (DisableRoom's contents and the pipes' signals are its issue's).
+        // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
         Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
+        Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
 
         Hud(progression);
         root.SetActive(true);
@@ -267,7 +274,7 @@ public class MainMenuScene
         hud.ticketFly = Sprite(hud.gameObject, "TicketFly").gameObject;
         hud.coinFly.SetActive(false);
         hud.ticketFly.SetActive(false);
-        hud.music = Child<AudioSource>(root, "Music");
+        hud.music = mom.mainMusic;
         hud.coinAudio = Clip("coin");
         hud.ticketAudio = Clip("ticket");
         hud.closerClip = Clip("closer");
@@ -282,7 +289,9 @@ public class MainMenuScene
         string room = rooms.OrderBy(r => Math.Abs(r.Item2 - cam.transform.position.x)).First().Item1;
         string s = $"room={room} level={Text(hud.HUD, 6, 9, 3)} next={Text(hud.HUD, 15, 9, 6)} score={Text(hud.HUD, 6, 8, 10)} " +
                    $"coins={Text(hud.HUD, 24, 9, 2)} x={(int)Math.Round(character.transform.position.x)}";
-        if (room == "start") s += " door=" + (doorOpen.activeSelf ? "open" : "closed");
+        if (room == "start")
+            s += " door=" + (doorOpen.activeSelf ? "open" : "closed") + (mom.baseDialog.activeSelf ? " mom=talks" : "") +
+                 (mom.playreCelebrate.activeSelf ? " level up" : "");
         if (room == "worlds")
             s += " disable=" + (disablePipe.activeSelf ? "open" : "locked") + " world2=" + (world2Pipe.activeSelf ? "open" : "for sale") +
                  " duo=" + (manager.arcadeLock.activeSelf ? "locked" : "open");
