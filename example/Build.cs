@@ -60,5 +60,20 @@ public static class Build
                 map.SetTile(new Vector3Int(x, y, 0), Tile(sprite));
     }
 
+    // The text that the game's tile fonts (InputManager's numbers and letters) write on a row of the tilemap.
+    public static string Read(Tilemap map, int x, int y, int length)
+    {
+        var im = InputManager.Instance;
+        string text = "";
+        for (int i = 0; i < length; i++)
+        {
+            Sprite s = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
+            int n = System.Array.IndexOf(im.numbers, s), nt = System.Array.IndexOf(im.numbersTransparent, s);
+            int l = System.Array.IndexOf(im.letters, s), lt = System.Array.IndexOf(im.lettersTransparent, s);
+            text += n >= 0 || nt >= 0 ? (char)('0' + System.Math.Max(n, nt)) : l >= 0 ? (char)('Z' - l) : lt >= 0 ? (char)('A' + lt) : ' ';
+        }
+        return text;
+    }
+
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 }
