@@ -10,26 +10,84 @@ public class ArcadeTests : GameTest
 
     static string Scene => SceneManager.GetActiveScene().name;
 
-    [Fact]
-    public void AnArcadeRunGoesFromLevelToLevelThenEndsInTheResults()
+    static string Hall => Registry.ShowScene("ArcadeMode");
+
+    public ArcadeTests()
     {
-        MainArcadeScene.Hand("ShootingGallery");
-        SceneManager.LoadScene("MainArcade");
-        Type("wait 30", "button", "wait 200", "up", "stop");
+        ArcadeModeArcade.atArcadePos = false;
+        MainGameSystem.isArcadeMode = false;
+    }
+
+    static void OpenHall(params string[] owned)
+    {
+        ArcadeModeScene.Own(owned);
+        SceneManager.LoadScene("ArcadeMode");
+        Frames(5);
+    }
+
+    [Fact]
+    public void TheHallStartsAnOwnedCabinetsGameButNotALockedOne()
+    {
+        InputManager.Instance.arcadeData.Insert(0, new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
+        SaveSystem.Instance.GetSaveData().totalScore = 400;
+        OpenHall("ShootingGallery");
+        Type("right", "wait 20", "stop", "button", "wait 60");
+        Assert.Contains("next=600 ", Hall);
+        Assert.Contains("x=2 cabinet@2=ShootingGallery,locked", Hall);
+        Assert.Equal("ArcadeMode", Scene);
+
+        SaveSystem.Instance.GetSaveData().totalScore = 1000;
+        OpenHall("ShootingGallery");
+        Type("right", "wait 20", "stop", "button", "wait 60");
+        Assert.Equal("MainArcade", Scene);
+        Assert.Equal("ShootingGallery_Arcade", EngineHost.Live<Game>().Single().name);
+    }
+
+    [Fact]
+    public void BuyingACabinetSpendsTheSavesCoinsAndOwnsIt()
+    {
+        SaveSystem.Instance.GetSaveData().arcadeCoins = 30;
+        OpenHall();
+        Assert.Contains("coins=30 x=-2 sale@6=ShootingGallery", Hall);
+
+        Type("right", "wait 65", "stop", "button", "wait 30");
+        Assert.Contains("coins=5 x=6 cabinet@2=ShootingGallery sale@6=sold-out", Hall);
+        EngineHost.Reset();
+        var save = new GameObject("SaveSystem").AddComponent<SaveSystem>().GetSaveData();
+        Assert.Equal(new[] { "ShootingGallery" }, save.arcadesBought);
+        Assert.Equal(5, save.arcadeCoins);
+    }
+
+    // The hall's cabinet hands the run on; its levels follow one another; the results come, then the hall again, the
+    // player at the cabinet, the score added to the total, and the cabinet's leaderboard holding it.
+    [Fact]
+    public void ARunFromTheHallGoesFromLevelToLevelToTheResultsAndBackToTheCabinet()
+    {
+        InputManager.Instance.arcadeData.Add(new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
+        OpenHall("ShootingGallery");
+        Assert.Contains("next=2000 ", Hall);
+        Type("right", "wait 20", "stop", "button", "wait 60");
+        Type("wait 30", "button", "wait 260");
         var frame = EngineHost.Live<GeneralArcade>().Single();
         Assert.Equal("ROUND 1", frame.levelName.text);
 
         Type(Shots(16));
         Type("wait 600");
         Assert.Equal("ROUND 2", frame.levelName.text);
-        Assert.True(MainGameSystem.score >= 300);
         long score = MainGameSystem.score;
+        Assert.True(score >= 300);
 
         Type("wait 1100");
         Assert.True(frame.gameOver.activeSelf);
         Type("wait 300");
         Assert.Equal("EndGameArcade", Scene);
-        Assert.Equal(score, MainGameSystem.score);
+        Type(Shots(4));
+        Assert.Equal("ArcadeMode", Scene);
+        Type("wait 60");
+        Assert.Contains($"score={score} next={2000 - score} coins=0 x=2 cabinet@2=ShootingGallery,help", Hall);
+
+        Type("up", "stop", "wait 10");
+        Assert.Contains($"leaderboard=YOU 1 {score}", Hall);
     }
 
     [Fact]

@@ -1,0 +1,223 @@
+// The arcade hall (ArcadeMode, the arcade-only slot's scene): one screen (x -2.5 to 10.5) with the character at the
+// left, the cabinets the save owns in a row from x 2 (MainMenuArcade), the two cabinets for sale at x 6 and 8 each under
+// its buy block, the attendant at the right, the leaderboard that "up" at a cabinet shows, and the HUD with the total
+// score, the score still needed for the next cabinet (ArcadeModeArcade) and the closer that runs before a game starts.
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using static Build;
+
+public class ArcadeModeScene
+{
+    public const float OwnedX = 2, SellingX = 6, Spacing = 2;
+
+    public static ArcadeModeScene Current;
+    public PlatformerCharacter character;
+    public MainMenuArcade arcade;
+    public HUDManager hud;
+    public ChallengeModes challenge;
+    public Speak speak;
+    GameObject root;
+
+    public static void Register() =>
+        Registry.Scene("ArcadeMode", () => Current = new ArcadeModeScene().Create(), () => Current?.hud == null ? "" : Current.State());
+
+    public ArcadeModeScene Create()
+    {
+        root = new GameObject("ArcadeMode");
+        root.SetActive(false);
+        var cam = Child<Camera>(root, "Camera", 4, 3);
+        Box(root, "Ground", 4, -0.5f, 16, 1, 6);
+        character = Character(root, cam);
+
+        // The attendant, who says what arcade mode holds and celebrates a new cabinet.
+        speak = Child<Speak>(root, "Speak", 0, 5);
+        speak.baseDialog = Child(speak.gameObject, "Dialog");
+        speak.digit = Sprite(speak.gameObject, "Letter");
+        speak.dialogsfx = Child<AudioSource>(speak.gameObject, "Voice");
+        var mom = Box(root, "Attendant", 10, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<MomSpeakTrigger>();
+        mom.speak = speak;
+        mom.speakType = MomSpeakTrigger.SpeakType.ArcadeMode;
+
+        challenge = Leaderboard(root, character);
+        arcade = Child<MainMenuArcade>(root, "Arcades");
+        arcade.ownedStart = Child(root, "OwnedStart", OwnedX, 0).transform;
+        arcade.sellingStart = Child(root, "SellingStart", SellingX, 0).transform;
+        arcade.spacing = Spacing;
+        arcade.numSelling = 2;
+        arcade.ownedArcade = Owned(arcade.gameObject, character, challenge);
+        arcade.sellingArcade = Selling(arcade.gameObject, speak);
+
+        var hall = Child<ArcadeModeArcade>(root, "ArcadeMode");
+        hall.arcade = arcade;
+        hall.player = character.transform;
+        hall.challengeMode = challenge;
+        hall.speak = mom;
+        hud = Hud(root, cam, character);
+        root.SetActive(true);
+        return this;
+    }
+
+    // The hall's character: the platform character with no game of its own, on a screen that does not scroll.
+    static PlatformerCharacter Character(GameObject root, Camera cam)
+    {
+        var body = Child(root, "Character", -2, 0);
+        var c = body.AddComponent<PlatformerCharacter>();
+        c.platCamera = cam;
+        c.scrollField = false;
+        c.jumpVel = 12;
+        c.gravity = -40;
+        c.jumpSlowdown = 40;
+        c.xVelMax = 5;
+        c.xAccel = 20;
+        c.velocityScaler = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+        c.footPos = new[] { Child(body, "FootL", -0.15f).transform, Child(body, "FootR", 0.15f).transform };
+        c.topPos = new[] { Child(body, "Top", 0, 1).transform };
+        c.rightPositions = new[] { Child(body, "Right", 0.25f, 0.5f).transform };
+        c.leftPositions = new[] { Child(body, "Left", -0.25f, 0.5f).transform };
+        c.charSprite = Sprite(body, "Sprite");
+        c.idle = c.charSprite.sprite;
+        c.jump = Blank("jump");
+        c.duck = Blank("duck");
+        c.hurt = Blank("hurt");
+        c.walking = c.charSprite.gameObject.AddComponent<SpriteAnimation>();
+        c.walking.spr = Blanks("walk", 2);
+        c.dizzy = c.charSprite.gameObject.AddComponent<SpriteAnimation>();
+        c.dizzy.spr = Blanks("dizzy", 2);
+        c.jumpSFX = Clip("jump");
+        return c;
+    }
+
+    // The cabinet template for an owned game: its unit and screen, the help shown when the player stands at it, the
+    // lock, and the start that hands the game on to MainArcade and returns here.
+    static ArcadePlayInst Owned(GameObject parent, PlatformerCharacter character, ChallengeModes challenge)
+    {
+        var unit = Sprite(parent, "OwnedArcade", 0, 1);
+        var inst = unit.gameObject.AddComponent<ArcadePlayInst>();
+        inst.arcadeUnit = unit;
+        inst.screen = Sprite(unit.gameObject, "Screen").gameObject.AddComponent<SpriteAnimation>();
+        inst.screen.spr = Blanks("screen", 2);
+        inst.help = Hidden(Sprite(unit.gameObject, "Help", 0, 1.5f).gameObject);
+        inst.star = Sprite(unit.gameObject, "Star", 0, 2).gameObject;
+        inst.finished = Hidden(Sprite(unit.gameObject, "Finished", 0, 2).gameObject);
+        inst.locked = Hidden(Sprite(unit.gameObject, "Locked").gameObject);
+        inst.player = character.transform;
+        inst.start = Clip("start");
+        inst.returnScene = "ArcadeMode";
+        inst.challengeMode = challenge;
+        unit.gameObject.SetActive(false);
+        return inst;
+    }
+
+    // The cabinet template for a game for sale: its unit, the sale and sold-out signs, and the buy block above it that
+    // the player's jump hits (a DisableToggle of type BuyArcade).
+    static ArcadeSaleInst Selling(GameObject parent, Speak speak)
+    {
+        var unit = Sprite(parent, "SellingArcade", 0, 1);
+        var inst = unit.gameObject.AddComponent<ArcadeSaleInst>();
+        inst.arcadeUnit = unit;
+        inst.screen = Sprite(unit.gameObject, "Screen").gameObject.AddComponent<SpriteAnimation>();
+        inst.screen.spr = Blanks("saleScreen", 2);
+        inst.sale = Sprite(unit.gameObject, "Sale", 0, 1.5f).gameObject;
+        inst.soldOut = Hidden(Sprite(unit.gameObject, "SoldOut", 0, 1.5f).gameObject);
+        inst.star = Sprite(unit.gameObject, "Star", 0, 2).gameObject;
+        inst.speak = speak;
+        var buy = Box(inst.sale, "BuyBlock", 0, 1, 1, 0.5f, 6).gameObject.AddComponent<DisableToggle>();
+        buy.disableType = DisableToggle.DisableType.BuyArcade;
+        buy.saleInst = inst;
+        buy.ren = buy.gameObject.AddComponent<SpriteRenderer>();
+        buy.enableIcon = buy.ren.sprite = Blank("buy");
+        buy.disableIcon = Blank("bought");
+        buy.starIcon = Blank("buyStar");
+        buy.enabledAudio = Clip("canBuy");
+        buy.disabledAudio = Clip("cannotBuy");
+        unit.gameObject.SetActive(false);
+        return inst;
+    }
+
+    // The leaderboard (ChallengeModes, out of the player's way): its global and friends boards, each a column of
+    // separator tiles for the title row and the entries.
+    static ChallengeModes Leaderboard(GameObject root, PlatformerCharacter character)
+    {
+        var board = Child<ChallengeModes>(root, "Leaderboard", 30, 30);
+        board.separator = Blank("separator");
+        board.blank = Blank("boardBlank");
+        board.left = Blank("left");
+        board.right = Blank("right");
+        board.leaderboard = Tiles(board.gameObject, "Global", board.separator, 0, 0, 0, 20);
+        board.leaderboardFriends = Tiles(board.gameObject, "Friends", board.separator, 0, 0, 0, 20);
+        board.leaderboard.gameObject.SetActive(false);
+        board.leaderboardFriends.gameObject.SetActive(false);
+        board.pleaseWait = Hidden(Child(board.gameObject, "PleaseWait"));
+        board.leaderboardButton = Child(board.gameObject, "LeaderboardButton");
+        board.character = character;
+        return board;
+    }
+
+    static HUDManager Hud(GameObject root, Camera cam, PlatformerCharacter character)
+    {
+        var hud = Child<HUDManager>(root, "HUD", 4, 3);
+        hud.isArcadeMode = true;
+        hud.cam = cam.transform;
+        hud.player = character.gameObject;
+        hud.gameProgression = Child<GameProgression>(root, "GameProgression");
+        hud.coinHUD = Blank("coinHUD");
+        hud.ticketHUD = Blank("ticketHUD");
+        hud.coinSprite = Blank("coin");
+        hud.coinXSprite = Blank("coinX");
+        hud.HUD = Tiles(hud.gameObject, "Tiles");
+        hud.HUD.SetTile(new Vector3Int(0, 9, 0), Tile(hud.coinHUD));
+        hud.HUD.SetTile(new Vector3Int(0, 8, 0), Tile(hud.ticketHUD));
+        hud.closerBounds = Blank("closerBounds");
+        hud.closerBlack = Blank("closerBlack");
+        hud.closer = Tiles(hud.gameObject, "Closer", hud.closerBounds, 0, 4, 0, 4);
+        Fill(hud.closer, hud.closerBounds, 5, 0, 5, 0);
+        hud.coinFly = Hidden(Sprite(hud.gameObject, "CoinFly").gameObject);
+        hud.ticketFly = Hidden(Sprite(hud.gameObject, "TicketFly").gameObject);
+        hud.music = Child<AudioSource>(root, "Music");
+        hud.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        hud.coinAudio = Clip("coin");
+        hud.ticketAudio = Clip("ticket");
+        hud.closerClip = Clip("closer");
+        return hud;
+    }
+
+    // The start's hand-on for `ArcadeMode GAME...`: the save owns those games' cabinets.
+    public static void Own(string[] games)
+    {
+        var save = SaveSystem.Instance.GetSaveData();
+        save.arcadesBought = games.ToList();
+    }
+
+    static GameObject Hidden(GameObject go)
+    {
+        go.SetActive(false);
+        return go;
+    }
+
+    // What the player sees: the HUD's total score and next unlock, the coins, where the character stands, each
+    // cabinet (owned: its game, "locked", "help" when the player stands at it; for sale: its game or "sold out"), the
+    // closer and the leaderboard's first rows when shown.
+    public string State()
+    {
+        string s = $"score={Read(hud.HUD, 6, 8, 10).Trim()} next={Read(hud.HUD, 5, 9, 8).Trim()} " +
+                   $"coins={SaveSystem.Instance.GetSaveData().arcadeCoins} x={(int)Math.Round(character.transform.position.x)}";
+        foreach (Transform t in arcade.transform)
+        {
+            if (!t.gameObject.activeSelf) continue;
+            var owned = t.GetComponent<ArcadePlayInst>();
+            var sale = t.GetComponent<ArcadeSaleInst>();
+            string game = t.GetComponent<SpriteRenderer>().sprite.name.Replace("Arcade", "");
+            if (owned != null)
+                s += $" cabinet@{(int)t.position.x}={game}" + (owned.locked.activeSelf ? ",locked" : "") + (owned.help.activeSelf ? ",help" : "");
+            else if (sale != null)
+                s += $" sale@{(int)t.position.x}=" + (sale.sale.activeSelf ? game : "sold-out");
+        }
+        if (!hud.IsCloserEnded()) s += " closing";
+        if (challenge.leaderboard.gameObject.activeSelf)
+            s += " leaderboard=" + string.Join(",", Enumerable.Range(3, 3).Select(i => Regex.Replace(Read(challenge.leaderboard, 0, 20 - i, 24).Trim(), " +", " ")).Where(r => r != ""));
+        if (speak.IsActive()) s += " speaking";
+        return s;
+    }
+}
