@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -81,7 +82,7 @@ public class ArcadeTests : GameTest
         Assert.True(frame.gameOver.activeSelf);
         Type("wait 300");
         Assert.Equal("EndGameArcade", Scene);
-        Type(Shots(4));
+        for (int i = 0; i < 4 && Scene == "EndGameArcade"; i++) Type("button", "wait 10");
         Assert.Equal("ArcadeMode", Scene);
         Type("wait 60");
         Assert.Contains($"score={score} next={2000 - score} coins=0 x=2 cabinet@2=ShootingGallery,help", Hall);
@@ -107,5 +108,48 @@ public class ArcadeTests : GameTest
         Assert.Equal(1700, save.arcadeHighScores["ShootingGallery"]);
         Assert.Equal("CAA", save.initialData);
         Assert.Equal(new[] { 2000, 1833, 1700 }, save.arcadeScoreData["ShootingGallery"].Take(3).Select(r => r.score));
+    }
+
+    // The cabinet's game here is a plain micro-game: its coin scores, and its last life is lost as its game would.
+    [Fact]
+    public void TheCabinetTakesACoinPlaysToGameOverPutsTheScoreInItsTableAndPlaysAgain()
+    {
+        SaveSystem.Instance.GetSaveData().numCoins = 2;
+        MicroGame("Coins").transform.Find("Coin").GetComponent<Collectable>().collectScore = 750;
+        ArcadeScene.Create("Coins");
+        Frames(2);
+        Assert.Equal("screen=title coins=02 score=000000", Registry.ShowScene("Arcade"));
+
+        Type("button", "wait 30");
+        Assert.Equal("screen=play coins=01 score=000000 lives=3", Registry.ShowScene("Arcade"));
+        var game = EngineHost.Live<Game>().Single();
+        game.transform.Find("Coin").GetComponent<Collectable>().Collect(new GameObject("Character"));
+        game.numLives = 0;
+        Type("wait 60");
+        Assert.Equal("screen=game-over YOU_WON_7 coins=01 score=000750", Registry.ShowScene("Arcade"));
+
+        Type("wait 150");
+        Assert.StartsWith("screen=hiscores 1000:ACE,900:BOB,800:CAT,750:AAA,700:DAN,", Registry.ShowScene("Arcade"));
+        Assert.Equal(7, SaveSystem.Instance.GetSaveData().numTickets);
+        Assert.Equal(750, SaveSystem.Instance.GetArcadeData(0).highScores[3]);
+
+        Type("wait 300", "button", "wait 30");
+        Assert.Equal("screen=play coins=00 score=000000 lives=3", Registry.ShowScene("Arcade"));
+    }
+
+    [Fact]
+    public void TheSlotMachineTakesACoinSpinsAndPaysWhatItsReelsShow()
+    {
+        OpenHall();
+        Type("right", "wait 120", "stop", "up", "stop", "wait 30");
+        Assert.Contains("x=10 ", Hall);
+        Assert.Contains(" slots=", Hall);
+
+        Type("button", "wait 60", "button", "wait 10", "button", "wait 10", "button", "wait 10");
+        var win = Regex.Match(Hall, "win=([0-9]+) paid=0");
+        Assert.True(win.Success, Hall);
+        Type("wait 60");
+        Assert.Contains("paid=" + win.Groups[1].Value, Hall);
+        Assert.True(MainGameSystem.score >= 15);
     }
 }

@@ -1,7 +1,8 @@
 // The arcade hall (ArcadeMode, the arcade-only slot's scene): one screen (x -2.5 to 10.5) with the character at the
 // left, the cabinets the save owns in a row from x 2 (MainMenuArcade), the two cabinets for sale at x 6 and 8 each under
-// its buy block, the attendant at the right, the leaderboard that "up" at a cabinet shows, and the HUD with the total
-// score, the score still needed for the next cabinet (ArcadeModeArcade) and the closer that runs before a game starts.
+// its buy block, the attendant and the slot machine at the right, the leaderboard that "up" at a cabinet shows, and the
+// HUD with the total score, the score still needed for the next cabinet (ArcadeModeArcade) and the closer that runs
+// before a game starts.
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -18,6 +19,7 @@ public class ArcadeModeScene
     public HUDManager hud;
     public ChallengeModes challenge;
     public Speak speak;
+    public ArcadeSlots slots;
     GameObject root;
 
     public static void Register() =>
@@ -36,7 +38,7 @@ public class ArcadeModeScene
         speak.baseDialog = Child(speak.gameObject, "Dialog");
         speak.digit = Sprite(speak.gameObject, "Letter");
         speak.dialogsfx = Child<AudioSource>(speak.gameObject, "Voice");
-        var mom = Box(root, "Attendant", 10, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<MomSpeakTrigger>();
+        var mom = Box(root, "Attendant", 9.2f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<MomSpeakTrigger>();
         mom.speak = speak;
         mom.speakType = MomSpeakTrigger.SpeakType.ArcadeMode;
 
@@ -54,6 +56,7 @@ public class ArcadeModeScene
         hall.player = character.transform;
         hall.challengeMode = challenge;
         hall.speak = mom;
+        slots = Slots(root, character);
         hud = Hud(root, cam, character);
         root.SetActive(true);
         return this;
@@ -155,6 +158,44 @@ public class ArcadeModeScene
         return board;
     }
 
+    // The slot machine at the right wall: its trigger, where "up" brings up the machine (ArcadeSlots), three reels of
+    // five symbols, the crank, the instructions, and the win display with its flash. A single symbol pays 5 (the last
+    // 10), a pair 20 to 100, three of a kind 100 to 1000.
+    static ArcadeSlots Slots(GameObject root, PlatformerCharacter character)
+    {
+        var machine = Child(root, "SlotMachine", 4, 3);
+        var slots = machine.AddComponent<ArcadeSlots>();
+        slots.slotAnim = Child<GameObjectAnimation>(machine, "Crank");
+        slots.slotAnim.obj = Enumerable.Range(0, 3).Select(i => Hidden(Sprite(slots.slotAnim.gameObject, "Crank" + i).gameObject)).ToArray();
+        slots.slotAnim.timeBetween = 0.1f;
+        slots.slotAnim.loop = false;
+        slots.slotAnim.playOnStart = false;
+        slots.slotRen = Enumerable.Range(0, 3).Select(i => Sprite(machine, "Reel" + i, i - 1, 0)).ToArray();
+        slots.slotSprites = Blanks("symbol", 5);
+        slots.instructions = Sprite(machine, "Instructions", 0, -2).gameObject;
+        slots.flash = Hidden(Sprite(machine, "Flash").gameObject);
+        slots.player = character;
+        slots.cursor = Blank("winCursor");
+        slots.winTilemap = Tiles(machine, "Win", slots.cursor, 0, 1, 0, 1);
+        slots.winTilemap.gameObject.SetActive(false);
+        slots.scores1 = new[] { 5, 5, 5, 5, 10 };
+        slots.scores2 = new[] { 20, 30, 40, 50, 100 };
+        slots.scores3 = new[] { 100, 200, 300, 500, 1000 };
+        slots.coin = Clip("slotCoin");
+        slots.crank = Clip("crank");
+        slots.select = Clip("select");
+        slots.win = Clip("win");
+        slots.winfast = Clip("winFast");
+        slots.invalid = Clip("invalid");
+        slots.spinning = Child<AudioSource>(machine, "Spinning");
+        machine.SetActive(false);
+
+        var trigger = Box(root, "SlotTrigger", 10.2f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<ArcadeTrigger>();
+        trigger.instructionsTimer = Hidden(Sprite(trigger.gameObject, "PressUp", 0, 1.5f).gameObject);
+        trigger.enableObject = machine;
+        return slots;
+    }
+
     static HUDManager Hud(GameObject root, Camera cam, PlatformerCharacter character)
     {
         var hud = Child<HUDManager>(root, "HUD", 4, 3);
@@ -217,6 +258,9 @@ public class ArcadeModeScene
         if (!hud.IsCloserEnded()) s += " closing";
         if (challenge.leaderboard.gameObject.activeSelf)
             s += " leaderboard=" + string.Join(",", Enumerable.Range(3, 3).Select(i => Regex.Replace(Read(challenge.leaderboard, 0, 20 - i, 24).Trim(), " +", " ")).Where(r => r != ""));
+        if (slots.gameObject.activeSelf)
+            s += " slots=" + string.Join(",", slots.slotRen.Select(r => r.sprite.name.Replace("symbol", ""))) +
+                 (slots.winTilemap.gameObject.activeSelf ? " win=" + Read(slots.winTilemap, 0, 1, 10).Trim() : "") + " paid=" + MainGameSystem.score;
         if (speak.IsActive()) s += " speaking";
         return s;
     }

@@ -225,6 +225,9 @@ public class ArcadeSystem : InputListener
     public void PlayGame()
     {
 
+        if (currentGame == null)
+            InstantiateGame();
+        MainGameSystem.score = 0;
         if (currentGame != null)
             currentGame.SetupNextIteration(0, false);
         currentGame.gameObject.SetActive(true);

@@ -80,6 +80,19 @@ public class ArcadeGame : InputListener
         numPendingTickets = numTickets;
         system.baseTickets = (int)SaveSystem.Instance.GetSaveData().numTickets;
         SaveSystem.Instance.GetSaveData().numTickets += numTickets;
+
+        int place = hiScores.FindIndex(s => MainGameSystem.score > s);
+        if (place >= 0)
+        {
+            string name = SaveSystem.Instance.GetSaveData().arcadeInitials;
+            hiScores.Insert(place, (int)MainGameSystem.score);
+            initials.Insert(place, string.IsNullOrEmpty(name) ? "AAA" : name);
+            hiScores.RemoveAt(10);
+            initials.RemoveAt(10);
+            aData.highScores = hiScores.ToArray();
+            aData.initials = initials.ToArray();
+            UpdateHiScores();
+        }
     }
 
     public void Initialize(SaveSystem.ArcadeData arcadeData, ArcadeSystem.ArcadeGameDef def, ArcadeSystem sys)
@@ -152,7 +165,8 @@ public class ArcadeGame : InputListener
                 if (timerV >= 3)
                 {
                     system.pendingTickets = numPendingTickets;
-                    state = State.titleScreen;
+                    state = State.highScoreShown;
+                    timerV = 0;
                 }
                 break;
         }
