@@ -28,6 +28,13 @@ public static class Build
     public static T Child<T>(GameObject parent, string name, float x = 0, float y = 0, int layer = 0) where T : Component, new() =>
         Child(parent, name, x, y, layer).AddComponent<T>();
 
+    // An object that starts hidden (a screen, a template, a sign shown later).
+    public static GameObject Hidden(GameObject go)
+    {
+        go.SetActive(false);
+        return go;
+    }
+
     public static BoxCollider2D Box(GameObject parent, string name, float x, float y, float w, float h, int layer)
     {
         var box = Child<BoxCollider2D>(parent, name, x, y, layer);

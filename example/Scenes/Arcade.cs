@@ -75,7 +75,7 @@ public static class ArcadeScene
     // won) or the game, the coins or tickets counter, the score and the lives.
     static string Shows()
     {
-        if (current == null) return "";
+        if (current == null || !current.arcadeGames[0].arcadeGame.gameObject.activeSelf && !EngineHost.Live<Game>().Any()) return "";
         var attract = current.arcadeGames[0].arcadeGame;
         string s = "";
         if (!attract.gameObject.activeSelf) s = "screen=play";

@@ -231,12 +231,6 @@ public class ArcadeModeScene
         save.arcadesBought = games.ToList();
     }
 
-    static GameObject Hidden(GameObject go)
-    {
-        go.SetActive(false);
-        return go;
-    }
-
     // What the player sees: the HUD's total score and next unlock, the coins, where the character stands, each
     // cabinet (owned: its game, "locked", "help" when the player stands at it; for sale: its game or "sold out"), the
     // closer and the leaderboard's first rows when shown.

@@ -35,8 +35,8 @@ public static class MainArcadeScene
             Child(run.arcadeTitles.gameObject, data.gameName).SetActive(false);
             Child(run.arcadeLives.gameObject, data.gameName).SetActive(false);
         }
-        run.arcadeStarts = Enumerable.Range(0, 5).Select(i => Hidden(run.canvas, "Start" + i)).ToArray();
-        run.arcadeEnds = Enumerable.Range(0, 7).Select(i => Hidden(run.canvas, "End" + i)).ToArray();
+        run.arcadeStarts = Enumerable.Range(0, 5).Select(i => Hidden(Child(run.canvas, "Start" + i))).ToArray();
+        run.arcadeEnds = Enumerable.Range(0, 7).Select(i => Hidden(Child(run.canvas, "End" + i))).ToArray();
         run.getReadyAudio = Clip("getReady");
         run.goAudio = Clip("go");
         run.endAudio = Clip("end");
@@ -65,13 +65,6 @@ public static class MainArcadeScene
     static Image[] Images(GameObject parent, string name, int n) =>
         Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
-    static GameObject Hidden(GameObject parent, string name)
-    {
-        var go = Child(parent, name);
-        go.SetActive(false);
-        return go;
-    }
-
     // The GeneralArcade frame on a game's arcade prefab: title, intro, ready, level-complete, game-over and end
     // screens, its music, and the ArcadeBase HUD (score, timer, quantity, lives) with its pause menu.
     public static GeneralArcade Frame(GameObject root, Game game, params GeneralArcade.Level[] levels)
@@ -85,7 +78,7 @@ public static class MainArcadeScene
         arcade.scoreHUD = Child(arcade.HUD, "ScoreHUD");
         arcade.timerHUD = Child(arcade.HUD, "TimerHUD");
         arcade.livesHUD = Child(arcade.HUD, "LivesHUD");
-        arcade.livesIcon = Hidden(arcade.livesHUD, "Life");
+        arcade.livesIcon = Hidden(Child(arcade.livesHUD, "Life"));
         arcade.scoreImages = Images(arcade.scoreHUD, "Score", 7);
         arcade.timerImages = Images(arcade.timerHUD, "Timer", 3);
         arcade.qtyImages = Images(arcade.HUD, "Quantity", 4);
@@ -103,14 +96,14 @@ public static class MainArcadeScene
         frame.titleScreen = Child(frame.canvasOverlay, "Title");
         frame.freePlayFlashing = Child<UIFlashing>(frame.titleScreen, "PressStart");
         frame.freePlayFlashing.timeBetween = 0.25f;
-        frame.introScreen = Hidden(frame.canvasOverlay, "Intro");
-        frame.startScreen = Hidden(frame.canvasOverlay, "Ready");
-        frame.levelCompleteScreen = Hidden(frame.canvasOverlay, "LevelComplete");
-        frame.endScreen = Hidden(frame.canvasOverlay, "End");
-        frame.gameOver = Hidden(frame.canvasOverlay, "GameOver");
+        frame.introScreen = Hidden(Child(frame.canvasOverlay, "Intro"));
+        frame.startScreen = Hidden(Child(frame.canvasOverlay, "Ready"));
+        frame.levelCompleteScreen = Hidden(Child(frame.canvasOverlay, "LevelComplete"));
+        frame.endScreen = Hidden(Child(frame.canvasOverlay, "End"));
+        frame.gameOver = Hidden(Child(frame.canvasOverlay, "GameOver"));
         frame.levelName = Child<TextMeshProUGUI>(frame.startScreen, "LevelName");
         frame.additionalText1 = Child<TextMeshProUGUI>(frame.startScreen, "Text1");
-        frame.additionalText2Display = Hidden(frame.canvasOverlay, "Text2");
+        frame.additionalText2Display = Hidden(Child(frame.canvasOverlay, "Text2"));
         frame.additionalText2 = Child<TextMeshProUGUI>(frame.additionalText2Display, "Text");
         frame.pressStartSFX = Clip("pressStart");
         frame.startLevelMusic = Clip("startLevel");
