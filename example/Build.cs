@@ -28,6 +28,13 @@ public static class Build
     public static T Child<T>(GameObject parent, string name, float x = 0, float y = 0, int layer = 0) where T : Component, new() =>
         Child(parent, name, x, y, layer).AddComponent<T>();
 
+    // An object that starts hidden (a screen, a template, a sign shown later).
+    public static GameObject Hidden(GameObject go)
+    {
+        go.SetActive(false);
+        return go;
+    }
+
     public static BoxCollider2D Box(GameObject parent, string name, float x, float y, float w, float h, int layer)
     {
         var box = Child<BoxCollider2D>(parent, name, x, y, layer);
@@ -58,6 +65,21 @@ public static class Build
         for (int x = x0; x <= x1; x++)
             for (int y = y0; y <= y1; y++)
                 map.SetTile(new Vector3Int(x, y, 0), Tile(sprite));
+    }
+
+    // The text that the game's tile fonts (InputManager's numbers and letters) write on a row of the tilemap.
+    public static string Read(Tilemap map, int x, int y, int length)
+    {
+        var im = InputManager.Instance;
+        string text = "";
+        for (int i = 0; i < length; i++)
+        {
+            Sprite s = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
+            int n = System.Array.IndexOf(im.numbers, s), nt = System.Array.IndexOf(im.numbersTransparent, s);
+            int l = System.Array.IndexOf(im.letters, s), lt = System.Array.IndexOf(im.lettersTransparent, s);
+            text += n >= 0 || nt >= 0 ? (char)('0' + System.Math.Max(n, nt)) : l >= 0 ? (char)('Z' - l) : lt >= 0 ? (char)('A' + lt) : ' ';
+        }
+        return text;
     }
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
