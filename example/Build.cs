@@ -43,6 +43,13 @@ public static class Build
         return ren;
     }
 
+    // A dialogue box: the typewriter TextBox over its label.
+    public static TextBox Text(GameObject parent, string name)
+    {
+        var label = Child<TMPro.TextMeshProUGUI>(parent, name);
+        return label.gameObject.AddComponent<TextBox>();
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.

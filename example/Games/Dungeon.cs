@@ -241,7 +241,6 @@ public static class DungeonPack
         bool shut = objects.Any(t => t.GetComponent<SpriteRenderer>()?.sprite == system.doorSprites[0]);
         Vector3 p = system.player.transform.position - game.transform.position;
         return $"room={Mathf.Round((cam.x - 6.7f) / (20 * Cell))},{Mathf.Round((cam.y - 10.1f) / (14 * Cell))} enemies={enemies}" +
-               (shut ? " doors=shut" : "") + (system.player.IsHurt() ? " hurt" : "") + $" x={p.x:0} y={p.y:0}" +
-               (game.isBossBattle ? $" bossHP={BossGameSystem.enemyHP} playerHP={BossGameSystem.playerHP}" : "");
+               (shut ? " doors=shut" : "") + (system.player.IsHurt() ? " hurt" : "") + $" x={p.x:0} y={p.y:0}";
     }
 }

@@ -387,11 +387,11 @@ public class BossGameSystem : InputListener
         var perLoss = (float)enemyHP / (float)totalEnemyHP;
         bossProgress.localScale = new Vector3(perLoss, 1f, 1f);
 
-        if(enemyHP < 0 || playerHP < 0)
+        if(enemyHP <= 0 || playerHP <= 0)
         {
             if(enemyTextBox != null)
             {
-                if(isFinalForm && enemyHP < 0)
+                if(isFinalForm && enemyHP <= 0)
                 {
                     SceneManager.LoadScene("FinalBossFinal");
                     stopSwitch = true;

@@ -1,0 +1,45 @@
+// The boss fight: BossGameSystem switches between the boss micro-games (Bosspacks/) while the boss and the player
+// lose HP, and returns to the scene that started it (MainGameSystem.returnGameScene) when one of them is out of HP.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using static Build;
+
+public static class Boss1GameScene
+{
+    public static void Register() => Registry.Scene("Boss1Game", () => Create(), Shows);
+
+    public static BossGameSystem Create()
+    {
+        var root = new GameObject("Boss1Game");
+        root.SetActive(false);
+        var fight = root.AddComponent<BossGameSystem>();
+        fight.gameList = new[] { "DungeonBoss1", "DungeonBoss1" };
+        fight.secondGameList = fight.gameList;
+        fight.totalPlayerHP = 300;
+        fight.totalEnemyHP = 30;
+        fight.staticScreen = Child(root, "Static");
+        fight.mainCamera = Child(root, "MainCamera");
+        fight.staticAudio = Child<AudioSource>(root, "StaticAudio");
+        fight.music = Child<AudioSource>(root, "Music");
+        fight.musicBoss1Loop = Clip("boss1Loop");
+        fight.canvas = Child(root, "Canvas");
+        fight.heartImages = Enumerable.Range(0, 3).Select(i => Child<Image>(fight.canvas, "Heart" + i)).ToArray();
+        fight.heartSprites = Blanks("heart", 4);
+        fight.bossProgress = Child(fight.canvas, "BossProgress").transform;
+        fight.flashProgress = Child(fight.canvas, "Flash");
+        fight.flashProgress2 = Child(fight.canvas, "Flash2");
+        fight.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        root.SetActive(true);
+        return fight;
+    }
+
+    // The HP of both sides, the static between games, and pause.
+    static string Shows()
+    {
+        var fight = BossGameSystem.Instance;
+        if (fight == null) return "";
+        return $"bossHP={BossGameSystem.enemyHP} playerHP={BossGameSystem.playerHP}" + (fight.staticScreen.activeSelf ? " static" : "") +
+               (fight.pauseMenu.gameObject.activeSelf ? " paused" : "");
+    }
+}
