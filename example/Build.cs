@@ -50,6 +50,26 @@ public static class Build
         return label.gameObject.AddComponent<TextBox>();
     }
 
+    // A cut scene on an inactive object: it plays its entries when the object is enabled.
+    public static CutScene Cut(GameObject obj, params CutScene.CutSceneEntry[] entries)
+    {
+        var cut = obj.AddComponent<CutScene>();
+        cut.entries = entries;
+        obj.SetActive(false);
+        return cut;
+    }
+
+    public static CutScene.CutSceneEntry Entry(CutScene.CutSceneType type, GameObject obj = null, string param = null, float time = 0) =>
+        new CutScene.CutSceneEntry { cutsceneType = type, objToEnable = obj, paramStr = param, time = time };
+
+    // A cut scene's text, in a text box "Text" of its own under the cut scene's object.
+    public static CutScene.CutSceneEntry Say(GameObject scene, string text)
+    {
+        var box = Text(scene, "Text");
+        box.gameObject.SetActive(false);
+        return Entry(CutScene.CutSceneType.TextBox, box.gameObject, text);
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.
@@ -65,6 +85,23 @@ public static class Build
         for (int x = x0; x <= x1; x++)
             for (int y = y0; y <= y1; y++)
                 map.SetTile(new Vector3Int(x, y, 0), Tile(sprite));
+    }
+
+    // The text that Utils.OutputString (and its transparent form) wrote into a tilemap from (x, y): a blank or unknown
+    // tile reads as a space.
+    public static string Read(Tilemap map, int x, int y, int length)
+    {
+        var im = InputManager.Instance;
+        var chars = new char[length];
+        for (int i = 0; i < length; i++)
+        {
+            Sprite sprite = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
+            int letter = System.Array.IndexOf(im.letters, sprite), letterT = System.Array.IndexOf(im.lettersTransparent, sprite);
+            int number = System.Array.IndexOf(im.numbers, sprite), numberT = System.Array.IndexOf(im.numbersTransparent, sprite);
+            chars[i] = sprite == null ? ' ' : letter >= 0 ? (char)('A' + 25 - letter) : letterT >= 0 ? (char)('A' + letterT) :
+                number >= 0 ? (char)('0' + number) : numberT >= 0 ? (char)('0' + numberT) : ' ';
+        }
+        return new string(chars);
     }
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);

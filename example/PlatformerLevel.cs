@@ -1,27 +1,25 @@
-// The standalone Platformer level, built in code with blank placeholders for the art, as its prefab would hold it.
+// The standalone Platformer level (Gamepacks/Standalone/PlatformerLevel, which WorldMapManager loads from the world
+// map's home), built in code with blank placeholders for the art, as its prefab would hold it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
 
-public class PlatformerLevel
+public static class PlatformerLevel
 {
-    public PlatformerSystem system;
-    public PlatformerCharacter character;
-
-    public static void Register() =>
-        Registry.Scene("Platformer", () => Current = new PlatformerLevel().BuildPlatformer(), () => Current == null || Current.system == null ? "" : Current.State());
-
-    public static PlatformerLevel Current;
+    public static void Register()
+    {
+        Registry.Prefab("Gamepacks/Standalone/PlatformerLevel", Create());
+        Registry.Shows("PlatformerLevel", game => State(game.GetComponent<PlatformerSystem>()));
+    }
 
     // The standalone Platformer level: ground with a pit, a coin, and the finish button at the far end.
-    public PlatformerLevel BuildPlatformer()
+    public static GameObject Create()
     {
-        var root = new GameObject("Platformer");
-        root.SetActive(false);
+        var root = EngineHost.Prefab("PlatformerLevel");
         var game = root.AddComponent<Game>();
-        system = root.AddComponent<PlatformerSystem>();
+        var system = root.AddComponent<PlatformerSystem>();
 
         game.bgm = Child(root, "Music", 0, 0).AddComponent<AudioSource>();
         var cam = Child(root, "Camera", 0, 3).AddComponent<Camera>();
@@ -49,7 +47,7 @@ public class PlatformerLevel
         Box(root, "Coin", 3, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
 
         var body = Child(root, "Character", 0, 0);
-        character = body.AddComponent<PlatformerCharacter>();
+        var character = body.AddComponent<PlatformerCharacter>();
         character.game = game;
         character.platCamera = cam;
         character.jumpVel = 12;
@@ -73,13 +71,11 @@ public class PlatformerLevel
         character.dizzy = sprite.AddComponent<SpriteAnimation>();
         character.dizzy.spr = new[] { Blank("dizzy0"), Blank("dizzy1") };
         system.character = character;
-
-        root.SetActive(true);
-        return this;
+        return root;
     }
 
     // What the player sees: the screen shown, the HUD's score and lives, and where the character is.
-    public string Screen()
+    public static string Screen(PlatformerSystem system)
     {
         if (system.titleScreen.activeSelf) return "title";
         if (system.readyScreen.activeSelf) return "ready";
@@ -88,7 +84,7 @@ public class PlatformerLevel
         return "play";
     }
 
-    public string HudDigits(List<Utils.SpriteLocations> pos, int length)
+    public static string HudDigits(PlatformerSystem system, List<Utils.SpriteLocations> pos, int length)
     {
         string s = "";
         for (int i = 0; pos != null && i < length; i++)
@@ -99,10 +95,10 @@ public class PlatformerLevel
         return s;
     }
 
-    public string State()
+    public static string State(PlatformerSystem system)
     {
-        Vector3 p = character.transform.position;
-        return $"screen={Screen()} score={HudDigits(system.scorePos, 7)} lives={HudDigits(system.lifePos, 1)} " +
+        Vector3 p = system.character.transform.position - system.transform.position;
+        return $"screen={Screen(system)} score={HudDigits(system, system.scorePos, 7)} lives={HudDigits(system, system.lifePos, 1)} " +
                $"x={(int)Math.Round(p.x)} y={(int)Math.Round(p.y)}";
     }
 }

@@ -1,31 +1,33 @@
+using UnityEngine;
 using Xunit;
 
-// The scene the example runs, played by typed input as the example plays it.
+// The standalone Platformer level, loaded as WorldMapManager loads it and played by typed input.
 public class PlatformerTests : GameTest
 {
-    readonly PlatformerLevel level;
+    readonly PlatformerSystem system;
 
     public PlatformerTests()
     {
-        level = new PlatformerLevel().BuildPlatformer();
+        system = Object.Instantiate(Resources.Load<GameObject>("Gamepacks/Standalone/PlatformerLevel")).GetComponent<PlatformerSystem>();
         Frames(1);
     }
 
-    string Lives => level.HudDigits(level.system.lifePos, 1);
-    string Score => level.HudDigits(level.system.scorePos, 7);
+    string Screen => PlatformerLevel.Screen(system);
+    string Lives => PlatformerLevel.HudDigits(system, system.lifePos, 1);
+    string Score => PlatformerLevel.HudDigits(system, system.scorePos, 7);
 
     [Fact]
     public void TypedInputCollectsTheCoinJumpsThePitAndFinishes()
     {
-        Assert.Equal("title", level.Screen());
+        Assert.Equal("title", Screen);
         Type("button");
-        Assert.Equal("ready", level.Screen());
+        Assert.Equal("ready", Screen);
         Type("wait 100", "right", "wait 65", "button", "wait 300");
 
-        Assert.Equal("level complete", level.Screen());
+        Assert.Equal("level complete", Screen);
         Assert.Equal("0000100", Score);
         Assert.Equal("3", Lives);
-        Assert.False(level.character.enabled);
+        Assert.False(system.character.enabled);
     }
 
     [Fact]
@@ -33,11 +35,11 @@ public class PlatformerTests : GameTest
     {
         Type("button", "wait 100", "right", "wait 200");
         Assert.Equal("2", Lives);
-        Assert.Equal("play", level.Screen());
-        Assert.Equal(0, (int)level.character.transform.position.x);
+        Assert.Equal("play", Screen);
+        Assert.Equal(0, (int)system.character.transform.position.x);
 
         Type("wait 500");
-        Assert.Equal("game over", level.Screen());
+        Assert.Equal("game over", Screen);
         Assert.Equal("0", Lives);
     }
 }

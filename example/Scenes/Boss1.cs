@@ -27,40 +27,23 @@ public static class Boss1Scene
         nis.blastOff = Clip("blastOff");
         nis.blasters = Child(nis.gameObject, "Blasters");
         nis.blasters.SetActive(false);
-        var text = Text(manager.intro, "Text");
-        Scene(manager.intro, Message(root, "StartMusic"), Say(text, "Boss"), Message(nis.gameObject, "StartMotion"));
+        Cut(manager.intro, Message(root, "StartMusic"), Say(manager.intro, "Boss"), Message(nis.gameObject, "StartMotion"));
 
         manager.outtroLong = Child(root, "OuttroLong");
-        Scene(manager.outtroLong, Message(root, "PlayFinishMusic"), Say(Text(manager.outtroLong, "Text"), "BossBeaten"), Hub());
+        Cut(manager.outtroLong, Message(root, "PlayFinishMusic"), Say(manager.outtroLong, "BossBeaten"), Hub());
         manager.outtroShort = Child(root, "OuttroShort");
-        Scene(manager.outtroShort, Message(root, "PlayFinishMusic"), Wait(2), Hub());
+        Cut(manager.outtroShort, Message(root, "PlayFinishMusic"), Wait(2), Hub());
         manager.bossFail = Child(root, "BossFail");
-        Scene(manager.bossFail, Message(root, "StopMusic"), Wait(2), Hub());
+        Cut(manager.bossFail, Message(root, "StopMusic"), Wait(2), Hub());
         root.SetActive(true);
         return manager;
     }
 
-    // A cut scene on an inactive object: it plays when the object is enabled.
-    static void Scene(GameObject obj, params CutScene.CutSceneEntry[] entries)
-    {
-        obj.AddComponent<CutScene>().entries = entries;
-        obj.SetActive(false);
-    }
+    static CutScene.CutSceneEntry Message(GameObject to, string message) => Entry(CutScene.CutSceneType.SendMessage, to, message);
 
-    static CutScene.CutSceneEntry Message(GameObject to, string message) =>
-        new CutScene.CutSceneEntry { cutsceneType = CutScene.CutSceneType.SendMessage, objToEnable = to, paramStr = message };
+    static CutScene.CutSceneEntry Wait(float time) => Entry(CutScene.CutSceneType.Delay, time: time);
 
-    static CutScene.CutSceneEntry Say(TextBox box, string text)
-    {
-        box.gameObject.SetActive(false);
-        return new CutScene.CutSceneEntry { cutsceneType = CutScene.CutSceneType.TextBox, objToEnable = box.gameObject, paramStr = text };
-    }
-
-    static CutScene.CutSceneEntry Wait(float time) =>
-        new CutScene.CutSceneEntry { cutsceneType = CutScene.CutSceneType.Delay, time = time };
-
-    static CutScene.CutSceneEntry Hub() =>
-        new CutScene.CutSceneEntry { cutsceneType = CutScene.CutSceneType.SwitchToScene, paramStr = "MainMenu" };
+    static CutScene.CutSceneEntry Hub() => Entry(CutScene.CutSceneType.SwitchToScene, param: "MainMenu");
 
     // The cut scene playing, with its text.
     static string Shows()
@@ -70,7 +53,7 @@ public static class Boss1Scene
             if (obj.activeSelf)
             {
                 var text = obj.transform.Find("Text");
-                return obj.name.ToLowerInvariant() + (text != null && text.gameObject.activeSelf ? " text=\"" + text.GetComponent<TMPro.TMP_Text>().text + "\"" : "");
+                return obj.name.ToLowerInvariant() + (text != null && text.gameObject.activeSelf ? " text=\"" + text.GetComponent<TextBox>().text + "\"" : "");
             }
         return "";
     }

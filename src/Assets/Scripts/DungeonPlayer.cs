@@ -28,7 +28,7 @@ public class DungeonPlayer : InputListener
     private bool swordSide;
     void Start()
     {
-        playerNo = system.game.mpPlayerNo;
+        if (system != null) playerNo = system.game.mpPlayerNo;
         InputManager.Instance.listeners.Add(this);
     }
 
@@ -145,7 +145,7 @@ public class DungeonPlayer : InputListener
         }
 
         if (system == null) {
-            Vector3 actualPosition = system.cam.transform.position;
+            Vector3 actualPosition = Camera.main.transform.position;
             Vector4 bounds = new Vector4(worldBounds.x + actualPosition.x, 
                 worldBounds.y + actualPosition.y, 
                 worldBounds.z + actualPosition.x,

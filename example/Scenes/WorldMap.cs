@@ -1,0 +1,180 @@
+// The world map: WorldMapManager with its HUD (HUDManager: coins, the level's name and hi-score, the closer that wipes
+// the screen before a level) and one world (WorldMap). The world's levels stand on points joined by paths that open as
+// levels are finished: the home (a room walked by a DungeonPlayer, whose controller starts the standalone level
+// PlatformerLevel), a session of Dungeon, and the boss fight Boss1Game. Its intro, boss intro and outros are cut scenes.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using static Build;
+
+public static class WorldMapScene
+{
+    public static WorldMapManager Manager;
+
+    public static void Register() => Registry.Scene("WorldMap", () => Create(), Shows);
+
+    public static WorldMapManager Create()
+    {
+        var root = new GameObject("WorldMap");
+        root.SetActive(false);
+        var manager = Manager = root.AddComponent<WorldMapManager>();
+        manager.cam = Child<Camera>(root, "Camera").transform;
+        manager.music = Child<AudioSource>(root, "Music");
+        manager.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        manager.medals = Blanks("medal", 3);
+        manager.hudManager = Hud(root, manager);
+
+        var map = Child<WorldMap>(root, "World1");
+        map.manager = manager;
+        map.worldMapNo = 0;
+        manager.worldData = new[] { new WorldMapManager.WorldData { map = map } };
+        var water = Blanks("water", 3);
+        map.spriteAnims = new[] { new WorldMap.SpriteAnim { sprites = water } };
+        map.overMaps = new[] { Tiles(map.gameObject, "Over", water[0], -1, -1, 5, 1) };
+        map.moveAudio = Clip("move");
+        map.doorAudio = Clip("door");
+
+        var home = Child(map.gameObject, "HomePoint", 0, 0);
+        var level1 = Child(map.gameObject, "Level1Point", 2, 0);
+        var boss = Child(map.gameObject, "BossPoint", 4, 0);
+        map.levelData = new[]
+        {
+            new WorldMap.LevelData { entryName = "home", displayName = "HOME", pointPairs = new[] { home, level1 }, mapPathData = Path(map, "PathHome", 1) },
+            new WorldMap.LevelData
+            {
+                entryName = "Dungeon", displayName = "DUNGEON", pointPairs = new[] { level1, boss }, mapPathData = Path(map, "Path1", 3),
+                gameplayEntries = new GameList.GameplayEntries
+                {
+                    maingameList = new[] { "Dungeon" }, racingList = new string[0], numGames = 1, numIterations = 1,
+                    timeBetweenMin = 5, timeBetweenMax = 5, scoringScale = 0.05f, deterministic = true, deterministicValue = 1
+                }
+            },
+            new WorldMap.LevelData { entryName = "Boss1Game", displayName = "BOSS", pointPairs = new[] { boss } },
+        };
+        map.playerMap = Sprite(map.gameObject, "PlayerMap", 0, 0.25f).gameObject;
+        manager.hudManager.player = map.playerMap;
+
+        // The home: the robot and the door speak, the controller starts the standalone level, the door opens the map
+        // once that level is done; a ticket machine sells the next world.
+        map.homeScene = Child(map.gameObject, "Home");
+        var player = Child<DungeonPlayer>(map.homeScene, "Player", 0, -1);
+        player.sprRen = player.gameObject.AddComponent<SpriteRenderer>();
+        player.boxColl = player.gameObject.AddComponent<BoxCollider2D>();
+        player.idleV = Blank("idleV");
+        player.idleVD = Blank("idleVD");
+        player.idleH = Blank("idleH");
+        player.walkH = Walk(player, "walkH");
+        player.walkV = Walk(player, "walkV");
+        player.walkVD = Walk(player, "walkVD");
+        player.worldBounds = new Vector4(-4, -3, 4, 3);
+        map.player = player.gameObject;
+        map.robot = Sprite(map.homeScene, "Robot", -3, 1.5f).gameObject;
+        map.door = Sprite(map.homeScene, "Door", 3, 1.5f).gameObject;
+        map.controller = Sprite(map.homeScene, "Controller", 0, 2).gameObject;
+        var ticketMachine = Box(map.homeScene, "TicketMachine", 0, -2.5f, 1, 0.5f, 7).gameObject.AddComponent<PurchaseWorldTrigger>();
+        ticketMachine.cost = 10;
+        ticketMachine.worldNo = 1;
+        ticketMachine.score = Child<Score>(ticketMachine.gameObject, "Cost");
+        ticketMachine.score.digit = Child<SpriteRenderer>(ticketMachine.score.gameObject, "Digit");
+        ticketMachine.score.permanent = true;
+        map.textBox = Text(map.gameObject, "TextBox");
+        map.textBox.gameObject.SetActive(false);
+        map.robotText = "Play the game on the controller!";
+        map.doorText = "Finish the game first.";
+        map.letsGoText = "Let's go!";
+        map.standaloneGamename = "PlatformerLevel";
+
+        map.introScene = Child(map.gameObject, "Intro");
+        Cut(map.introScene, Say(map.introScene, "Welcome to the world map!"), Off(map.introScene));
+        map.bossIntro = Child(map.gameObject, "BossIntro");
+        Cut(map.bossIntro, Say(map.bossIntro, "Boss"), Entry(CutScene.CutSceneType.SwitchToScene, param: "Boss1Game"));
+        map.bossOuttroLong = Child(map.gameObject, "BossOuttroLong");
+        Cut(map.bossOuttroLong, Say(map.bossOuttroLong, "BossBeaten"), Off(map.bossOuttroLong));
+        map.bossOuttroShort = Child(map.gameObject, "BossOuttroShort");
+        Cut(map.bossOuttroShort, Say(map.bossOuttroShort, "BossBeaten"), Off(map.bossOuttroShort));
+        map.bossFailed = Child(map.gameObject, "BossFailed");
+        Cut(map.bossFailed, Say(map.bossFailed, "Try again!"), Off(map.bossFailed));
+        map.postGameHole = Sprite(map.gameObject, "PostGameHole", 5, -1).gameObject;
+        map.postGameHole2 = Sprite(map.gameObject, "PostGameHole2", 5, 1).gameObject;
+        map.postGameHole.SetActive(false);
+        map.postGameHole2.SetActive(false);
+
+        root.SetActive(true);
+        return manager;
+    }
+
+    // The HUD: coin and ticket marks on its tilemap, the closer's corners on another.
+    static HUDManager Hud(GameObject root, WorldMapManager manager)
+    {
+        var hud = Child<HUDManager>(root, "HUD");
+        hud.coinHUD = Blank("coinHUD");
+        hud.ticketHUD = Blank("ticketHUD");
+        hud.HUD = Tiles(hud.gameObject, "HUDTiles");
+        hud.HUD.SetTile(new Vector3Int(22, 1, 0), Tile(hud.coinHUD));
+        hud.HUD.SetTile(new Vector3Int(22, 0, 0), Tile(hud.ticketHUD));
+        hud.coinSprite = Blank("coin");
+        hud.coinXSprite = Blank("coinX");
+        hud.closerBounds = Blank("closerBounds");
+        hud.closerBlack = Blank("closerBlack");
+        hud.closer = Tiles(hud.gameObject, "Closer");
+        hud.closer.SetTile(new Vector3Int(0, 3, 0), Tile(hud.closerBounds));
+        hud.closer.SetTile(new Vector3Int(3, 0, 0), Tile(hud.closerBounds));
+        hud.closerClip = Clip("closer");
+        hud.pauseAudio = Clip("pause");
+        hud.coinAudio = Clip("coin");
+        hud.ticketAudio = Clip("ticket");
+        hud.coinFly = Sprite(hud.gameObject, "CoinFly").gameObject;
+        hud.ticketFly = Sprite(hud.gameObject, "TicketFly").gameObject;
+        hud.coinFly.SetActive(false);
+        hud.ticketFly.SetActive(false);
+        hud.cam = manager.cam;
+        hud.pauseMenu = manager.pauseMenu;
+        hud.music = manager.music;
+        hud.gameProgression = Child<GameProgression>(hud.gameObject, "GameProgression");
+        return hud;
+    }
+
+    static GameObject Path(WorldMap map, string name, float x)
+    {
+        var path = Sprite(map.gameObject, name, x, 0).gameObject;
+        path.SetActive(false);
+        return path;
+    }
+
+    static SpriteAnimation Walk(DungeonPlayer player, string name)
+    {
+        var walk = player.gameObject.AddComponent<SpriteAnimation>();
+        walk.spr = Blanks(name, 2);
+        walk.enabled = false;
+        return walk;
+    }
+
+    static CutScene.CutSceneEntry Off(GameObject scene) => Entry(CutScene.CutSceneType.DisableObject, scene);
+
+    // The HUD's text (level name, hi-score, level, coins), the home or the map with where the player stands, the text
+    // box and the cut scene playing, the medals on the map; nothing of the map while a standalone level is played.
+    static string Shows()
+    {
+        if (Manager == null || !Manager.cam.gameObject.activeSelf) return "";
+        var map = Manager.worldData[0].map;
+        var hud = Manager.hudManager;
+        string Row(int y) => string.Join(" ", Read(hud.HUD, 1, y, 70).Split(' ', System.StringSplitOptions.RemoveEmptyEntries));
+        string s = $"hud=\"{Row(2)}\" \"{Row(1)}\" \"{Row(0)}\"";
+        if (map.homeScene.activeSelf)
+            s += $" home x={map.player.transform.position.x:0} y={map.player.transform.position.y:0}";
+        else if (map.playerMap.activeSelf)
+            s += $" map x={map.playerMap.transform.position.x:0}";
+        if (map.textBox.gameObject.activeSelf) s += $" text=\"{map.textBox.text}\"";
+        foreach (var scene in new[] { map.introScene, map.bossIntro, map.bossOuttroLong, map.bossOuttroShort, map.bossFailed })
+            if (scene.activeSelf)
+            {
+                var text = scene.transform.Find("Text");
+                s += " " + scene.name + (text.gameObject.activeSelf ? $" text=\"{text.GetComponent<TextBox>().text}\"" : "");
+            }
+        var over = map.overMaps[0];
+        int medals = 0;
+        foreach (Vector3Int cell in new[] { 0, 2, 4 }.Select(x => over.WorldToCell(new Vector3(x, 0, 0))))
+            if (Manager.medals.Contains(over.GetTile<Tile>(cell)?.sprite)) medals++;
+        return s + $" medals={medals}" + (map.postGameHole.activeSelf ? " hole" : "");
+    }
+}

@@ -1,0 +1,78 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class WorldMapTests : GameTest
+{
+    public WorldMapTests()
+    {
+        WorldMapManager.returningFromGame = false;
+        BossGameSystem.fromBossSystem = false;
+    }
+
+    static string Scene => SceneManager.GetActiveScene().name;
+
+    SaveSystem.WorldData World => host.save.GetWorldData(0);
+
+    // The save from disk, as the next start reads it.
+    SaveSystem.WorldData Saved()
+    {
+        var main = host.save.LoadGame();
+        return main.gameDataList[main.defaultSaveIndex].worldData[0];
+    }
+
+    // A fresh save: the intro, then the home; the controller starts the standalone level, where pause opens the pause
+    // menu; the finished level returns to the home, saved, and its door opens the map.
+    [Fact]
+    public void TheStandaloneLevelRunsFromTheHomeAndReturnsToTheMapSaved()
+    {
+        SceneManager.LoadScene("WorldMap");
+        Type("wait 60", "button", "wait 60");
+        Assert.Contains("home x=0 y=-1", Host.State());
+        Type("up", "stop", "button", "wait 10");
+        Assert.Contains("game=PlatformerLevel screen=title", Host.State());
+
+        Type("button", "wait 100", "pause", "wait 10");
+        Assert.True(WorldMapScene.Manager.pauseMenu.gameObject.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        Type("button", "wait 10");
+        Assert.False(WorldMapScene.Manager.pauseMenu.gameObject.activeSelf);
+
+        Type("right", "wait 65", "button", "wait 300", "stop", "wait 300");
+        Assert.Contains("home x=0 y=2 text=\"Let's go!\"", Host.State());
+        Assert.Equal(1, Saved().GetComplete(0));
+        Assert.Equal(100, Saved().GetScore(0));
+
+        Type("button", "right", "stop", "button", "wait 10");
+        Assert.Contains("map x=0", Host.State());
+    }
+
+    // With the home done, the path leads to the first level, a session of Dungeon; back from it with a trophy, the
+    // level is saved with its medal and the path on to the boss opens.
+    [Fact]
+    public void TheMapOpensTheNextLevelAfterOneIsFinished()
+    {
+        World.watchedIntro = 1;
+        World.SetComplete(0, 1);
+        SceneManager.LoadScene("WorldMap");
+        Type("wait 60", "right", "stop", "right", "stop");
+        Assert.Contains("hud=\"1 2 DUNGEON\"", Host.State());
+        Type("button");
+        for (int i = 0; i < 100 && Scene != "MainGame"; i++) Frames(1);
+        Frames(40);
+        Assert.Contains("game=Dungeon room=0,0 enemies=1", Host.State());
+        Type("button");
+        for (int i = 0; i < 100 && Scene == "MainGame"; i++) Frames(10);
+        Assert.Equal("EndGame", Scene);
+        Time.timeScale = 1; // as the end screen (EndGame) does, then goes back
+        SceneManager.LoadScene(MainGameSystem.returnGameScene);
+        Frames(2);
+
+        Assert.Contains("medals=1", Host.State());
+        Assert.True(Saved().GetComplete(1) > 0);
+        Assert.Equal(100, Saved().GetScore(1));
+        Type("right", "stop", "right", "stop");
+        Assert.Contains("hud=\"1 3 BOSS\"", Host.State());
+    }
+}
