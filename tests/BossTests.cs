@@ -11,13 +11,14 @@ public class BossTests : GameTest
     static string Scene => SceneManager.GetActiveScene().name;
 
     // Punches the boss whenever a boss game is on screen and the player is not hurt, until the fight is over.
-    void Fight(bool punch)
+    public static void Fight(Host host, bool punch)
     {
         for (int i = 0; i < 400 && Scene == "Boss1Game"; i++)
         {
             string state = Host.State();
-            if (punch && state.Contains("game=") && !state.Contains("hurt")) Type("button", "wait 5");
-            else Frames(10);
+            foreach (int frames in host.Command(punch && state.Contains("game=") && !state.Contains("hurt") ? "button" : "wait 10"))
+                Frames(frames);
+            if (punch) Frames(5);
         }
     }
 
@@ -32,7 +33,7 @@ public class BossTests : GameTest
         Type("button", "wait 260");
         Assert.Equal("Boss1Game", Scene);
 
-        Fight(true);
+        Fight(host, true);
         Frames(1);
         Assert.StartsWith("scene=Boss1 outtrolong", Host.State());
         Assert.Equal(0, BossGameSystem.enemyHP);
@@ -53,7 +54,7 @@ public class BossTests : GameTest
     {
         SceneManager.LoadScene("Boss1");
         Type("wait 120", "button", "wait 260");
-        Fight(false);
+        Fight(host, false);
         Frames(1);
         Assert.StartsWith("scene=Boss1 bossfail", Host.State());
         Assert.Empty(host.save.GetSaveData().bossesBeaten);

@@ -75,4 +75,29 @@ public class WorldMapTests : GameTest
         Type("right", "stop", "right", "stop");
         Assert.Contains("hud=\"1 3 BOSS\"", Host.State());
     }
+
+    // The boss's point: the first visit plays the boss intro into the fight; won, the map plays the long outro, the
+    // world is completed in the save and, from the next visit, the post-game hole shows.
+    [Fact]
+    public void TheBossFightRunsFromTheMapAndAWinCompletesTheWorld()
+    {
+        World.watchedIntro = 1;
+        World.SetComplete(0, 1);
+        World.SetComplete(1, 1);
+        SceneManager.LoadScene("WorldMap");
+        Type("wait 60", "right", "stop", "right", "stop", "right", "stop", "right", "stop", "button", "wait 60");
+        Assert.Contains("BossIntro text=\"A boss is waiting for you. Good luck!\"", Host.State());
+        Type("button", "wait 60");
+        Assert.Equal("Boss1Game", Scene);
+
+        BossTests.Fight(host, true);
+        Frames(1);
+        Assert.Contains("BossOuttroLong text=\"You beat the boss! Amazing!\"", Host.State());
+        Assert.Equal(1, Saved().worldCompleted);
+        Type("button", "wait 10");
+        Assert.EndsWith("map x=4 medals=2", Host.State());
+        SceneManager.LoadScene("WorldMap");
+        Frames(2);
+        Assert.EndsWith("map x=0 medals=2 hole", Host.State());
+    }
 }
