@@ -61,4 +61,22 @@ public class BossTests : GameTest
         Type("wait 150");
         Assert.Equal("MainMenu", Scene);
     }
+
+    // The post-game boss: past its intro, the ball beats the virus through the stages, the bombs go off, and the
+    // outro leads to Boss4Intro.
+    [Fact]
+    public void ThePostGameBossFightLeadsToBoss4Intro()
+    {
+        SceneManager.LoadScene("PostGameBoss");
+        Type("wait 60");
+        Assert.Equal("scene=PostGameBoss BossIntro text=\"You went too far! Beat me at my own game!\"", Host.State());
+        bool bombs = false;
+        for (int i = 0; i < 40 && Scene == "PostGameBoss"; i++)
+        {
+            Type("button", "wait 40");
+            bombs |= Host.State().Contains("bombs=");
+        }
+        Assert.True(bombs);
+        Assert.Equal("Boss4Intro", Scene);
+    }
 }
