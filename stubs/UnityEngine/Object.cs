@@ -161,7 +161,6 @@ namespace UnityEngine
             object copy = type.IsValueType ? value
                 : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is object
                 ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-            engine |= type.Assembly == typeof(Object).Assembly; // an engine value (AnimationCurve) keeps its own state
             for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (engine || Serialized(f) && Serializable(f.FieldType))
