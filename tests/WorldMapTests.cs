@@ -65,9 +65,8 @@ public class WorldMapTests : GameTest
         Type("button");
         for (int i = 0; i < 100 && Scene == "MainGame"; i++) Frames(10);
         Assert.Equal("EndGame", Scene);
-        Time.timeScale = 1; // as the end screen (EndGame) does, then goes back
-        SceneManager.LoadScene(MainGameSystem.returnGameScene);
-        Frames(2);
+        for (int i = 0; i < 20 && Scene == "EndGame"; i++) Type("button", "wait 30");
+        Assert.Equal("WorldMap", Scene);
 
         Assert.Contains("medals=1", Host.State());
         Assert.True(Saved().GetComplete(1) > 0);
