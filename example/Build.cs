@@ -50,6 +50,33 @@ public static class Build
         return ren;
     }
 
+    // A dialogue box: the typewriter TextBox over its label.
+    public static TextBox Text(GameObject parent, string name)
+    {
+        var label = Child<TMPro.TextMeshProUGUI>(parent, name);
+        return label.gameObject.AddComponent<TextBox>();
+    }
+
+    // A cut scene on an inactive object: it plays its entries when the object is enabled.
+    public static CutScene Cut(GameObject obj, params CutScene.CutSceneEntry[] entries)
+    {
+        var cut = obj.AddComponent<CutScene>();
+        cut.entries = entries;
+        obj.SetActive(false);
+        return cut;
+    }
+
+    public static CutScene.CutSceneEntry Entry(CutScene.CutSceneType type, GameObject obj = null, string param = null, float time = 0) =>
+        new CutScene.CutSceneEntry { cutsceneType = type, objToEnable = obj, paramStr = param, time = time };
+
+    // A cut scene's text, in a text box "Text" of its own under the cut scene's object.
+    public static CutScene.CutSceneEntry Say(GameObject scene, string text)
+    {
+        var box = Text(scene, "Text");
+        box.gameObject.SetActive(false);
+        return Entry(CutScene.CutSceneType.TextBox, box.gameObject, text);
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.
