@@ -61,4 +61,12 @@ public static class Build
     }
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
+
+    // A tilemap whose tiles are solid on the layer, as a scene's tilemap with its TilemapCollider2D.
+    public static Tilemap Solid(Tilemap map, int layer)
+    {
+        map.gameObject.layer = layer;
+        map.gameObject.AddComponent<TilemapCollider2D>();
+        return map;
+    }
 }

@@ -21,6 +21,9 @@ namespace UnityEngine
         }
 
         public Vector2 ClosestPoint(Vector2 position) => bounds.ClosestPoint(position);
+
+        // The boxes the queries test: the collider's own, or a tilemap collider's cells.
+        internal virtual IEnumerable<Bounds> shapes => new[] { bounds };
     }
 
     public class BoxCollider2D : Collider2D
@@ -56,14 +59,14 @@ namespace UnityEngine
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
         {
             var box = new Bounds(point, new Vector3(Math.Abs(size.x), Math.Abs(size.y), 0f));
-            return Colliders(layerMask).Where(c => c.bounds.Intersects(box)).ToArray();
+            return Colliders(layerMask).Where(c => c.shapes.Any(b => b.Intersects(box))).ToArray();
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) =>
-            Colliders(layerMask).Where(c => (c.ClosestPoint(point) - point).magnitude <= radius).ToArray();
+            Colliders(layerMask).Where(c => c.shapes.Any(b => ((Vector2)b.ClosestPoint(point) - point).magnitude <= radius)).ToArray();
 
         public static Collider2D[] OverlapPointAll(Vector2 point) =>
-            Colliders(DefaultRaycastLayers).Where(c => c.bounds.Contains(point)).ToArray();
+            Colliders(DefaultRaycastLayers).Where(c => c.shapes.Any(b => b.Contains(point))).ToArray();
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
@@ -76,8 +79,13 @@ namespace UnityEngine
             Vector2 dir = direction.normalized;
             var hits = new List<RaycastHit2D>();
             foreach (Collider2D c in Colliders(layerMask))
-                if (Cast(c.bounds, origin, dir, out float t) && t <= distance)
+            {
+                float t = float.PositiveInfinity;
+                foreach (Bounds shape in c.shapes)
+                    if (Cast(shape, origin, dir, out float enter)) t = Math.Min(t, enter);
+                if (t <= distance)
                     hits.Add(new RaycastHit2D { collider = c, hitDistance = t, hitPoint = origin + dir * t });
+            }
             return hits.OrderBy(h => h.hitDistance).ToArray();
         }
 

@@ -90,5 +90,23 @@ namespace UnityEngine.Tilemaps
         public void RefreshAllTiles() { }
 
         public void RefreshTile(Vector3Int position) { }
+
+        internal IEnumerable<Vector3Int> filledCells => cells.Keys;
+    }
+
+    // The collider a scene gives a tilemap: every cell that holds a tile is a box of the cell's size.
+    public class TilemapCollider2D : Collider2D
+    {
+        internal override IEnumerable<Bounds> shapes
+        {
+            get
+            {
+                var map = GetComponent<Tilemap>();
+                Vector3 s = transform.LossyScale;
+                var size = new Vector3(map.cellSize.x * Math.Abs(s.x), map.cellSize.y * Math.Abs(s.y), 0f);
+                foreach (Vector3Int cell in map.filledCells)
+                    yield return new Bounds(map.GetCellCenterWorld(cell), size);
+            }
+        }
     }
 }

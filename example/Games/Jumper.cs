@@ -1,0 +1,91 @@
+// The Jumper micro-game (a bunny that bounces upward): JumperSystem builds rooms upward from the sections of its
+// source tilemap (rows of third-unit cells, pieces two cells thick, a separator row between sections): a floor with a breakable block, then
+// rooms with a ledge and a walker on it. Ledges are one-way (layer 6), blocks are solid (layer 4).
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using static Build;
+
+public static class JumperPack
+{
+    const float Cell = 1f / 3;
+
+    public static void Register() => Registry.Game("Jumper", 3, Create(), Shows);
+
+    public static GameObject Create()
+    {
+        var root = EngineHost.Prefab("Jumper");
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera", 0, 2);
+        var system = root.AddComponent<JumperSystem>();
+        system.cam = game.cam;
+
+        Sprite ledge = Blank("ledge"), block = Blank("block"), wall = Blank("wall"), walkerMark = Blank("walkerMark");
+        system.separator = Blank("separator");
+        system.collisionSprites = List(ledge);
+        system.collision2Sprites = List(block, wall);
+        system.target = Map(root, "Target");
+        system.targetCollision = Solid(Map(root, "Collision"), 6);
+        system.targetCollision2 = Solid(Map(root, "Collision2"), 4);
+        system.objectBase = Child(root, "Objects");
+
+        // Sections: the floor between two walls with a walker and a block up to the right; a ledge on the left with a
+        // walker; a ledge on the right.
+        var source = Map(root, "Source");
+        Fill(source, ledge, -20, 0, 20, 1);
+        Fill(source, wall, -20, 2, -20, 4);
+        Fill(source, wall, 20, 2, 20, 4);
+        Fill(source, walkerMark, 14, 2, 14, 2);
+        Fill(source, block, 6, 10, 8, 11);
+        Fill(source, system.separator, 0, 12, 0, 12);
+        Fill(source, ledge, -15, 17, -3, 18);
+        Fill(source, walkerMark, -6, 19, -6, 19);
+        Fill(source, system.separator, 0, 24, 0, 24);
+        Fill(source, ledge, 3, 29, 15, 30);
+        Fill(source, system.separator, 0, 36, 0, 36);
+        var sky = Child(root, "Sky");
+        Sprite(sky, "Cloud").gameObject.SetActive(false);
+        system.levels = new[] { new JumperSystem.JumperLevel { source = source, source2 = source, arcadeEnd = source, skyObjects = sky.transform } };
+
+        var walker = Child<JumperEnemyWalker>(root, "Walker", 0, 0, 9);
+        walker.boxColl = walker.gameObject.AddComponent<BoxCollider2D>();
+        walker.boxColl.size = new Vector2(0.6f, 0.6f);
+        walker.gameObject.SetActive(false);
+        system.objectReplace = new[] { new Utils.ObjectReplace { sprite = walkerMark, obj = walker.gameObject } };
+
+        var body = Child(root, "Bunny", 0, 0.7f);
+        var player = body.AddComponent<JumperPlayer>();
+        system.player = player;
+        player.sprRen = body.AddComponent<SpriteRenderer>();
+        player.collision = Child(body, "Collision", 0, 0.3f).transform;
+        player.collV = player.collision.gameObject.AddComponent<BoxCollider2D>();
+        player.collV.size = new Vector2(0.3f, 0.6f);
+        player.coll = player.collision.gameObject.AddComponent<BoxCollider2D>();
+        player.coll.size = new Vector2(0.5f, 0.4f);
+        player.playerHurt = Sprite(root, "Hurt").transform;
+        player.playerHurt.gameObject.SetActive(false);
+        player.bunLeft = Blanks("bunLeft", 3);
+        player.bunUp = Blanks("bunUp", 3);
+        player.spriteAnimInfo = new Utils.SpriteAnimInfo[5];
+        for (int i = 0; i < 5; i++) player.spriteAnimInfo[i] = new Utils.SpriteAnimInfo { spr = Blank("bounce" + i), time = 0.05f };
+        player.destructableBlock = block;
+        player.destroyParticle = Blank("particle");
+        player.jumpSFX = Clip("jump");
+        player.electricute = Clip("electricute");
+        player.breakBlock = Clip("break");
+        return root;
+    }
+
+    static Tilemap Map(GameObject root, string name)
+    {
+        var map = Tiles(root, name);
+        map.cellSize = new Vector3(Cell, Cell, 0);
+        return map;
+    }
+
+    static string Shows(Game game)
+    {
+        Vector3 p = game.GetComponent<JumperSystem>().player.transform.position;
+        return $"x={p.x:0.0} y={p.y:0.0} lives={MainArcadeSystem.numLives}";
+    }
+}
