@@ -62,6 +62,14 @@ public static class Build
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 
+    // An empty tilemap of square cells of that size.
+    public static Tilemap Grid(GameObject parent, string name, float cell)
+    {
+        var map = Tiles(parent, name);
+        map.cellSize = new Vector3(cell, cell, 0);
+        return map;
+    }
+
     // A tilemap whose tiles are solid on the layer, as a scene's tilemap with its TilemapCollider2D.
     public static Tilemap Solid(Tilemap map, int layer)
     {

@@ -24,14 +24,14 @@ public static class JumperPack
         system.separator = Blank("separator");
         system.collisionSprites = List(ledge);
         system.collision2Sprites = List(block, wall);
-        system.target = Map(root, "Target");
-        system.targetCollision = Solid(Map(root, "Collision"), 6);
-        system.targetCollision2 = Solid(Map(root, "Collision2"), 4);
+        system.target = Grid(root, "Target", Cell);
+        system.targetCollision = Solid(Grid(root, "Collision", Cell), 6);
+        system.targetCollision2 = Solid(Grid(root, "Collision2", Cell), 4);
         system.objectBase = Child(root, "Objects");
 
         // Sections: the floor between two walls with a walker and a block up to the right; a ledge on the left with a
         // walker; a ledge on the right.
-        var source = Map(root, "Source");
+        var source = Grid(root, "Source", Cell);
         Fill(source, ledge, -20, 0, 20, 1);
         Fill(source, wall, -20, 2, -20, 4);
         Fill(source, wall, 20, 2, 20, 4);
@@ -74,13 +74,6 @@ public static class JumperPack
         player.electricute = Clip("electricute");
         player.breakBlock = Clip("break");
         return root;
-    }
-
-    static Tilemap Map(GameObject root, string name)
-    {
-        var map = Tiles(root, name);
-        map.cellSize = new Vector3(Cell, Cell, 0);
-        return map;
     }
 
     static string Shows(Game game)
