@@ -195,7 +195,7 @@ public class SlimeFallPlayer : Player
 
         UpdateCollectables( Vector3.zero, new Vector3( 0.3333f, 0.3333f ) );
 
-        if ( invulnerable <= 0f && Physics2D.OverlapCircleAll( transform.position, 0.16f, 1 << (int)Game.Layer.Enemy ).Length != 0 ) {
+        if ( death == false && invulnerable <= 0f && Physics2D.OverlapCircleAll( transform.position, 0.16f, 1 << (int)Game.Layer.Enemy ).Length != 0 ) {
             if ( gotHurtSFX != null ) {
                 InputManager.PlaySFX( gotHurtSFX, false );
             }
