@@ -94,7 +94,7 @@ namespace UnityEngine.Tilemaps
         internal IEnumerable<Vector3Int> filledCells => cells.Keys;
     }
 
-    // The collider a scene gives a tilemap: every cell that holds a tile is a box of the cell's size.
+    // The collider a scene gives a tilemap: every cell that holds a tile with a sprite is a box of the cell's size.
     public class TilemapCollider2D : Collider2D
     {
         internal override IEnumerable<Bounds> shapes
@@ -105,7 +105,8 @@ namespace UnityEngine.Tilemaps
                 Vector3 s = transform.LossyScale;
                 var size = new Vector3(map.cellSize.x * Math.Abs(s.x), map.cellSize.y * Math.Abs(s.y), 0f);
                 foreach (Vector3Int cell in map.filledCells)
-                    yield return new Bounds(map.GetCellCenterWorld(cell), size);
+                    if (!(map.GetTile(cell) is Tile tile && tile.sprite == null))
+                        yield return new Bounds(map.GetCellCenterWorld(cell), size);
             }
         }
     }
