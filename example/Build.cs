@@ -111,19 +111,22 @@ public static class Build
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 
-    // The text that the game's tile fonts (Utils.OutputString and its transparent form) wrote into a row of cells.
-    public static string Text(Tilemap map, int x, int y, int length)
+    // The same text, without the blanks around it.
+    public static string Text(Tilemap map, int x, int y, int length) => Read(map, x, y, length).Trim();
+
+    // An empty tilemap of square cells of that size.
+    public static Tilemap Grid(GameObject parent, string name, float cell)
     {
-        var im = InputManager.Instance;
-        string s = "";
-        for (int i = 0; i < length; i++)
-        {
-            Sprite sprite = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
-            int letter = System.Array.IndexOf(im.letters, sprite), letterT = System.Array.IndexOf(im.lettersTransparent, sprite);
-            int digit = System.Array.IndexOf(im.numbers, sprite), digitT = System.Array.IndexOf(im.numbersTransparent, sprite);
-            s += sprite == null ? ' ' : letter >= 0 ? (char)('A' + 25 - letter) : letterT >= 0 ? (char)('A' + letterT) :
-                digit >= 0 ? (char)('0' + digit) : digitT >= 0 ? (char)('0' + digitT) : '#';
-        }
-        return s.Trim();
+        var map = Tiles(parent, name);
+        map.cellSize = new Vector3(cell, cell, 0);
+        return map;
+    }
+
+    // A tilemap whose tiles are solid on the layer, as a scene's tilemap with its TilemapCollider2D.
+    public static Tilemap Solid(Tilemap map, int layer)
+    {
+        map.gameObject.layer = layer;
+        map.gameObject.AddComponent<TilemapCollider2D>();
+        return map;
     }
 }
