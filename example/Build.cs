@@ -53,6 +53,23 @@ public static class Build
         return map;
     }
 
+    // A tilemap of square cells of the given size, as the scene's grid holds it.
+    public static Tilemap Grid(GameObject parent, string name, float cell)
+    {
+        var map = Child<Tilemap>(parent, name);
+        map.cellSize = new Vector3(cell, cell, 0);
+        return map;
+    }
+
+    // A micro-game's prefab: its root's Game with the music and the camera.
+    public static Game GamePrefab(string name)
+    {
+        var game = EngineHost.Prefab(name).AddComponent<Game>();
+        game.bgm = Child<AudioSource>(game.gameObject, "Music");
+        game.cam = Child<Camera>(game.gameObject, "Camera");
+        return game;
+    }
+
     public static void Fill(Tilemap map, Sprite sprite, int x0, int y0, int x1, int y1)
     {
         for (int x = x0; x <= x1; x++)

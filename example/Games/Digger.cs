@@ -15,13 +15,6 @@ public static class DiggerPack
         Registry.Arcades.Add(new InputManager.ArcadeData { gameName = "Digger", arcadePrefabName = "Digger", gameplayLevel = 20 });
     }
 
-    static Tilemap Map(GameObject parent, string name)
-    {
-        var map = Child<Tilemap>(parent, name);
-        map.cellSize = new Vector3(Cell, Cell, 0);
-        return map;
-    }
-
     static T Template<T>(GameObject parent, string name, int layer) where T : Component, new()
     {
         var ren = Sprite(parent, name, 0, 0, layer);
@@ -32,16 +25,15 @@ public static class DiggerPack
 
     static GameObject Prefab()
     {
-        var root = EngineHost.Prefab("Digger");
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab("Digger");
+        var root = game.gameObject;
         var sys = root.AddComponent<DiggerSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = sys.cam = Child<Camera>(root, "Camera");
+        sys.cam = game.cam;
         sys.game = game;
         sys.objectBase = Child(root, "Objects");
-        sys.target = Map(root, "Target");
-        sys.targetCollision = Map(root, "Walls");
-        sys.targetCollision2 = Map(root, "Dirt");
+        sys.target = Grid(root, "Target", Cell);
+        sys.targetCollision = Grid(root, "Walls", Cell);
+        sys.targetCollision2 = Grid(root, "Dirt", Cell);
         sys.explosion = Floating(root, "Explosion");
         sys.rewardsByLevel = new DiggerSystem.SpawnByLevel[0];
         sys.spawnByLineChance = 0.25f;
@@ -106,7 +98,7 @@ public static class DiggerPack
         // The source: the first room (rows -20..-1: two rows of air over dirt, the player's hole at (0, -3)), then two
         // rooms of ten rows, each ended by a separator: one with a ghost in a pocket, one with a shooter on a ledge and
         // a worm.
-        sys.source = Map(root, "Source");
+        sys.source = Grid(root, "Source", Cell);
         Room(sys.source, wall, dirt, -20, -1, 2);
         Hole(sys.source, 0, -3, 0, -3);
         sys.source.SetTile(new Vector3Int(-6, 0, 0), Tile(sys.separator));
@@ -123,7 +115,7 @@ public static class DiggerPack
         sys.levels = new[] { sys.source };
 
         // The arcade's last room, with the treasure that ends the level when the player passes it.
-        sys.source2 = Map(root, "Bottom");
+        sys.source2 = Grid(root, "Bottom", Cell);
         Room(sys.source2, wall, dirt, 0, 9, 0);
         sys.treasure = Child(root, "Treasure");
         sys.treasure.SetActive(false);
