@@ -277,7 +277,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
             if (game.GetRandInt(0, randSpawn_Star) == 0)
             {
-                SpawnObj(collectStar, pos, "C");
+                SpawnObj(collectStar, pos, "Star");
             }
             else if (game.GetRandInt(0, randSpawn_Bomb) == 0)
                 SpawnObj(enemyBomb, pos, "C");
@@ -678,7 +678,7 @@ public class PenguinMazeSystem : MonoBehaviour
                                 madeBomb = true;
                             }
                             else if (game.GetRandInt(0, 9) == 0)
-                                SpawnObj(collectStar, pos2, "C");
+                                SpawnObj(collectStar, pos2, "Star");
                             else if (game.GetRandInt(0, 8) == 4)
                                 SpawnObj(enemyBomb, pos2, "C");
                             else if (game.GetRandInt(0, 6) == 0)

@@ -1,19 +1,15 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
 public class DiggerTests : GameTest
 {
-    // A seeded main session (as the daily challenge hands one on), so that the pickups lie where they lay before.
+    // Seeded, so that the pickups lie in the dirt where they lay before.
     static DiggerSystem Play(int seed)
     {
-        MainGameScene.Hand(new[] { "Digger" }, 1, 30);
-        MainGameSystem.gameplayListData.deterministic = true;
-        MainGameSystem.deterministicValue = seed;
-        SceneManager.LoadScene("MainGame");
-        Frames(60);
+        PlaySeeded(seed, 30, "Digger");
+        Frames(59);
         return EngineHost.Live<DiggerSystem>().Single();
     }
 

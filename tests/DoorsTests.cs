@@ -1,20 +1,16 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DoorsTests : GameTest
 {
     DoorsSystem sys;
 
-    // A seeded main session (as the daily challenge hands one on), so that the floors are laid as they were before.
+    // Seeded, so that the floors are laid as they were before.
     void Play(int seed)
     {
-        MainGameScene.Hand(new[] { "Doors" }, 1, 30);
-        MainGameSystem.gameplayListData.deterministic = true;
-        MainGameSystem.deterministicValue = seed;
-        SceneManager.LoadScene("MainGame");
-        Frames(60);
+        PlaySeeded(seed, 30, "Doors");
+        Frames(59);
         sys = EngineHost.Live<DoorsSystem>().Single();
     }
 

@@ -73,6 +73,16 @@ public abstract class GameTest : IDisposable
         Frames(1);
     }
 
+    // A seeded main session (as the daily challenge hands one on): its games lay their levels out as they did before.
+    protected static void PlaySeeded(int seed, int timeBetween, params string[] games)
+    {
+        MainGameScene.Hand(games, 1, timeBetween);
+        MainGameSystem.gameplayListData.deterministic = true;
+        MainGameSystem.deterministicValue = seed;
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+    }
+
     // The main session scene with its own test list, switching the named test games.
     protected static MainGameSystem Session(params string[] games)
     {

@@ -1,0 +1,63 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class PenguinMazeTests : GameTest
+{
+    PenguinMazeSystem sys;
+
+    // Seeded: the picture of the penguin's own square is a single tile where it starts, at (11, 12), with its outline
+    // of gems, two on each side.
+    void Play(int seed)
+    {
+        PlaySeeded(seed, 30, "PenguinMaze");
+        Frames(59);
+        sys = EngineHost.Live<PenguinMazeSystem>().Single();
+    }
+
+    // Holds a direction until the penguin is on its way into the point (x, y), where the next one turns it.
+    void Steer(float dx, float dy, int x, int y)
+    {
+        host.handler.OnMove(EngineHost.Input(new Vector2(dx, dy)));
+        for (int i = 0; i < 300; i++)
+        {
+            Frames(1);
+            float d = (sys.player.position - new Vector3(x + 1f / 3f, y + 1f / 3f, 0)).magnitude;
+            if (d < 0.95f && d > 0.05f) return;
+        }
+    }
+
+    [Fact]
+    public void GoingRoundThePictureScoresEachGemThenTheFinishedPicture()
+    {
+        Play(22);
+        Steer(0, 1, 11, 13);
+        Steer(1, 0, 12, 13);
+        Assert.Equal(2 * 50, MainGameSystem.score);
+
+        Steer(0, -1, 12, 11);
+        Steer(-1, 0, 10, 11);
+        Steer(0, 1, 10, 12);
+        Steer(1, 0, 12, 12);
+        Steer(0, -1, 12, 11);
+        Assert.Equal(6 * 50, MainGameSystem.score);
+
+        Steer(-1, 0, 11, 11);
+        Steer(0, 1, 11, 13);
+        Assert.Equal(8 * 50 + 500, MainGameSystem.score);
+    }
+
+    // Seeded so that above the start lie a star at (11, 14) and a bomb just beyond it at (11, 15).
+    [Fact]
+    public void AStarGivesStarPowerUnderWhichAnEnemyTouchedScores250()
+    {
+        Play(66);
+        Steer(0, 1, 11, 15);
+        long score = MainGameSystem.score;
+        Steer(0, 1, 11, 16);
+        Frames(1);
+
+        Assert.Equal(score + 250, MainGameSystem.score);
+        Assert.DoesNotContain(sys.baseCollectable.Cast<Transform>(), t => (t.position - new Vector3(11 + 1f / 3f, 15 + 1f / 3f, 0)).magnitude < 0.1f);
+    }
+}
