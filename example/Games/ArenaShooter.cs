@@ -1,4 +1,4 @@
-// The ArenaShooter Gamepack: a walled room whose level map holds a slime (in a corridor of the player's row), a portal,
+// The ArenaShooter Gamepack: a walled room whose level map holds a slime (in a corridor below the player), a portal,
 // a key and a locked door, copied into the collision map and replaced by their objects when the game starts; the
 // player walks and shoots in eight directions.
 using System.Linq;
@@ -31,9 +31,9 @@ public static class ArenaShooterPack
                 level.SetTile(new Vector3Int(x, y, 0), null);
         level.SetTile(new Vector3Int(-7, 0, 0), Tile(sys.keyDoor1));
         level.SetTile(new Vector3Int(-7, -1, 0), Tile(sys.keyDoor2));
-        Fill(level, wall, 3, 1, 6, 1);
-        Fill(level, wall, 3, -1, 6, -1);
-        level.SetTile(new Vector3Int(6, 0, 0), Tile(slime));
+        Fill(level, wall, -2, -4, -2, -1);
+        Fill(level, wall, 0, -4, 0, -1);
+        level.SetTile(new Vector3Int(-1, -4, 0), Tile(slime));
         level.SetTile(new Vector3Int(4, 3, 0), Tile(portal));
         level.SetTile(new Vector3Int(-4, 0, 0), Tile(key));
         sys.levels = new[] { level };
@@ -66,7 +66,7 @@ public static class ArenaShooterPack
         };
 
         // The player: one walking animation per facing (side, up, down, diagonal up, diagonal down), a shot for each.
-        sys.player = Child(root, "Player", 0.5f, 0.5f);
+        sys.player = Child(root, "Player", -0.5f, 0.5f);
         sys.playerRen = Child<SpriteRenderer>(sys.player, "Sprite");
         sys.playerColl = sys.player.AddComponent<BoxCollider2D>();
         sys.playerColl.size = new Vector2(0.8f, 0.8f);
