@@ -1,0 +1,106 @@
+// The Asteroids Gamepack: the player's ship in wrapping space, large asteroids that split in two small ones (which may
+// leave a gem), spaceships that chase the ship (leaving the double shot), and UFOs that shoot.
+using System.Collections.Generic;
+using UnityEngine;
+using static Build;
+
+public static class AsteroidsPack
+{
+    public static void Register() => Registry.Game("Asteroids", 3, Create(), Shows);
+
+    public static GameObject Create()
+    {
+        var root = EngineHost.Prefab("Asteroids");
+        var game = root.AddComponent<Game>();
+        var sys = root.AddComponent<Asteroids>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        sys.cam = game.cam;
+        sys.audioSource = Child<AudioSource>(root, "SFX");
+        sys.baseTransform = Child(root, "Objects").transform;
+        sys.tileMap = Tiles(Child(root, "Space"), "Stars", Blank("star"), 0, 0, 1, 1);
+        sys.destroySFX = Clip("destroy");
+        sys.destroyPlayerSFX = Clip("destroyPlayer");
+        sys.bulletSFX = Clip("bullet");
+
+        var enemyBullet = Template(root, "EnemyBullet", 0.2f).AddComponent<HShooterEnemyBullet>();
+        var small = Enemy(root, "AsteroidSmall", AsteroidEnemy.EnemyType.Asteroid, 0.5f, 50);
+        small.spawnGem = true;
+        var large = Enemy(root, "AsteroidLarge", AsteroidEnemy.EnemyType.Asteroid, 1, 100);
+        large.enemySpawn = small.gameObject;
+        large.numSpawn = 2;
+        sys.asteroid = large.gameObject;
+        var ship = Enemy(root, "Spaceship", AsteroidEnemy.EnemyType.Spaceship, 0.6f, 200);
+        ship.spawnItem = true;
+        sys.spaceship = ship.gameObject;
+        var ufo = Enemy(root, "UFO", AsteroidEnemy.EnemyType.UFO, 0.6f, 300);
+        ufo.shootObject = enemyBullet.gameObject;
+        ufo.shootCooldown = 1.5f;
+        sys.ufo = ufo.gameObject;
+        sys.weaponDouble = Template(root, "WeaponDouble", 0.5f, 7);
+        sys.gemBlue = Gem(root, "GemBlue", 100);
+        sys.gemGreen = Gem(root, "GemGreen", 500);
+        var types = new List<AsteroidEnemy.EnemyType> { AsteroidEnemy.EnemyType.Asteroid, AsteroidEnemy.EnemyType.Spaceship, AsteroidEnemy.EnemyType.UFO };
+        sys.enemyTypes = types;
+
+        var body = Child(root, "Player");
+        var player = body.AddComponent<AsteroidsPlayer>();
+        player.sprRen = body.AddComponent<SpriteRenderer>();
+        player.lookingUp = Blank("shipUp");
+        player.lookingDiag = Blank("shipDiag");
+        player.sprRen.sprite = player.lookingUp;
+        player.fireUp = Child(body, "FireUp");
+        player.fireDiag = Child(body, "FireDiag");
+        player.bullet = Template(root, "Bullet", 0.2f);
+        player.bullet.AddComponent<HShooterBullet>();
+        player.bulletDiag = Template(root, "BulletDiag", 0.2f);
+        player.bulletDiag.AddComponent<HShooterBullet>();
+        player.destroyFX = Template(root, "Explosion", 0.5f);
+        player.pickupItem = Clip("pickup");
+        sys.player = player;
+        return root;
+    }
+
+    // An inactive piece with its sprite and its box, cloned when spawned.
+    static GameObject Template(GameObject root, string name, float size, int layer = 0)
+    {
+        var go = Sprite(root, name, 0, 0, layer).gameObject;
+        go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
+        go.SetActive(false);
+        return go;
+    }
+
+    static AsteroidEnemy Enemy(GameObject root, string name, AsteroidEnemy.EnemyType type, float size, int points)
+    {
+        var enemy = Template(root, name, size, 9).AddComponent<AsteroidEnemy>();
+        enemy.enemyType = type;
+        enemy.numPoints = points;
+        enemy.speed = 1.5f;
+        enemy.sprRen = enemy.GetComponent<SpriteRenderer>();
+        enemy.lookingUp = Blank(name + "Up");
+        enemy.lookingDiag = Blank(name + "Diag");
+        enemy.fireUp = Child(enemy.gameObject, "FireUp");
+        enemy.fireDiag = Child(enemy.gameObject, "FireDiag");
+        return enemy;
+    }
+
+    static GameObject Gem(GameObject root, string name, int score)
+    {
+        var gem = Template(root, name, 0.5f, 7);
+        gem.AddComponent<Collectable>().collectScore = score;
+        return gem;
+    }
+
+    // The enemies and items in space, the double shot, and the lives that a death lowers.
+    static string Shows(Game game)
+    {
+        var sys = game.GetComponent<Asteroids>();
+        int enemies = 0, items = 0;
+        foreach (Transform t in sys.baseTransform)
+        {
+            if (t.GetComponent<AsteroidEnemy>() != null) enemies++;
+            if (t.gameObject.layer == 7) items++;
+        }
+        return $"enemies={enemies} items={items} shots={sys.bullets} lives={MainArcadeSystem.numLives}";
+    }
+}
