@@ -54,7 +54,7 @@ public class BalloonPopWeatherEnemy : BalloonPopEnemy
                 else
                 {
                     transform.position = GetRandPos(-0.2f, -0.2f, 0.25f, 0.75f);
-                    dir = -1;
+                    dir = 1;
                 }
                 break;
             case EnemyType.Star:
@@ -82,7 +82,7 @@ public class BalloonPopWeatherEnemy : BalloonPopEnemy
         switch (enemyType)
         {
             case EnemyType.Sun:
-                transform.position += new Vector3(-3f, Mathf.Sin(timer * 4.5f) * 4.5f, 0f) * Time.deltaTime;
+                transform.position += new Vector3(3f * dir, Mathf.Sin(timer * 4.5f) * 4.5f, 0f) * Time.deltaTime;
                 break;
             case EnemyType.Star:
                 transform.position += vel * Time.deltaTime;
