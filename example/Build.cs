@@ -60,5 +60,15 @@ public static class Build
                 map.SetTile(new Vector3Int(x, y, 0), Tile(sprite));
     }
 
+    // A micro-game's prefab: its root with a Game (music and camera) and the game's system.
+    public static T GamePack<T>(string name) where T : Component, new()
+    {
+        var root = EngineHost.Prefab(name);
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        return root.AddComponent<T>();
+    }
+
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 }

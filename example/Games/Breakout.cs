@@ -10,11 +10,9 @@ public static class BreakoutPack
 
     static GameObject Create()
     {
-        var root = EngineHost.Prefab("Breakout");
-        var game = root.AddComponent<Game>();
-        var system = root.AddComponent<BreakoutSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var system = GamePack<BreakoutSystem>("Breakout");
+        var root = system.gameObject;
+        var game = system.GetComponent<Game>();
         system.cam = game.cam.transform;
         game.toEnableForSubGame = new[] { Child(root, "Subgame0"), Child(root, "Subgame1"), Child(root, "Subgame2") };
         game.musicEnableForSubGame = new AudioClip[0];
