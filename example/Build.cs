@@ -126,6 +126,16 @@ public static class Build
         return text;
     }
 
+    // A micro-game's prefab: its root with a Game (music and camera) and the game's system.
+    public static T GamePack<T>(string name) where T : Component, new()
+    {
+        var root = EngineHost.Prefab(name);
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        return root.AddComponent<T>();
+    }
+
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 
     // The same text, without the blanks around it.
