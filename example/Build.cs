@@ -126,28 +126,13 @@ public static class Build
         return text;
     }
 
-    // A micro-game's prefab: its root with a Game (music and camera) and the game's system.
-    public static T GamePack<T>(string name) where T : Component, new()
-    {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
-        return root.AddComponent<T>();
-    }
+    // A micro-game's prefab with the game's system on its root.
+    public static T GamePack<T>(string name) where T : Component, new() => GamePrefab(name).gameObject.AddComponent<T>();
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
 
     // The same text, without the blanks around it.
     public static string Text(Tilemap map, int x, int y, int length) => Read(map, x, y, length).Trim();
-
-    // An empty tilemap of square cells of that size.
-    public static Tilemap Grid(GameObject parent, string name, float cell)
-    {
-        var map = Tiles(parent, name);
-        map.cellSize = new Vector3(cell, cell, 0);
-        return map;
-    }
 
     // A tilemap whose tiles are solid on the layer, as a scene's tilemap with its TilemapCollider2D.
     public static Tilemap Solid(Tilemap map, int layer)
