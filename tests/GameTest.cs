@@ -68,27 +68,9 @@ public abstract class GameTest : IDisposable
 
     // A main session of registered games, handed on and loaded as the hub's pipes do: one round, switching games
     // every timeBetween seconds, seeded (as a challenge hands one on) so that a run plays as the one before.
-    protected static void PlaySession(int timeBetween, params string[] games)
-    {
-        MainGameScene.Hand(games, 1, timeBetween);
-        MainGameSystem.gameplayListData.deterministic = true;
-        MainGameSystem.deterministicValue = 2;
-        SceneManager.LoadScene("MainGame");
-        Frames(1);
-    }
+    protected static void PlaySession(int timeBetween, params string[] games) => PlaySeeded(2, timeBetween, games);
 
-    // A seeded main session (as the daily challenge hands one on): its games lay their levels out as they did before.
-    protected static void PlaySeeded(int seed, int timeBetween, params string[] games)
-    {
-        MainGameScene.Hand(games, 1, timeBetween);
-        MainGameSystem.gameplayListData.deterministic = true;
-        MainGameSystem.deterministicValue = seed;
-        SceneManager.LoadScene("MainGame");
-        Frames(1);
-    }
-
-    // The same session in the game's deterministic mode (as a daily challenge hands it): the games' random values
-    // follow the seed, so that a test can aim at what its games spawn.
+    // The same session with the seed that the games' random values follow, so that a test can aim at what they spawn.
     protected static void PlaySeeded(int seed, int timeBetween, params string[] games)
     {
         MainGameScene.Hand(games, 1, timeBetween);
