@@ -21,6 +21,8 @@ public abstract class GameTest : IDisposable
         MainGameSystem.gameplayListData = null;
         MainMenuManager.returnState = 0;
         MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
+        // the hub's HUD counts the score up from the total it first saw, kept for the whole run of the program
+        typeof(HUDManager).GetField("prevScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0L);
         host = Host.Start(dataPath);
     }
 
