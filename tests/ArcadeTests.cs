@@ -47,6 +47,7 @@ public class ArcadeTests : GameTest
     [Fact]
     public void BuyingACabinetSpendsTheSavesCoinsAndOwnsIt()
     {
+        InputManager.Instance.arcadeData.RemoveAll(a => a.gameName != "ShootingGallery");
         SaveSystem.Instance.GetSaveData().arcadeCoins = 30;
         OpenHall();
         Assert.Contains("coins=30 x=-2 sale@6=ShootingGallery", Hall);
