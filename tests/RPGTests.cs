@@ -1,0 +1,81 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+public class RPGTests : GameTest
+{
+    static string Shown(string name) => Host.State().Split(' ').SingleOrDefault(p => p.StartsWith(name + "="))?.Substring(name.Length + 1);
+
+    static Vector3Int At => new Vector3Int(int.Parse(Shown("at").Split(',')[0]), int.Parse(Shown("at").Split(',')[1]), 0);
+
+    // The first steps from the hero towards the nearest enemy on the map, over the grass and trees the map shows.
+    static List<Vector3Int> PathToEnemy(RPGSystem sys)
+    {
+        var from = new Dictionary<Vector3Int, Vector3Int> { [At] = At };
+        var queue = new Queue<Vector3Int>(new[] { At });
+        var steps = new[] { new Vector3Int(1, 0, 0), new Vector3Int(-1, 0, 0), new Vector3Int(0, 1, 0), new Vector3Int(0, -1, 0) };
+        while (queue.Count > 0)
+        {
+            var cell = queue.Dequeue();
+            var icon = sys.enemy1.GetTile<Tile>(cell)?.sprite;
+            if (icon != null && sys.enemyData.Any(e => !e.isBoss && e.smallIcon == icon))
+            {
+                var path = new List<Vector3Int>();
+                for (; cell != At; cell = from[cell]) path.Insert(0, cell);
+                return path;
+            }
+            foreach (var step in steps)
+            {
+                var next = cell + step;
+                var ground = sys.target.GetTile<Tile>(next)?.sprite;
+                if (!from.ContainsKey(next) && (ground == sys.grass || ground == sys.trees))
+                {
+                    from[next] = cell;
+                    queue.Enqueue(next);
+                }
+            }
+        }
+        return null;
+    }
+
+    void Until(System.Func<bool> done, int frames = 600)
+    {
+        for (int i = 0; i < frames && !done(); i++) Frames(1);
+    }
+
+    [Fact]
+    public void WalkingIntoAnEnemyStartsABattleThatTheMenuFightsToItsEndForItsPoints()
+    {
+        PlaySession(60, "RPG");
+        Frames(60);
+        var sys = EngineHost.Live<RPGSystem>().Single();
+        foreach (var cell in PathToEnemy(sys))
+        {
+            if (Shown("state") != "Map") break;
+            var dir = cell - At;
+            host.handler.OnMove(EngineHost.Input(new Vector2(dir.x, dir.y)));
+            Until(() => At == cell || Shown("state") != "Map", 60);
+            host.handler.OnMove(EngineHost.Input(Vector2.zero));
+            Frames(10);
+        }
+        Until(() => Shown("state") == "Attack" || Shown("state") == "Attacking");
+        Assert.Equal("HERO_LV5__30_30HP", Shown("hero"));
+
+        for (int i = 0; i < 20 && Shown("state") != "BattleDone" && Shown("state") != "LevelUp"; i++)
+        {
+            Until(() => Shown("state") == "Attack" || Shown("state") == "BattleDone" || Shown("state") == "LevelUp");
+            if (Shown("state") == "Attack") Type("button", "button");
+        }
+        Assert.Equal("ENEMY_DEFEATED", Shown("message"));
+        Assert.True(MainGameSystem.score > 100 && MainGameSystem.score % 2 == 0); // the enemy's points and twice each hit's damage
+
+        for (int i = 0; i < 3 && Shown("state") != "Map"; i++)
+        {
+            Type("button");
+            Until(() => Shown("state") == "Map" || Shown("state") == "BattleDone");
+        }
+        Assert.Equal("Map", Shown("state"));
+    }
+}
