@@ -26,15 +26,26 @@ public class ArcadeTests : GameTest
         Frames(5);
     }
 
+    // Another arcade in the catalogue, at that place: its top score counts towards the next one's unlock.
+    static void Arcade(int place, int topScore)
+    {
+        var im = InputManager.Instance;
+        im.arcadeData.Insert(place, new InputManager.ArcadeData { gameName = "Other", arcadePrefabName = "Other", topScore = topScore });
+        im.gameIcons = im.gameIcons.Append(new InputManager.GameIcons
+        {
+            gameName = "Other", arcade = Build.Blank("OtherArcade"), arcadeScreen1 = Build.Blank("other1"), arcadeScreen2 = Build.Blank("other2")
+        }).ToArray();
+    }
+
     [Fact]
     public void TheHallStartsAnOwnedCabinetsGameButNotALockedOne()
     {
-        InputManager.Instance.arcadeData.Insert(0, new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
+        Arcade(0, 1000);
         SaveSystem.Instance.GetSaveData().totalScore = 400;
         OpenHall("ShootingGallery");
         Type("right", "wait 20", "stop", "button", "wait 60");
         Assert.Contains("next=600 ", Hall);
-        Assert.Contains("x=2 cabinet@2=ShootingGallery,locked", Hall);
+        Assert.Contains("x=2 cabinet@2=ShootingGallery,locked cabinet@4=Other ", Hall);
         Assert.Equal("ArcadeMode", Scene);
 
         SaveSystem.Instance.GetSaveData().totalScore = 1000;
@@ -45,17 +56,18 @@ public class ArcadeTests : GameTest
     }
 
     [Fact]
-    public void BuyingACabinetSpendsTheSavesCoinsAndOwnsIt()
+    public void BuyingACabinetSpendsTheSavesCoinsAndOwnsItLockedUntilItsTurn()
     {
+        Arcade(0, 1000);
         SaveSystem.Instance.GetSaveData().arcadeCoins = 30;
         OpenHall();
-        Assert.Contains("coins=30 x=-2 sale@6=ShootingGallery", Hall);
+        Assert.Contains("next=1000 coins=30 x=-2 cabinet@2=Other sale@6=ShootingGallery", Hall);
 
         Type("right", "wait 65", "stop", "button", "wait 30");
-        Assert.Contains("coins=5 x=6 cabinet@2=ShootingGallery sale@6=sold-out", Hall);
+        Assert.Contains("coins=5 x=6 cabinet@2=Other cabinet@4=ShootingGallery,locked sale@6=sold-out", Hall);
         EngineHost.Reset();
         var save = new GameObject("SaveSystem").AddComponent<SaveSystem>().GetSaveData();
-        Assert.Equal(new[] { "ShootingGallery" }, save.arcadesBought);
+        Assert.Equal(new[] { "Other", "ShootingGallery" }, save.arcadesBought);
         Assert.Equal(5, save.arcadeCoins);
     }
 
@@ -64,8 +76,8 @@ public class ArcadeTests : GameTest
     [Fact]
     public void ARunFromTheHallGoesFromLevelToLevelToTheResultsAndBackToTheCabinet()
     {
-        InputManager.Instance.arcadeData.Add(new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
-        OpenHall("ShootingGallery");
+        Arcade(1, 0);
+        OpenHall();
         Assert.Contains("next=2000 ", Hall);
         Type("right", "wait 20", "stop", "button", "wait 60");
         Type("wait 30", "button", "wait 260");

@@ -224,7 +224,7 @@ public class ArcadeModeScene
         return hud;
     }
 
-    // The start's hand-on for `ArcadeMode GAME...`: the save owns those games' cabinets.
+    // The start's hand-on for `ArcadeMode GAME...`: the save owns those games' cabinets (besides the ones unlocked).
     public static void Own(string[] games)
     {
         var save = SaveSystem.Instance.GetSaveData();
