@@ -10,7 +10,8 @@ public static class ShootingGalleryPack
     {
         Registry.Game("ShootingGallery", 1, Create("ShootingGallery"), Shows);
         Registry.Prefab("Gamepacks/ShootingGallery_Arcade", Arcade());
-        Registry.Arcades.Add(new InputManager.ArcadeData
+        // The first arcade of the catalogue: the one the arcade hall starts with.
+        Registry.Arcades.Insert(0, new InputManager.ArcadeData
         {
             gameName = "ShootingGallery", arcadePrefabName = "ShootingGallery_Arcade", topScore = 2000, gameplayLevel = 20,
             pregameTransition = "", progression = ""
