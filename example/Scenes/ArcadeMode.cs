@@ -93,8 +93,9 @@ public class ArcadeModeScene
     }
 
     // The cabinet template for an owned game: its unit and screen, the help shown when the player stands at it, the
-    // lock, and the start that hands the game on to MainArcade and returns here.
-    static ArcadePlayInst Owned(GameObject parent, PlatformerCharacter character, ChallengeModes challenge)
+    // lock, and the start that hands the game on to MainArcade and returns here (the hub's arcade room can hold the
+    // same templates in its MainMenuArcade, with its own return scene).
+    public static ArcadePlayInst Owned(GameObject parent, PlatformerCharacter character, ChallengeModes challenge)
     {
         var unit = Sprite(parent, "OwnedArcade", 0, 1);
         var inst = unit.gameObject.AddComponent<ArcadePlayInst>();
@@ -115,7 +116,7 @@ public class ArcadeModeScene
 
     // The cabinet template for a game for sale: its unit, the sale and sold-out signs, and the buy block above it that
     // the player's jump hits (a DisableToggle of type BuyArcade).
-    static ArcadeSaleInst Selling(GameObject parent, Speak speak)
+    public static ArcadeSaleInst Selling(GameObject parent, Speak speak)
     {
         var unit = Sprite(parent, "SellingArcade", 0, 1);
         var inst = unit.gameObject.AddComponent<ArcadeSaleInst>();
