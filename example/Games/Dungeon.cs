@@ -1,4 +1,4 @@
-// Dungeon: rooms of enemies on a map of rooms, a boss in the end room. Its Gamepack (main session and arcade) and its
+// Dungeon: rooms of enemies on a map of rooms, a boss in the end room. Its Gamepack (main session) and its
 // boss form (Bosspacks/DungeonBoss1: DungeonEnemyBoss1 in a single room), built as their prefabs would hold them.
 using System.Linq;
 using UnityEngine;
@@ -12,7 +12,6 @@ public static class DungeonPack
     public static void Register()
     {
         Registry.Game("Dungeon", 1, Create(false), Shows);
-        Registry.Arcades.Add(new InputManager.ArcadeData { gameName = "Dungeon", arcadePrefabName = "Dungeon", gameplayLevel = 20 });
         Registry.Prefab("Bosspacks/DungeonBoss1", Create(true));
         Registry.Shows("DungeonBoss1", Shows);
     }

@@ -155,7 +155,8 @@ public static class WorldMapScene
     // box and the cut scene playing, the medals on the map; nothing of the map while a standalone level is played.
     static string Shows()
     {
-        if (Manager == null || !Manager.cam.gameObject.activeSelf) return "";
+        if (Manager == null) return "";
+        if (!Manager.cam.gameObject.activeSelf) return Manager.pauseMenu.gameObject.activeSelf ? "paused" : "";
         var map = Manager.worldData[0].map;
         var hud = Manager.hudManager;
         string Row(int y) => string.Join(" ", Read(hud.HUD, 1, y, 70).Split(' ', System.StringSplitOptions.RemoveEmptyEntries));
