@@ -1,3 +1,4 @@
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DungeonTests : GameTest
@@ -17,5 +18,27 @@ public class DungeonTests : GameTest
 
         Type("up", "wait 60");
         Assert.Contains("room=0,1", Host.State());
+    }
+
+    // In arcade, with three lives: the shooter's shots over the start room take them one by one, and the last ends
+    // the game for the arcade results.
+    [Fact]
+    public void InArcadeTheShotsTakeTheLivesAndTheLastEndsTheGame()
+    {
+        MainArcadeScene.Hand("Dungeon");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        Assert.Contains("lives=3 arcade=play level=DUNGEON", Host.State());
+
+        Type("wait 120");
+        Assert.Contains("lives=2", Host.State());
+        bool gameOver = false;
+        for (int i = 0; i < 100 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
+        {
+            Frames(10);
+            gameOver |= Host.State().Contains("lives=0 arcade=game over");
+        }
+        Assert.True(gameOver);
+        Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }
 }

@@ -1,5 +1,7 @@
-// Dungeon: rooms of enemies on a map of rooms, a boss in the end room. Its Gamepack (main session) and its
-// boss form (Bosspacks/DungeonBoss1: DungeonEnemyBoss1 in a single room), built as their prefabs would hold them.
+// Dungeon: rooms of enemies on a map of rooms, a boss in the end room. Its Gamepack (main session), its arcade form
+// (Dungeon_Arcade: the GeneralArcade frame, whose level asks for a gem to open the door to the boss, whose death ends
+// the level) and its boss form (Bosspacks/DungeonBoss1: DungeonEnemyBoss1 in a single room), built as their prefabs
+// would hold them.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -11,17 +13,22 @@ public static class DungeonPack
 
     public static void Register()
     {
-        Registry.Game("Dungeon", 1, Create(false), Shows);
-        Registry.Prefab("Bosspacks/DungeonBoss1", Create(true));
+        Registry.Game("Dungeon", 1, Create("Dungeon", false), Shows);
+        Registry.Prefab("Gamepacks/Dungeon_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Dungeon", arcadePrefabName = "Dungeon_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+        Registry.Prefab("Bosspacks/DungeonBoss1", Create("DungeonBoss1", true));
         Registry.Shows("DungeonBoss1", Shows);
     }
 
     // The map: the start room, rooms up a corridor, the end room at its top (boss form: the start room alone). A room
     // is 20 x 14 cells; its sections are cut from the source maps by the separator; a tile whose sprite an
     // objectReplace names becomes that object in the room.
-    public static GameObject Create(bool boss)
+    public static GameObject Create(string name, bool boss)
     {
-        var root = EngineHost.Prefab(boss ? "DungeonBoss1" : "Dungeon");
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.isBossBattle = boss;
         var system = root.AddComponent<DungeonSystem>();
@@ -175,6 +182,16 @@ public static class DungeonPack
 
         system.player = Player(root, system);
         game.player = system.player.gameObject;
+        return root;
+    }
+
+    // The arcade form: the player is the frame's to spawn for each level.
+    static GameObject Arcade()
+    {
+        var root = Create("Dungeon_Arcade", false);
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "DUNGEON", gameLevelIdx = 0, param1 = 1 });
+        frame.playerBase = root.GetComponent<DungeonSystem>().player.gameObject;
         return root;
     }
 
