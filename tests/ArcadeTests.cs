@@ -29,6 +29,7 @@ public class ArcadeTests : GameTest
     [Fact]
     public void TheHallStartsAnOwnedCabinetsGameButNotALockedOne()
     {
+        InputManager.Instance.arcadeData.RemoveAll(a => a.gameName != "ShootingGallery");
         InputManager.Instance.arcadeData.Insert(0, new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
         SaveSystem.Instance.GetSaveData().totalScore = 400;
         OpenHall("ShootingGallery");
@@ -65,6 +66,7 @@ public class ArcadeTests : GameTest
     [Fact]
     public void ARunFromTheHallGoesFromLevelToLevelToTheResultsAndBackToTheCabinet()
     {
+        InputManager.Instance.arcadeData.RemoveAll(a => a.gameName != "ShootingGallery");
         InputManager.Instance.arcadeData.Add(new InputManager.ArcadeData { gameName = "Other", topScore = 1000 });
         OpenHall("ShootingGallery");
         Assert.Contains("next=2000 ", Hall);
