@@ -26,7 +26,7 @@ public class Host
         host.input = im.AddComponent<InputManager>();
         host.input.numbers = Build.Blanks("number", 10);
         host.input.numbersTransparent = Build.Blanks("numberT", 10);
-        host.input.smallNumbers = Build.Blanks("small", 10);
+        host.input.smallNumbers = Build.Blanks("small", 12);
         host.input.letters = Build.Blanks("letter", 26);
         host.input.lettersTransparent = Build.Blanks("letterT", 26);
         host.input.smallLetters = Build.Blanks("smallLetter", 26);

@@ -23,6 +23,7 @@ public class MainMenuScene
     public PlatformerCharacter character;
     public MOMSpeak mom;
     public GameObject doorOpen, disablePipe, world2Pipe;
+    public MainMenuSettings settings;
     Camera cam;
     GameObject root;
 
@@ -149,6 +150,7 @@ public class MainMenuScene
         // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
         Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
+        settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
 
         Hud(progression);
         root.SetActive(true);
@@ -298,6 +300,7 @@ public class MainMenuScene
         if (room == "duo")
             s += " players=" + EngineHost.Live<PlatformerCharacter>().Count() + (multiPlay.leftPipeIn.activeSelf ? " left=in" : "") +
                  (multiPlay.rightPipeIn.activeSelf ? " right=in" : "");
+        if (room == "settings") s += " " + settings.State();
         return s;
     }
 }

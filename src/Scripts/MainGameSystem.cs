@@ -124,7 +124,7 @@ public class MainGameSystem : InputListener
 
     public static string GetDailyLeaderboardName(int deterministicValue)
     {
-        return "daily";
+        return MainArcadeSystem.GetDailyLeaderboardName(deterministicValue);
     }
 
     private void Awake()
