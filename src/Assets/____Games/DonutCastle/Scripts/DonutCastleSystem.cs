@@ -81,7 +81,7 @@ public class DonutCastleSystem : MonoBehaviour
             {
                 if ((player.position - spawnPos).magnitude > 3f)
                 {
-                    respawnTimer[i] += respawnTimerInterval;
+                    respawnTimer[i] += Time.deltaTime;
                     if (init || respawnTimer[i] > respawnTimerInterval)
                     {
                         respawnTimer[i] = 0;                        
