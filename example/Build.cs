@@ -28,6 +28,13 @@ public static class Build
     public static T Child<T>(GameObject parent, string name, float x = 0, float y = 0, int layer = 0) where T : Component, new() =>
         Child(parent, name, x, y, layer).AddComponent<T>();
 
+    // An object that starts hidden (a screen, a template, a sign shown later).
+    public static GameObject Hidden(GameObject go)
+    {
+        go.SetActive(false);
+        return go;
+    }
+
     public static BoxCollider2D Box(GameObject parent, string name, float x, float y, float w, float h, int layer)
     {
         var box = Child<BoxCollider2D>(parent, name, x, y, layer);
@@ -43,6 +50,33 @@ public static class Build
         return ren;
     }
 
+    // A dialogue box: the typewriter TextBox over its label.
+    public static TextBox Text(GameObject parent, string name)
+    {
+        var label = Child<TMPro.TextMeshProUGUI>(parent, name);
+        return label.gameObject.AddComponent<TextBox>();
+    }
+
+    // A cut scene on an inactive object: it plays its entries when the object is enabled.
+    public static CutScene Cut(GameObject obj, params CutScene.CutSceneEntry[] entries)
+    {
+        var cut = obj.AddComponent<CutScene>();
+        cut.entries = entries;
+        obj.SetActive(false);
+        return cut;
+    }
+
+    public static CutScene.CutSceneEntry Entry(CutScene.CutSceneType type, GameObject obj = null, string param = null, float time = 0) =>
+        new CutScene.CutSceneEntry { cutsceneType = type, objToEnable = obj, paramStr = param, time = time };
+
+    // A cut scene's text, in a text box "Text" of its own under the cut scene's object.
+    public static CutScene.CutSceneEntry Say(GameObject scene, string text)
+    {
+        var box = Text(scene, "Text");
+        box.gameObject.SetActive(false);
+        return Entry(CutScene.CutSceneType.TextBox, box.gameObject, text);
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.
@@ -53,6 +87,23 @@ public static class Build
         return map;
     }
 
+    // A tilemap of square cells of the given size, as the scene's grid holds it.
+    public static Tilemap Grid(GameObject parent, string name, float cell)
+    {
+        var map = Child<Tilemap>(parent, name);
+        map.cellSize = new Vector3(cell, cell, 0);
+        return map;
+    }
+
+    // A micro-game's prefab: its root's Game with the music and the camera.
+    public static Game GamePrefab(string name)
+    {
+        var game = EngineHost.Prefab(name).AddComponent<Game>();
+        game.bgm = Child<AudioSource>(game.gameObject, "Music");
+        game.cam = Child<Camera>(game.gameObject, "Camera");
+        return game;
+    }
+
     public static void Fill(Tilemap map, Sprite sprite, int x0, int y0, int x1, int y1)
     {
         for (int x = x0; x <= x1; x++)
@@ -60,7 +111,35 @@ public static class Build
                 map.SetTile(new Vector3Int(x, y, 0), Tile(sprite));
     }
 
+    // The text that the game's tile fonts (InputManager's numbers and letters) write on a row of the tilemap.
+    public static string Read(Tilemap map, int x, int y, int length)
+    {
+        var im = InputManager.Instance;
+        string text = "";
+        for (int i = 0; i < length; i++)
+        {
+            Sprite s = map.GetTile<Tile>(new Vector3Int(x + i, y, 0))?.sprite;
+            int n = System.Array.IndexOf(im.numbers, s), nt = System.Array.IndexOf(im.numbersTransparent, s);
+            int l = System.Array.IndexOf(im.letters, s), lt = System.Array.IndexOf(im.lettersTransparent, s);
+            text += n >= 0 || nt >= 0 ? (char)('0' + System.Math.Max(n, nt)) : l >= 0 ? (char)('Z' - l) : lt >= 0 ? (char)('A' + lt) : ' ';
+        }
+        return text;
+    }
+
+    // A micro-game's prefab: its root with a Game (music and camera) and the game's system.
+    public static T GamePack<T>(string name) where T : Component, new()
+    {
+        var root = EngineHost.Prefab(name);
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        return root.AddComponent<T>();
+    }
+
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
+
+    // The same text, without the blanks around it.
+    public static string Text(Tilemap map, int x, int y, int length) => Read(map, x, y, length).Trim();
 
     // An empty tilemap of square cells of that size.
     public static Tilemap Grid(GameObject parent, string name, float cell)
