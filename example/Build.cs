@@ -141,14 +141,6 @@ public static class Build
     // The same text, without the blanks around it.
     public static string Text(Tilemap map, int x, int y, int length) => Read(map, x, y, length).Trim();
 
-    // An empty tilemap of square cells of that size.
-    public static Tilemap Grid(GameObject parent, string name, float cell)
-    {
-        var map = Tiles(parent, name);
-        map.cellSize = new Vector3(cell, cell, 0);
-        return map;
-    }
-
     // A tilemap whose tiles are solid on the layer, as a scene's tilemap with its TilemapCollider2D.
     public static Tilemap Solid(Tilemap map, int layer)
     {

@@ -87,17 +87,6 @@ public abstract class GameTest : IDisposable
         Frames(1);
     }
 
-    // The same session in the game's deterministic mode (as a daily challenge hands it): the games' random values
-    // follow the seed, so that a test can aim at what its games spawn.
-    protected static void PlaySeeded(int seed, int timeBetween, params string[] games)
-    {
-        MainGameScene.Hand(games, 1, timeBetween);
-        MainGameSystem.gameplayListData.deterministic = true;
-        MainGameSystem.deterministicValue = seed;
-        SceneManager.LoadScene("MainGame");
-        Frames(1);
-    }
-
     // The main session scene with its own test list, switching the named test games.
     protected static MainGameSystem Session(params string[] games)
     {
