@@ -1,12 +1,18 @@
 // The Platformer micro-game: a Game with the PlatformerCharacter on the ground, a coin, a Toggle block, a dog that
 // drops when the camera reaches it, and the enemies (Squishable, Flying, Bouncy, UFO with its missile), as its Gamepack
-// holds them.
+// holds them; and its boss form (Bosspacks/Boss2Platformer): the PlatformerBoss rolling ahead of a scrolling camera,
+// stomped by the character, dropping walkers and, in its panic, Boss2Missiles.
 using UnityEngine;
 using static Build;
 
 public static class PlatformerPack
 {
-    public static void Register() => Registry.Game("Platformer", 1, Create(), Shows);
+    public static void Register()
+    {
+        Registry.Game("Platformer", 1, Create(), Shows);
+        Registry.Prefab("Bosspacks/Boss2Platformer", Boss());
+        Registry.Shows("Boss2Platformer", Shows);
+    }
 
     public static GameObject Create()
     {
@@ -32,6 +38,37 @@ public static class PlatformerPack
         ufo.missileSource = Child(ufo.gameObject, "Source", 0, -0.5f);
         ufo.missile = Missile(root, game.cam);
         ufo.shootSFX = Clip("shoot");
+        return root;
+    }
+
+    public static GameObject Boss()
+    {
+        var root = EngineHost.Prefab("Boss2Platformer");
+        root.AddComponent<Boss2Platformer>();
+        var game = root.AddComponent<Game>();
+        game.isBossBattle = true;
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        Box(root, "Ground", 90, -0.5f, 200, 1, 6);
+        var character = Character(root, game);
+        character.isBossBattle = true;
+        character.autoScrollCompatible = true;
+        game.player = character.gameObject;
+
+        var boss = Enemy<PlatformerBoss>(root, "Boss", 4, 0.75f);
+        boss.boxColl.size = new Vector2(1.5f, 1.5f);
+        boss.cam = game.cam;
+        boss.character = character;
+        boss.ren = boss.GetComponent<SpriteRenderer>();
+        boss.smoke = Sprite(boss.gameObject, "Smoke").gameObject;
+        boss.missile = Missile(root, game.cam);
+        boss.missile.GetComponent<Boss2Missile>().character = character;
+        boss.missileSource = Child(boss.gameObject, "Source", 0, 0.5f);
+        boss.shootSFX = Clip("shoot");
+        var walker = Enemy<PlatformerEnemySquishable>(root, "Walker", 0, 0.5f);
+        walker.vel = 1;
+        walker.gameObject.SetActive(false);
+        boss.spawnA = boss.spawnB = walker.gameObject;
         return root;
     }
 
