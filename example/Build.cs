@@ -43,6 +43,24 @@ public static class Build
         return ren;
     }
 
+    // A template that the game spawns: an inactive sprite, with a box of w x h where it sits on a layer.
+    public static GameObject Piece(GameObject parent, string name, int layer = 0, float w = 0.5f, float h = 0.5f)
+    {
+        var ren = Sprite(parent, name, 0, 0, layer);
+        ren.gameObject.SetActive(false);
+        if (layer != 0) ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+        return ren.gameObject;
+    }
+
+    // A collectable template on the collectables' layer, its score shown where it is picked up.
+    public static Collectable Pickup(GameObject parent, string name, int score, float w = 0.5f, float h = 0.5f)
+    {
+        var collectable = Piece(parent, name, 7, w, h).AddComponent<Collectable>();
+        collectable.collectScore = score;
+        collectable.spawnScore = true;
+        return collectable;
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.

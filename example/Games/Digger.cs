@@ -15,14 +15,6 @@ public static class DiggerPack
         Registry.Arcades.Add(new InputManager.ArcadeData { gameName = "Digger", arcadePrefabName = "Digger", gameplayLevel = 20 });
     }
 
-    static T Template<T>(GameObject parent, string name, int layer) where T : Component, new()
-    {
-        var ren = Sprite(parent, name, 0, 0, layer);
-        ren.gameObject.SetActive(false);
-        ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-        return ren.gameObject.AddComponent<T>();
-    }
-
     static GameObject Prefab()
     {
         var game = GamePrefab("Digger");
@@ -59,28 +51,24 @@ public static class DiggerPack
         player.bombInst.SetActive(false);
         player.digParticleSprite = Floating(root, "DigParticle");
 
-        var bomb = Template<Collectable>(root, "Bomb", 7);
-        bomb.collectScore = 50;
-        bomb.spawnScore = true;
-        var gem = Template<Collectable>(root, "Gem", 7);
-        gem.collectScore = 100;
-        gem.spawnScore = true;
+        var bomb = Pickup(root, "Bomb", 50);
+        var gem = Pickup(root, "Gem", 100);
         sys.rewards = new[] { Chance(bomb.gameObject), Chance(gem.gameObject) };
 
-        var ghost = Template<DiggerEnemyGhost>(root, "Ghost", 9);
+        var ghost = Piece(root, "Ghost", 9).AddComponent<DiggerEnemyGhost>();
         Wire(ghost, sys, 100);
-        var shooter = Template<DiggerEnemyShooter>(root, "Shooter", 9);
+        var shooter = Piece(root, "Shooter", 9).AddComponent<DiggerEnemyShooter>();
         Wire(shooter, sys, 100);
         shooter.coll = shooter.GetComponent<BoxCollider2D>();
         shooter.shoot = Clip("shoot");
-        shooter.projectile = Template<DiggerEnemyProjectile>(root, "Shot", 9);
+        shooter.projectile = Piece(root, "Shot", 9).AddComponent<DiggerEnemyProjectile>();
         shooter.projectile.system = sys;
         shooter.projectile.speed = 4;
         Wire(shooter.projectile, sys, 0);
         shooter.projectile.hurtOnPlayerTouch = true;
         var ledge = Box(root, "Ledge", 0, 0, Cell, Cell, 6).gameObject;
         ledge.SetActive(false);
-        var worm = Template<DiggerEnemyWorm>(root, "Worm", 9);
+        var worm = Piece(root, "Worm", 9).AddComponent<DiggerEnemyWorm>();
         Wire(worm, sys, 200);
         worm.sys = sys;
         worm.DestroySprite = Sprite(worm.gameObject, "Dead");

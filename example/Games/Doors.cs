@@ -11,18 +11,9 @@ public static class DoorsPack
 
     public static void Register() => Registry.Game("Doors", 4, Prefab(), Shows);
 
-    // A template that the system spawns, with its box where the player's feet and shots meet it.
-    static GameObject Piece(GameObject parent, string name, int layer, float w = 0.5f, float h = 1f)
-    {
-        var ren = Sprite(parent, name, 0, 0, layer);
-        ren.gameObject.SetActive(false);
-        if (layer != 0) ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
-        return ren.gameObject;
-    }
-
     static T Enemy<T>(GameObject parent, DoorsSystem sys, string name, int hp, int score) where T : DoorsEnemy, new()
     {
-        var enemy = Piece(parent, name, 9).AddComponent<T>();
+        var enemy = Piece(parent, name, 9, 0.5f, 1f).AddComponent<T>();
         enemy.sys = sys;
         enemy.numHP = hp;
         enemy.addScore = score;
@@ -35,7 +26,7 @@ public static class DoorsPack
         var shot = Piece(parent, name, isPlayer ? 0 : 9, 0.2f, 0.2f).AddComponent<DoorEnemyProjectile>();
         shot.sys = sys;
         shot.isPlayer = isPlayer;
-        shot.blockParticles = Piece(parent, "BlockParticles", 0);
+        shot.blockParticles = Piece(parent, "BlockParticles");
         shot.gotHit = Clip("blockHit");
         return shot;
     }
@@ -79,28 +70,23 @@ public static class DoorsPack
         sys.playerGun = Child(body, "Gun");
         sys.gunRen = Sprite(sys.playerGun, "GunSprite");
         sys.playerAim = Child(body, "Aim", 0.3f, 0).transform;
-        sys.playerDead = Piece(root, "PlayerDead", 0);
+        sys.playerDead = Piece(root, "PlayerDead");
         sys.playerShot = Shot(root, sys, "PlayerShot", true).gameObject;
         sys.playerDeath = Clip("death");
         sys.doorOpen = Clip("door");
         sys.elevatorAudio = Clip("elevator");
 
-        sys.doors = new[] { Piece(root, "DoorRed", 0), Piece(root, "DoorBlue", 0), Piece(root, "DoorGreen", 0) };
-        sys.elevatorBG = Piece(root, "Shaft", 0);
-        sys.elevator = Piece(root, "Elevator", 0);
+        sys.doors = new[] { Piece(root, "DoorRed"), Piece(root, "DoorBlue"), Piece(root, "DoorGreen") };
+        sys.elevatorBG = Piece(root, "Shaft");
+        sys.elevator = Piece(root, "Elevator");
         Sprite(sys.elevator, "A");
         Sprite(sys.elevator, "B");
         sys.elevatorSprites = Blanks("elevator", 4);
-        sys.number = Piece(root, "Number", 0).GetComponent<SpriteRenderer>();
+        sys.number = Piece(root, "Number").GetComponent<SpriteRenderer>();
 
-        var blue = Piece(root, "BlueGem", 7).AddComponent<Collectable>();
-        blue.collectScore = 50;
-        blue.spawnScore = true;
-        sys.blueGem = blue.gameObject;
-        var red = Piece(root, "RedGem", 7).AddComponent<Collectable>();
-        red.collectScore = 500;
-        red.spawnScore = true;
-        sys.redGem = red.gameObject;
+        // Gems, enemies and blocks stand a cell tall, from the player's feet to the height of its shots.
+        sys.blueGem = Pickup(root, "BlueGem", 50, 0.5f, 1f).gameObject;
+        sys.redGem = Pickup(root, "RedGem", 500, 0.5f, 1f).gameObject;
 
         // A block takes three shots: its stages are the children "1", "2", "3".
         var block = Piece(root, "Block", 6, 0.6f, 1f);

@@ -10,14 +10,6 @@ public static class PenguinMazePack
 {
     public static void Register() => Registry.Game("PenguinMaze", 8, Prefab(), Shows);
 
-    static GameObject Piece(GameObject parent, string name, int layer)
-    {
-        var ren = Sprite(parent, name, 0, 0, layer);
-        ren.gameObject.SetActive(false);
-        if (layer != 0) ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.3f);
-        return ren.gameObject;
-    }
-
     static PenguinMazeCollect Flashing(GameObject piece)
     {
         var collect = piece.AddComponent<PenguinMazeCollect>();
@@ -25,12 +17,12 @@ public static class PenguinMazePack
         return collect;
     }
 
-    static GameObject Pickup(GameObject parent, string name, int score)
+    // Pieces are small beside the penguin: only those it passes over are picked up.
+    static GameObject Small(GameObject parent, string name, int layer) => Piece(parent, name, layer, 0.3f, 0.3f);
+
+    static GameObject Treasure(GameObject parent, string name, int score)
     {
-        var piece = Piece(parent, name, 7);
-        var collectable = piece.AddComponent<Collectable>();
-        collectable.collectScore = score;
-        collectable.spawnScore = true;
+        var piece = Pickup(parent, name, score, 0.3f, 0.3f).gameObject;
         Flashing(piece);
         return piece;
     }
@@ -67,17 +59,17 @@ public static class PenguinMazePack
         for (int p = 0; p < 5; p++)
             sys.puzzle6x6.SetTile(new Vector3Int(p * 6 + (p == 4 ? 5 : 0), 0, 0), Tile(Blank("picture" + p)));
         sys.baseCollectable = Child(root, "Collected").transform;
-        sys.puzzleH = Flashing(Piece(root, "GemH", 7));
-        sys.puzzleV = Flashing(Piece(root, "GemV", 7));
-        sys.puzzleFill = Flashing(Piece(root, "Fill", 0));
+        sys.puzzleH = Flashing(Small(root, "GemH", 7));
+        sys.puzzleV = Flashing(Small(root, "GemV", 7));
+        sys.puzzleFill = Flashing(Piece(root, "Fill"));
 
-        sys.collectSmall = Pickup(root, "Small", 10);
-        sys.collectMedium = Pickup(root, "Medium", 50);
-        sys.collectLarge = Pickup(root, "Large", 200);
-        sys.collectStar = Pickup(root, "Star", 0);
-        sys.enemyBomb = Piece(root, "Bomb", 9);
-        sys.enemySpikeObj = Piece(root, "Spike", 9);
-        sys.enemyBounce = Piece(root, "Bouncer", 9);
+        sys.collectSmall = Treasure(root, "Small", 10);
+        sys.collectMedium = Treasure(root, "Medium", 50);
+        sys.collectLarge = Treasure(root, "Large", 200);
+        sys.collectStar = Small(root, "Star", 7);
+        sys.enemyBomb = Small(root, "Bomb", 9);
+        sys.enemySpikeObj = Small(root, "Spike", 9);
+        sys.enemyBounce = Small(root, "Bouncer", 9);
         return root;
     }
 

@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using Xunit;
+
+public class TruckMazeTests : GameTest
+{
+    TruckMazeSystem sys;
+
+    void Play(int seed)
+    {
+        PlaySeeded(seed, 30, "TruckMaze");
+        Frames(59);
+        sys = EngineHost.Live<TruckMazeSystem>().Single();
+    }
+
+    Vector3Int Cell(Transform t) => sys.source.WorldToCell(t.position);
+
+    bool Crashed => System.Array.IndexOf(sys.playerTruck, sys.playerRen.sprite) >= 6;
+
+    // The first step of the shortest way along the roads from the truck to the nearest enemy truck.
+    Vector2 TowardAnEnemy()
+    {
+        var enemies = new HashSet<Vector3Int>(sys.baseCollectable.Cast<Transform>().Where(t => t.name == "EnemyTruck").Select(Cell));
+        var start = Cell(sys.player);
+        var first = new Dictionary<Vector3Int, Vector3Int> { [start] = Vector3Int.zero };
+        var queue = new Queue<Vector3Int>(new[] { start });
+        var steps = new[] { new Vector3Int(1, 0, 0), new Vector3Int(-1, 0, 0), new Vector3Int(0, 1, 0), new Vector3Int(0, -1, 0) };
+        while (queue.Count > 0)
+        {
+            var at = queue.Dequeue();
+            if (enemies.Contains(at)) return new Vector2(first[at].x, first[at].y);
+            foreach (var step in steps)
+            {
+                var next = at + step;
+                if (first.ContainsKey(next) || !sys.roads.Contains(sys.source.GetTile<Tile>(next)?.sprite)) continue;
+                first[next] = at == start ? step : first[at];
+                queue.Enqueue(next);
+            }
+        }
+        return Vector2.zero;
+    }
+
+    // Seeded: the road runs right from the start, and an enemy truck is near enough to be met.
+    [Fact]
+    public void TheTruckPicksUpTheBagsOnTheRoadsAndCrashesIntoAnEnemyTruck()
+    {
+        Play(1);
+        Type("right");
+        Assert.True(Cell(sys.player).x > 1);
+        Assert.Equal(10 * Cell(sys.player).x, MainGameSystem.score);
+
+        int lives = MainArcadeSystem.numLives;
+        for (int i = 0; i < 300 && !Crashed; i++)
+        {
+            host.handler.OnMove(EngineHost.Input(TowardAnEnemy()));
+            Frames(4);
+        }
+        Assert.True(Crashed);
+        Assert.Equal(lives - 1, MainArcadeSystem.numLives);
+    }
+}
