@@ -19,6 +19,8 @@ public abstract class GameTest : IDisposable
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
+        MainMenuManager.returnState = 0;
+        MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         host = Host.Start(dataPath);
     }
 
@@ -65,15 +67,10 @@ public abstract class GameTest : IDisposable
     }
 
     // A main session of registered games, handed on and loaded as the hub's pipes do: one round, switching games
-    // every timeBetween seconds.
-    protected static void PlaySession(int timeBetween, params string[] games)
-    {
-        MainGameScene.Hand(games, 1, timeBetween);
-        SceneManager.LoadScene("MainGame");
-        Frames(1);
-    }
+    // every timeBetween seconds, seeded (as a challenge hands one on) so that a run plays as the one before.
+    protected static void PlaySession(int timeBetween, params string[] games) => PlaySeeded(2, timeBetween, games);
 
-    // A seeded main session (as the daily challenge hands one on): its games lay their levels out as they did before.
+    // The same session with the seed that the games' random values follow, so that a test can aim at what they spawn.
     protected static void PlaySeeded(int seed, int timeBetween, params string[] games)
     {
         MainGameScene.Hand(games, 1, timeBetween);

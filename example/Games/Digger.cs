@@ -9,11 +9,7 @@ public static class DiggerPack
 {
     const float Cell = 2f / 3f;
 
-    public static void Register()
-    {
-        Registry.Game("Digger", 2, Prefab(), Shows);
-        Registry.Arcades.Add(new InputManager.ArcadeData { gameName = "Digger", arcadePrefabName = "Digger", gameplayLevel = 20 });
-    }
+    public static void Register() => Registry.Game("Digger", 2, Prefab(), Shows);
 
     static GameObject Prefab()
     {

@@ -7,11 +7,7 @@ using static Build;
 
 public static class TruckMazePack
 {
-    public static void Register()
-    {
-        Registry.Game("TruckMaze", 10, Prefab(), Shows);
-        Registry.Arcades.Add(new InputManager.ArcadeData { gameName = "TruckMaze", arcadePrefabName = "TruckMaze", gameplayLevel = 20 });
-    }
+    public static void Register() => Registry.Game("TruckMaze", 10, Prefab(), Shows);
 
     // Pieces are small beside the truck: only those on the road it drives are met.
     static GameObject Small(GameObject parent, string name, int layer) => Piece(parent, name, layer, 0.3f, 0.3f);
