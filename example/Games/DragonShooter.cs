@@ -1,0 +1,109 @@
+// The DragonShooter Gamepack: the dragon flies up over a town built from one room of the level map, again and again:
+// buildings that its shots burn (20 a tile), a crate that leaves a gem or a power-up, and a tank, a tower that shoots,
+// a boat and a plane, each worth its score.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using static Build;
+
+public static class DragonShooterPack
+{
+    public static void Register() => Registry.Game("DragonShooter", 6, Create(), Shows);
+
+    public static GameObject Create()
+    {
+        var root = EngineHost.Prefab("DragonShooter");
+        var game = root.AddComponent<Game>();
+        var sys = root.AddComponent<DragonShooterSystem>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        sys.cam = game.cam;
+        sys.objectBase = Child(root, "Objects");
+        sys.separator = Blank("separator");
+        sys.grass = Blank("grass");
+        sys.concrete = Blank("concrete");
+        sys.crate = Blank("crate");
+        sys.buildings = List(Blank("building"));
+        sys.collisionSprites = List();
+        sys.collision2Sprites = List();
+        sys.shoot = Clip("shoot");
+        sys.destroyObject = Clip("destroy");
+        sys.itemCollect = Clip("item");
+        sys.dragonHurt = Clip("hurt");
+
+        // One room of twenty rows of grass: a building in the dragon's column, a crate beside it, and the enemies.
+        Sprite tank = Blank("tank"), tower = Blank("tower"), boat = Blank("boat"), plane = Blank("plane");
+        var room = Tiles(root, "Town", sys.grass, -7, 0, 7, 19);
+        room.SetTile(new Vector3Int(0, 20, 0), Tile(sys.separator));
+        room.SetTile(new Vector3Int(-1, 4, 0), Tile(sys.buildings[0]));
+        room.SetTile(new Vector3Int(-1, 6, 0), Tile(sys.crate));
+        room.SetTile(new Vector3Int(-4, 9, 0), Tile(tank));
+        room.SetTile(new Vector3Int(-1, 12, 0), Tile(tower));
+        room.SetTile(new Vector3Int(4, 15, 0), Tile(boat));
+        room.SetTile(new Vector3Int(-1, 18, 0), Tile(plane));
+        sys.levels = new[] { new DragonShooterSystem.DragonShooterLevel { source = room, source2 = room, arcadeEnd = room } };
+        sys.target = Tiles(root, "Target");
+        sys.target.transform.localPosition = new Vector3(0, -4, 0);
+
+        var fire = Template(root, "EnemyFire", 9, 0.2f).AddComponent<DragonShooterBullet>();
+        fire.fromPlayer = false;
+        sys.enemyFire = fire.gameObject;
+        sys.explosion = Template(root, "Explosion", 0, 0);
+        sys.doubleShot = Template(root, "DoubleShot", 7, 0.5f);
+        sys.tripleShot = Template(root, "TripleShot", 7, 0.5f);
+        sys.greenGem = Template(root, "GreenGem", 7, 0.5f);
+        sys.greenGem.AddComponent<Collectable>().collectScore = 500;
+        sys.objectReplace = new[]
+        {
+            Enemy<DragonShooterTank>(root, sys, "Tank", tank, 100, 1),
+            Enemy<DragonShooterTower>(root, sys, "Tower", tower, 300, 3),
+            Enemy<DragonShooterBoat>(root, sys, "Boat", boat, 200, 2),
+            Enemy<DragonShooterPlane>(root, sys, "Plane", plane, 200, 1),
+        };
+        var towerEnemy = sys.objectReplace[1].obj.GetComponent<DragonShooterTower>();
+        towerEnemy.startShootTimer = 1;
+        towerEnemy.shootIntervalTimer = 2;
+
+        sys.player = Child(root, "Dragon", -0.5f, -3);
+        sys.playerRen = sys.player.AddComponent<SpriteRenderer>();
+        sys.bulletBase = Child(sys.player, "BulletBase", 0, 0.5f).transform;
+        sys.playerBullets = new[] { "Shot", "ShotLeft", "ShotRight" }.Select(name => Template(root, name, 0, 0).AddComponent<DragonShooterBullet>()).ToArray();
+        return root;
+    }
+
+    static GameObject Template(GameObject root, string name, int layer, float size)
+    {
+        var go = Sprite(root, name, 0, 0, layer).gameObject;
+        if (size > 0) go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
+        go.SetActive(false);
+        return go;
+    }
+
+    static Utils.ObjectAndTileReplace Enemy<T>(GameObject root, DragonShooterSystem sys, string name, Sprite sprite, int score, int hp) where T : DragonShooterEnemy, new()
+    {
+        var go = Template(root, name, 9, 0.8f);
+        var enemy = go.AddComponent<T>();
+        enemy.system = sys;
+        enemy.score = score;
+        enemy.numHP = hp;
+        enemy.ren = go.GetComponent<SpriteRenderer>();
+        return new Utils.ObjectAndTileReplace { sprite = sprite, newTileSprite = sys.grass, obj = go };
+    }
+
+    // The enemies and items on the way, the buildings burned, and where the dragon is.
+    static string Shows(Game game)
+    {
+        var sys = game.GetComponent<DragonShooterSystem>();
+        int enemies = 0, items = 0, burned = 0;
+        foreach (Transform t in sys.objectBase.transform)
+        {
+            if (t.GetComponent<DragonShooterEnemy>() != null) enemies++;
+            if (t.gameObject.layer == 7) items++;
+        }
+        BoundsInt cells = sys.target.cellBounds;
+        for (int x = cells.xMin; x < cells.xMax; x++)
+            for (int y = cells.yMin; y < cells.yMax; y++)
+                if (sys.target.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite == sys.concrete) burned++;
+        return $"enemies={enemies} items={items} burned={burned} x={Mathf.RoundToInt(sys.player.transform.position.x)}";
+    }
+}
