@@ -43,6 +43,16 @@ public static class Build
         return ren;
     }
 
+    // An inactive piece of a prefab (a shot, an enemy, an item) with its sprite and, when size > 0, its square box: the
+    // code clones it where it spawns one.
+    public static GameObject Piece(GameObject parent, string name, int layer = 0, float size = 0)
+    {
+        var go = Sprite(parent, name, 0, 0, layer).gameObject;
+        if (size > 0) go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
+        go.SetActive(false);
+        return go;
+    }
+
     public static Tile Tile(Sprite sprite) => new Tile { sprite = sprite };
 
     // A tilemap with the sprite laid on every cell of the rectangle (x0, y0) - (x1, y1), both ends included.

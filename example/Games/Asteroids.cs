@@ -23,7 +23,7 @@ public static class AsteroidsPack
         sys.destroyPlayerSFX = Clip("destroyPlayer");
         sys.bulletSFX = Clip("bullet");
 
-        var enemyBullet = Template(root, "EnemyBullet", 0.2f).AddComponent<HShooterEnemyBullet>();
+        var enemyBullet = Piece(root, "EnemyBullet", 9, 0.2f).AddComponent<HShooterEnemyBullet>();
         var small = Enemy(root, "AsteroidSmall", AsteroidEnemy.EnemyType.Asteroid, 0.5f, 50);
         small.spawnGem = true;
         var large = Enemy(root, "AsteroidLarge", AsteroidEnemy.EnemyType.Asteroid, 1, 100);
@@ -37,7 +37,7 @@ public static class AsteroidsPack
         ufo.shootObject = enemyBullet.gameObject;
         ufo.shootCooldown = 1.5f;
         sys.ufo = ufo.gameObject;
-        sys.weaponDouble = Template(root, "WeaponDouble", 0.5f, 7);
+        sys.weaponDouble = Piece(root, "WeaponDouble", 7, 0.5f);
         sys.gemBlue = Gem(root, "GemBlue", 100);
         sys.gemGreen = Gem(root, "GemGreen", 500);
         var types = new List<AsteroidEnemy.EnemyType> { AsteroidEnemy.EnemyType.Asteroid, AsteroidEnemy.EnemyType.Spaceship, AsteroidEnemy.EnemyType.UFO };
@@ -51,28 +51,20 @@ public static class AsteroidsPack
         player.sprRen.sprite = player.lookingUp;
         player.fireUp = Child(body, "FireUp");
         player.fireDiag = Child(body, "FireDiag");
-        player.bullet = Template(root, "Bullet", 0.2f);
+        player.bullet = Piece(root, "Bullet", 0, 0.2f);
         player.bullet.AddComponent<HShooterBullet>();
-        player.bulletDiag = Template(root, "BulletDiag", 0.2f);
+        player.bulletDiag = Piece(root, "BulletDiag", 0, 0.2f);
         player.bulletDiag.AddComponent<HShooterBullet>();
-        player.destroyFX = Template(root, "Explosion", 0.5f);
+        player.destroyFX = Piece(root, "Explosion", 0, 0.5f);
         player.pickupItem = Clip("pickup");
         sys.player = player;
         return root;
     }
 
-    // An inactive piece with its sprite and its box, cloned when spawned.
-    static GameObject Template(GameObject root, string name, float size, int layer = 0)
-    {
-        var go = Sprite(root, name, 0, 0, layer).gameObject;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
-        go.SetActive(false);
-        return go;
-    }
 
     static AsteroidEnemy Enemy(GameObject root, string name, AsteroidEnemy.EnemyType type, float size, int points)
     {
-        var enemy = Template(root, name, size, 9).AddComponent<AsteroidEnemy>();
+        var enemy = Piece(root, name, 9, size).AddComponent<AsteroidEnemy>();
         enemy.enemyType = type;
         enemy.numPoints = points;
         enemy.speed = 1.5f;
@@ -86,7 +78,7 @@ public static class AsteroidsPack
 
     static GameObject Gem(GameObject root, string name, int score)
     {
-        var gem = Template(root, name, 0.5f, 7);
+        var gem = Piece(root, name, 7, 0.5f);
         gem.AddComponent<Collectable>().collectScore = score;
         return gem;
     }

@@ -32,13 +32,13 @@ public static class BalloonPopPack
         sys.playerRen = Sprite(root, "Player", 0, -2);
         sys.player = sys.playerRen.transform;
         sys.playerShootPoint = Child(sys.player.gameObject, "ShootPoint", 0.4f, 0);
-        sys.playerBullet = Template(root, "Bullet", 0);
+        sys.playerBullet = Piece(root, "Bullet", 0);
         sys.playerBullet.AddComponent<BalloonPopBullet>();
 
-        var shot = Template(root, "AnimalShot", 9);
+        var shot = Piece(root, "AnimalShot", 9);
         shot.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 0.2f);
         shot.AddComponent<BalloonPopBullet>().fromPlayer = false;
-        var animal = Template(root, "BalloonDog", 9);
+        var animal = Piece(root, "BalloonDog", 9);
         animal.AddComponent<BoxCollider2D>().size = new Vector2(0.6f, 1.2f);
         var dog = animal.AddComponent<BalloonPopBalloonEnemy>();
         dog.system = sys;
@@ -61,16 +61,10 @@ public static class BalloonPopPack
         return root;
     }
 
-    static GameObject Template(GameObject root, string name, int layer)
-    {
-        var go = Sprite(root, name, 0, 0, layer).gameObject;
-        go.SetActive(false);
-        return go;
-    }
 
     static BalloonPopWeatherEnemy Weather(GameObject root, string name, BalloonPopWeatherEnemy.EnemyType type, BalloonPopSystem sys, float size)
     {
-        var go = Template(root, name, 9);
+        var go = Piece(root, name, 9);
         go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
         var enemy = go.AddComponent<BalloonPopWeatherEnemy>();
         enemy.enemyType = type;

@@ -45,13 +45,13 @@ public static class DragonShooterPack
         sys.target = Tiles(root, "Target");
         sys.target.transform.localPosition = new Vector3(0, -4, 0);
 
-        var fire = Template(root, "EnemyFire", 9, 0.2f).AddComponent<DragonShooterBullet>();
+        var fire = Piece(root, "EnemyFire", 9, 0.2f).AddComponent<DragonShooterBullet>();
         fire.fromPlayer = false;
         sys.enemyFire = fire.gameObject;
-        sys.explosion = Template(root, "Explosion", 0, 0);
-        sys.doubleShot = Template(root, "DoubleShot", 7, 0.5f);
-        sys.tripleShot = Template(root, "TripleShot", 7, 0.5f);
-        sys.greenGem = Template(root, "GreenGem", 7, 0.5f);
+        sys.explosion = Piece(root, "Explosion", 0, 0);
+        sys.doubleShot = Piece(root, "DoubleShot", 7, 0.5f);
+        sys.tripleShot = Piece(root, "TripleShot", 7, 0.5f);
+        sys.greenGem = Piece(root, "GreenGem", 7, 0.5f);
         sys.greenGem.AddComponent<Collectable>().collectScore = 500;
         sys.objectReplace = new[]
         {
@@ -67,21 +67,14 @@ public static class DragonShooterPack
         sys.player = Child(root, "Dragon", -0.5f, -3);
         sys.playerRen = sys.player.AddComponent<SpriteRenderer>();
         sys.bulletBase = Child(sys.player, "BulletBase", 0, 0.5f).transform;
-        sys.playerBullets = new[] { "Shot", "ShotLeft", "ShotRight" }.Select(name => Template(root, name, 0, 0).AddComponent<DragonShooterBullet>()).ToArray();
+        sys.playerBullets = new[] { "Shot", "ShotLeft", "ShotRight" }.Select(name => Piece(root, name, 0, 0).AddComponent<DragonShooterBullet>()).ToArray();
         return root;
     }
 
-    static GameObject Template(GameObject root, string name, int layer, float size)
-    {
-        var go = Sprite(root, name, 0, 0, layer).gameObject;
-        if (size > 0) go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
-        go.SetActive(false);
-        return go;
-    }
 
     static Utils.ObjectAndTileReplace Enemy<T>(GameObject root, DragonShooterSystem sys, string name, Sprite sprite, int score, int hp) where T : DragonShooterEnemy, new()
     {
-        var go = Template(root, name, 9, 0.8f);
+        var go = Piece(root, name, 9, 0.8f);
         var enemy = go.AddComponent<T>();
         enemy.system = sys;
         enemy.score = score;
