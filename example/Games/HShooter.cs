@@ -7,7 +7,44 @@ using static Build;
 
 public static class HShooterPack
 {
-    public static void Register() => Registry.Game("HShooter", 7, Create("HShooter"), Shows);
+    public static void Register()
+    {
+        Registry.Game("HShooter", 7, Create("HShooter"), Shows);
+        Registry.Prefab("Bosspacks/HShooter", CreateBoss());
+    }
+
+    // The boss form: the same cave in a boss battle, with the boss fish floating before the sub, spitting fish and,
+    // when the boss panics, lasers from its eyes; each hit lowers the boss's HP.
+    public static GameObject CreateBoss()
+    {
+        var root = Create("HShooter");
+        var game = root.GetComponent<Game>();
+        game.isBossBattle = true;
+        var ren = Sprite(root, "Boss1", 5, 0, 9);
+        ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2, 2);
+        var boss = ren.gameObject.AddComponent<HShooterBoss1>();
+        boss.ren = ren;
+        boss.mouth = Sprite(ren.gameObject, "Mouth", -0.8f, -0.3f);
+        boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.5f), Sprite(ren.gameObject, "EyeR", 0, 0.5f) };
+        boss.mouthClosed = Blank("mouthClosed");
+        boss.mouthOpened = Blank("mouthOpened");
+        boss.eyesClosed = Blank("eyesClosed");
+        boss.eyesOpened = Blank("eyesOpened");
+        boss.eyesFlash = Blank("eyesFlash");
+        boss.gotHit = Clip("bossHit");
+        boss.laserShootAudio = Clip("laser");
+        var spat = Asset("SpatFish", 9, 0.6f).AddComponent<HShooterEnemy>();
+        spat.ren = spat.GetComponent<SpriteRenderer>();
+        spat.destroyPrefab = Asset("SpatFishExplosion", 0, 0);
+        spat.score = 50;
+        boss.shootObject = spat.gameObject;
+        boss.shootPositions = new[] { boss.mouth.transform };
+        boss.shootVel = new Vector3(-3, 0, 0);
+        boss.randomShootAngle = 30;
+        boss.laserShootObject = Asset("Laser", 9, 0.3f);
+        boss.laserShootObject.AddComponent<HShooterEnemyBullet>();
+        return root;
+    }
 
     public static GameObject Create(string name)
     {
