@@ -1,0 +1,74 @@
+// The Bomber micro-game's prefab: the player's truck with the bomb it holds and the target marker, the town's tilemap
+// that the system fills with roads, buildings and water, and the templates it spawns: the bomb, the enemy trucks and
+// the collectables.
+using UnityEngine;
+using UnityEngine.Tilemaps;
+using static Build;
+
+public static class BomberPack
+{
+    public static void Register() => Registry.Game("Bomber", 4, Create(), Shows);
+
+    static GameObject Create()
+    {
+        var system = GamePack<BomberSystem>("Bomber");
+        var root = system.gameObject;
+        system.game = root.GetComponent<Game>();
+        system.cam = system.game.cam;
+        system.source = Child<Tilemap>(root, "Town");
+        system.source.cellSize = new Vector3(2f / 3, 2f / 3, 0);
+        system.roads = new[] { Blank("road") };
+        system.buildingsSmall = new[] { Blank("building") };
+        system.water = Blanks("water", 3);
+        system.bossBase = Blank("bossBase");
+
+        system.playerRen = Sprite(root, "Player");
+        system.player = system.playerRen.transform;
+        system.playerTruck = Blanks("truck", 8);
+        system.bomb = Sprite(system.player.gameObject, "Bomb").transform;
+        system.target = Sprite(root, "Target").transform;
+        system.baseCollectable = Child(root, "Spawned").transform;
+        system.explodeAudio = Child<AudioSource>(root, "Explode");
+        system.throwAudio = Child<AudioSource>(root, "Throw");
+        system.deathAudio = Child<AudioSource>(root, "Death");
+
+        var bomb = Sprite(root, "ThrownBomb");
+        system.bombPrefab = bomb.gameObject.AddComponent<BomberBomb>();
+        bomb.gameObject.SetActive(false);
+        system.enemyTruck = Blanks("enemyTruck", 4);
+        system.enemy = Enemy(system, "Enemy");
+        system.enemyShooter = Enemy(system, "EnemyShooter");
+        system.enemyAI = Enemy(system, "EnemyAI");
+        system.enemyBoss = Enemy(system, "EnemyBoss");
+        system.smallCollectable = Gem(root, "Small", 50);
+        system.bigCollectable = Gem(root, "Big", 200);
+        system.redCollectable = Gem(root, "Red", 1000);
+        system.arcadeDef = new BomberSystem.ArcadeLevelDef[0];
+        return root;
+    }
+
+    static GameObject Enemy(BomberSystem system, string name)
+    {
+        var enemy = Sprite(system.gameObject, name).gameObject.AddComponent<BomberEnemy>();
+        enemy.system = system;
+        enemy.gameObject.SetActive(false);
+        return enemy.gameObject;
+    }
+
+    static GameObject Gem(GameObject root, string name, int score)
+    {
+        var gem = Box(root, name, 0, 0, 0.3f, 0.3f, 7).gameObject;
+        gem.AddComponent<Collectable>().collectScore = score;
+        gem.SetActive(false);
+        return gem;
+    }
+
+    // The truck's cell, and whether it has been hit.
+    static string Shows(Game game)
+    {
+        var system = game.GetComponent<BomberSystem>();
+        if (system.source == null || system.game.cam == null) return "";
+        Vector3Int cell = system.source.WorldToCell(system.player.position);
+        return $"truck={cell.x},{cell.y}" + (system.IsPlayerDead() ? " hit" : "");
+    }
+}
