@@ -1,0 +1,115 @@
+// The Wrecking micro-game's prefab: the player with its walk, punch, climb and drop animations, the 6x6 wall that
+// the system fills from its block templates (four plain colours, the star, the two bombs and the pow block), and the
+// enemy templates (spike balls, icicles, the fireball and the ghost) that drop or fly in on layer 9.
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using static Build;
+
+public static class WreckingPack
+{
+    public static void Register() => Registry.Game("Wrecking", 5, Create(), Shows);
+
+    static GameObject Create()
+    {
+        var system = GamePack<WreckingSystem>("Wrecking");
+        var root = system.gameObject;
+        system.cam = root.GetComponent<Game>().cam;
+        system.bottomLeft = new Vector3(-5f / 3, -2, 0);
+        system.spacing = new Vector3(2f / 3, 2f / 3, 0);
+        system.blockObject = Child(root, "Blocks");
+        system.baseCollectable = Child(root, "Spawned").transform;
+        system.audioSource = Child<AudioSource>(root, "Sound");
+        system.hitAudio = Clip("hit");
+        system.destroyAudio = Clip("destroy");
+        system.explodeAudio = Clip("explode");
+        system.deathAudio = Clip("death");
+
+        system.playerRen = Sprite(root, "Player");
+        system.player = system.playerRen.transform;
+        system.playerIdle = system.playerRen.sprite;
+        system.playerWalkAnimation = Animation(system.player.gameObject, "walk", 0.1f);
+        system.playerPunchAnimation = Animation(system.player.gameObject, "punch", 0.05f);
+        system.playerUpAnimation = Frames(root, "Climb");
+        system.playerDownAnimation = Frames(root, "Drop");
+        system.playerDead = Sprite(root, "PlayerDead").gameObject;
+        system.playerDead.SetActive(false);
+        system.bom = Sprite(root, "Bom").gameObject;
+        system.target = Child(root, "Target").transform;
+        system.cornerPositions = new[] { Child(root, "CornerBL", -5f / 3, -2), Child(root, "CornerTR", 5f / 3, 4f / 3) };
+
+        system.bombLeftRightBlock = Blank("bombH");
+        system.bombUpDownBlock = Blank("bombV");
+        system.powBlock = Blank("pow");
+        system.explodeAnim = Blanks("explode", 3);
+        system.blocks = Enumerable.Range(0, 5).Select(i => Block(root, "Block" + i, Blank("block" + i), WreckingBlock.SpecialBlockType.None)).ToArray();
+        system.starBlock = Block(root, "Star", Blank("star"), WreckingBlock.SpecialBlockType.StarBlock);
+        system.bombHBlock = Block(root, "BombH", system.bombLeftRightBlock, WreckingBlock.SpecialBlockType.HBomb);
+        system.bombVBlock = Block(root, "BombV", system.bombUpDownBlock, WreckingBlock.SpecialBlockType.VBomb);
+        system.blastBlock = Block(root, "Pow", system.powBlock, WreckingBlock.SpecialBlockType.Pow);
+
+        system.enemySpikeBall = Enemy(root, "SpikeBall").AddComponent<WreckingEnemySpike>().gameObject;
+        system.enemySpikeBall.GetComponent<WreckingEnemySpike>().sfx = system.audioSource;
+        system.enemyIcicle = Enemy(root, "Icicle").AddComponent<WreckingEnemyIcicle>().gameObject;
+        system.enemyIcicle.GetComponent<WreckingEnemyIcicle>().sfx = system.audioSource;
+        system.fireball = Enemy(root, "Fireball").AddComponent<WreckingFireball>().gameObject;
+        system.ghost = Enemy(root, "Ghost");
+
+        system.uiImages = new[] { Child<Image>(root, "UI0"), Child<Image>(root, "UI1") };
+        system.mainQty = Child(root, "MainQty");
+        system.ratioQty = Child(root, "RatioQty");
+        system.ratioLeft = new[] { Child<Image>(root, "RatioL0"), Child<Image>(root, "RatioL1") };
+        system.ratioRight = new[] { Child<Image>(root, "RatioR0"), Child<Image>(root, "RatioR1") };
+        return root;
+    }
+
+    static SpriteAnimation Animation(GameObject go, string name, float timeBetween)
+    {
+        var anim = go.AddComponent<SpriteAnimation>();
+        anim.spr = Blanks(name, 3);
+        anim.timeBetween = timeBetween;
+        anim.enabled = false;
+        return anim;
+    }
+
+    // A climb or drop: two frames shown one after the other, once.
+    static GameObjectAnimation Frames(GameObject root, string name)
+    {
+        var anim = Child<GameObjectAnimation>(root, name);
+        anim.obj = new[] { Sprite(anim.gameObject, name + "0").gameObject, Sprite(anim.gameObject, name + "1").gameObject };
+        anim.timeBetween = 0.1f;
+        anim.loop = false;
+        anim.enabled = false;
+        return anim;
+    }
+
+    static GameObject Block(GameObject root, string name, Sprite sprite, WreckingBlock.SpecialBlockType type)
+    {
+        var ren = Sprite(root, name);
+        ren.sprite = sprite;
+        Animation(ren.gameObject, name + "Break", 0.05f);
+        var block = ren.gameObject.AddComponent<WreckingBlock>();
+        block.blockType = type;
+        block.bonus = Clip("bonus");
+        block.explode = Clip("explode");
+        ren.gameObject.SetActive(false);
+        return ren.gameObject;
+    }
+
+    static GameObject Enemy(GameObject root, string name)
+    {
+        var enemy = Box(root, name, 0, 0, 0.5f, 0.5f, 9).gameObject;
+        enemy.AddComponent<SpriteRenderer>().sprite = Blank(name);
+        enemy.SetActive(false);
+        return enemy;
+    }
+
+    // The player's place on the wall, or that it is falling after a hit.
+    static string Shows(Game game)
+    {
+        var system = game.GetComponent<WreckingSystem>();
+        if (system.playerDead.activeSelf) return "player=down";
+        Vector3 p = (system.player.position - system.cam.transform.position - system.bottomLeft) * 1.5f;
+        return $"player={Mathf.RoundToInt(p.x)},{Mathf.RoundToInt(p.y)}";
+    }
+}
