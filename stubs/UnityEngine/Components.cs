@@ -101,10 +101,20 @@ namespace UnityEngine.Playables
 
     public class PlayableDirector : Behaviour
     {
+        internal float length = float.PositiveInfinity;
+        bool playing;
+        float endsAt;
+
         public DirectorWrapMode extrapolationMode { get; set; }
-        public PlayState state { get; private set; }
-        public void Play() => state = PlayState.Playing;
-        public void Stop() => state = default;
+        // With wrap mode None the director stops at the end of its timeline.
+        public PlayState state =>
+            playing && (extrapolationMode != DirectorWrapMode.None || EngineHost.clock < endsAt) ? PlayState.Playing : default;
+        public void Play()
+        {
+            playing = true;
+            endsAt = EngineHost.clock + length;
+        }
+        public void Stop() => playing = false;
     }
 }
 

@@ -17,6 +17,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
+        internal static float clock;
         internal static string pendingScene;
         internal static string activeScene = "";
 
@@ -47,11 +48,15 @@ namespace UnityEngine
             return input;
         }
 
+        /// <summary>The length of the timeline that a director plays (its playable asset's duration).</summary>
+        public static void Timeline(Playables.PlayableDirector director, float seconds) => director.length = seconds;
+
         /// <summary>Advances one frame of dt seconds (before Time.timeScale).</summary>
         public static void Step(float dt = 1f / 60f)
         {
             Time.unscaledDeltaTime = dt;
             Time.deltaTime = dt * Time.timeScale;
+            clock += Time.deltaTime;
             var answers = later.ToList();
             later.Clear();
             foreach (Action a in answers) a();
