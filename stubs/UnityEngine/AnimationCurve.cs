@@ -13,7 +13,7 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        private Keyframe[] m_Keys = new Keyframe[0];
+        [SerializeField] private Keyframe[] m_Keys = new Keyframe[0];
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
