@@ -495,13 +495,13 @@ public class Bike : InputListener
 
         if (iterationNo == 2)
         {
-            Vector2 pos2 = FindNearestPointOnLine((Vector2)obj.transform.position, endPos, endPos2);
+            Vector2 pos2 = FindNearestPointOnLine(endPos, endPos2, (Vector2)obj.transform.position);
             if (obj.transform.position.x > pos2.x)
             {
                 button = false;
                 finished = true;
 
-                if (!cheerPlayed)
+                if (!cheerPlayed && obj == player)
                 {
                     InputManager.Instance.AddScore(player.gameObject, 1000, true);
                     cheerPlayed = true;

@@ -1,0 +1,59 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The racing games, each in the racing lane of a main session: the race runs before, between and after the rounds of
+// the session's other game, and its last lap ends the session.
+public class RacingTests : GameTest
+{
+    // A seeded session of a test game and the race, three rounds as the hub hands them on.
+    static void Race(string race, int timeBetween)
+    {
+        MicroGame("Coins");
+        MainGameScene.Hand(new[] { "Coins", race }, 3, timeBetween);
+        MainGameSystem.gameplayListData.deterministic = true;
+        MainGameSystem.deterministicValue = 2;
+        SceneManager.LoadScene("MainGame");
+        Frames(1);
+    }
+
+    // Advances frames until the race is on screen and the condition holds; returns the frames advanced.
+    static int Until<T>(System.Func<T, bool> condition, int maxFrames = 2000)
+    {
+        for (int i = 0; i < maxFrames; i++)
+        {
+            var racer = EngineHost.Live<T>().FirstOrDefault();
+            if (racer != null && condition(racer)) return i;
+            Frames(1);
+        }
+        throw new Xunit.Sdk.XunitException("not reached in " + maxFrames + " frames");
+    }
+
+    [Fact]
+    public void BikeScoresTheStartTheCoinsItRidesOverAndTheFinishOfTheLastRunWhichEndsTheSession()
+    {
+        Race("Race_Bike", 10);
+        Until<Bike>(b => b.signal.sprite.name == "go");
+        var bike = EngineHost.Live<Bike>().Single();
+        Type("button");
+        Assert.Equal(500, MainGameSystem.score);
+        Type("button", "button", "button", "button", "down", "stop", "button", "button", "button");
+        Assert.Equal(-2, Mathf.RoundToInt(bike.player.transform.localPosition.y));
+        Assert.True(MainGameSystem.score > 500);
+
+        // The last run: the bike rides by itself, and the finish line's 1000 comes when the player's bike crosses it,
+        // not the rivals that start ahead.
+        Until<Bike>(b => b.player.transform.localPosition.x >= 400, 4000);
+        long before = MainGameSystem.score;
+        int frames = Until<Bike>(b => MainGameSystem.score > before);
+        Assert.Equal(before + 1000, MainGameSystem.score);
+        Assert.InRange(bike.player.transform.localPosition.x, 410f, 410.3f);
+        Assert.Contains(bike.enemies, e => e.transform.localPosition.x > 410);
+
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name == "MainGame"; i++, frames++) Frames(1);
+        Assert.True(frames < 540);
+        Assert.Equal("EndGame", SceneManager.GetActiveScene().name);
+        Assert.Equal(MainGameSystem.score, InputManager.Instance.lastScoreTracker["Race_Bike"]);
+    }
+}
