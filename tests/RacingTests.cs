@@ -56,4 +56,38 @@ public class RacingTests : GameTest
         Assert.Equal("EndGame", SceneManager.GetActiveScene().name);
         Assert.Equal(MainGameSystem.score, InputManager.Instance.lastScoreTracker["Race_Bike"]);
     }
+
+    // The last run of a GeneralRacing race, on screen with the finish course: crossing the finish scores 1000 and the
+    // race ends the session itself, four seconds later, with the race's score reported to the results.
+    static void FinishLastRun(string race, int maxFrames)
+    {
+        Until<RacingGame>(g => g.racing.endTilemap.gameObject.activeSelf, 5000);
+        long before = MainGameSystem.score;
+        int frames = Until<RacingGame>(g => MainGameSystem.score > before, maxFrames);
+        Assert.Equal(before + 1000, MainGameSystem.score);
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name == "MainGame"; i++, frames++) Frames(1);
+        Assert.Equal("EndGame", SceneManager.GetActiveScene().name);
+        Assert.InRange(frames, 240, maxFrames + 250);
+        Assert.Equal(MainGameSystem.score, InputManager.Instance.lastScoreTracker[race]);
+    }
+
+    [Fact]
+    public void WaterShotsBreakTheRockAheadAndTheLastRunEndsAtTheFinish()
+    {
+        Race("Race_Water", 10);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        var water = EngineHost.Live<WaterRacing>().Single();
+        var rock = water.transform.Find("Spawn Parent").Cast<Transform>().Where(t => t.name.StartsWith("Rock")).OrderBy(t => t.position.y).First();
+        var boat = water.player.transform;
+        var toRock = new Vector2(Mathf.Sign(rock.position.x - boat.position.x), 0);
+        host.handler.OnMove(EngineHost.Input(toRock));
+        while (Mathf.Abs(rock.position.x - boat.position.x) > 0.05f) Frames(1);
+        Type("stop");
+        for (int i = 0; i < 20 && rock != null; i++) Type("button");
+        Assert.True(rock == null);
+        Assert.True(water.player.activeSelf);
+        Assert.True(MainGameSystem.score >= 100);
+
+        FinishLastRun("Race_Water", 400);
+    }
 }
