@@ -90,4 +90,21 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_Water", 400);
     }
+
+    [Fact]
+    public void SkateboardJumpsOnTheButtonAndATireKnocksTheSkaterOffUntilTheStreetIsBelow()
+    {
+        Race("Race_Skateboard", 10);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        var skater = EngineHost.Live<SkateboardRacing>().Single();
+        Until<SkateboardRacing>(s => !s.player.activeSelf, 200);
+        Assert.True(skater.dogLose.activeSelf);
+        int frames = Until<SkateboardRacing>(s => s.player.activeSelf, 200);
+        Assert.InRange(frames, 85, 95);
+        Assert.False(skater.dogLose.activeSelf);
+        Type("button");
+        Assert.True(skater.player.transform.localPosition.y > 0.8f);
+
+        FinishLastRun("Race_Skateboard", 400);
+    }
 }
