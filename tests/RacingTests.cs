@@ -107,4 +107,24 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_Skateboard", 400);
     }
+
+    [Fact]
+    public void SkiScoresTheGatePassedCrashesOnAHazardAndLaysTheMiddleRunsRoomsWithoutRepeatingOne()
+    {
+        Race("Race_Ski", 10);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        var skier = EngineHost.Live<SkiRacing>().Single();
+        Until<SkiRacing>(s => s.player.transform.localPosition.y < -4.5f);
+        Assert.Equal(100, MainGameSystem.score);
+        Until<SkiRacing>(s => s.playerCrash.activeSelf, 200);
+        Assert.Equal(100, MainGameSystem.score);
+
+        // The middle run: rooms of flags and of obstacles in turn below the start room (at cell row -10); the room of
+        // obstacles with the tree (at its bottom row, cell x -2) is never laid twice in a row.
+        Until<SkiRacing>(s => s.target.cellBounds.yMin <= -64, 3000);
+        var trees = new[] { -16, -28, -40, -52, -64 }.Select(y => skier.target.GetTile<UnityEngine.Tilemaps.Tile>(new Vector3Int(-2, y, 0)) != null).ToArray();
+        Assert.Equal(new[] { trees[0], !trees[0], trees[0], !trees[0], trees[0] }, trees);
+
+        FinishLastRun("Race_Ski", 400);
+    }
 }

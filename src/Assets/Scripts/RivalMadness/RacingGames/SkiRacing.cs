@@ -267,11 +267,11 @@ public class SkiRacing : GeneralRacing
 
         if (startObst)
         {
-            prevIdxO = prevIdx;
+            prevIdxO = idxS;
         }
         else
         {
-            prevIdxF = prevIdx;
+            prevIdxF = idxS;
         }
 
         prevIdx = idxS;
