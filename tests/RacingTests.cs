@@ -127,4 +127,31 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_Ski", 400);
     }
+
+    // Holds up or down until the player is in the lane of the given height, then lets go.
+    void ToLane(GameObject player, float y)
+    {
+        host.handler.OnMove(EngineHost.Input(new Vector2(0, Mathf.Sign(y - player.transform.position.y))));
+        for (int i = 0; i < 60 && Mathf.Abs(player.transform.position.y - y) > 0.1f; i++) Frames(1);
+        Type("stop");
+    }
+
+    [Fact]
+    public void SpeedBikeJumpsFromTheRampBeforeAHoleForFourHundred()
+    {
+        Race("Race_SpeedBike", 10);
+        Until<SpeedBikeRacing>(s => s.hole.gameObject.activeSelf, 2000);
+        var bike = EngineHost.Live<SpeedBikeRacing>().Single();
+        var ramp = bike.GetSpawnParent().transform.Cast<Transform>().Single(t => t.name == "Ramp");
+        ToLane(bike.player, ramp.position.y);
+        host.handler.OnButton(EngineHost.Input(true));
+        Until<SpeedBikeRacing>(s => ramp.position.x < s.player.transform.position.x + 0.6f, 300);
+        long before = MainGameSystem.score;
+        Frames(15);
+        Assert.Equal(before + 400, MainGameSystem.score);
+        Assert.True(bike.playerVehicleBase.transform.localPosition.y > 0.3f);
+        host.handler.OnButton(EngineHost.Input(false));
+
+        FinishLastRun("Race_SpeedBike", 600);
+    }
 }

@@ -1,0 +1,68 @@
+// The SpeedBike race's prefab: the player's hover bike speeds right along a road that scrolls past the camera, moving
+// freely in a band of three lanes (up/down, left/right), the button boosting. Gems and blocks flash in at the right in
+// a lane, then come at the player; rival bikes race the first run, cars come in the middle run, and ramps come before a
+// hole across the road: a ramp jumps the bike over it (400), the hole without one crashes it. The last run ends at the
+// finish line that scrolls in.
+using UnityEngine;
+using static Build;
+
+public static class SpeedBikePack
+{
+    public static void Register() => Registry.Game("Race_SpeedBike", 5, Create(), GeneralRacingPack.Shows, "Racing");
+
+    static GameObject Create()
+    {
+        var racer = GeneralRacingPack.Create<SpeedBikeRacing>("Race_SpeedBike");
+        var root = racer.gameObject;
+        racer.hlimit = 4;
+        racer.vlimit = 1;
+        racer.vlimitUp = 1;
+        racer.yRandStart = -2f / 3f;
+        racer.player.transform.localPosition = new Vector3(-1, 0, 0);
+        var vehicle = Bike(racer.player);
+        racer.playerVehicleBase = vehicle;
+        racer.vehicleOrigin = Child(racer.player, "VehicleOrigin").transform;
+        racer.playerFlame = vehicle.transform.Find("Flame").gameObject;
+        racer.playerVehicleNeutral = Sprite(vehicle, "Neutral").gameObject;
+        racer.playerVehicleUp = Sprite(vehicle, "Up").gameObject;
+        racer.playerVehicleDown = Sprite(vehicle, "Down").gameObject;
+        racer.playerShadow = Sprite(racer.player, "Shadow").gameObject;
+        racer.playerCrash = Sprite(racer.player, "Crash").gameObject;
+        racer.playerCrash.SetActive(false);
+        racer.playerSprites = Blanks("speedBike", 3);
+        var rival0 = Child(root, "Rival0", -1, 2f / 3f);
+        var rival1 = Child(root, "Rival1", -1, -2f / 3f);
+        Bike(rival0);
+        Bike(rival1);
+        racer.enemies = new[] { rival0, rival1 };
+
+        racer.collectable1 = GeneralRacingPack.Coin(root, "BigGem", 500);
+        racer.collectable2 = GeneralRacingPack.Coin(root, "Gem", 100);
+        racer.spawnObjectObstacle = GeneralRacingPack.Piece(root, "Block", 9);
+        racer.spawnObjectRamp = GeneralRacingPack.Piece(root, "Ramp", 6);
+        racer.spawnObjectSpike = GeneralRacingPack.Piece(root, "Spike", 9);
+        racer.enemyPrefab = GeneralRacingPack.Piece(root, "Car", 9);
+        racer.hole = Box(root, "Hole", 0, 0, 1, 2.5f, 4).transform;
+        racer.hole2 = Box(root, "Hole2", 0, 0, 1, 2.5f, 4).transform;
+        racer.holeOrigin = Child(root, "HoleOrigin", 11, 0).transform;
+        racer.explodeObj = Sprite(root, "Explosion").gameObject;
+        racer.explodeObj.SetActive(false);
+        racer.endPosition = Child(root, "Finish", 10, 0).transform;
+        racer.startEndPosition = Child(root, "FinishStart", 10, 0).transform;
+        racer.turn = Clip("turn");
+        racer.destroy = Clip("destroy");
+        racer.flagGet = Clip("flagGet");
+        racer.boost = Clip("boost");
+        racer.jump = Clip("jump");
+        racer.checkPointSFX = Clip("checkPoint");
+        return root;
+    }
+
+    // A bike: its "vehicle" that bobs (with the exhaust "Flame").
+    static GameObject Bike(GameObject rider)
+    {
+        var vehicle = Child(rider, "vehicle");
+        Sprite(vehicle, "Flame");
+        return vehicle;
+    }
+}
