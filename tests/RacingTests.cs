@@ -154,4 +154,22 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_SpeedBike", 600);
     }
+
+    [Fact]
+    public void RCDrivesUpTheTrackOnTheButtonCollectingTheGemsOnItAndTheLastRunIsADashToTheFinish()
+    {
+        Race("Race_RC", 10);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        var rc = EngineHost.Live<RacingRC>().Single();
+        host.handler.OnButton(EngineHost.Input(true));
+        Frames(150);
+        Assert.InRange(rc.player.transform.position.y, 8f, 12f);
+        Assert.Equal(0, MainGameSystem.score);
+        Frames(250);
+        Assert.True(rc.player.transform.position.y > 35);
+        Assert.Equal(600, MainGameSystem.score);
+        host.handler.OnButton(EngineHost.Input(false));
+
+        FinishLastRun("Race_RC", 400);
+    }
 }
