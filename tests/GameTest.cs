@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
+        MainGameSystem.deterministicValue = 0;
         MainMenuManager.returnState = 0;
         MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         // the hub's HUD counts the score up from the total it first saw, kept for the whole run of the program
