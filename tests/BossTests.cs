@@ -11,7 +11,7 @@ public class BossTests : GameTest
     static string Scene => SceneManager.GetActiveScene().name;
 
     // Punches the boss whenever a boss game is on screen and the player is not hurt, until the fight is over.
-    public static void Fight(Host host, bool punch)
+    internal static void Fight(Host host, bool punch)
     {
         for (int i = 0; i < 400 && Scene == "Boss1Game"; i++)
         {

@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -40,5 +42,24 @@ public class DungeonTests : GameTest
         }
         Assert.True(gameOver);
         Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
+    }
+
+    // Through the door on the right, the player walks on as seen from the side (DungeonPlayer restarted the up-down
+    // walk there).
+    [Fact]
+    public void WalkingThroughASideDoorShowsTheSideWalk()
+    {
+        PlaySeeded(1, 20, "Dungeon");
+        Frames(40);
+        var player = EngineHost.Live<DungeonPlayer>().Single();
+        host.handler.OnMove(EngineHost.Input(new Vector2(1, 0)));
+        var seen = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < 90; i++)
+        {
+            Frames(1);
+            if (player.sprRen.enabled) seen.Add(player.sprRen.sprite.name);
+        }
+        Assert.Contains("room=1,0", Host.State());
+        Assert.All(seen, name => Assert.StartsWith("walkH", name));
     }
 }

@@ -23,7 +23,8 @@ public static class DungeonPack
         Registry.Shows("DungeonBoss1", Shows);
     }
 
-    // The map: the start room, rooms up a corridor, the end room at its top (boss form: the start room alone). A room
+    // The map: the start room with a room beside it, rooms up a corridor, the end room at its top (boss form: the start
+    // room alone). A room
     // is 20 x 14 cells; its sections are cut from the source maps by the separator; a tile whose sprite an
     // objectReplace names becomes that object in the room.
     public static GameObject Create(string name, bool boss)
@@ -60,6 +61,7 @@ public static class DungeonPack
         if (!boss)
         {
             Fill(system.map, Blank("room"), 0, 1, 0, 5);
+            system.map.SetTile(new Vector3Int(1, 0, 0), Tile(Blank("room")));
             system.map.SetTile(new Vector3Int(0, 6, 0), Tile(system.mapEnd));
         }
         system.doors = new[]
@@ -197,7 +199,7 @@ public static class DungeonPack
 
     static DungeonPlayer Player(GameObject root, DungeonSystem system)
     {
-        var player = Child<DungeonPlayer>(root, "Player", 6.7f, 9f);
+        var player = Child<DungeonPlayer>(root, "Player", 6.7f, 10.1f);
         player.system = system;
         player.sprRen = player.gameObject.AddComponent<SpriteRenderer>();
         player.boxColl = player.gameObject.AddComponent<BoxCollider2D>();

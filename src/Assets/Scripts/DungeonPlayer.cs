@@ -197,7 +197,7 @@ public class DungeonPlayer : InputListener
                             walkH.enabled = true;
                             walkV.enabled = false;
                             walkVD.enabled = false;
-                            walkV.Restart();
+                            walkH.Restart();
                             target.y = (rBounds.y + rBounds.w) / 2;
                             timer = 1;
                         }
@@ -207,7 +207,7 @@ public class DungeonPlayer : InputListener
                             walkH.enabled = true;
                             walkV.enabled = false;
                             walkVD.enabled = false;
-                            walkV.Restart();
+                            walkH.Restart();
                             target.y = (rBounds.y + rBounds.w) / 2;
                             timer = 1;
                         }
