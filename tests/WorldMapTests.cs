@@ -9,6 +9,7 @@ public class WorldMapTests : GameTest
     {
         WorldMapManager.returningFromGame = false;
         BossGameSystem.fromBossSystem = false;
+        MainGameSystem.deterministicValue = 0; // as a fresh start has it: a seeded session left its own
     }
 
     static string Scene => SceneManager.GetActiveScene().name;

@@ -46,7 +46,7 @@ public static class WorldMapScene
                 gameplayEntries = new GameList.GameplayEntries
                 {
                     maingameList = new[] { "Dungeon" }, racingList = new string[0], numGames = 1, numIterations = 1,
-                    timeBetweenMin = 5, timeBetweenMax = 5, scoringScale = 0.05f, deterministic = true, deterministicValue = 1
+                    timeBetweenMin = 5, timeBetweenMax = 5, scoringScale = 0.05f, deterministic = true
                 }
             },
             new WorldMap.LevelData { entryName = "Boss1Game", displayName = "BOSS", pointPairs = new[] { boss } },
