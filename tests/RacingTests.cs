@@ -172,4 +172,35 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_RC", 400);
     }
+
+    // Steers the 3D car towards the nearest piece on the road whose sprite has the given name, until the condition holds.
+    // Steering moves the road under the car: right shifts the road (and the pieces on it) right.
+    void DriveAt(Racing3D racer, string sprite, System.Func<bool> condition)
+    {
+        var road = racer.transform.Find("Spawn Parent");
+        for (int i = 0; i < 600 && !condition(); i++)
+        {
+            var piece = road.Cast<Transform>().Select(t => t.GetComponent<SpriteRenderer>()).Where(r => r != null && r.enabled && r.sprite.name.StartsWith(sprite))
+                .OrderBy(r => r.transform.position.y).FirstOrDefault();
+            float dx = piece == null ? 0 : piece.transform.position.x - racer.player.transform.position.x;
+            host.handler.OnMove(EngineHost.Input(new Vector2(Mathf.Abs(dx) < 0.3f ? 0 : -Mathf.Sign(dx), 0)));
+            Frames(1);
+        }
+        host.handler.OnMove(EngineHost.Input(Vector2.zero));
+        Assert.True(condition());
+    }
+
+    [Fact]
+    public void Racing3DScoresTheGreenGemThatTheCarIsSteeredTo()
+    {
+        Race("Race_3D", 10);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        var racer = EngineHost.Live<Racing3D>().Single();
+        host.handler.OnButton(EngineHost.Input(true));
+        DriveAt(racer, "gemGreen", () => MainGameSystem.score > 0);
+        Assert.Equal(250, MainGameSystem.score);
+        host.handler.OnButton(EngineHost.Input(false));
+
+        FinishLastRun("Race_3D", 600);
+    }
 }

@@ -62,7 +62,7 @@ public static class GeneralRacingPack
     {
         var racer = ((RacingGame)game).racing;
         Vector3 p = racer.player.transform.position - game.transform.position;
-        return $"light={racer.signal.sprite.name} x={Mathf.RoundToInt(p.x)} y={Mathf.RoundToInt(p.y)}" +
+        return $"light={(racer.signal == null ? "gone" : racer.signal.sprite.name)} x={Mathf.RoundToInt(p.x)} y={Mathf.RoundToInt(p.y)}" +
                (racer.player.activeSelf ? "" : " crashed");
     }
 }
