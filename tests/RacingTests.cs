@@ -203,4 +203,21 @@ public class RacingTests : GameTest
 
         FinishLastRun("Race_3D", 600);
     }
+
+    // The template has no finish of its own: its last run holds the session, which waits for a race to end.
+    [Fact]
+    public void RacingTemplateCollectsTheCoinOnTheStartOnceTheRaceIsOnAndItsLastRunHoldsTheSession()
+    {
+        Race("Race_Template", 6);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "red3");
+        Assert.Equal(0, MainGameSystem.score);
+        Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
+        Frames(1);
+        Assert.Equal(100, MainGameSystem.score);
+
+        Until<RacingGame>(g => g.racing.endTilemap.gameObject.activeSelf, 3000);
+        Frames(900);
+        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
+        Assert.Single(EngineHost.Live<RacingTemplate>());
+    }
 }

@@ -1,0 +1,17 @@
+// The racing template's prefab (RacingTemplate, the bare GeneralRacing race that the others grew from): the start
+// light and a player who stays where they are, with a coin on the start that the race collects once it is on.
+using UnityEngine;
+
+public static class RacingTemplatePack
+{
+    public static void Register() => Registry.Game("Race_Template", 8, Create(), GeneralRacingPack.Shows, "Racing");
+
+    static GameObject Create()
+    {
+        var racer = GeneralRacingPack.Create<RacingTemplate>("Race_Template");
+        racer.playerRen = racer.player.GetComponent<SpriteRenderer>();
+        var coin = GeneralRacingPack.Coin(racer.gameObject, "Coin", 100);
+        coin.SetActive(true);
+        return racer.gameObject;
+    }
+}
