@@ -191,7 +191,7 @@ public class RacingTests : GameTest
     }
 
     [Fact]
-    public void Racing3DScoresTheGreenGemThatTheCarIsSteeredTo()
+    public void Racing3DScoresTheGreenGemInTheCarsLaneAndARivalInItCrashesTheCar()
     {
         Race("Race_3D", 10);
         Until<RacingGame>(g => g.racing.signal.sprite.name == "go");
@@ -199,6 +199,8 @@ public class RacingTests : GameTest
         host.handler.OnButton(EngineHost.Input(true));
         DriveAt(racer, "gemGreen", () => MainGameSystem.score > 0);
         Assert.Equal(250, MainGameSystem.score);
+        DriveAt(racer, "rival", () => racer.crash1.activeSelf);
+        Assert.Equal("carCrash", racer.playerRen.sprite.name);
         host.handler.OnButton(EngineHost.Input(false));
 
         FinishLastRun("Race_3D", 600);
