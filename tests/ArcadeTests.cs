@@ -17,6 +17,8 @@ public class ArcadeTests : GameTest
     {
         ArcadeModeArcade.atArcadePos = false;
         MainGameSystem.isArcadeMode = false;
+        // The hall of these tests holds the ShootingGallery's cabinet only, whatever other games register arcades.
+        InputManager.Instance.arcadeData.RemoveAll(a => a.gameName != "ShootingGallery");
     }
 
     static void OpenHall(params string[] owned)

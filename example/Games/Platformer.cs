@@ -1,8 +1,12 @@
 // The Platformer micro-game: a Game with the PlatformerCharacter on the ground, a coin, a Toggle block, a dog that
 // drops when the camera reaches it, and the enemies (Squishable, Flying, Bouncy, UFO with its missile), as its Gamepack
 // holds them; and its boss form (Bosspacks/Boss2Platformer): the PlatformerBoss rolling ahead of a scrolling camera,
-// stomped by the character, dropping walkers and, in its panic, Boss2Missiles.
+// stomped by the character, dropping walkers and, in its panic, Boss2Missiles; and its arcade form
+// (Gamepacks/PlatformerArcade): PlatformerArcade with its ArcadeBase HUD, a level laid by GenerateTilemaps from a start
+// section with a pit and a goal section holding the prize (PlatformerEndLevelCollect).
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using static Build;
 
 public static class PlatformerPack
@@ -12,6 +16,54 @@ public static class PlatformerPack
         Registry.Game("Platformer", 1, Create(), Shows);
         Registry.Prefab("Bosspacks/Boss2Platformer", Boss());
         Registry.Shows("Boss2Platformer", Shows);
+        Registry.Prefab("Gamepacks/PlatformerArcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Platformer", arcadePrefabName = "PlatformerArcade", topScore = 5000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+        Registry.Shows("PlatformerArcade", ShowsArcade);
+    }
+
+    public static GameObject Arcade()
+    {
+        var root = EngineHost.Prefab("PlatformerArcade");
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var arcade = root.AddComponent<PlatformerArcade>();
+        arcade.arcadeBase = MainArcadeScene.Base(root);
+        arcade.game = game;
+        arcade.cam = game.cam;
+        arcade.music = Child<AudioSource>(root, "ArcadeMusic");
+        arcade.canvasOverlay = Child(root, "Overlay");
+        arcade.titleScreen = Child(arcade.canvasOverlay, "Title");
+        arcade.startScreen = Child(arcade.canvasOverlay, "Start");
+        arcade.endScreen = Child(arcade.canvasOverlay, "End");
+        arcade.endScreen.SetActive(false);
+        arcade.gameOver = Child(arcade.canvasOverlay, "GameOver");
+        arcade.gameOver.SetActive(false);
+        arcade.worldNo = Child<Image>(arcade.startScreen, "World");
+        arcade.levelNo = Child<Image>(arcade.startScreen, "Level");
+        arcade.livesNo = Child<Image>(arcade.startScreen, "Lives");
+        arcade.gameOverMusic = Clip("gameOver");
+        arcade.finishLevelMusic = Clip("finishLevel");
+        arcade.character = Character(root, game);
+        arcade.playerBase = arcade.character.gameObject;
+        arcade.playerBase.SetActive(false);
+
+        var prize = Box(root, "Prize", 0, 0, 0.5f, 0.5f, 7).gameObject.AddComponent<PlatformerEndLevelCollect>();
+        prize.arcade = arcade;
+        prize.score = 1000;
+        prize.objects = new GameObject[0];
+        prize.lifeUpAudio = Clip("lifeUp");
+        prize.gameObject.SetActive(false);
+        arcade.levels = new System.Collections.Generic.List<PlatformerArcade.PlatformerLevel>
+        {
+            new PlatformerArcade.PlatformerLevel { worldNo = 1, levelNo = 1, tilemap = Level(root, "Level1", game, prize.gameObject), timer = 60 },
+            new PlatformerArcade.PlatformerLevel { worldNo = 1, levelNo = 2, tilemap = Level(root, "Level2", game, prize.gameObject), timer = 60 },
+        };
+        return root;
     }
 
     public static GameObject Create()
@@ -128,6 +180,43 @@ public static class PlatformerPack
         missile.missileDestroy = Clip("missileDestroy");
         missile.gameObject.SetActive(false);
         return missile.gameObject;
+    }
+
+    // A level laid by GenerateTilemaps: a start section (ground, a pit, ground), then the goal section with the prize,
+    // in cells of a unit.
+    static GenerateTilemaps Level(GameObject root, string name, Game game, GameObject prize)
+    {
+        Sprite ground = Blank("ground"), separator = Blank("separator"), prizeMark = Blank("prizeMark");
+        var tiles = Child<GenerateTilemaps>(root, name);
+        tiles.game = game;
+        tiles.camera = game.cam;
+        tiles.separator = separator;
+        tiles.GenMapOnStart = false;
+        var start = Tiles(tiles.gameObject, "Start", ground, -7, -1, 7, -1);
+        Fill(start, ground, 10, -1, 16, -1);
+        Fill(start, separator, 17, -1, 17, -1);
+        var goal = Tiles(tiles.gameObject, "Goal", ground, 0, -1, 9, -1);
+        Fill(goal, prizeMark, 5, 0, 5, 0);
+        Fill(goal, separator, 10, -1, 10, -1);
+        tiles.sectionList = new[]
+        {
+            new GenerateTilemaps.SectionData { sourceMap = start, numSections = 1 },
+            new GenerateTilemaps.SectionData { sourceMap = goal, numSections = 1 },
+        };
+        tiles.targetData = new[] { new GenerateTilemaps.TargetData { destMap = Solid(Tiles(tiles.gameObject, "Ground"), 6), targetSprites = new[] { ground } } };
+        tiles.objectReplace = new[] { new Utils.ObjectReplace { sprite = prizeMark, obj = prize } };
+        return tiles;
+    }
+
+    // The arcade's screen, the world and level, the lives its start screen shows, the timer, and the character.
+    static string ShowsArcade(Game game)
+    {
+        var arcade = game.GetComponent<PlatformerArcade>();
+        string screen = arcade.titleScreen.activeSelf ? "title" : arcade.startScreen.activeSelf ? "start"
+            : arcade.gameOver.activeSelf ? "game over" : arcade.endScreen.activeSelf ? "the end" : "play";
+        var character = EngineHost.Live<PlatformerCharacter>().FirstOrDefault(c => c.GetComponentInParent<Game>() == game);
+        string at = character == null ? "" : $" x={Mathf.RoundToInt(character.transform.position.x)} y={Mathf.RoundToInt(character.transform.position.y)}";
+        return $"arcade={screen} shown-lives={arcade.livesNo.sprite?.name} timer={Mathf.Clamp((int)(arcade.arcadeBase.timer + 0.9999f), 0, 999)}" + at;
     }
 
     static string Shows(Game game)

@@ -70,23 +70,7 @@ public static class MainArcadeScene
     public static GeneralArcade Frame(GameObject root, Game game, params GeneralArcade.Level[] levels)
     {
         var frame = root.AddComponent<GeneralArcade>();
-        var hud = Child(root, "ArcadeHUD");
-        var arcade = hud.AddComponent<ArcadeBase>();
-        arcade.canvas = Child(hud, "Canvas");
-        arcade.HUD = Child(arcade.canvas, "HUD");
-        arcade.toEnable = new GameObject[0];
-        arcade.scoreHUD = Child(arcade.HUD, "ScoreHUD");
-        arcade.timerHUD = Child(arcade.HUD, "TimerHUD");
-        arcade.livesHUD = Child(arcade.HUD, "LivesHUD");
-        arcade.livesIcon = Hidden(Child(arcade.livesHUD, "Life"));
-        arcade.scoreImages = Images(arcade.scoreHUD, "Score", 7);
-        arcade.timerImages = Images(arcade.timerHUD, "Timer", 3);
-        arcade.qtyImages = Images(arcade.HUD, "Quantity", 4);
-        arcade.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
-        arcade.tickAudio = Child<AudioSource>(hud, "Tick");
-        arcade.scoreUpAudio = Clip("scoreUp");
-        arcade.pauseMenu = Child<PauseMenu>(hud, "PauseMenu");
-
+        var arcade = Base(root);
         frame.arcadeBase = arcade;
         frame.game = game;
         frame.cam = game.cam;
@@ -112,6 +96,28 @@ public static class MainArcadeScene
         frame.finishGameMusic = Clip("finishGame");
         frame.lifeUpAudio = Clip("lifeUp");
         return frame;
+    }
+
+    // The ArcadeBase HUD of an arcade prefab: score, timer, quantity and lives, with its pause menu.
+    public static ArcadeBase Base(GameObject root)
+    {
+        var hud = Child(root, "ArcadeHUD");
+        var arcade = hud.AddComponent<ArcadeBase>();
+        arcade.canvas = Child(hud, "Canvas");
+        arcade.HUD = Child(arcade.canvas, "HUD");
+        arcade.toEnable = new GameObject[0];
+        arcade.scoreHUD = Child(arcade.HUD, "ScoreHUD");
+        arcade.timerHUD = Child(arcade.HUD, "TimerHUD");
+        arcade.livesHUD = Child(arcade.HUD, "LivesHUD");
+        arcade.livesIcon = Hidden(Child(arcade.livesHUD, "Life"));
+        arcade.scoreImages = Images(arcade.scoreHUD, "Score", 7);
+        arcade.timerImages = Images(arcade.timerHUD, "Timer", 3);
+        arcade.qtyImages = Images(arcade.HUD, "Quantity", 4);
+        arcade.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        arcade.tickAudio = Child<AudioSource>(hud, "Tick");
+        arcade.scoreUpAudio = Clip("scoreUp");
+        arcade.pauseMenu = Child<PauseMenu>(hud, "PauseMenu");
+        return arcade;
     }
 
     // What the arcade frame shows: its screen, the level's name and timer, what is left to get, and the lives.

@@ -105,7 +105,7 @@ public class PlatformerArcade : MonoBehaviour
         titleScreen.SetActive(false);
         arcadeBase.SetImageNo(worldNo, level.worldNo);
         arcadeBase.SetImageNo(levelNo, level.levelNo);
-        arcadeBase.SetImageNo( livesNo, numLives);
+        arcadeBase.SetImageNo( livesNo, MainArcadeSystem.numLives);
         arcadeBase.SetTimer(level.timer);
         if (level.music != null)
         {
