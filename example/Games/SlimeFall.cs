@@ -9,11 +9,43 @@ public static class SlimeFallPack
 {
     const float Cell = 2f / 3;
 
-    public static void Register() => Registry.Game("SlimeFall", 7, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("SlimeFall");
+        Registry.Game("SlimeFall", 7, Create("SlimeFall"), Shows);
+        Registry.Prefab("Gamepacks/SlimeFall_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "SlimeFall", arcadePrefabName = "SlimeFall_Arcade", topScore = 5000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, falling through two drops of two rooms each (the
+    // arcade tilemap's first section between them, its second at the end); each drop scores the time left.
+    static GameObject Arcade()
+    {
+        var root = Create("SlimeFall_Arcade");
+        var system = root.GetComponent<SlimeFallSystem>();
+        system.arcade = MainArcadeScene.Frame(root, system.game, new GeneralArcade.Level { levelName = "SLIME FALL", timer = 30 });
+        system.levels = new[]
+        {
+            new SlimeFallSystem.ArcadeLevel { section = system.source, numSections = 2, seconds = 30 },
+            new SlimeFallSystem.ArcadeLevel { section = system.source, numSections = 2, seconds = 30 },
+        };
+        system.arcadeTilemap = Grid(root, "ArcadeSections", Cell);
+        for (int s = 0; s < 2; s++)
+        {
+            int y0 = s * 16;
+            Fill(system.arcadeTilemap, Blank("wall"), -7, y0, -7, y0 + 14);
+            Fill(system.arcadeTilemap, Blank("wall"), 6, y0, 6, y0 + 14);
+            Fill(system.arcadeTilemap, system.separator, 0, y0 + 15, 0, y0 + 15);
+        }
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
         game.cam = Child<Camera>(root, "Camera", 0, 6);
