@@ -24,4 +24,19 @@ public class BarrelClimberTests : GameTest
         Assert.Equal(100, MainGameSystem.score);
         Assert.True(player.position.y > start.y + 3); // on the ledge
     }
+
+    // Arcade: after one room above the first, the finish area; its goal ends the level.
+    [Fact]
+    public void InArcadeTheLongLadderLeadsToTheFinishWhoseGoalEndsTheLevel()
+    {
+        MainArcadeScene.Hand("BarrelClimber");
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+        Type("wait 60", "button", "wait 200", "wait 250"); // the first barrel knocks the climber down and back
+        Type("left", "left", "wait 15", "up", "up", "up", "up", "up", "up", "up", "up", "up", "stop", "right", "wait 60");
+        Assert.Equal(500, MainGameSystem.score);
+        Assert.True(EngineHost.Live<GeneralArcade>().Single().levelCompleteScreen.activeSelf);
+    }
 }

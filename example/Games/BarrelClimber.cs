@@ -2,6 +2,7 @@
 // of its source tilemap (cells of two thirds of a unit, a separator row between sections; ladders are drawn, the rest
 // is solid on layer 6). The first room: a floor with a barrel spawner at the left, a ladder up to a ledge with a gem;
 // then a room with a spring and a spark, and one with a log spawner.
+using System.Linq;
 using UnityEngine;
 using static Build;
 
@@ -9,11 +10,43 @@ public static class BarrelClimberPack
 {
     const float Cell = 2f / 3;
 
-    public static void Register() => Registry.Game("BarrelClimber", 9, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("BarrelClimber");
+        Registry.Game("BarrelClimber", 9, Create("BarrelClimber"), Shows);
+        Registry.Prefab("Gamepacks/BarrelClimber_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "BarrelClimber", arcadePrefabName = "BarrelClimber_Arcade", topScore = 5000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame; after one room above the first (param1), the finish
+    // area: a floor whose goal sends "FinishLevel" to the game, which the frame receives.
+    static GameObject Arcade()
+    {
+        var root = Create("BarrelClimber_Arcade");
+        var system = root.GetComponent<BarrelClimberSystem>();
+        MainArcadeScene.Frame(root, system.game, new GeneralArcade.Level { levelName = "CLIMB", param1 = 1, timer = 60 });
+        Sprite goalMark = Blank("goalMark");
+        var finish = Grid(root, "Finish", Cell);
+        Fill(finish, Blank("brick"), -9, 0, 8, 0);
+        Fill(finish, system.ladderTop, -6, 0, -6, 0);
+        Fill(finish, goalMark, -3, 1, -3, 1);
+        Fill(finish, system.separator, 0, 10, 0, 10);
+        system.levels[0].arcadeEnd = finish;
+        var goal = Box(root, "Goal", 0, 0, 0.5f, 0.5f, 7).gameObject;
+        var collect = goal.AddComponent<Collectable>();
+        collect.collectScore = 500;
+        collect.message = "FinishLevel";
+        goal.SetActive(false);
+        system.objectReplace = system.objectReplace.Append(new Utils.ObjectAndTileReplace { sprite = goalMark, obj = goal }).ToArray();
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
         game.cam = Child<Camera>(root, "Camera", 0, 3);
@@ -43,12 +76,20 @@ public static class BarrelClimberPack
         Fill(source, gemMark, 0, 6, 0, 6);
         Fill(source, barrelMark, -9, 1, -9, 1);
         Fill(source, system.separator, 0, 11, 0, 11);
-        Fill(source, brick, -9, 16, 8, 16);
-        Fill(source, springMark, -6, 12, -6, 12);
+        Fill(source, brick, -9, 12, 8, 12);
+        Fill(source, springMark, 2, 13, 2, 13);
+        Fill(source, brick, 0, 16, 8, 16);
         Fill(source, sparkMark, 6, 17, 6, 17);
         Fill(source, system.separator, 0, 22, 0, 22);
+        Fill(source, brick, -9, 23, 8, 23);
         Fill(source, logMark, -9, 28, -9, 28);
         Fill(source, system.separator, 0, 33, 0, 33);
+        // The long ladder at the left, from floor to floor through every room.
+        foreach (int y in new[] { 0, 5, 12, 23 }) Fill(source, system.ladderTop, -6, y, -6, y);
+        Fill(source, system.ladder, -6, 1, -6, 4);
+        Fill(source, system.ladder, -6, 6, -6, 10);
+        Fill(source, system.ladder, -6, 13, -6, 21);
+        Fill(source, system.ladder, -6, 24, -6, 32);
         system.levels = new[] { new BarrelClimberSystem.Level { source = source, source2 = source, arcadeEnd = source } };
 
         var gem = Box(root, "Gem", 0, 0, 0.5f, 0.5f, 7).gameObject;
