@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -18,5 +20,22 @@ public class JumperTests : GameTest
         Type("wait 300");
         Assert.Equal(100, MainGameSystem.score); // two cells of the block, 50 each
         Assert.Equal(2, MainArcadeSystem.numLives); // the walker, once while the bunny flashes
+    }
+
+    // Arcade: the frame's bunny bounces in the rooms; after one room above the first comes the finish area.
+    [Fact]
+    public void InArcadeTheFinishAreaFollowsTheLevelsSections()
+    {
+        MainArcadeScene.Hand("Jumper");
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+        Assert.Empty(EngineHost.Live<JumperFireworks>());
+        Type("wait 60", "button", "wait 300");
+        var system = EngineHost.Live<JumperSystem>().Single();
+        Assert.True(system.player.gameObject.activeInHierarchy);
+        var fireworks = EngineHost.Live<JumperFireworks>().Single();
+        Assert.Equal(23, system.target.WorldToCell(fireworks.transform.position).y - 4); // the third room starts at row 12 + 11
     }
 }

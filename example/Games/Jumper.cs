@@ -1,6 +1,7 @@
 // The Jumper micro-game (a bunny that bounces upward): JumperSystem builds rooms upward from the sections of its
 // source tilemap (rows of third-unit cells, pieces two cells thick, a separator row between sections): a floor with a breakable block, then
 // rooms with a ledge and a walker on it. Ledges are one-way (layer 6), blocks are solid (layer 4).
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
@@ -9,11 +10,43 @@ public static class JumperPack
 {
     const float Cell = 1f / 3;
 
-    public static void Register() => Registry.Game("Jumper", 3, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("Jumper");
+        Registry.Game("Jumper", 3, Create("Jumper"), Shows);
+        Registry.Prefab("Gamepacks/Jumper_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Jumper", arcadePrefabName = "Jumper_Arcade", topScore = 5000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, whose bunny the frame spawns for each level; after one
+    // room above the first (param1), the finish area: a floor with fireworks.
+    static GameObject Arcade()
+    {
+        var root = Create("Jumper_Arcade");
+        var system = root.GetComponent<JumperSystem>();
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(), new GeneralArcade.Level { levelName = "JUMP", param1 = 1, timer = 60 });
+        frame.playerBase = system.player.gameObject;
+        Sprite fireworksMark = Blank("fireworksMark");
+        var finish = Grid(root, "Finish", Cell);
+        Fill(finish, system.collisionSprites[0], -20, 0, 20, 1);
+        Fill(finish, fireworksMark, 0, 4, 0, 4);
+        Fill(finish, system.separator, 0, 11, 0, 11);
+        system.levels[0].arcadeEnd = finish;
+        var fireworks = Sprite(root, "Fireworks");
+        var anim = fireworks.gameObject.AddComponent<JumperFireworks>();
+        anim.sprRen = fireworks;
+        anim.spriteAnimInfo = new[] { new Utils.SpriteAnimInfo { spr = Blank("burst0"), time = 0.1f }, new Utils.SpriteAnimInfo { spr = Blank("burst1"), time = 0.1f } };
+        fireworks.gameObject.SetActive(false);
+        system.objectReplace = system.objectReplace.Append(new Utils.ObjectReplace { sprite = fireworksMark, obj = fireworks.gameObject }).ToArray();
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
         game.cam = Child<Camera>(root, "Camera", 0, 2);
