@@ -14,7 +14,7 @@ public static class Boss1GameScene
         var root = new GameObject("Boss1Game");
         root.SetActive(false);
         var fight = root.AddComponent<BossGameSystem>();
-        fight.gameList = new[] { "DungeonBoss1", "DungeonBoss1" };
+        fight.gameList = new[] { "DungeonBoss1", "Boss2Platformer" };
         fight.secondGameList = fight.gameList;
         fight.totalPlayerHP = 300;
         fight.totalEnemyHP = 30;
