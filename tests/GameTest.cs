@@ -18,6 +18,8 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(dataPath);
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
+        MainGameSystem.isDailyChallenge = false;
+        ChallengeModes.challengeLeaderboardName = null;
         MainGameSystem.gameplayListData = null;
         MainMenuManager.returnState = 0;
         MainMenuManager.scrollState = MainMenuManager.ScrollState.None;

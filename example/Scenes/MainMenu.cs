@@ -24,6 +24,7 @@ public class MainMenuScene
     public MOMSpeak mom;
     public GameObject doorOpen, disablePipe, world2Pipe;
     public MainMenuSettings settings;
+    public MainMenuDisable disable;
     Camera cam;
     GameObject root;
 
@@ -148,7 +149,8 @@ public class MainMenuScene
         Pipe("DuoBackPipe", DuoRoom - 6.25f, 3, HUDManager.HUDMode.Play, down: true);
 
         // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
-        Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
+        var disableBack = Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
+        disable = MainMenuDisable.Create(root, disablePipe.GetComponent<MainMenuPipe>(), disableBack, character, cam, progression, DisableRoom);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
         settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
 
@@ -301,6 +303,7 @@ public class MainMenuScene
             s += " players=" + EngineHost.Live<PlatformerCharacter>().Count() + (multiPlay.leftPipeIn.activeSelf ? " left=in" : "") +
                  (multiPlay.rightPipeIn.activeSelf ? " right=in" : "");
         if (room == "settings") s += " " + settings.State();
+        if (room == "disable") s += " " + disable.State();
         return s;
     }
 }
