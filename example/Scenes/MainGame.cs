@@ -7,6 +7,8 @@ using static Build;
 
 public static class MainGameScene
 {
+    static EventSystem events;
+
     public static void Register() => Registry.Scene("MainGame", () => Create(), Shows);
 
     public static MainGameSystem Create(params string[] testGames)
@@ -21,7 +23,7 @@ public static class MainGameScene
         session.testTimeBetweenMin = 2;
         session.testTimeBetweenMax = 2;
         session.staticScreen = Child(root, "Static");
-        session.mainCamera = Child(root, "MainCamera");
+        session.mainCamera = Child<Camera>(root, "MainCamera").gameObject;
         session.staticAudio = Child<AudioSource>(root, "StaticAudio");
         session.canvas = Child(root, "Canvas");
         session.regularHUD = Child(session.canvas, "RegularHUD");
@@ -44,6 +46,7 @@ public static class MainGameScene
         session.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
         session.finishAudio = Clip("finish");
         session.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        events = MainMenuMom.Events(root);
         session.speedRunHUD.SetActive(false);
         session.speedRunFinishHUD.SetActive(false);
         root.SetActive(true);
@@ -80,6 +83,8 @@ public static class MainGameScene
         string digits = string.Concat(session.scoreImages.Select(i => i.sprite == null ? "0" : i.sprite.name));
         string trophy = session.trophyImage.enabled && session.trophyImage.sprite != null ? " trophy=" + session.trophyImage.sprite.name : "";
         return $"score={MainGameSystem.score} digits={digits}{trophy}" + (session.staticScreen.activeSelf ? " static" : "") +
-               (session.pauseMenu.gameObject.activeSelf ? " paused" : "");
+               (session.pauseMenu.gameObject.activeSelf ? " paused" : "") +
+               (MainGameSystem.curEvent is > 0 and < 5 ? $" event={MainGameSystem.curEvent} effects={events.collectionBase.transform.childCount}" +
+                (events.hideObject.activeSelf ? " hidden" : "") : "");
     }
 }

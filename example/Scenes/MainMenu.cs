@@ -79,7 +79,9 @@ public class MainMenuScene
         arrow.timeBetween = 0.5f;
         arrow.useGlobalTimer = true;
         mom = MainMenuMom.Create(root, progression, character);
-        Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
+        var worlds = Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
+        worlds.signalObject = mom.gameObject;
+        worlds.signalMessage = "CancelEvent";
         Mall();
         Child<PlaySFXOnAwake>(root, "HubJingle").audioClip = Clip("hub");
         Sprite(root, "Sky", StartRoom, 3).gameObject.AddComponent<FollowCamera>().cam = cam.transform;
@@ -295,7 +297,9 @@ public class MainMenuScene
                    $"coins={Text(hud.HUD, 24, 9, 2)} x={(int)Math.Round(character.transform.position.x)}";
         if (room == "start")
             s += " door=" + (doorOpen.activeSelf ? "open" : "closed") + (mom.baseDialog.activeSelf ? " mom=talks" : "") +
-                 (mom.playreCelebrate.activeSelf ? " level up" : "");
+                 (mom.playreCelebrate.activeSelf ? " level up" : "") +
+                 (mom.eventSystem.score2xsign.activeSelf ? " sign=2x" : mom.eventSystem.playSign.activeSelf ? " sign=play" : "") +
+                 (MainGameSystem.curEvent > 0 ? " event=" + MainGameSystem.curEvent : "");
         if (room == "worlds")
             s += " disable=" + (disablePipe.activeSelf ? "open" : "locked") + " world2=" + (world2Pipe.activeSelf ? "open" : "for sale") +
                  " duo=" + (manager.arcadeLock.activeSelf ? "locked" : "open");

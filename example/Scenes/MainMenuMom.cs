@@ -46,6 +46,27 @@ public static class MainMenuMom
         mom.mapSystem.mapTileMap = Tiles(mom.mapSystem.mapObject, "MapTiles", mom.mapSystem.mapNode, 0, 0, InputManager.Instance.GetMaxLevelIndex(), 0);
         mom.mapSystem.mapObject.SetActive(false);
         mom.mapSystem.miniPlayer.SetActive(false);
+
+        // The event she offers: its sign over the session pipe (double score or play), the cancel sign over the pipe out.
+        mom.eventSystem = Events(root);
+        mom.eventSystem.playSign = Hidden(Sprite(root, "PlaySign", -MainMenuScene.Step, 4).gameObject);
+        mom.eventSystem.score2xsign = Hidden(Sprite(root, "Score2xSign", -MainMenuScene.Step, 4).gameObject);
+        mom.eventSystem.cancelSign = Hidden(Sprite(root, "CancelSign", MainMenuScene.Step, 4).gameObject);
         return mom;
+    }
+
+    // The events' effects on screen (EventSystem), in the hub and in the session: the falling gems of the hidden
+    // objects (1), the speed lines (2), the object that hides the view (3), the viruses (4), under the collection base.
+    public static EventSystem Events(GameObject root)
+    {
+        var events = Child<EventSystem>(root, "EventSystem");
+        events.collectionBase = Child(events.gameObject, "Collection");
+        events.hideObject = Hidden(Sprite(events.gameObject, "Hide").gameObject);
+        events.hideObject2 = Hidden(Sprite(events.gameObject, "Hide2").gameObject);
+        events.virusObject = Hidden(Sprite(events.gameObject, "Virus").gameObject);
+        events.speedLineObject = Hidden(Sprite(events.gameObject, "SpeedLine").gameObject);
+        events.gems = new[] { Hidden(Sprite(events.gameObject, "Gem").gameObject), Hidden(Sprite(events.gameObject, "Gem2").gameObject),
+            Hidden(Sprite(events.gameObject, "RedGem").gameObject) };
+        return events;
     }
 }
