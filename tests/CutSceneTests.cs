@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The story's cut scenes: the opening, its text, moves and sprites, its session, and the story after it.
+public class CutSceneTests : GameTest
+{
+    static string Scene => SceneManager.GetActiveScene().name;
+
+    [Fact]
+    public void ACutScenePlaysToItsGameAndTheStoryResumesAfterIt()
+    {
+        MicroGame("Coins");
+        InputManager.Instance.progression = new List<InputManager.GameProgression>
+        {
+            new InputManager.GameProgression { gameName = "Coins", genre = "Action", unlockLevel = 1 },
+            new InputManager.GameProgression { gameName = "Late", genre = "Action", unlockLevel = 8 },
+        };
+        SceneManager.LoadScene("Intro");
+        Frames(640);
+        Assert.Equal("scene=Intro text=\"story_\" friend@6 screen=ArcadeScreen", Host.State());
+        Type("button", "wait 5");
+        Assert.Equal("scene=Intro text=\"story_arcade\" friend@6 screen=ArcadeScreen", Host.State());
+
+        Type("button", "wait 10");
+        Assert.Equal("scene=Intro text=\"story_arcade\" friend@4 screen=ArcadeScreen", Host.State());
+        Type("wait 60");
+        Assert.Equal("scene=Intro text=\"story_arcade\" friend@2 screen=screenLit", Host.State());
+        Type("wait 60");
+        Assert.Equal("MainGame", Scene);
+        Assert.Equal(new[] { "Coins" }, MainGameSystem.gameplayListData.maingameList);
+        Assert.Equal("IntroEnd", MainGameSystem.returnGameScene);
+
+        for (int i = 0; i < 2000 && Scene == "MainGame"; i++) Frames(1);
+        Type("wait 90", "button", "wait 60");
+        Assert.Equal("scene=IntroEnd text=\"story_after\"", Host.State());
+        Type("button", "wait 10");
+        Assert.Equal("MainMenu", Scene);
+        Assert.Equal(1, SaveSystem.Instance.LoadGame().gameDataList[0].watchedIntro);
+    }
+}
