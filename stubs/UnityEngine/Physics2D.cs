@@ -24,6 +24,9 @@ namespace UnityEngine
 
         // The boxes the queries test: the collider's own, or a tilemap collider's cells.
         internal virtual IEnumerable<Bounds> shapes => new[] { bounds };
+
+        // Those of them that may meet the area of a query (a tilemap collider looks only at the cells under it).
+        internal virtual IEnumerable<Bounds> ShapesNear(Bounds area) => shapes;
     }
 
     public class BoxCollider2D : Collider2D
@@ -59,14 +62,15 @@ namespace UnityEngine
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
         {
             var box = new Bounds(point, new Vector3(Math.Abs(size.x), Math.Abs(size.y), 0f));
-            return Colliders(layerMask).Where(c => c.shapes.Any(b => b.Intersects(box))).ToArray();
+            return Colliders(layerMask).Where(c => c.ShapesNear(box).Any(b => b.Intersects(box))).ToArray();
         }
 
         public static Collider2D[] OverlapCircleAll(Vector2 point, float radius, int layerMask) =>
-            Colliders(layerMask).Where(c => c.shapes.Any(b => ((Vector2)b.ClosestPoint(point) - point).magnitude <= radius)).ToArray();
+            Colliders(layerMask).Where(c => c.ShapesNear(new Bounds(point, new Vector3(2 * radius, 2 * radius, 0f)))
+                .Any(b => ((Vector2)b.ClosestPoint(point) - point).magnitude <= radius)).ToArray();
 
         public static Collider2D[] OverlapPointAll(Vector2 point) =>
-            Colliders(DefaultRaycastLayers).Where(c => c.shapes.Any(b => b.Contains(point))).ToArray();
+            Colliders(DefaultRaycastLayers).Where(c => c.ShapesNear(new Bounds(point, Vector3.zero)).Any(b => b.Contains(point))).ToArray();
 
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance, int layerMask)
         {
@@ -78,10 +82,12 @@ namespace UnityEngine
         {
             Vector2 dir = direction.normalized;
             var hits = new List<RaycastHit2D>();
+            Vector2 end = origin + dir * (float.IsInfinity(distance) ? 0f : distance);
+            var along = new Bounds((origin + end) * 0.5f, new Vector3(Math.Abs(end.x - origin.x), Math.Abs(end.y - origin.y), 0f));
             foreach (Collider2D c in Colliders(layerMask))
             {
                 float t = float.PositiveInfinity;
-                foreach (Bounds shape in c.shapes)
+                foreach (Bounds shape in float.IsInfinity(distance) ? c.shapes : c.ShapesNear(along))
                     if (Cast(shape, origin, dir, out float enter)) t = Math.Min(t, enter);
                 if (t <= distance)
                     hits.Add(new RaycastHit2D { collider = c, hitDistance = t, hitPoint = origin + dir * t });

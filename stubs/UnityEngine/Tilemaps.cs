@@ -109,5 +109,17 @@ namespace UnityEngine.Tilemaps
                         yield return new Bounds(map.GetCellCenterWorld(cell), size);
             }
         }
+
+        internal override IEnumerable<Bounds> ShapesNear(Bounds area)
+        {
+            var map = GetComponent<Tilemap>();
+            Vector3 s = transform.LossyScale;
+            var size = new Vector3(map.cellSize.x * Math.Abs(s.x), map.cellSize.y * Math.Abs(s.y), 0f);
+            Vector3Int a = map.WorldToCell(area.min), b = map.WorldToCell(area.max);
+            for (int x = Math.Min(a.x, b.x) - 1; x <= Math.Max(a.x, b.x) + 1; x++)
+                for (int y = Math.Min(a.y, b.y) - 1; y <= Math.Max(a.y, b.y) + 1; y++)
+                    if (map.GetTile(new Vector3Int(x, y, 0)) is TileBase t && !(t is Tile tile && tile.sprite == null))
+                        yield return new Bounds(map.GetCellCenterWorld(new Vector3Int(x, y, 0)), size);
+        }
     }
 }
