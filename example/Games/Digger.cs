@@ -1,6 +1,7 @@
 // The Digger micro-game's prefab: a shaft of rooms cut from one source tilemap (a first room, then two more in
-// turn), walls that cannot be dug, dirt that can, bombs and gems laid in the dirt as it is dug, and the ghost, shooter and worm
-// that the rooms' object tiles become, with the pickups and enemies as templates wired to the system and the player.
+// turn), walls that cannot be dug and dirt that can (both solid, as the scene's tilemap colliders), bombs and gems
+// laid in the dirt as it is dug, and the ghost, shooter and worm that the rooms' object tiles become, with the
+// pickups and enemies as templates wired to the system and the player.
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
@@ -20,8 +21,8 @@ public static class DiggerPack
         sys.game = game;
         sys.objectBase = Child(root, "Objects");
         sys.target = Grid(root, "Target", Cell);
-        sys.targetCollision = Grid(root, "Walls", Cell);
-        sys.targetCollision2 = Grid(root, "Dirt", Cell);
+        sys.targetCollision = Solid(Grid(root, "Walls", Cell), 6);
+        sys.targetCollision2 = Solid(Grid(root, "Dirt", Cell), 6);
         sys.explosion = Floating(root, "Explosion");
         sys.rewardsByLevel = new DiggerSystem.SpawnByLevel[0];
         sys.spawnByLineChance = 0.25f;
@@ -62,8 +63,6 @@ public static class DiggerPack
         shooter.projectile.speed = 4;
         Wire(shooter.projectile, sys, 0);
         shooter.projectile.hurtOnPlayerTouch = true;
-        var ledge = Box(root, "Ledge", 0, 0, Cell, Cell, 6).gameObject;
-        ledge.SetActive(false);
         var worm = Piece(root, "Worm", 9).AddComponent<DiggerEnemyWorm>();
         Wire(worm, sys, 200);
         worm.sys = sys;
@@ -74,14 +73,14 @@ public static class DiggerPack
         worm.up = Child(worm.gameObject, "Up");
         worm.down = Child(worm.gameObject, "Down");
 
-        var objects = new[] { ghost.gameObject, shooter.gameObject, ledge, worm.gameObject };
+        var objects = new[] { ghost.gameObject, shooter.gameObject, worm.gameObject };
         sys.objectReplace = new Utils.ObjectReplace[objects.Length];
         for (int i = 0; i < objects.Length; i++)
             sys.objectReplace[i] = new Utils.ObjectReplace { sprite = Blank(objects[i].name + "Tile"), obj = objects[i] };
 
         // The source: the first room (rows -20..-1: two rows of air over dirt, the player's hole at (0, -3)), then two
-        // rooms of ten rows, each ended by a separator: one with a ghost in a pocket, one with a shooter on a ledge and
-        // a worm.
+        // rooms of ten rows, each ended by a separator: one with a ghost in a pocket, one with a shooter in a pocket on the
+        // dirt and a worm.
         sys.source = Grid(root, "Source", Cell);
         Room(sys.source, wall, dirt, -20, -1, 2);
         Hole(sys.source, 0, -3, 0, -3);
@@ -93,8 +92,7 @@ public static class DiggerPack
         Room(sys.source, wall, dirt, 12, 21, 0);
         Hole(sys.source, 2, 16, 4, 17);
         sys.source.SetTile(new Vector3Int(3, 16, 0), Tile(sys.objectReplace[1].sprite));
-        sys.source.SetTile(new Vector3Int(3, 15, 0), Tile(sys.objectReplace[2].sprite));
-        sys.source.SetTile(new Vector3Int(-3, 14, 0), Tile(sys.objectReplace[3].sprite));
+        sys.source.SetTile(new Vector3Int(-3, 14, 0), Tile(sys.objectReplace[2].sprite));
         sys.source.SetTile(new Vector3Int(-6, 22, 0), Tile(sys.separator));
         sys.levels = new[] { sys.source };
 
