@@ -19,6 +19,7 @@ public abstract class GameTest : IDisposable
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
+        MainGameSystem.isArcadeMode = false;
         host = Host.Start(dataPath);
     }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class HShooterTests : GameTest
@@ -27,5 +28,26 @@ public class HShooterTests : GameTest
         Type("wait 30", "right", "stop");
         for (int i = 0; i < 12; i++) Type("button");
         Assert.Equal(75, BossGameSystem.enemyHP);
+    }
+
+    // The arcade frame as the arcade loads it (Gamepacks/HShooterArcade): the title, the intro and the stage screen,
+    // then the rock costs its three lives and the game over hands on to the arcade's end screen.
+    [Fact]
+    public void TheArcadeFrameEndsWhenTheLastLifeIsLost()
+    {
+        Object.Instantiate(Resources.Load<GameObject>("Gamepacks/HShooterArcade"));
+        Type("wait 10");
+        Assert.Contains("screen=title score=0 lives=3", Host.State());
+        Type("button", "wait 100");
+        Assert.Contains("screen=intro", Host.State());
+        Type("button");
+        Assert.Contains("screen=stage 001", Host.State());
+
+        Type("wait 60", "up", "wait 300");
+        Assert.Contains("screen=play score=0 lives=1", Host.State());
+        Type("wait 300");
+        Assert.Contains("screen=game over score=0 lives=0", Host.State());
+        Type("wait 300");
+        Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }
 }

@@ -1,6 +1,7 @@
 // The HShooter Gamepack: a sub flies right through a cave that GenerateTilemaps lays out from random sections of the
 // level map (rock above and below, deadly to touch), with fish that swim at it and one that shoots; the difficulty
 // map adds a fish to the level map and the rare bonus map, now and then, a gem.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
@@ -11,6 +12,84 @@ public static class HShooterPack
     {
         Registry.Game("HShooter", 7, Create("HShooter"), Shows);
         Registry.Prefab("Bosspacks/HShooter", CreateBoss());
+        Registry.Prefab("Gamepacks/HShooterArcade", CreateArcade());
+        Registry.Shows("HShooterArcade", ShowsArcade);
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "HShooter", arcadePrefabName = "HShooterArcade", gameplayLevel = 100, pregameTransition = "HShooter"
+        });
+    }
+
+    // The arcade frame: title, intro and stage screens around one stage, four cave sections then the final boss fish,
+    // with the arcade's HUD (score, lives) and pause menu.
+    public static GameObject CreateArcade()
+    {
+        var root = EngineHost.Prefab("HShooterArcade");
+        var game = root.AddComponent<Game>();
+        game.bgm = Child<AudioSource>(root, "Music");
+        game.cam = Child<Camera>(root, "Camera");
+        var arcade = root.AddComponent<HShooterArcade>();
+        arcade.game = game;
+        arcade.cam = game.cam;
+
+        var hud = root.AddComponent<ArcadeBase>();
+        hud.canvas = Child(root, "Canvas");
+        hud.HUD = Child(hud.canvas, "HUD");
+        hud.livesHUD = Child(hud.HUD, "Lives");
+        hud.livesIcon = Child(hud.livesHUD, "Life");
+        hud.livesIcon.SetActive(false);
+        hud.scoreHUD = Child(hud.HUD, "Score");
+        hud.timerHUD = Child(hud.HUD, "Timer");
+        hud.scoreImages = new[] { Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit0"), Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit1") };
+        hud.timerImages = new UnityEngine.UI.Image[0];
+        hud.scoreSprites = Blanks("digit", 10);
+        hud.toEnable = new GameObject[0];
+        hud.tickAudio = Child<AudioSource>(root, "Tick");
+        hud.scoreUpAudio = Clip("scoreUp");
+        hud.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        arcade.arcadeBase = hud;
+        arcade.canvasOverlay = hud.canvas;
+
+        arcade.titleScreen = Child(hud.canvas, "Title");
+        arcade.startScreen = Child(hud.canvas, "Start");
+        arcade.endScreen = Child(hud.canvas, "End");
+        arcade.gameOver = Child(hud.canvas, "GameOver");
+        arcade.endScreen.SetActive(false);
+        arcade.gameOver.SetActive(false);
+        arcade.stageText = Child<TMPro.TextMeshProUGUI>(arcade.startScreen, "StageText");
+        arcade.flashing = Child<UIFlashing>(arcade.titleScreen, "PressStart");
+        arcade.NISObjects = new[] { Child(root, "Intro"), Child(root, "IntroSea"), Child(root, "IntroSub"), Child(root, "IntroSlow"), Child(root, "IntroFast") };
+        arcade.NISObjects[0].SetActive(false);
+        arcade.music = Child<AudioSource>(root, "StageMusic");
+        arcade.music.clip = Clip("stage");
+        arcade.startPressed = Child<AudioSource>(root, "StartPressed");
+        arcade.startMusic = Child<AudioSource>(root, "StartMusic");
+        arcade.speedBoost = Child<AudioSource>(root, "SpeedBoost");
+        arcade.gameOverMusic = Clip("gameOver");
+        arcade.finishLevelMusic = Clip("finishLevel");
+        arcade.lifeUpAudio = Clip("lifeUp");
+
+        // The stage: the cave, then a last section with the final boss fish, whose end finishes the stage.
+        var stage = Child(root, "Stage1");
+        var gen = Cave(stage, game, 4);
+        gen.GenMapOnStart = false;
+        Sprite rock = gen.targetData[0].targetSprites[0], bossSprite = Blank("finalBoss");
+        var bossRoom = Tiles(stage, "BossRoom", rock, 0, 4, 19, 4);
+        Fill(bossRoom, rock, 0, -5, 19, -5);
+        bossRoom.SetTile(new Vector3Int(10, 0, 0), Tile(bossSprite));
+        gen.sectionList = new[] { gen.sectionList[0], new GenerateTilemaps.SectionData { sourceMap = bossRoom, numSections = 1000 } };
+        var boss = Enemy(stage, "FinalBoss", 1000);
+        boss.vel = Vector3.zero;
+        boss.numHP = 10;
+        boss.finalBoss = true;
+        gen.objectReplace = new List<Utils.ObjectReplace>(gen.objectReplace) { new Utils.ObjectReplace { sprite = bossSprite, obj = boss.gameObject } }.ToArray();
+        arcade.levels = new List<HShooterArcade.HShooterLevel>
+        {
+            new HShooterArcade.HShooterLevel { stageNo = 1, tilemap = gen, timer = 90, scrollSpeed = 2 }
+        };
+        arcade.playerBase = Sub(root, game, gen).gameObject;
+        arcade.playerBase.SetActive(false);
+        return root;
     }
 
     // The boss form: the same cave in a boss battle, with the boss fish floating before the sub, spitting fish and,
@@ -52,60 +131,50 @@ public static class HShooterPack
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
         game.cam = Child<Camera>(root, "Camera");
-        var gen = root.AddComponent<GenerateTilemaps>();
+        var gen = Cave(root, game, 100);
+        game.player = Sub(root, game, gen).gameObject;
+        return root;
+    }
+
+    // The cave that GenerateTilemaps on `at` lays out into its ForegroundGen map: two sections of twenty columns, rock
+    // along the top and bottom rows, a fish in each, a shooter in the second.
+    static GenerateTilemaps Cave(GameObject at, Game game, int numSections)
+    {
+        var gen = at.AddComponent<GenerateTilemaps>();
         gen.game = game;
         gen.camera = game.cam;
         gen.separator = Blank("separator");
-
-        // Two sections of twenty columns, rock along the top and bottom rows, a fish in each, a shooter in the second.
         Sprite rock = Blank("rock"), fish = Blank("fish"), shooter = Blank("shooter"), gem = Blank("gem");
-        var source = Tiles(root, "Cave", rock, 0, 4, 40, 4);
+        var source = Tiles(at, "Cave", rock, 0, 4, 40, 4);
         Fill(source, rock, 0, -5, 40, -5);
         Fill(source, gen.separator, 20, -5, 20, 4);
         source.SetTile(new Vector3Int(10, 0, 0), Tile(fish));
         source.SetTile(new Vector3Int(30, 2, 0), Tile(fish));
         source.SetTile(new Vector3Int(35, -2, 0), Tile(shooter));
-        gen.sectionList = new[] { new GenerateTilemaps.SectionData { sourceMap = source, numSections = 100 } };
-        var level = root.AddComponent<TilemapDifficultyGen>();
+        gen.sectionList = new[] { new GenerateTilemaps.SectionData { sourceMap = source, numSections = numSections } };
+        var level = at.AddComponent<TilemapDifficultyGen>();
         level.target = source;
-        level.difficultyMaps = new[] { Tiles(root, "Harder", fish, 15, -2, 15, -2) };
+        level.difficultyMaps = new[] { Tiles(at, "Harder", fish, 15, -2, 15, -2) };
         level.difficultyMaps[0].gameObject.SetActive(false);
-        var bonus = root.AddComponent<TilemapRareBonusGen>();
+        var bonus = at.AddComponent<TilemapRareBonusGen>();
         bonus.target = source;
-        bonus.bonusMaps = new[] { Tiles(root, "Bonus", gem, 5, 2, 5, 2) };
+        bonus.bonusMaps = new[] { Tiles(at, "Bonus", gem, 5, 2, 5, 2) };
         bonus.bonusMaps[0].gameObject.SetActive(false);
         gen.difficultyGens = new[] { level };
         gen.rareBonusGen = bonus;
-        var cave = Tiles(root, "Foreground");
+        var cave = Tiles(at, "ForegroundGen");
         cave.transform.localPosition = new Vector3(0, -0.5f, 0);
         gen.targetData = new[] { new GenerateTilemaps.TargetData { destMap = cave, targetSprites = new[] { rock } } };
 
-        var body = Child(root, "Sub", -3.5f, 0);
-        var player = body.AddComponent<HShooterPlayer>();
-        body.AddComponent<SpriteRenderer>();
-        player.game = game;
-        player.cam = game.cam;
-        player.shooterMoveSprites = Blanks("sub", 3);
-        player.foregroundMaps = new[] { cave };
-        player.deathTiles = List(rock);
-        player.bulletBase = Child(root, "Bullets");
-        player.bullet = Asset("Bullet", 0, 0.2f);
-        player.bullet.AddComponent<HShooterBullet>().vel = new Vector3(12, 0, 0);
-        player.destroyEffect = Asset("Explosion", 0, 0);
-        player.shoot = Clip("shoot");
-        player.destroy = Clip("destroy");
-        player.boost = Clip("boost");
-        game.player = body;
-
         var shot = Asset("EnemyShot", 9, 0.2f).AddComponent<HShooterEnemyBullet>();
-        var fishEnemy = Enemy(root, "Fish", 100);
-        var shooterEnemy = Enemy(root, "Shooter", 200);
+        var fishEnemy = Enemy(at, "Fish", 100);
+        var shooterEnemy = Enemy(at, "Shooter", 200);
         shooterEnemy.shootType = HShooterEnemy.ShootType.TowardsPlayer;
         shooterEnemy.shootRate = 1.5f;
         shooterEnemy.shootVel = new Vector3(-4, 0, 0);
         shooterEnemy.shootObject = shot.gameObject;
         shooterEnemy.shootPositions = new[] { shooterEnemy.transform };
-        var gemObj = Piece(root, "Gem", 7, 0.5f);
+        var gemObj = Piece(at, "Gem", 7, 0.5f);
         gemObj.AddComponent<Collectable>().collectScore = 500;
         gen.objectReplace = new[]
         {
@@ -113,9 +182,28 @@ public static class HShooterPack
             new Utils.ObjectReplace { sprite = shooter, obj = shooterEnemy.gameObject },
             new Utils.ObjectReplace { sprite = gem, obj = gemObj },
         };
-        return root;
+        return gen;
     }
 
+    static HShooterPlayer Sub(GameObject root, Game game, GenerateTilemaps cave)
+    {
+        var body = Child(root, "Sub", -3.5f, 0);
+        var player = body.AddComponent<HShooterPlayer>();
+        body.AddComponent<SpriteRenderer>();
+        player.game = game;
+        player.cam = game.cam;
+        player.shooterMoveSprites = Blanks("sub", 3);
+        player.foregroundMaps = new[] { cave.targetData[0].destMap };
+        player.deathTiles = List(cave.targetData[0].targetSprites);
+        player.bulletBase = Child(root, "Bullets");
+        player.bullet = Asset("Bullet", 0, 0.2f);
+        player.bullet.AddComponent<HShooterBullet>().vel = new Vector3(12, 0, 0);
+        player.destroyEffect = Asset("Explosion", 0, 0);
+        player.shoot = Clip("shoot");
+        player.destroy = Clip("destroy");
+        player.boost = Clip("boost");
+        return player;
+    }
 
     // A prefab of its own, which the code clones without activating.
     static GameObject Asset(string name, int layer, float size)
@@ -127,15 +215,15 @@ public static class HShooterPack
         return go;
     }
 
-    static HShooterEnemy Enemy(GameObject root, string name, int score)
+    static HShooterEnemy Enemy(GameObject at, string name, int score)
     {
-        var go = Piece(root, name, 9, 0.8f);
+        var go = Piece(at, name, 9, 0.8f);
         var enemy = go.AddComponent<HShooterEnemy>();
         enemy.score = score;
         enemy.vel = new Vector3(-1, 0, 0);
         enemy.destroyOnOutOfScreen = false;
         enemy.ren = go.GetComponent<SpriteRenderer>();
-        enemy.destroyPrefab = Piece(root, name + "Explosion", 0, 0);
+        enemy.destroyPrefab = Piece(at, name + "Explosion", 0, 0);
         return enemy;
     }
 
@@ -149,5 +237,15 @@ public static class HShooterPack
                 if (t.GetComponent<HShooterEnemy>() != null && !Utils.IsOutofScreen(game.cam, t)) fish++;
         Vector3 at = game.player.transform.position - game.cam.transform.position;
         return $"fish={fish} lives={MainArcadeSystem.numLives} x={Mathf.RoundToInt(at.x)} y={Mathf.RoundToInt(at.y)}";
+    }
+
+    // The arcade frame's screen (title, intro, stage, game over, end), the arcade's lives and the HUD's score.
+    static string ShowsArcade(Game game)
+    {
+        var arcade = game.GetComponent<HShooterArcade>();
+        string screen = arcade.gameOver.activeSelf ? "game over" : arcade.endScreen.activeSelf ? "end" :
+            arcade.titleScreen.activeSelf ? "title" : arcade.NISObjects[0].activeSelf ? "intro" :
+            arcade.startScreen.activeSelf ? arcade.stageText.text.ToLowerInvariant() : "play";
+        return $"screen={screen} score={MainGameSystem.score} lives={MainArcadeSystem.numLives}";
     }
 }
