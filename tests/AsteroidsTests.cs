@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class AsteroidsTests : GameTest
@@ -14,5 +15,19 @@ public class AsteroidsTests : GameTest
         Type("down", "wait 60", "left", "wait 60", "down", "wait 60", "left", "wait 60");
         Assert.Equal(lives - 1, MainArcadeSystem.numLives);
         Assert.Contains("shots=1", Host.State());
+    }
+
+    // The boss form as a boss battle loads it (Bosspacks/Asteroids), seeded as the sessions seed their games: in its
+    // final form each shot that lands lowers the boss's HP by 10.
+    [Fact]
+    public void ShotsAtTheFinalFormLowerTheBossHP()
+    {
+        BossGameSystem.isFinalForm = true;
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Asteroids")).GetComponent<Game>().SetSeed(3);
+        Type("wait 30", "up", "right", "button");
+        Assert.Equal(90, BossGameSystem.enemyHP);
+        Type("stop");
+        Assert.Equal(80, BossGameSystem.enemyHP);
     }
 }

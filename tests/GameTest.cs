@@ -20,6 +20,7 @@ public abstract class GameTest : IDisposable
         MainGameSystem.curEvent = 0;
         MainGameSystem.gameplayListData = null;
         MainGameSystem.isArcadeMode = false;
+        BossGameSystem.isFinalForm = false;
         host = Host.Start(dataPath);
     }
 

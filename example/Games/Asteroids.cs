@@ -6,7 +6,31 @@ using static Build;
 
 public static class AsteroidsPack
 {
-    public static void Register() => Registry.Game("Asteroids", 3, Create(), Shows);
+    public static void Register()
+    {
+        Registry.Game("Asteroids", 3, Create(), Shows);
+        Registry.Prefab("Bosspacks/Asteroids", CreateBoss());
+    }
+
+    // The boss form: the same space in a boss battle with the boss ship, whose first form raises its shield when hit
+    // and whose final form shoots, drops small ships and loses HP at each hit.
+    public static GameObject CreateBoss()
+    {
+        var root = Create();
+        root.GetComponent<Game>().isBossBattle = true;
+        var sys = root.GetComponent<Asteroids>();
+        var boss1 = Enemy(root, "Boss1", AsteroidEnemy.EnemyType.Boss1, 2, 0);
+        boss1.audioClip = Clip("shield");
+        sys.boss1 = boss1.gameObject;
+        var drone = Enemy(root, "Boss2Spawn", AsteroidEnemy.EnemyType.Boss2Spawn, 0.5f, 50);
+        var boss2 = Enemy(root, "Boss2", AsteroidEnemy.EnemyType.Boss2, 2, 0);
+        boss2.audioClip = Clip("bossHit");
+        boss2.shootObject = sys.ufo.GetComponent<AsteroidEnemy>().shootObject;
+        boss2.shootCooldown = 1;
+        boss2.enemySpawn = drone.gameObject;
+        sys.boss2 = boss2.gameObject;
+        return root;
+    }
 
     public static GameObject Create()
     {
