@@ -14,4 +14,15 @@ public class DragonShooterTests : GameTest
         Assert.Equal(720, MainGameSystem.score);
         Assert.Contains("enemies=1", Host.State());
     }
+
+    // While a power-up waits on screen, a broken crate leaves a gem: one power-up at a time.
+    [Fact]
+    public void ASecondCrateLeavesAGemWhileAPowerUpWaits()
+    {
+        PlaySeeded(5, 30, "DragonShooter");
+        Type("wait 60", "button", "right", "stop");
+        Assert.Contains("gems=0 powerups=1", Host.State());
+        Type("button");
+        Assert.Contains("gems=1 powerups=1", Host.State());
+    }
 }

@@ -31,12 +31,13 @@ public static class DragonShooterPack
         sys.itemCollect = Clip("item");
         sys.dragonHurt = Clip("hurt");
 
-        // One room of twenty rows of grass: a building in the dragon's column, a crate beside it, and the enemies.
+        // One room of twenty rows of grass: a building in the dragon's column, two crates near it, and the enemies.
         Sprite tank = Blank("tank"), tower = Blank("tower"), boat = Blank("boat"), plane = Blank("plane");
         var room = Tiles(root, "Town", sys.grass, -7, 0, 7, 19);
         room.SetTile(new Vector3Int(0, 20, 0), Tile(sys.separator));
         room.SetTile(new Vector3Int(-1, 4, 0), Tile(sys.buildings[0]));
         room.SetTile(new Vector3Int(-1, 6, 0), Tile(sys.crate));
+        room.SetTile(new Vector3Int(6, 13, 0), Tile(sys.crate));
         room.SetTile(new Vector3Int(-4, 9, 0), Tile(tank));
         room.SetTile(new Vector3Int(-1, 12, 0), Tile(tower));
         room.SetTile(new Vector3Int(4, 15, 0), Tile(boat));
@@ -83,20 +84,21 @@ public static class DragonShooterPack
         return new Utils.ObjectAndTileReplace { sprite = sprite, newTileSprite = sys.grass, obj = go };
     }
 
-    // The enemies and items on the way, the buildings burned, and where the dragon is.
+    // The enemies, gems and power-ups on the way, the buildings burned, and where the dragon is.
     static string Shows(Game game)
     {
         var sys = game.GetComponent<DragonShooterSystem>();
-        int enemies = 0, items = 0, burned = 0;
+        int enemies = 0, gems = 0, powerups = 0, burned = 0;
         foreach (Transform t in sys.objectBase.transform)
         {
             if (t.GetComponent<DragonShooterEnemy>() != null) enemies++;
-            if (t.gameObject.layer == 7) items++;
+            if (t.GetComponent<Collectable>() != null) gems++;
+            else if (t.gameObject.layer == 7) powerups++;
         }
         BoundsInt cells = sys.target.cellBounds;
         for (int x = cells.xMin; x < cells.xMax; x++)
             for (int y = cells.yMin; y < cells.yMax; y++)
                 if (sys.target.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite == sys.concrete) burned++;
-        return $"enemies={enemies} items={items} burned={burned} x={Mathf.RoundToInt(sys.player.transform.position.x)}";
+        return $"enemies={enemies} gems={gems} powerups={powerups} burned={burned} x={Mathf.RoundToInt(sys.player.transform.position.x)}";
     }
 }

@@ -368,10 +368,12 @@ public class DragonShooterSystem : MonoBehaviour
 			if (numShots == 1)
 			{
 				prefab = doubleShot;
+				num = 1;
 			}
 			if (numShots == 2 && game.GetRandInt(0, 4, spawnIdx++) == 1)
 			{
 				prefab = tripleShot;
+				num = 1;
 			}
 		}
 		GameObject gameObject = Utils.Spawn(prefab, objectBase.transform, pos);
