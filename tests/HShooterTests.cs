@@ -5,17 +5,19 @@ using Xunit;
 public class HShooterTests : GameTest
 {
     [Fact]
-    public void ShootingAFishScoresAndTheRockCostsALife()
+    public void ShootingFishScoresAndAHitOrTheRockCostsALife()
     {
         PlaySeeded(3, 30, "HShooter");
         int lives = MainArcadeSystem.numLives;
         Type("wait 60");
-        for (int i = 0; i < 14; i++) Type("button");
+        for (int i = 0; i < 17; i++) Type("button");
         Assert.Equal(100, MainGameSystem.score);
-        Assert.Equal(lives, MainArcadeSystem.numLives);
-
-        Type("up");
         Assert.Equal(lives - 1, MainArcadeSystem.numLives);
+
+        for (int i = 0; i < 7; i++) Type("button");
+        Assert.Equal(200, MainGameSystem.score);
+        Type("up");
+        Assert.Equal(lives - 2, MainArcadeSystem.numLives);
     }
 
     // The boss form as a boss battle loads it (Bosspacks/HShooter), seeded as the sessions seed their games: each shot

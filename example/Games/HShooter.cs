@@ -137,7 +137,8 @@ public static class HShooterPack
     }
 
     // The cave that GenerateTilemaps on `at` lays out into its ForegroundGen map: two sections of twenty columns, rock
-    // along the top and bottom rows, a fish in each, a shooter in the second.
+    // along the top and bottom rows, a fish in each, a shooter in the second, with a rock drop, a school of small fish and
+    // a line of bubble fish.
     static GenerateTilemaps Cave(GameObject at, Game game, int numSections)
     {
         var gen = at.AddComponent<GenerateTilemaps>();
@@ -151,6 +152,10 @@ public static class HShooterPack
         source.SetTile(new Vector3Int(10, 0, 0), Tile(fish));
         source.SetTile(new Vector3Int(30, 2, 0), Tile(fish));
         source.SetTile(new Vector3Int(35, -2, 0), Tile(shooter));
+        Sprite school = Blank("school"), bubbles = Blank("bubbles"), rockDrop = Blank("rockDrop");
+        source.SetTile(new Vector3Int(8, 3, 0), Tile(rockDrop));
+        source.SetTile(new Vector3Int(14, -3, 0), Tile(school));
+        source.SetTile(new Vector3Int(27, 1, 0), Tile(bubbles));
         gen.sectionList = new[] { new GenerateTilemaps.SectionData { sourceMap = source, numSections = numSections } };
         var level = at.AddComponent<TilemapDifficultyGen>();
         level.target = source;
@@ -176,11 +181,34 @@ public static class HShooterPack
         shooterEnemy.shootPositions = new[] { shooterEnemy.transform };
         var gemObj = Piece(at, "Gem", 7, 0.5f);
         gemObj.AddComponent<Collectable>().collectScore = 500;
+        // A school of small fish and a line of bubble fish, each leaving a gem or a power-up when the last one goes;
+        // a rock drop that lets rocks fall from above while on screen.
+        game.collectables = new[] { gemObj, Piece(at, "Longshot", 7, 0.5f), Piece(at, "Multishoot", 7, 0.5f) };
+        game.collectables[1].AddComponent<Collectable>();
+        game.collectables[2].AddComponent<Collectable>();
+        var schoolFish = Piece(at, "SmallFish", 9, 0.5f).AddComponent<HShooterSmallFishEnemy>();
+        schoolFish.numSpawns = 4;
+        var bubbleFish = Piece(at, "BubbleFish", 9, 0.6f).AddComponent<HShooterBubbleEnemy>();
+        bubbleFish.numEnemies = 3;
+        foreach (HShooterEnemy e in new HShooterEnemy[] { schoolFish, bubbleFish })
+        {
+            e.score = 50;
+            e.ren = e.GetComponent<SpriteRenderer>();
+            e.destroyPrefab = Piece(at, e.name + "Explosion");
+        }
+        var drop = Child(at, "RockDrop").AddComponent<HShooterRockDrop>();
+        drop.shootObject = Asset("FallingRock", 9, 0.4f);
+        drop.shootObject.AddComponent<HShooterEnemyBullet>().vel = new Vector3(0, -3, 0);
+        drop.numRocks = 3;
+        drop.gameObject.SetActive(false);
         gen.objectReplace = new[]
         {
             new Utils.ObjectReplace { sprite = fish, obj = fishEnemy.gameObject },
             new Utils.ObjectReplace { sprite = shooter, obj = shooterEnemy.gameObject },
             new Utils.ObjectReplace { sprite = gem, obj = gemObj },
+            new Utils.ObjectReplace { sprite = school, obj = schoolFish.gameObject },
+            new Utils.ObjectReplace { sprite = bubbles, obj = bubbleFish.gameObject },
+            new Utils.ObjectReplace { sprite = rockDrop, obj = drop.gameObject },
         };
         return gen;
     }
