@@ -26,6 +26,8 @@ public abstract class GameTest : IDisposable
         MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         // the hub's HUD counts the score up from the total it first saw, kept for the whole run of the program
         typeof(HUDManager).GetField("prevScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0L);
+        MainGameSystem.isArcadeMode = false;
+        BossGameSystem.isFinalForm = false;
         host = Host.Start(dataPath);
     }
 
