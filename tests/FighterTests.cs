@@ -1,17 +1,14 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class FighterTests : GameTest
 {
-    // A session with a fixed seed, as the daily challenge hands it on, so that the thugs' moves are known.
+    // A session with a fixed seed, so that the thugs' moves are known.
     [Fact]
     public void ThreePunchesKnockAThugOutForTwoHundredAndItsPunchesCostHealth()
     {
-        MainGameScene.Hand(new[] { "Fighter" }, 1, 20);
-        MainGameSystem.gameplayListData.deterministic = true;
-        SceneManager.LoadScene("MainGame");
+        PlayFixedSession(20, "Fighter");
         Frames(150);
         var player = EngineHost.Live<FighterPlayer>().Single(f => !f.enemy);
 
