@@ -9,7 +9,7 @@ public class BoxingTests : GameTest
     [Fact]
     public void PunchesThatLandScoreAHundredAndASmashNotDodgedHurts()
     {
-        PlayFixedSession(20, "Boxing");
+        PlaySeeded(0, 20, "Boxing");
         Frames(150);
         var boxing = EngineHost.Live<Boxing>().Single();
 

@@ -8,7 +8,7 @@ public class FighterTests : GameTest
     [Fact]
     public void ThreePunchesKnockAThugOutForTwoHundredAndItsPunchesCostHealth()
     {
-        PlayFixedSession(20, "Fighter");
+        PlaySeeded(0, 20, "Fighter");
         Frames(150);
         var player = EngineHost.Live<FighterPlayer>().Single(f => !f.enemy);
 

@@ -87,15 +87,6 @@ public abstract class GameTest : IDisposable
         Frames(1);
     }
 
-    // The same with a fixed seed, as the daily challenge hands it on, so that the games' random moves are known.
-    protected static void PlayFixedSession(int timeBetween, params string[] games)
-    {
-        MainGameScene.Hand(games, 1, timeBetween);
-        MainGameSystem.gameplayListData.deterministic = true;
-        SceneManager.LoadScene("MainGame");
-        Frames(1);
-    }
-
     // The main session scene with its own test list, switching the named test games.
     protected static MainGameSystem Session(params string[] games)
     {

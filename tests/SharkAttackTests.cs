@@ -10,7 +10,7 @@ public class SharkAttackTests : GameTest
     [Fact]
     public void StrokingUpwardsCollectsTheGemsAndARedOneOnTheWay()
     {
-        PlayFixedSession(40, "SharkAttack");
+        PlaySeeded(0, 40, "SharkAttack");
         Frames(150);
         var system = EngineHost.Live<SharkAttackSystem>().Single();
 
