@@ -46,30 +46,7 @@ public static class PlatformerLevel
         Box(root, "Ground2", 19.75f, -0.5f, 20.5f, 1, 6);
         Box(root, "Coin", 3, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
 
-        var body = Child(root, "Character", 0, 0);
-        var character = body.AddComponent<PlatformerCharacter>();
-        character.game = game;
-        character.platCamera = cam;
-        character.jumpVel = 12;
-        character.gravity = -40;
-        character.jumpSlowdown = 40;
-        character.xVelMax = 5;
-        character.xAccel = 20;
-        character.velocityScaler = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-        character.footPos = new[] { Child(body, "FootL", -0.15f, 0).transform, Child(body, "FootR", 0.15f, 0).transform };
-        character.topPos = new[] { Child(body, "Top", 0, 1).transform };
-        character.rightPositions = new[] { Child(body, "Right", 0.25f, 0.5f).transform };
-        character.leftPositions = new[] { Child(body, "Left", -0.25f, 0.5f).transform };
-        var sprite = Child(body, "Sprite", 0, 0);
-        character.charSprite = sprite.AddComponent<SpriteRenderer>();
-        character.idle = Blank("idle");
-        character.jump = Blank("jump");
-        character.duck = Blank("duck");
-        character.hurt = Blank("hurt");
-        character.walking = sprite.AddComponent<SpriteAnimation>();
-        character.walking.spr = new[] { Blank("walk0"), Blank("walk1") };
-        character.dizzy = sprite.AddComponent<SpriteAnimation>();
-        character.dizzy.spr = new[] { Blank("dizzy0"), Blank("dizzy1") };
+        var character = PlatformerPack.Character(root, game);
         system.character = character;
         return root;
     }

@@ -124,33 +124,13 @@ public static class PlatformerPack
         return root;
     }
 
+    // The hub's platform character, as this game's player: it scrolls the field, and the missiles hit its box.
     public static PlatformerCharacter Character(GameObject root, Game game)
     {
-        var body = Child(root, "Character");
-        body.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2); // what the missiles hit
-        var character = body.AddComponent<PlatformerCharacter>();
+        var character = MainMenuScene.Character(root, "Character", game.cam, 0);
+        character.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 2);
         character.game = game;
-        character.platCamera = game.cam;
-        character.jumpVel = 12;
-        character.gravity = -40;
-        character.jumpSlowdown = 40;
-        character.xVelMax = 5;
-        character.xAccel = 20;
-        character.velocityScaler = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-        character.footPos = new[] { Child(body, "FootL", -0.15f).transform, Child(body, "FootR", 0.15f).transform };
-        character.topPos = new[] { Child(body, "Top", 0, 1).transform };
-        character.rightPositions = new[] { Child(body, "Right", 0.25f, 0.5f).transform };
-        character.leftPositions = new[] { Child(body, "Left", -0.25f, 0.5f).transform };
-        character.charSprite = Sprite(body, "Sprite");
-        character.idle = Blank("idle");
-        character.jump = Blank("jump");
-        character.duck = Blank("duck");
-        character.hurt = Blank("hurt");
-        character.walking = character.charSprite.gameObject.AddComponent<SpriteAnimation>();
-        character.walking.spr = Blanks("walk", 2);
-        character.dizzy = character.charSprite.gameObject.AddComponent<SpriteAnimation>();
-        character.dizzy.spr = Blanks("dizzy", 2);
-        character.jumpSFX = Clip("jump");
+        character.scrollField = true;
         character.stompSFX = Clip("stomp");
         character.hurtSFX = Clip("hurt");
         return character;

@@ -63,34 +63,7 @@ public class ArcadeModeScene
     }
 
     // The hall's character: the platform character with no game of its own, on a screen that does not scroll.
-    static PlatformerCharacter Character(GameObject root, Camera cam)
-    {
-        var body = Child(root, "Character", -2, 0);
-        var c = body.AddComponent<PlatformerCharacter>();
-        c.platCamera = cam;
-        c.scrollField = false;
-        c.jumpVel = 12;
-        c.gravity = -40;
-        c.jumpSlowdown = 40;
-        c.xVelMax = 5;
-        c.xAccel = 20;
-        c.velocityScaler = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
-        c.footPos = new[] { Child(body, "FootL", -0.15f).transform, Child(body, "FootR", 0.15f).transform };
-        c.topPos = new[] { Child(body, "Top", 0, 1).transform };
-        c.rightPositions = new[] { Child(body, "Right", 0.25f, 0.5f).transform };
-        c.leftPositions = new[] { Child(body, "Left", -0.25f, 0.5f).transform };
-        c.charSprite = Sprite(body, "Sprite");
-        c.idle = c.charSprite.sprite;
-        c.jump = Blank("jump");
-        c.duck = Blank("duck");
-        c.hurt = Blank("hurt");
-        c.walking = c.charSprite.gameObject.AddComponent<SpriteAnimation>();
-        c.walking.spr = Blanks("walk", 2);
-        c.dizzy = c.charSprite.gameObject.AddComponent<SpriteAnimation>();
-        c.dizzy.spr = Blanks("dizzy", 2);
-        c.jumpSFX = Clip("jump");
-        return c;
-    }
+    static PlatformerCharacter Character(GameObject root, Camera cam) => MainMenuScene.Character(root, "Character", cam, -2);
 
     // The cabinet template for an owned game: its unit and screen, the help shown when the player stands at it, the
     // lock, and the start that hands the game on to MainArcade and returns here (the hub's arcade room can hold the
