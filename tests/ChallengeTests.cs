@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -70,6 +71,26 @@ public class ChallengeTests : GameTest
         Type("left", "stop", "button", "wait 30");
         string date = new System.DateTime(2000, 1, 1).AddDays(Today).ToShortDateString().Replace("/", " ");
         Assert.EndsWith($"board={date}|NO ENTRIES YET|NO ENTRIES YET", State);
+    }
+}
+
+public class SpeedRunTests : GameTest
+{
+    [Fact]
+    public void TheSpeedRunFromAHubWithFewerThanEightGamesPlaysThemAll()
+    {
+        foreach (string name in new[] { "Coins", "Stars", "Gems", "Race_Test" }) MicroGame(name);
+        InputManager.Instance.progression = new[] { "Race_Test", "Coins", "Stars", "Gems" }
+            .Select(g => new InputManager.GameProgression { gameName = g, unlockLevel = 1, genre = g.StartsWith("Race_") ? "Racing" : "Action" }).ToList();
+        MainMenuManager.returnState = 3;
+        SceneManager.LoadScene("MainMenu");
+        Frames(10);
+        MainMenuScene.Current.settings.challenge.challengeType = RegularChallenge.ChallengeType.SpeedRun;
+
+        Type("button", "wait 80");
+        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
+        Assert.Equal(100, MainGameSystem.curEvent);
+        Assert.Equal(new[] { "Coins", "Gems", "Stars" }, MainGameSystem.gameplayListData.maingameList.OrderBy(g => g));
     }
 }
 

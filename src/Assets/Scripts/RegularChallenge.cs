@@ -130,7 +130,7 @@ public class RegularChallenge : Collectable
 				speedrunListGames[r] = t;
 			}
 
-			games.maingameList = speedrunListGames.GetRange(0, 8).ToArray();
+			games.maingameList = speedrunListGames.GetRange(0, Mathf.Min(8, speedrunListGames.Count)).ToArray();
 			games.numGames = games.maingameList.Length;
 		}
 		else if (challengeType == ChallengeType.IntenseSpeedRun)
