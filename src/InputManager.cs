@@ -288,6 +288,9 @@ public class InputManager : MonoBehaviour
 
     public void AddScore(int playerNo, GameObject source, int score, bool spawnScore = true, bool isBlackColorScore = false)
     {
+        // the events that promise it (MainGameSystem.IsDoubleScoreMultiplier) double the points
+        if (MainGameSystem.Instance != null && MainGameSystem.Instance.IsDoubleScoreMultiplier())
+            score *= 2;
         MainGameSystem.score += score;
         if (MainGameSystem.Instance != null)
             MainGameSystem.Instance.AddScore(playerNo, score);

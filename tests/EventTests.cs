@@ -30,6 +30,9 @@ public class EventTests : GameTest
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Frames(60);
         Assert.Contains("event=3 effects=0 hidden", Host.State());
+        foreach (var coin in Physics2D.OverlapBoxAll(Vector2.zero, new Vector2(1, 1), 0f, 1 << 7))
+            coin.GetComponent<Collectable>().Collect(new GameObject("Character"));
+        Assert.Equal(200, MainGameSystem.score);
     }
 
     [Fact]
