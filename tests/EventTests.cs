@@ -36,6 +36,14 @@ public class EventTests : GameTest
     }
 
     [Fact]
+    public void WalkingUpNearTheWindowGetsAWord()
+    {
+        Assert.DoesNotContain("near=talks", Host.State());
+        Type("right", "stop", "right", "stop");
+        Assert.Contains("x=5 door=closed mom=talks near=talks", Host.State());
+    }
+
+    [Fact]
     public void LeavingByTheOtherPipeCancelsTheEvent()
     {
         Type("right", "stop", "button", "wait 120");

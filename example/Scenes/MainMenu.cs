@@ -298,6 +298,7 @@ public class MainMenuScene
         if (room == "start")
             s += " door=" + (doorOpen.activeSelf ? "open" : "closed") + (mom.baseDialog.activeSelf ? " mom=talks" : "") +
                  (mom.playreCelebrate.activeSelf ? " level up" : "") +
+                 (EngineHost.Live<MomSpeakTrigger>().Any(t => t.speak.IsActive()) ? " near=talks" : "") +
                  (mom.eventSystem.score2xsign.activeSelf ? " sign=2x" : mom.eventSystem.playSign.activeSelf ? " sign=play" : "") +
                  (MainGameSystem.curEvent > 0 ? " event=" + MainGameSystem.curEvent : "");
         if (room == "worlds")

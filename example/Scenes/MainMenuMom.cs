@@ -47,6 +47,14 @@ public static class MainMenuMom
         mom.mapSystem.mapObject.SetActive(false);
         mom.mapSystem.miniPlayer.SetActive(false);
 
+        // Near the window, a word for the player who walks up (MomSpeakTrigger with its own speech bubble).
+        var near = Box(root, "SpeakTrigger", 2 * MainMenuScene.Step, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<MomSpeakTrigger>();
+        near.speakText = "NeutralTalk";
+        near.speak = Child<Speak>(near.gameObject, "Speak", 0, 2.5f);
+        near.speak.baseDialog = Child(near.speak.gameObject, "Dialog");
+        near.speak.digit = Sprite(near.speak.gameObject, "Letter");
+        near.speak.dialogsfx = Child<AudioSource>(near.speak.gameObject, "Voice");
+
         // The event she offers: its sign over the session pipe (double score or play), the cancel sign over the pipe out.
         mom.eventSystem = Events(root);
         mom.eventSystem.playSign = Hidden(Sprite(root, "PlaySign", -MainMenuScene.Step, 4).gameObject);
