@@ -1,10 +1,20 @@
+using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
-public class PenguinMazeTests : GameTest
+public class PenguinMazeTests : GameTest, IDisposable
 {
     PenguinMazeSystem sys;
+
+    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
+    public new void Dispose()
+    {
+        MainGameSystem.isArcadeMode = false;
+        ArcadeModeArcade.atArcadePos = false;
+        base.Dispose();
+    }
 
     // Seeded: the picture of the penguin's own square is a single tile where it starts, at (11, 12), with its outline
     // of gems, two on each side.
@@ -59,5 +69,32 @@ public class PenguinMazeTests : GameTest
 
         Assert.Equal(score + 250, MainGameSystem.score);
         Assert.DoesNotContain(sys.baseCollectable.Cast<Transform>(), t => (t.position - new Vector3(11 + 1f / 3f, 15 + 1f / 3f, 0)).magnitude < 0.1f);
+    }
+
+    // The arcade level: the picture, one tile at the point (2, 2) or (7, 2) (seven or eight gems round it), painted all
+    // round ends the level.
+    [Fact]
+    public void InArcadeThePictureFinishedEndsTheLevel()
+    {
+        MainArcadeScene.Hand("PenguinMaze");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        sys = EngineHost.Live<PenguinMazeSystem>().Single();
+        var frame = EngineHost.Live<GeneralArcade>().Single();
+        Vector3 tile = sys.baseCollectable.Cast<Transform>().Single(t => t.name == "F").position;
+        int tx = Mathf.RoundToInt(tile.x - 1f / 3f), ty = Mathf.RoundToInt(tile.y - 1f / 3f);
+
+        Steer(1, 0, tx, 0);
+        Steer(0, 1, tx, ty + 1);
+        Steer(-1, 0, tx - 1, ty + 1);
+        Steer(0, -1, tx - 1, ty);
+        Steer(1, 0, tx + 2, ty);
+        var gems = sys.baseCollectable.Cast<Transform>().Select(t => t.name).Where(n => n[0] == 'H' || n[0] == 'V').ToList();
+        Assert.All(gems, name => Assert.EndsWith("D", name));
+        Assert.Equal(gems.Count * 50 + 500, MainGameSystem.score);
+        Assert.False(frame.levelCompleteScreen.activeSelf || frame.endScreen.activeSelf);
+
+        Type("wait 120");
+        Assert.True(frame.levelCompleteScreen.activeSelf || frame.endScreen.activeSelf);
     }
 }

@@ -1,14 +1,24 @@
 // The PenguinMaze micro-game's prefab: the system draws the maze itself (floor, pillars, walled sides and corners);
-// the prefab holds the strip of pictures to paint (five of six columns each, one tile apiece, its outline two gems a side, so that the picture in
-// the player's own square lies beside the start), the outline gems and fill tiles, the pickups, the star, the bomb
-// and the spike enemy as templates.
+// the prefab holds the strip of pictures to paint (five of six columns each, one tile apiece, its outline two gems a
+// side, so that the picture in the player's own square lies beside the start), the outline gems and fill tiles, the
+// pickups, the star, the bomb and the spike enemy as templates. Its arcade form (PenguinMaze_Arcade) plays a drawn
+// level in the GeneralArcade frame: a walled field with one picture's place marked and a hidden item.
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
 
 public static class PenguinMazePack
 {
-    public static void Register() => Registry.Game("PenguinMaze", 8, Prefab(), Shows);
+    public static void Register()
+    {
+        Registry.Game("PenguinMaze", 8, Prefab("PenguinMaze"), Shows);
+        Registry.Prefab("Gamepacks/PenguinMaze_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "PenguinMaze", arcadePrefabName = "PenguinMaze_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
 
     static PenguinMazeCollect Flashing(GameObject piece)
     {
@@ -27,9 +37,9 @@ public static class PenguinMazePack
         return piece;
     }
 
-    static GameObject Prefab()
+    static GameObject Prefab(string name)
     {
-        var game = GamePrefab("PenguinMaze");
+        var game = GamePrefab(name);
         var root = game.gameObject;
         var sys = root.AddComponent<PenguinMazeSystem>();
         sys.game = game;
@@ -70,6 +80,29 @@ public static class PenguinMazePack
         sys.enemyBomb = Small(root, "Bomb", 9);
         sys.enemySpikeObj = Small(root, "Spike", 9);
         sys.enemyBounce = Small(root, "Bouncer", 9);
+        return root;
+    }
+
+    // The arcade level: a field of 10 x 10 points (three cells each) walled round, the place of a picture at the point
+    // (2, 2) and a hidden item at (5, 5); the penguin starts at the point (0, 0).
+    static GameObject Arcade()
+    {
+        var root = Prefab("PenguinMaze_Arcade");
+        var sys = root.GetComponent<PenguinMazeSystem>();
+        sys.arcade = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "LEVEL 1", gameLevelIdx = 0, timer = 60 });
+        sys.arcadePuzzle = Blank("PictureMark");
+        sys.arcadeHiddenItem = Blank("ItemMark");
+        sys.arcadeSpike = Blank("SpikeMark");
+        sys.arcadeBounceH = Blank("BouncerHMark");
+        sys.arcadeBounceV = Blank("BouncerVMark");
+        sys.arcadeBlank = sys.fill;
+        var level = Grid(root, "Level1", 1f / 3f);
+        Fill(level, sys.sides[0], -1, -1, 29, 29);
+        Fill(level, sys.fill, 0, 0, 28, 28);
+        level.SetTile(new Vector3Int(6, 7, 0), Tile(sys.arcadePuzzle));
+        level.SetTile(new Vector3Int(15, 16, 0), Tile(sys.arcadeHiddenItem));
+        sys.arcadeLevels = new[] { level };
         return root;
     }
 
