@@ -1,12 +1,22 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class TruckMazeTests : GameTest
+public class TruckMazeTests : GameTest, IDisposable
 {
     TruckMazeSystem sys;
+
+    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
+    public new void Dispose()
+    {
+        MainGameSystem.isArcadeMode = false;
+        ArcadeModeArcade.atArcadePos = false;
+        base.Dispose();
+    }
 
     void Play(int seed)
     {
@@ -19,10 +29,10 @@ public class TruckMazeTests : GameTest
 
     bool Crashed => System.Array.IndexOf(sys.playerTruck, sys.playerRen.sprite) >= 6;
 
-    // The first step of the shortest way along the roads from the truck to the nearest enemy truck.
-    Vector2 TowardAnEnemy()
+    // The first step of the shortest way along the roads from the truck to the nearest piece of that name.
+    Vector2 Toward(string piece)
     {
-        var enemies = new HashSet<Vector3Int>(sys.baseCollectable.Cast<Transform>().Where(t => t.name == "EnemyTruck").Select(Cell));
+        var targets = new HashSet<Vector3Int>(sys.baseCollectable.Cast<Transform>().Where(t => t.name == piece).Select(Cell));
         var start = Cell(sys.player);
         var first = new Dictionary<Vector3Int, Vector3Int> { [start] = Vector3Int.zero };
         var queue = new Queue<Vector3Int>(new[] { start });
@@ -30,7 +40,7 @@ public class TruckMazeTests : GameTest
         while (queue.Count > 0)
         {
             var at = queue.Dequeue();
-            if (enemies.Contains(at)) return new Vector2(first[at].x, first[at].y);
+            if (targets.Contains(at)) return new Vector2(first[at].x, first[at].y);
             foreach (var step in steps)
             {
                 var next = at + step;
@@ -54,10 +64,31 @@ public class TruckMazeTests : GameTest
         int lives = MainArcadeSystem.numLives;
         for (int i = 0; i < 300 && !Crashed; i++)
         {
-            host.handler.OnMove(EngineHost.Input(TowardAnEnemy()));
+            host.handler.OnMove(EngineHost.Input(Toward("EnemyTruck")));
             Frames(4);
         }
         Assert.True(Crashed);
         Assert.Equal(lives - 1, MainArcadeSystem.numLives);
+    }
+
+    // The arcade town's quota is five bags: picking them up ends the level.
+    [Fact]
+    public void InArcadeTheQuotaOfBagsEndsTheLevel()
+    {
+        MainArcadeScene.Hand("TruckMaze");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 400");
+        sys = EngineHost.Live<TruckMazeSystem>().Single();
+        var frame = EngineHost.Live<GeneralArcade>().Single();
+        Assert.Equal(5, ArcadeBase.Quantity);
+
+        for (int i = 0; i < 100 && ArcadeBase.Quantity > 0; i++)
+        {
+            host.handler.OnMove(EngineHost.Input(Toward("Truck-Collectable")));
+            Frames(4);
+        }
+        Assert.Equal(0, ArcadeBase.Quantity);
+        Type("stop", "wait 30");
+        Assert.True(frame.levelCompleteScreen.activeSelf || frame.endScreen.activeSelf);
     }
 }

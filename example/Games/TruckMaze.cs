@@ -1,13 +1,22 @@
 // The TruckMaze micro-game's prefab: the system builds the town itself (roads, buildings, water around it, a bag on
 // every road, boosts on the long roads of the second town, enemy trucks); the prefab holds the tile sprites of its
 // three towns (one a game, in turn as the game is played again), the truck, the pickups, the boosts, the missiles and
-// the dog as templates.
+// the dog as templates. Its arcade form (TruckMaze_Arcade) plays in the GeneralArcade frame.
 using UnityEngine;
 using static Build;
 
 public static class TruckMazePack
 {
-    public static void Register() => Registry.Game("TruckMaze", 10, Prefab(), Shows);
+    public static void Register()
+    {
+        Registry.Game("TruckMaze", 10, Prefab("TruckMaze"), Shows);
+        Registry.Prefab("Gamepacks/TruckMaze_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "TruckMaze", arcadePrefabName = "TruckMaze_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
 
     // Pieces are small beside the truck: only those on the road it drives are met.
     static GameObject Small(GameObject parent, string name, int layer) => Piece(parent, name, layer, 0.3f, 0.3f);
@@ -19,9 +28,9 @@ public static class TruckMazePack
         return bag.gameObject;
     }
 
-    static GameObject Prefab()
+    static GameObject Prefab(string name)
     {
-        var game = GamePrefab("TruckMaze");
+        var game = GamePrefab(name);
         var root = game.gameObject;
         var sys = root.AddComponent<TruckMazeSystem>();
         sys.game = game;
@@ -75,6 +84,19 @@ public static class TruckMazePack
         sys.BoostSFX = Clip("boost");
         sys.PinballBounceSFX = Clip("bounce");
         sys.destroySFX = Clip("destroy");
+        return root;
+    }
+
+    // The arcade form: a small first town whose quota of bags ends the level, in 30 seconds; the truck is the frame's
+    // player, which the system takes over.
+    static GameObject Arcade()
+    {
+        var root = Prefab("TruckMaze_Arcade");
+        var sys = root.GetComponent<TruckMazeSystem>();
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "TOWN 1", gameLevelIdx = 0, param1 = 8, param2 = 5, timer = 30 });
+        frame.playerBase = sys.playerRen.gameObject;
+        frame.QuantityFinishesGame = true;
         return root;
     }
 
