@@ -1,10 +1,20 @@
+using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class DiggerTests : GameTest
+public class DiggerTests : GameTest, IDisposable
 {
+    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
+    public new void Dispose()
+    {
+        MainGameSystem.isArcadeMode = false;
+        ArcadeModeArcade.atArcadePos = false;
+        base.Dispose();
+    }
+
     // Seeded, so that the pickups lie in the dirt where they lay before.
     static DiggerSystem Play(int seed)
     {
@@ -44,5 +54,22 @@ public class DiggerTests : GameTest
         Assert.Empty(sys.player.bombs);
         Assert.Equal(0, DirtAround(sys, at));
         Assert.Equal(score + 20 * dirt, MainGameSystem.score);
+    }
+
+    // The arcade level: the first room, then the last, the treasure between them; digging past it ends the level.
+    [Fact]
+    public void InArcadeDiggingPastTheTreasureEndsTheLevel()
+    {
+        MainArcadeScene.Hand("Digger");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 400");
+        var frame = EngineHost.Live<GeneralArcade>().Single();
+        var sys = EngineHost.Live<DiggerSystem>().Single();
+        Assert.False(frame.levelCompleteScreen.activeSelf);
+
+        Type("down", "wait 200");
+        Assert.True(frame.levelCompleteScreen.activeSelf || frame.endScreen.activeSelf);
+        var treasure = sys.transform.Cast<Transform>().Single(t => t.name == "Treasure" && t.gameObject.activeSelf);
+        Assert.True(treasure.Find("Burst").gameObject.activeSelf); // its gems fly out
     }
 }

@@ -1,7 +1,8 @@
 // The Digger micro-game's prefab: a shaft of rooms cut from one source tilemap (a first room, then two more in
 // turn), walls that cannot be dug and dirt that can (both solid, as the scene's tilemap colliders), bombs and gems
 // laid in the dirt as it is dug, and the ghost, shooter and worm that the rooms' object tiles become, with the
-// pickups and enemies as templates wired to the system and the player.
+// pickups and enemies as templates wired to the system and the player. Its arcade form (Digger_Arcade) plays in the
+// GeneralArcade frame.
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
@@ -10,11 +11,30 @@ public static class DiggerPack
 {
     const float Cell = 2f / 3f;
 
-    public static void Register() => Registry.Game("Digger", 2, Prefab(), Shows);
-
-    static GameObject Prefab()
+    public static void Register()
     {
-        var game = GamePrefab("Digger");
+        Registry.Game("Digger", 2, Prefab("Digger"), Shows);
+        Registry.Prefab("Gamepacks/Digger_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Digger", arcadePrefabName = "Digger_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the first room, then the last with the treasure; the digger is the frame's player.
+    static GameObject Arcade()
+    {
+        var root = Prefab("Digger_Arcade");
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "DIG 1", param1 = 1, timer = 60 });
+        frame.playerBase = root.GetComponent<DiggerSystem>().player.gameObject;
+        return root;
+    }
+
+    static GameObject Prefab(string name)
+    {
+        var game = GamePrefab(name);
         var root = game.gameObject;
         var sys = root.AddComponent<DiggerSystem>();
         sys.cam = game.cam;
