@@ -50,12 +50,14 @@ public static class Build
         return ren;
     }
 
-    // A template that the game spawns: an inactive sprite, with a box of w x h where it sits on a layer.
-    public static GameObject Piece(GameObject parent, string name, int layer = 0, float w = 0.5f, float h = 0.5f)
+    // A template that the game spawns: an inactive sprite, with a box where it sits on a layer or where a size is
+    // given: w x h (h = w when left out; 0.5 when neither is given).
+    public static GameObject Piece(GameObject parent, string name, int layer = 0, float w = 0, float h = 0)
     {
         var ren = Sprite(parent, name, 0, 0, layer);
         ren.gameObject.SetActive(false);
-        if (layer != 0) ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(w, h);
+        if (layer != 0 || w > 0)
+            ren.gameObject.AddComponent<BoxCollider2D>().size = w > 0 ? new Vector2(w, h > 0 ? h : w) : new Vector2(0.5f, 0.5f);
         return ren.gameObject;
     }
 

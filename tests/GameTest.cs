@@ -18,11 +18,16 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(dataPath);
         MainGameSystem.score = 0;
         MainGameSystem.curEvent = 0;
+        MainGameSystem.isDailyChallenge = false;
+        ChallengeModes.challengeLeaderboardName = null;
         MainGameSystem.gameplayListData = null;
+        MainGameSystem.deterministicValue = 0;
         MainMenuManager.returnState = 0;
         MainMenuManager.scrollState = MainMenuManager.ScrollState.None;
         // the hub's HUD counts the score up from the total it first saw, kept for the whole run of the program
         typeof(HUDManager).GetField("prevScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0L);
+        MainGameSystem.isArcadeMode = false;
+        BossGameSystem.isFinalForm = false;
         host = Host.Start(dataPath);
     }
 

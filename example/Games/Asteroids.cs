@@ -6,7 +6,31 @@ using static Build;
 
 public static class AsteroidsPack
 {
-    public static void Register() => Registry.Game("Asteroids", 3, Create(), Shows);
+    public static void Register()
+    {
+        Registry.Game("Asteroids", 3, Create(), Shows);
+        Registry.Prefab("Bosspacks/Asteroids", CreateBoss());
+    }
+
+    // The boss form: the same space in a boss battle with the boss ship, whose first form raises its shield when hit
+    // and whose final form shoots, drops small ships and loses HP at each hit.
+    public static GameObject CreateBoss()
+    {
+        var root = Create();
+        root.GetComponent<Game>().isBossBattle = true;
+        var sys = root.GetComponent<Asteroids>();
+        var boss1 = Enemy(root, "Boss1", AsteroidEnemy.EnemyType.Boss1, 2, 0);
+        boss1.audioClip = Clip("shield");
+        sys.boss1 = boss1.gameObject;
+        var drone = Enemy(root, "Boss2Spawn", AsteroidEnemy.EnemyType.Boss2Spawn, 0.5f, 50);
+        var boss2 = Enemy(root, "Boss2", AsteroidEnemy.EnemyType.Boss2, 2, 0);
+        boss2.audioClip = Clip("bossHit");
+        boss2.shootObject = sys.ufo.GetComponent<AsteroidEnemy>().shootObject;
+        boss2.shootCooldown = 1;
+        boss2.enemySpawn = drone.gameObject;
+        sys.boss2 = boss2.gameObject;
+        return root;
+    }
 
     public static GameObject Create()
     {
@@ -23,7 +47,7 @@ public static class AsteroidsPack
         sys.destroyPlayerSFX = Clip("destroyPlayer");
         sys.bulletSFX = Clip("bullet");
 
-        var enemyBullet = Template(root, "EnemyBullet", 0.2f).AddComponent<HShooterEnemyBullet>();
+        var enemyBullet = Piece(root, "EnemyBullet", 9, 0.2f).AddComponent<HShooterEnemyBullet>();
         var small = Enemy(root, "AsteroidSmall", AsteroidEnemy.EnemyType.Asteroid, 0.5f, 50);
         small.spawnGem = true;
         var large = Enemy(root, "AsteroidLarge", AsteroidEnemy.EnemyType.Asteroid, 1, 100);
@@ -37,7 +61,7 @@ public static class AsteroidsPack
         ufo.shootObject = enemyBullet.gameObject;
         ufo.shootCooldown = 1.5f;
         sys.ufo = ufo.gameObject;
-        sys.weaponDouble = Template(root, "WeaponDouble", 0.5f, 7);
+        sys.weaponDouble = Piece(root, "WeaponDouble", 7, 0.5f);
         sys.gemBlue = Gem(root, "GemBlue", 100);
         sys.gemGreen = Gem(root, "GemGreen", 500);
         var types = new List<AsteroidEnemy.EnemyType> { AsteroidEnemy.EnemyType.Asteroid, AsteroidEnemy.EnemyType.Spaceship, AsteroidEnemy.EnemyType.UFO };
@@ -51,28 +75,20 @@ public static class AsteroidsPack
         player.sprRen.sprite = player.lookingUp;
         player.fireUp = Child(body, "FireUp");
         player.fireDiag = Child(body, "FireDiag");
-        player.bullet = Template(root, "Bullet", 0.2f);
+        player.bullet = Piece(root, "Bullet", 0, 0.2f);
         player.bullet.AddComponent<HShooterBullet>();
-        player.bulletDiag = Template(root, "BulletDiag", 0.2f);
+        player.bulletDiag = Piece(root, "BulletDiag", 0, 0.2f);
         player.bulletDiag.AddComponent<HShooterBullet>();
-        player.destroyFX = Template(root, "Explosion", 0.5f);
+        player.destroyFX = Piece(root, "Explosion", 0, 0.5f);
         player.pickupItem = Clip("pickup");
         sys.player = player;
         return root;
     }
 
-    // An inactive piece with its sprite and its box, cloned when spawned.
-    static GameObject Template(GameObject root, string name, float size, int layer = 0)
-    {
-        var go = Sprite(root, name, 0, 0, layer).gameObject;
-        go.AddComponent<BoxCollider2D>().size = new Vector2(size, size);
-        go.SetActive(false);
-        return go;
-    }
 
     static AsteroidEnemy Enemy(GameObject root, string name, AsteroidEnemy.EnemyType type, float size, int points)
     {
-        var enemy = Template(root, name, size, 9).AddComponent<AsteroidEnemy>();
+        var enemy = Piece(root, name, 9, size).AddComponent<AsteroidEnemy>();
         enemy.enemyType = type;
         enemy.numPoints = points;
         enemy.speed = 1.5f;
@@ -86,7 +102,7 @@ public static class AsteroidsPack
 
     static GameObject Gem(GameObject root, string name, int score)
     {
-        var gem = Template(root, name, 0.5f, 7);
+        var gem = Piece(root, name, 7, 0.5f);
         gem.AddComponent<Collectable>().collectScore = score;
         return gem;
     }

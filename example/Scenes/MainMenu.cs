@@ -23,6 +23,8 @@ public class MainMenuScene
     public PlatformerCharacter character;
     public MOMSpeak mom;
     public GameObject doorOpen, disablePipe, world2Pipe;
+    public MainMenuSettings settings;
+    public MainMenuDisable disable;
     Camera cam;
     GameObject root;
 
@@ -77,7 +79,9 @@ public class MainMenuScene
         arrow.timeBetween = 0.5f;
         arrow.useGlobalTimer = true;
         mom = MainMenuMom.Create(root, progression, character);
-        Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
+        var worlds = Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
+        worlds.signalObject = mom.gameObject;
+        worlds.signalMessage = "CancelEvent";
         Mall();
         Child<PlaySFXOnAwake>(root, "HubJingle").audioClip = Clip("hub");
         Sprite(root, "Sky", StartRoom, 3).gameObject.AddComponent<FollowCamera>().cam = cam.transform;
@@ -147,8 +151,10 @@ public class MainMenuScene
         Pipe("DuoBackPipe", DuoRoom - 6.25f, 3, HUDManager.HUDMode.Play, down: true);
 
         // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
-        Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
+        var disableBack = Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
+        disable = MainMenuDisable.Create(root, disablePipe.GetComponent<MainMenuPipe>(), disableBack, character, cam, progression, DisableRoom);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
+        settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
 
         Hud(progression);
         root.SetActive(true);
@@ -291,13 +297,17 @@ public class MainMenuScene
                    $"coins={Text(hud.HUD, 24, 9, 2)} x={(int)Math.Round(character.transform.position.x)}";
         if (room == "start")
             s += " door=" + (doorOpen.activeSelf ? "open" : "closed") + (mom.baseDialog.activeSelf ? " mom=talks" : "") +
-                 (mom.playreCelebrate.activeSelf ? " level up" : "");
+                 (mom.playreCelebrate.activeSelf ? " level up" : "") +
+                 (mom.eventSystem.score2xsign.activeSelf ? " sign=2x" : mom.eventSystem.playSign.activeSelf ? " sign=play" : "") +
+                 (MainGameSystem.curEvent > 0 ? " event=" + MainGameSystem.curEvent : "");
         if (room == "worlds")
             s += " disable=" + (disablePipe.activeSelf ? "open" : "locked") + " world2=" + (world2Pipe.activeSelf ? "open" : "for sale") +
                  " duo=" + (manager.arcadeLock.activeSelf ? "locked" : "open");
         if (room == "duo")
             s += " players=" + EngineHost.Live<PlatformerCharacter>().Count() + (multiPlay.leftPipeIn.activeSelf ? " left=in" : "") +
                  (multiPlay.rightPipeIn.activeSelf ? " right=in" : "");
+        if (room == "settings") s += " " + settings.State();
+        if (room == "disable") s += " " + disable.State();
         return s;
     }
 }
