@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -44,6 +45,18 @@ public abstract class GameTest : IDisposable
         foreach (string line in lines)
             foreach (int frames in host.Command(line)) Frames(frames);
     }
+
+    // A direction pressed for two frames and let go: a held direction repeats.
+    protected void Tap(int dx, int dy)
+    {
+        host.handler.OnMove(EngineHost.Input(new Vector2(dx, dy)));
+        Frames(2);
+        host.handler.OnMove(EngineHost.Input(Vector2.zero));
+        Frames(2);
+    }
+
+    // What the state line shows as name=value.
+    protected static string Field(string name) => Host.State().Split(' ').Single(p => p.StartsWith(name + "=")).Substring(name.Length + 1);
 
     protected static GameObject Child(GameObject parent, string name)
     {

@@ -6,8 +6,6 @@ public class PuzzleLogicTests : GameTest
 {
     const int W = PuzzleLogicPack.SizeX, H = PuzzleLogicPack.SizeY;
 
-    static string Field(string name) => Host.State().Split(' ').Single(p => p.StartsWith(name + "=")).Substring(name.Length + 1);
-
     // The piece at column x, row y from the bottom, as the field shows it.
     static char At(string[] rows, int x, int y) => x < 0 || y < 0 || x >= W || y >= H ? ' ' : rows[H - 1 - y][x];
 
@@ -30,14 +28,6 @@ public class PuzzleLogicTests : GameTest
                 if (Matches(s, x, y) || Matches(s, x + 1, y)) return (x, y);
             }
         return (-1, -1);
-    }
-
-    void Tap(int dx, int dy)
-    {
-        host.handler.OnMove(EngineHost.Input(new Vector2(dx, dy)));
-        Frames(2);
-        host.handler.OnMove(EngineHost.Input(Vector2.zero));
-        Frames(2);
     }
 
     [Fact]
