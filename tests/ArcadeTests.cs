@@ -6,16 +6,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class ArcadeTests : GameTest, IDisposable
+public class ArcadeTests : GameTest
 {
-    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
-    public new void Dispose()
-    {
-        MainGameSystem.isArcadeMode = false;
-        ArcadeModeArcade.atArcadePos = false;
-        base.Dispose();
-    }
-
     static string[] Shots(int n) => Enumerable.Range(0, n).SelectMany(i => new[] { "button", "wait 10" }).ToArray();
 
     static string Scene => SceneManager.GetActiveScene().name;

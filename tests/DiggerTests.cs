@@ -5,16 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class DiggerTests : GameTest, IDisposable
+public class DiggerTests : GameTest
 {
-    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
-    public new void Dispose()
-    {
-        MainGameSystem.isArcadeMode = false;
-        ArcadeModeArcade.atArcadePos = false;
-        base.Dispose();
-    }
-
     // Seeded, so that the pickups lie in the dirt where they lay before.
     static DiggerSystem Play(int seed)
     {

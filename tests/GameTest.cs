@@ -28,6 +28,7 @@ public abstract class GameTest : IDisposable
         // the hub's HUD counts the score up from the total it first saw, kept for the whole run of the program
         typeof(HUDManager).GetField("prevScore", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0L);
         MainGameSystem.isArcadeMode = false;
+        ArcadeModeArcade.atArcadePos = false;
         BossGameSystem.isFinalForm = false;
         host = Host.Start(dataPath);
     }

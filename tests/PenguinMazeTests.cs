@@ -4,17 +4,9 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public class PenguinMazeTests : GameTest, IDisposable
+public class PenguinMazeTests : GameTest
 {
     PenguinMazeSystem sys;
-
-    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
-    public new void Dispose()
-    {
-        MainGameSystem.isArcadeMode = false;
-        ArcadeModeArcade.atArcadePos = false;
-        base.Dispose();
-    }
 
     // Seeded: the picture of the penguin's own square is a single tile where it starts, at (11, 12), with its outline
     // of gems, two on each side.

@@ -6,17 +6,9 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class TruckMazeTests : GameTest, IDisposable
+public class TruckMazeTests : GameTest
 {
     TruckMazeSystem sys;
-
-    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
-    public new void Dispose()
-    {
-        MainGameSystem.isArcadeMode = false;
-        ArcadeModeArcade.atArcadePos = false;
-        base.Dispose();
-    }
 
     void Play(int seed)
     {
