@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class PipeMazeTests : GameTest
@@ -32,5 +34,49 @@ public class PipeMazeTests : GameTest
         Assert.Equal("4,1", Field("cursor"));
         Assert.Equal(1900, MainGameSystem.score);
         Assert.NotEqual("77777777", Field("next"));
+    }
+
+    void MoveTo(int x, int y)
+    {
+        var at = Field("cursor").Split(',').Select(int.Parse).ToArray();
+        for (; at[1] != y; at[1] += System.Math.Sign(y - at[1])) Tap(0, System.Math.Sign(y - at[1]));
+        for (; at[0] != x; at[0] += System.Math.Sign(x - at[0])) Tap(System.Math.Sign(x - at[0]), 0);
+    }
+
+    // In arcade: through the first door the time goes up (+10 seconds), and the pieces come at random; the player
+    // throws those that do not run left to right in the trash, lays the rest on to the room's wall, and the water
+    // reaching the finish pipe there finishes the level.
+    [Fact]
+    public void TheWaterReachingTheFinishPipeFinishesTheArcadeLevel()
+    {
+        MainArcadeScene.Hand("PipeMaze");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        Assert.Contains("arcade=play level=PIPES timer=60", Host.State());
+        for (int x = -3; x <= 2; x++)
+        {
+            MoveTo(x, 0);
+            Type("button");
+        }
+        Frames(30);
+        MoveTo(2, 1);
+        int timer = int.Parse(Field("timer"));
+        MoveTo(4, 1);
+        Assert.Equal(timer + 10, int.Parse(Field("timer")));
+
+        bool finished = false;
+        for (int x = 4; x <= 9 && !finished; x++)
+        {
+            while (Field("next")[0] != '5' && Field("next")[0] != '7')
+            {
+                MoveTo(4, 2);
+                Type("button");
+            }
+            MoveTo(x, 0);
+            Type("button");
+            finished = Host.State().Contains("arcade=level complete");
+        }
+        Assert.True(finished);
+        Assert.Matches("[FH]>", Field("map").Split('/')[2]);
     }
 }

@@ -8,23 +8,41 @@ using Dir = PipeMazeSystem.Direction;
 
 public static class PipeMazePack
 {
-    public static void Register() => Registry.Game("PipeMaze", 8, Create(), Shows, "Puzzle");
+    public static void Register()
+    {
+        Registry.Game("PipeMaze", 8, Create("PipeMaze", false), Shows, "Puzzle");
+        Registry.Prefab("Gamepacks/PipeMaze_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "PipeMaze", arcadePrefabName = "PipeMaze_Arcade", topScore = 5000, gameplayLevel = 20, pregameTransition = "", progression = ""
+        });
+    }
+
+    // The arcade form: the GeneralArcade frame with one timed level (no lives: the time running out ends it), whose
+    // room after the start room has the finish pipe in its wall: the water reaching it finishes the level.
+    static GameObject Arcade()
+    {
+        var root = Create("PipeMaze_Arcade", true);
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(), new GeneralArcade.Level { levelName = "PIPES", timer = 60 });
+        frame.gameOverOnNoLives = false;
+        return root;
+    }
 
     const float Cell = 2f / 3;
 
-    static GameObject Create()
+    static GameObject Create(string name, bool arcade)
     {
-        var root = EngineHost.Prefab("PipeMaze");
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", Cell / 2, Cell / 2);
+        game.cam = Child<Camera>(root, "Camera", Cell, 0);
         Sprite floor = Blank("floor"), wall = Blank("wall"), mark = Blank("doorMark"), separator = Blank("separator");
-        Sprite pipeRight = Blank("pipeRight");
+        Sprite pipeRight = Blank("pipeRight"), pipeFinish = Blank("pipeFinish");
 
-        // The start room (x -4 to 3, the start pipe at its left, the trash in its corner, a bonus tile on the start
-        // pipe's row) and the room that repeats (x 0 to 7), rows -1 to 2.
+        // The start room (x -4 to 3, the start pipe at its left, a bonus tile on the start pipe's row) and the room
+        // that repeats (x 0 to 7), rows -1 to 2; in the arcade form that room's wall holds the finish pipe.
         var start = Room(root, "StartRoom", -4, floor, wall, pipeRight, mark, separator);
-        var room = Room(root, "Room", 0, floor, wall, pipeRight, mark, separator);
+        var room = Room(root, "Room", 0, floor, wall, arcade ? pipeFinish : pipeRight, mark, separator);
 
         var builder = root.AddComponent<GameBuilder>();
         builder.InitOnStart = true;
@@ -35,7 +53,8 @@ public static class PipeMazePack
         gen.game = game;
         gen.camera = game.cam;
         gen.separator = separator;
-        gen.GenMapOnStart = false; // PipeMazeSystem.Start generates the map: generated again, every door would register twice
+        // PipeMazeSystem.Start generates the map; generated on Start as well, every door would register twice.
+        gen.GenMapOnStart = false;
         gen.sectionList = new[]
         {
             new GenerateTilemaps.SectionData { sourceMap = start, numSections = 1 },
@@ -44,8 +63,10 @@ public static class PipeMazePack
         var main = Grid(root, "Main", Cell);
         gen.targetData = new[] { new GenerateTilemaps.TargetData { destMap = main, targetSprites = new Sprite[0] } };
 
-        var maze = Child(root, "Maze", -Cell / 2, Cell / 2);
-        var sys = maze.AddComponent<PipeMazeSystem>();
+        // The system on the root (the arcade frame sends it SetupArcadeGame there): the cursor's cell (x, y) is at
+        // the root's position + ((x + 1) * Cell, y * Cell), so the map lies half a cell right and down.
+        main.transform.localPosition = new Vector3(Cell / 2, -Cell / 2, 0);
+        var sys = root.AddComponent<PipeMazeSystem>();
         sys.game = game;
         sys.gameBuilder = builder;
         sys.genTilemaps = gen;
@@ -57,8 +78,9 @@ public static class PipeMazePack
         sys.trash = Blank("trash");
         sys.pipeRight = pipeRight;
         start.SetTile(new Vector3Int(-4, 0, 0), Tile(sys.startPipe));
-        start.SetTile(new Vector3Int(-3, 2, 0), Tile(sys.trash));
-        sys.pipeFinish = Blank("pipeFinish");
+        start.SetTile(new Vector3Int(-3, 2, 0), Tile(sys.trash)); // the trash in each room's top left corner
+        room.SetTile(new Vector3Int(1, 2, 0), Tile(sys.trash));
+        sys.pipeFinish = pipeFinish;
         sys.neutral = Blank("neutral");
         sys.destroyBlock = Blank("destroyBlock");
         sys.scoreA = Blank("scoreA");
@@ -71,7 +93,7 @@ public static class PipeMazePack
             new GameBuilder.BuildCommandInfo
             {
                 command = GameBuilder.BuildCommand.RandomTiles, indexes = new[] { 0, 0, 1, 2 },
-                valuesi = new[] { 1, -1, 5, 4 }, valuesf = new[] { 0.06f, 0.04f, 0.02f },
+                valuesi = new[] { 2, -1, 5, 4 }, valuesf = new[] { 0.06f, 0.04f, 0.02f },
             },
         };
 
@@ -116,13 +138,13 @@ public static class PipeMazePack
         return root;
     }
 
-    // A room of floor from x0 + 1 to x0 + 6, rows -1 to 2, closed on the right by a wall with the pipe through it on
-    // row 0 and the door's mark on row 2 (the door covers rows 2 and 1), then the separator.
-    static Tilemap Room(GameObject root, string name, int x0, Sprite floor, Sprite wall, Sprite pipeRight, Sprite mark, Sprite separator)
+    // A room of floor from x0 + 1 to x0 + 6, rows -1 to 2, closed on the right by a wall with the pipe through it (or
+    // the finish pipe) on row 0 and the door's mark on row 2 (the door covers rows 2 and 1), then the separator.
+    static Tilemap Room(GameObject root, string name, int x0, Sprite floor, Sprite wall, Sprite pipe, Sprite mark, Sprite separator)
     {
         var map = Tiles(root, name, floor, x0 + 1, -1, x0 + 6, 2);
         map.SetTile(new Vector3Int(x0 + 7, -1, 0), Tile(wall));
-        map.SetTile(new Vector3Int(x0 + 7, 0, 0), Tile(pipeRight));
+        map.SetTile(new Vector3Int(x0 + 7, 0, 0), Tile(pipe));
         map.SetTile(new Vector3Int(x0 + 7, 2, 0), Tile(mark));
         map.SetTile(new Vector3Int(x0 + 8, 0, 0), Tile(separator));
         return map;
@@ -136,11 +158,11 @@ public static class PipeMazePack
 
     // The cursor's cell, the next pieces (the piece to lay first), the pipes the water has run through the walls, and
     // the map's rows 2 to -1 from the camera's left: a digit an empty pipe piece, a letter (A-H) one with water in it,
-    // . floor, # wall, S the start pipe, = the pipe through a wall, D a closed door, _ an open one, t the trash,
-    // a b c the bonus tiles (200, 400, 800), o a used one, w where the water stands, - nothing.
+    // . floor, # wall, S the start pipe, = the pipe through a wall, > the finish pipe, D a closed door, _ an open one,
+    // t the trash, a b c the bonus tiles (200, 400, 800), o a used one, w where the water stands, - nothing.
     static string Shows(Game game)
     {
-        var sys = game.transform.Find("Maze").GetComponent<PipeMazeSystem>();
+        var sys = game.GetComponent<PipeMazeSystem>();
         var map = sys.mainTilemap;
         Vector3Int at = map.WorldToCell(sys.player.position), cam = map.WorldToCell(game.cam.transform.position);
         GameObject water = sys.waterR.activeSelf ? sys.waterR : sys.waterL.activeSelf ? sys.waterL :
@@ -170,8 +192,11 @@ public static class PipeMazePack
         if (full >= 0) return (char)('A' + full);
         if (s == sys.startPipe) return 'S';
         if (s == sys.pipeRight) return '=';
+        if (s == sys.pipeFinish) return '>';
         if (s == sys.trash) return 't';
-        if (s == sys.scoreA || s == sys.scoreB || s == sys.scoreC) return s == sys.scoreA ? 'a' : s == sys.scoreB ? 'b' : 'c';
+        if (s == sys.scoreA) return 'a';
+        if (s == sys.scoreB) return 'b';
+        if (s == sys.scoreC) return 'c';
         if (s == sys.neutral) return 'o';
         if (s.name.StartsWith("door")) return s.name == "doorClear" ? '_' : 'D';
         return s.name == "floor" ? '.' : '#';
