@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class PuzzleLogicTests : GameTest
@@ -30,11 +31,9 @@ public class PuzzleLogicTests : GameTest
         return (-1, -1);
     }
 
-    [Fact]
-    public void ASwapThatLinesUpThreeClearsThemAndScores()
+    // From the cursor's start, the cursor goes to a swap that lines up three and swaps.
+    void SwapAMatch()
     {
-        PlaySession(30, "PuzzleLogic");
-        Frames(120);
         Assert.Equal("3,5", Field("cursor"));
         var rows = Field("field").Split('/');
         var (x, y) = FindSwap(rows);
@@ -44,9 +43,31 @@ public class PuzzleLogicTests : GameTest
         for (int j = 5; j != y; j += System.Math.Sign(y - 5)) Tap(0, System.Math.Sign(y - 5));
         Assert.Equal($"{x},{y}", Field("cursor"));
         Type("button", "wait 200");
+    }
+
+    [Fact]
+    public void ASwapThatLinesUpThreeClearsThemAndScores()
+    {
+        PlaySession(30, "PuzzleLogic");
+        Frames(120);
+        SwapAMatch();
 
         Assert.True(MainGameSystem.score >= 150);
         Assert.Equal(0, MainGameSystem.score % 10);
         Assert.DoesNotContain('.', Field("field"));
+    }
+
+    // In arcade, level 1 asks for three blocks: the first match gets them and completes the level.
+    [Fact]
+    public void InArcadeAMatchGetsTheBlocksTheLevelAsksFor()
+    {
+        MainArcadeScene.Hand("PuzzleLogic");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 300");
+        Assert.Contains("arcade=play level=LEVEL_1 timer=59 left=3", Host.State());
+
+        SwapAMatch();
+        Assert.Contains("arcade=level complete level=LEVEL_1", Host.State());
+        Assert.True(MainGameSystem.score >= 150);
     }
 }

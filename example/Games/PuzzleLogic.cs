@@ -1,5 +1,6 @@
 // The PuzzleLogic micro-game's prefab (swap blocks, match three): PuzzleLogic over a 6 x 8 field laid out on its
-// source map, with the cursor, the special maps and a dog that may run by.
+// source map, with the cursor, the special maps and a dog that may run by; its arcade form in the GeneralArcade frame,
+// a level of blocks to clear and one of a score to reach.
 using UnityEngine;
 using UnityEngine.UI;
 using static Build;
@@ -8,11 +9,20 @@ public static class PuzzleLogicPack
 {
     public const int SizeX = 6, SizeY = 8;
 
-    public static void Register() => Registry.Game("PuzzleLogic", 4, Create(), Shows, "Puzzle");
-
-    static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("PuzzleLogic");
+        Registry.Game("PuzzleLogic", 4, Create("PuzzleLogic"), Shows, "Puzzle");
+        Registry.Prefab("Gamepacks/PuzzleLogic_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "PuzzleLogic", arcadePrefabName = "PuzzleLogic_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = ""
+        });
+    }
+
+    static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         game.bgm = Child<AudioSource>(root, "Music");
         game.cam = Child<Camera>(root, "Camera");
@@ -42,6 +52,19 @@ public static class PuzzleLogicPack
         sys.block = Child<Image>(root, "Block");
         sys.score1 = Child(root, "Score1");
         sys.score2 = Child(root, "Score2");
+        return root;
+    }
+
+    // The arcade form: each level's param1 says what to get (0 blocks, 1 score), param2 how many, param3 the extra
+    // kinds of blocks; the game says when it is reached.
+    static GameObject Arcade()
+    {
+        var root = Create("PuzzleLogic_Arcade");
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "LEVEL 1", param1 = 0, param2 = 3, timer = 60 },
+            new GeneralArcade.Level { levelName = "LEVEL 2", param1 = 1, param2 = 1000, param3 = 1, timer = 60 });
+        frame.startingLives = 0;
+        frame.gameOverOnNoLives = false;
         return root;
     }
 
