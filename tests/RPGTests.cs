@@ -1,11 +1,20 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class RPGTests : GameTest
+public class RPGTests : GameTest, System.IDisposable
 {
+    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
+    public new void Dispose()
+    {
+        MainGameSystem.isArcadeMode = false;
+        ArcadeModeArcade.atArcadePos = false;
+        base.Dispose();
+    }
+
     static string Shown(string name) => Host.State().Split(' ').SingleOrDefault(p => p.StartsWith(name + "="))?.Substring(name.Length + 1);
 
     static Vector3Int At => new Vector3Int(int.Parse(Shown("at").Split(',')[0]), int.Parse(Shown("at").Split(',')[1]), 0);
@@ -45,11 +54,9 @@ public class RPGTests : GameTest
         for (int i = 0; i < frames && !done(); i++) Frames(1);
     }
 
-    [Fact]
-    public void WalkingIntoAnEnemyStartsABattleThatTheMenuFightsToItsEndForItsPoints()
+    // The hero walks to the nearest enemy, and the menu's FIGHT is chosen until the battle is over.
+    void WalkToAnEnemyAndFight()
     {
-        PlaySession(60, "RPG");
-        Frames(60);
         var sys = EngineHost.Live<RPGSystem>().Single();
         foreach (var cell in PathToEnemy(sys))
         {
@@ -68,6 +75,14 @@ public class RPGTests : GameTest
             Until(() => Shown("state") == "Attack" || Shown("state") == "BattleDone" || Shown("state") == "LevelUp");
             if (Shown("state") == "Attack") Type("button", "button");
         }
+    }
+
+    [Fact]
+    public void WalkingIntoAnEnemyStartsABattleThatTheMenuFightsToItsEndForItsPoints()
+    {
+        PlaySession(60, "RPG");
+        Frames(60);
+        WalkToAnEnemyAndFight();
         Assert.Equal("ENEMY_DEFEATED", Shown("message"));
         Assert.True(MainGameSystem.score > 100 && MainGameSystem.score % 2 == 0); // the enemy's points and twice each hit's damage
 
@@ -77,5 +92,20 @@ public class RPGTests : GameTest
             Until(() => Shown("state") == "Map" || Shown("state") == "BattleDone");
         }
         Assert.Equal("Map", Shown("state"));
+    }
+
+    // The boss form in the final boss's fight: the spells that the boss fight scripts (ice, ice, the cat, ice) take
+    // the boss's HP, and the end of its first stage shows the boss's text.
+    [Fact]
+    public void TheBossFormsSpellsEndItsFirstStageWithTheBossText()
+    {
+        SceneManager.LoadScene("FinalBossGame");
+        Type("wait 200", "down", "stop", "button", "wait 10", "down", "stop", "down", "stop", "down", "stop", "button", "wait 10", "button", "wait 240");
+        Assert.Equal(450, BossGameSystem.enemyHP);
+        Type("button", "wait 10", "button", "wait 10", "button", "wait 240");
+        Type("button", "wait 10", "up", "stop", "button", "wait 10", "button", "wait 400");
+        Type("button", "wait 10", "down", "stop", "button", "wait 10", "button", "wait 400");
+        Assert.Equal(0, BossGameSystem.enemyHP);
+        Assert.Contains("text=\"You think you have won? This is only my first form!\"", Host.State());
     }
 }

@@ -1,5 +1,7 @@
 // The RPG micro-game's prefab: RPGSystem, which generates its map of grass, trees, water and mountains with enemies
-// and treasures on it, and fights by menu: the battle overlays hold the cursor cells that its menus find.
+// and treasures on it, and fights by menu: the battle overlays hold the cursor cells that its menus find. Its boss form
+// (Bosspacks/RPG) is the fight with M.O.M. alone, by the scripted spells, whose end hands on to the boss fight's text.
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -7,11 +9,16 @@ using static Build;
 
 public static class RPGPack
 {
-    public static void Register() => Registry.Game("RPG", 7, Create(), Shows, "Puzzle");
-
-    static GameObject Create()
+    public static void Register()
     {
-        var game = GamePrefab("RPG");
+        Registry.Game("RPG", 7, Create("RPG"), Shows, "Puzzle");
+        Registry.Prefab("Bosspacks/RPG", Create("RPG_Boss", true));
+    }
+
+    static GameObject Create(string name, bool boss = false, int bosses = 1)
+    {
+        var game = GamePrefab(name);
+        game.isBossBattle = boss;
         var root = game.gameObject;
         var sys = root.AddComponent<RPGSystem>();
         sys.cam = game.cam;
@@ -57,7 +64,12 @@ public static class RPGPack
         sys.enemyIce = Hidden(Anim(Child(root, "Ice"), "ice").gameObject);
         sys.bossShield = Hidden(Child(root, "BossShield"));
         sys.umbrellaBoss = Hidden(Child(root, "UmbrellaBoss"));
-        sys.bossStuff = new[] { Hidden(Child(root, "BossStuff")) };
+        // the boss's scenes: the cat (0) that runs between its marks (4 to 1 to 2, the umbrella to 3), and what rises (5)
+        sys.bossStuff = new[]
+        {
+            Hidden(Sprite(root, "Cat").gameObject), Child(root, "CatMark1", 1, 1), Child(root, "CatMark2", 4, 1),
+            Child(root, "UmbrellaMark", 4, 3), Child(root, "CatMark0", -4, 1), Hidden(Sprite(root, "Rising", 2, 1).gameObject),
+        };
         sys.dog = Hidden(Child(root, "Dog"));
         sys.warning = Hidden(Sprite(root, "Warning").gameObject);
         foreach (var f in typeof(RPGSystem).GetFields())
@@ -92,12 +104,13 @@ public static class RPGPack
         sys.shopSprite = Blank("shop");
         sys.innSprite = Blank("inn");
 
-        sys.enemyData = new[]
+        // the boss form fights its first enemy; the map has as many bosses as the form asks for
+        var bossData = Enumerable.Range(0, bosses).Select(i => new RPGSystem.EnemyData
         {
-            Enemy("Slime", 2, 12, 100, 5), Enemy("Bat", 4, 20, 200, 10),
-            new RPGSystem.EnemyData { enemyName = "Boss", smallIcon = Blank("BossIcon"), smallIcon2 = Blank("BossIcon2"),
-                largeSprite = Blank("Boss"), largeSprite2 = Blank("Boss2"), attack = 8, numHP = 200, score = 2000, loot = 50, isBoss = true },
-        };
+            enemyName = boss ? "M.O.M." : "Boss" + i, smallIcon = Blank("BossIcon" + i), smallIcon2 = Blank("BossIcon2" + i),
+            largeSprite = Blank("Boss" + i), largeSprite2 = Blank("Boss2" + i), attack = 8 + 4 * i, numHP = 200 + 100 * i, score = 2000, loot = 50, isBoss = true
+        });
+        sys.enemyData = boss ? bossData.ToArray() : new[] { Enemy("Slime", 2, 12, 100, 5), Enemy("Bat", 4, 20, 200, 10) }.Concat(bossData).ToArray();
         sys.HPByLevel = new[] { 30, 40, 50, 60 };
         sys.MPByLevel = new[] { 10, 12, 14, 16 };
         sys.AttackByLevel = new[] { 6, 8, 10, 12 };

@@ -1,0 +1,33 @@
+// The final boss's fight: the boss fight of Boss1Game with the RPG's boss form (Bosspacks/RPG) as its game, and the
+// boss's TextBox, which shows the boss fight's text (FBossBat1) when the first stage is over; a press once it is all
+// written goes on to the second form.
+using static Build;
+
+public static class FinalBossGameScene
+{
+    public static void Register() => Registry.Scene("FinalBossGame", () => Create(), Shows);
+
+    public static BossGameSystem Create()
+    {
+        var fight = Boss1GameScene.Create();
+        fight.name = "FinalBossGame";
+        fight.gameList = new[] { "RPG" };
+        fight.secondGameList = fight.gameList;
+        // the RPG's fight is one long scene: the fight does not switch away from it
+        fight.timeBetweenMin = fight.timeBetweenMax = 1000;
+        fight.totalEnemyHP = 900;
+        fight.enemyTextBox = Text(fight.gameObject, "EnemyText");
+        fight.enemyTextBox.gameObject.SetActive(false);
+        return fight;
+    }
+
+    // The HP of both sides, the static between games, and the boss's text as far as it is written.
+    static string Shows()
+    {
+        var fight = BossGameSystem.Instance;
+        if (fight == null) return "";
+        var text = fight.enemyTextBox.GetComponent<TMPro.TMP_Text>();
+        return $"bossHP={BossGameSystem.enemyHP} playerHP={BossGameSystem.playerHP}" + (fight.staticScreen.activeSelf ? " static" : "") +
+               (fight.enemyTextBox.gameObject.activeSelf ? $" text=\"{text.text}\"" : "");
+    }
+}
