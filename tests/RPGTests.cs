@@ -5,16 +5,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
-public class RPGTests : GameTest, System.IDisposable
+public class RPGTests : GameTest
 {
-    // An arcade run left unfinished leaves the session in arcade mode: the next test starts out of it.
-    public new void Dispose()
-    {
-        MainGameSystem.isArcadeMode = false;
-        ArcadeModeArcade.atArcadePos = false;
-        base.Dispose();
-    }
-
     static string Shown(string name) => Host.State().Split(' ').SingleOrDefault(p => p.StartsWith(name + "="))?.Substring(name.Length + 1);
 
     static Vector3Int At => new Vector3Int(int.Parse(Shown("at").Split(',')[0]), int.Parse(Shown("at").Split(',')[1]), 0);
@@ -107,5 +99,20 @@ public class RPGTests : GameTest, System.IDisposable
         Type("button", "wait 10", "down", "stop", "button", "wait 10", "button", "wait 400");
         Assert.Equal(0, BossGameSystem.enemyHP);
         Assert.Contains("text=\"You think you have won? This is only my first form!\"", Host.State());
+    }
+
+    // In arcade, a won battle gives the enemy's gems as well as its points.
+    [Fact]
+    public void InArcadeAWonBattleGivesItsGems()
+    {
+        MainArcadeScene.Hand("RPG");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 300");
+        Assert.Contains("arcade=play level=QUEST", Host.State());
+
+        WalkToAnEnemyAndFight();
+        Assert.Equal("ENEMY_DEFEATED", Shown("message"));
+        Assert.True(ArcadeBase.Quantity == 5 || ArcadeBase.Quantity == 10, "gems " + ArcadeBase.Quantity);
+        Assert.Equal(ArcadeBase.Quantity, int.Parse(Shown("left")));
     }
 }

@@ -1,6 +1,7 @@
 // The RPG micro-game's prefab: RPGSystem, which generates its map of grass, trees, water and mountains with enemies
 // and treasures on it, and fights by menu: the battle overlays hold the cursor cells that its menus find. Its boss form
-// (Bosspacks/RPG) is the fight with M.O.M. alone, by the scripted spells, whose end hands on to the boss fight's text.
+// (Bosspacks/RPG) is the fight with M.O.M. alone, by the scripted spells, whose end hands on to the boss fight's text;
+// its arcade form (RPG_Arcade, in the GeneralArcade frame) is a timed quest for gems with three bosses on the map.
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -13,6 +14,23 @@ public static class RPGPack
     {
         Registry.Game("RPG", 7, Create("RPG"), Shows, "Puzzle");
         Registry.Prefab("Bosspacks/RPG", Create("RPG_Boss", true));
+        Registry.Prefab("Gamepacks/RPG_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "RPG", arcadePrefabName = "RPG_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = ""
+        });
+    }
+
+    // The arcade form: one timed level; a won battle gives its gems (the frame's quantity) and a boss 60 seconds more,
+    // and the third boss defeated ends it.
+    static GameObject Arcade()
+    {
+        var root = Create("RPG_Arcade", bosses: 3);
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "QUEST", timer = 120 });
+        frame.startingLives = 0;
+        frame.gameOverOnNoLives = false;
+        return root;
     }
 
     static GameObject Create(string name, bool boss = false, int bosses = 1)
