@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BreakoutTests : GameTest
@@ -32,5 +33,26 @@ public class BreakoutTests : GameTest
 
         var names = System.blockList.Select(b => b.name).Where(n => n.StartsWith("Block")).Distinct().OrderBy(n => n);
         Assert.Equal(expected, names);
+    }
+
+    // The arcade form: the first round gives two balls, one a life; with the paddle left still, both are lost and
+    // the game is over, handing on to the arcade's end screen.
+    [Fact]
+    public void InArcadeLosingEveryBallEndsTheGame()
+    {
+        MainArcadeScene.Hand("Breakout");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        Assert.Contains("arcade=play level=ROUND_1", Host.State());
+
+        Type("up", "stop");
+        bool gameOver = false;
+        for (int i = 0; i < 200 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
+        {
+            Frames(10);
+            gameOver |= Host.State().Contains("lives=0 arcade=game over");
+        }
+        Assert.True(gameOver);
+        Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }
 }

@@ -6,11 +6,32 @@ using static Build;
 
 public static class BreakoutPack
 {
-    public static void Register() => Registry.Game("Breakout", 1, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<BreakoutSystem>("Breakout");
+        Registry.Game("Breakout", 1, Create("Breakout"), Shows);
+        Registry.Prefab("Gamepacks/Breakout_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Breakout", arcadePrefabName = "Breakout_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame. A level's param1 1 is "clear the field" of param2 rows
+    // (else param2 blocks to break while the rows scroll), param3 the balls it gives, one a life.
+    static GameObject Arcade()
+    {
+        var root = Create("Breakout_Arcade");
+        var system = root.GetComponent<BreakoutSystem>();
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "ROUND 1", gameLevelIdx = 0, param1 = 1, param2 = 1, param3 = 2 },
+            new GeneralArcade.Level { levelName = "ROUND 2", gameLevelIdx = 1, param1 = 2, param2 = 20, param3 = 3 });
+        frame.playerBase = system.player.gameObject;
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<BreakoutSystem>(name);
         var root = system.gameObject;
         var game = system.GetComponent<Game>();
         system.cam = game.cam.transform;
