@@ -55,4 +55,15 @@ public class BreakoutTests : GameTest
         Assert.True(gameOver);
         Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Breakout): the ball released straight up meets the boss,
+    // which takes GotShot.
+    [Fact]
+    public void TheBallThatMeetsTheBossLowersItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Breakout"));
+        Type("wait 30", "up", "stop", "wait 60");
+        Assert.True(BossGameSystem.enemyHP < 100, "enemyHP " + BossGameSystem.enemyHP);
+    }
 }

@@ -14,6 +14,45 @@ public static class BreakoutPack
         {
             gameName = "Breakout", arcadePrefabName = "Breakout_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/Breakout", Boss());
+    }
+
+    // The boss form: no rows of blocks; the boss hangs over the paddle on the blocks' layer, a ball or a shot that
+    // meets it sends it GotShot (5 HP off the boss), and the shots it spits down cost the paddle's HP.
+    static GameObject Boss()
+    {
+        var root = Create("Breakout_Boss");
+        root.GetComponent<Game>().isBossBattle = true;
+        root.GetComponent<BreakoutSystem>().bossBattle = true;
+        var ren = Sprite(root, "Boss", 0, 2, 9);
+        ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2, 1);
+        var boss = ren.gameObject.AddComponent<HShooterBoss1>();
+        boss.ren = ren;
+        boss.yDist = 0.5f;
+        boss.mouth = Sprite(ren.gameObject, "Mouth", 0, -0.3f);
+        boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.3f), Sprite(ren.gameObject, "EyeR", 0.5f, 0.3f) };
+        boss.mouthClosed = Blank("mouthClosed");
+        boss.mouthOpened = Blank("mouthOpened");
+        boss.eyesClosed = Blank("eyesClosed");
+        boss.eyesOpened = Blank("eyesOpened");
+        boss.eyesFlash = Blank("eyesFlash");
+        boss.gotHit = Clip("bossHit");
+        boss.laserShootAudio = Clip("laser");
+        var spit = Box(root, "Spit", 0, 0, 0.3f, 0.3f, 9).gameObject;
+        spit.AddComponent<SpriteRenderer>().sprite = Blank("spit");
+        var shot = spit.AddComponent<HShooterEnemy>();
+        shot.ren = spit.GetComponent<SpriteRenderer>();
+        shot.destroyPrefab = Sprite(root, "SpitBurst").gameObject;
+        shot.destroyPrefab.SetActive(false);
+        shot.destroyOnOutOfScreen = true;
+        spit.SetActive(false);
+        boss.shootObject = spit;
+        boss.shootPositions = new[] { boss.mouth.transform };
+        boss.shootVel = new Vector3(0, -3, 0);
+        boss.randomShootAngle = 30;
+        boss.laserShootObject = Piece(root, "EyeLaser", 9);
+        boss.laserShootObject.AddComponent<HShooterEnemyBullet>();
+        return root;
     }
 
     // The arcade form: the Gamepack in the GeneralArcade frame. A level's param1 1 is "clear the field" of param2 rows
