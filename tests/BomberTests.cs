@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BomberTests : GameTest
@@ -18,5 +19,26 @@ public class BomberTests : GameTest
 
         Assert.True(MainGameSystem.score > 0);
         Assert.Equal(before - MainGameSystem.score / 25, buildings());
+    }
+
+    // The arcade form, seeded: the first town holds one enemy left to blast, which the bombs thrown from where the truck
+    // stands miss; each hit on the truck costs a life, and the last life lost ends the game.
+    [Fact]
+    public void InArcadeTheLastLifeLostEndsTheGame()
+    {
+        MainArcadeScene.Hand("Bomber");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30");
+        EngineHost.Live<Game>().Single().SetSeed(2);
+        Type("button", "wait 260");
+        Assert.Contains("lives=3 arcade=play level=TOWN_1 timer=0 left=1", Host.State());
+
+        bool gameOver = false;
+        for (int i = 0; i < 20 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
+        {
+            Type("button", "wait 150");
+            gameOver |= Host.State().Contains("lives=0 arcade=game over level=TOWN_1 timer=0 left=1");
+        }
+        Assert.True(gameOver);
     }
 }

@@ -7,11 +7,36 @@ using static Build;
 
 public static class BomberPack
 {
-    public static void Register() => Registry.Game("Bomber", 4, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<BomberSystem>("Bomber");
+        Registry.Game("Bomber", 4, Create("Bomber"), Shows);
+        Registry.Prefab("Gamepacks/Bomber_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Bomber", arcadePrefabName = "Bomber_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame; each level's enemies (arcadeDef) are what is left to
+    // blast, and the last one blasted ends the level.
+    static GameObject Arcade()
+    {
+        var root = Create("Bomber_Arcade");
+        var system = root.GetComponent<BomberSystem>();
+        system.arcadeDef = new[]
+        {
+            new BomberSystem.ArcadeLevelDef { enemyDef = new[] { new BomberSystem.ArcadeEnemyDef { enemyType = BomberSystem.EnemyType.Follower, numEnemies = 1 } } },
+            new BomberSystem.ArcadeLevelDef { enemyDef = new[] { new BomberSystem.ArcadeEnemyDef { enemyType = BomberSystem.EnemyType.Shooter, numEnemies = 2 } } },
+        };
+        MainArcadeScene.Frame(root, system.game,
+            new GeneralArcade.Level { levelName = "TOWN 1", gameLevelIdx = 0 },
+            new GeneralArcade.Level { levelName = "TOWN 2", gameLevelIdx = 1, param1 = 4, param2 = 2 });
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<BomberSystem>(name);
         var root = system.gameObject;
         system.game = root.GetComponent<Game>();
         system.cam = system.game.cam;
@@ -43,7 +68,6 @@ public static class BomberPack
         system.smallCollectable = Gem(root, "Small", 50);
         system.bigCollectable = Gem(root, "Big", 200);
         system.redCollectable = Gem(root, "Red", 1000);
-        system.arcadeDef = new BomberSystem.ArcadeLevelDef[0];
         return root;
     }
 
