@@ -41,4 +41,15 @@ public class BomberTests : GameTest
         }
         Assert.True(gameOver);
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Bomber): the boss drives at the truck, and a bomb whose
+    // blast meets it lowers its HP by 25.
+    [Fact]
+    public void ABlastOnTheBossLowersItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Bomber"));
+        Type("wait 60", "button", "wait 60");
+        Assert.Equal(75, BossGameSystem.enemyHP);
+    }
 }

@@ -15,6 +15,30 @@ public static class BomberPack
         {
             gameName = "Bomber", arcadePrefabName = "Bomber_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/Bomber", Boss());
+    }
+
+    // The boss form: the boss drives after the truck and, as the fight goes on, shoots at it and scatters viruses;
+    // a blast near the boss takes its HP, the boss or a shot on the truck the player's.
+    static GameObject Boss()
+    {
+        var root = Create("Bomber_Boss");
+        var system = root.GetComponent<BomberSystem>();
+        system.IsBossBattle = system.game.isBossBattle = true;
+        system.BossRen = Sprite(root, "Boss", 3, 0, 9);
+        system.BossEnemy = system.BossRen.transform;
+        system.BossHit = Clip("bossHit");
+        system.BossBullet = Shot(root, "BossBullet");
+        system.BossVirus = Shot(root, "BossVirus");
+        return root;
+    }
+
+    static GameObject Shot(GameObject root, string name)
+    {
+        var shot = Sprite(root, name, 0, 0, 9).gameObject;
+        shot.AddComponent<HShooterEnemyBullet>();
+        shot.SetActive(false);
+        return shot;
     }
 
     // The arcade form: the Gamepack in the GeneralArcade frame; each level's enemies (arcadeDef) are what is left to
