@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class FighterTests : GameTest
@@ -17,5 +18,24 @@ public class FighterTests : GameTest
 
         Assert.Equal(200, MainGameSystem.score);
         Assert.Equal(1, player.hp);
+    }
+
+    // The arcade form: the first stage's thug beats the player left standing still, a life each knock-out, and the
+    // last life lost ends the game.
+    [Fact]
+    public void InArcadeTheLastKnockOutEndsTheGame()
+    {
+        MainArcadeScene.Hand("Fighter");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        Assert.Contains("lives=3 arcade=play level=STAGE_1", Host.State());
+
+        bool gameOver = false;
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
+        {
+            Frames(10);
+            gameOver |= Host.State().Contains("lives=0 arcade=game over level=STAGE_1");
+        }
+        Assert.True(gameOver);
     }
 }

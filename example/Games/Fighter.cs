@@ -6,11 +6,37 @@ using static Build;
 
 public static class FighterPack
 {
-    public static void Register() => Registry.Game("Fighter", 7, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<FighterSystem>("Fighter");
+        Registry.Game("Fighter", 7, Create("Fighter"), Shows);
+        Registry.Prefab("Gamepacks/Fighter_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Fighter", arcadePrefabName = "Fighter_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, with a street for each level that scrolls on between
+    // its three sections. A level's param1-3 are the thugs of each section (its big guys come with the level); the
+    // third level's last section is the robot's.
+    static GameObject Arcade()
+    {
+        var root = Create("Fighter_Arcade");
+        var system = root.GetComponent<FighterSystem>();
+        system.game.toEnableForSubGame = new[] { Child(root, "Street0"), Child(root, "Street1"), Child(root, "Street2") };
+        system.game.musicEnableForSubGame = system.game.fastMusicEnableForSubGame = new AudioClip[0];
+        system.game.spriteReplaceForSubGame = new Utils.SpriteReplacePairList[0];
+        var frame = MainArcadeScene.Frame(root, system.game,
+            new GeneralArcade.Level { levelName = "STAGE 1", gameLevelIdx = 0, param1 = 1, param2 = 1, param3 = 1 },
+            new GeneralArcade.Level { levelName = "STAGE 2", gameLevelIdx = 1, param1 = 2, param2 = 2, param3 = 2 },
+            new GeneralArcade.Level { levelName = "STAGE 3", gameLevelIdx = 2, param1 = 2, param2 = 2, param3 = 1 });
+        frame.playerBase = system.player.gameObject;
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<FighterSystem>(name);
         var root = system.gameObject;
         system.game = root.GetComponent<Game>();
         system.cam = system.game.cam;
