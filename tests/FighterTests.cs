@@ -38,4 +38,15 @@ public class FighterTests : GameTest
         }
         Assert.True(gameOver);
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Fighter): the boss stops just right of the player, and the
+    // punches that land on it lower its HP.
+    [Fact]
+    public void PunchesOnTheBossLowerItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Fighter"));
+        Type("wait 30", "button", "wait 20");
+        Assert.Equal(95, BossGameSystem.enemyHP);
+    }
 }

@@ -14,6 +14,39 @@ public static class FighterPack
         {
             gameName = "Fighter", arcadePrefabName = "Fighter_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/Fighter", Boss());
+    }
+
+    // The boss form: FighterBoss (layer 9) drives between its four stops on the street's rows, races across at the
+    // player and, in its panic, fires missiles; a punch that lands on it takes its HP.
+    static GameObject Boss()
+    {
+        var root = Create("Fighter_Boss");
+        var system = root.GetComponent<FighterSystem>();
+        system.IsBossBattle = system.game.isBossBattle = true;
+        var body = Box(root, "Boss", 1, -1, 1, 1, 9).gameObject;
+        var boss = body.AddComponent<FighterBoss>();
+        boss.sys = system;
+        boss.sprRen = body.AddComponent<SpriteRenderer>();
+        boss.sprRen.sprite = Blank("boss");
+        boss.punchSound = Clip("bossPunch");
+        boss.engineSound = Child<AudioSource>(body, "Engine");
+        boss.shootSFX = Clip("bossShoot");
+        boss.smoke1 = Child(body, "Smoke1");
+        boss.smoke2 = Child(body, "Smoke2");
+        boss.missileSource = Child(body, "MissileSource");
+        boss.bossHPositions = new[] { Child(root, "StopL", -5, 0), Child(root, "StopNearR", 1, 0), Child(root, "StopR", 5, 0), Child(root, "StopNearL", -1, 0) };
+        boss.bossVPositions = new[] { Child(root, "Row0", 0, -1), Child(root, "Row1", 0, -1.5f) };
+        var missile = Sprite(root, "Missile", 0, 0, 9).gameObject.AddComponent<Boss2Missile>();
+        missile.cam = system.cam;
+        missile.fightPlayer = system.player;
+        missile.sprRen = missile.GetComponent<SpriteRenderer>();
+        missile.targetReticule = Child(missile.gameObject, "Target").transform;
+        missile.explosion = Child(missile.gameObject, "Blast");
+        missile.explosion.SetActive(false);
+        missile.gameObject.SetActive(false);
+        boss.missile = missile.gameObject;
+        return root;
     }
 
     // The arcade form: the Gamepack in the GeneralArcade frame, with a street for each level that scrolls on between
