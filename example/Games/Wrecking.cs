@@ -8,11 +8,34 @@ using static Build;
 
 public static class WreckingPack
 {
-    public static void Register() => Registry.Game("Wrecking", 5, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<WreckingSystem>("Wrecking");
+        Registry.Game("Wrecking", 5, Create("Wrecking"), Shows);
+        Registry.Prefab("Gamepacks/Wrecking_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Wrecking", arcadePrefabName = "Wrecking_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame. A level's param1 is the wall's colours (4 or 5),
+    // param2 its quota (0 walls to wreck, 1 points to get, 2 a chain to make) and param3 how many.
+    static GameObject Arcade()
+    {
+        var root = Create("Wrecking_Arcade");
+        var game = root.GetComponent<Game>();
+        game.toEnableForSubGame = new GameObject[0];
+        game.spriteReplaceForSubGame = new Utils.SpriteReplacePairList[0];
+        MainArcadeScene.Frame(root, game,
+            new GeneralArcade.Level { levelName = "WALL 1", gameLevelIdx = 0, param1 = 4, param2 = 1, param3 = 100 },
+            new GeneralArcade.Level { levelName = "WALL 2", gameLevelIdx = 1, param1 = 4, param2 = 2, param3 = 3 },
+            new GeneralArcade.Level { levelName = "WALL 3", gameLevelIdx = 2, param1 = 5, param2 = 0, param3 = 2 });
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<WreckingSystem>(name);
         var root = system.gameObject;
         system.cam = root.GetComponent<Game>().cam;
         system.bottomLeft = new Vector3(-5f / 3, -2, 0);
