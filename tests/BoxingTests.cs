@@ -21,4 +21,15 @@ public class BoxingTests : GameTest
         Assert.True(boxing.playerHurt.activeSelf);
         Assert.Equal(200, MainGameSystem.score);
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Boxing): the spider starts with its shield down, so a high
+    // punch lands and lowers its HP by 25.
+    [Fact]
+    public void APunchOnTheSpiderLowersItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Boxing")).GetComponent<Game>().SetSeed(0);
+        Type("wait 30", "up", "button", "wait 30");
+        Assert.Equal(75, BossGameSystem.enemyHP);
+    }
 }

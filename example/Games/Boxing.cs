@@ -7,11 +7,24 @@ using static Build;
 
 public static class BoxingPack
 {
-    public static void Register() => Registry.Game("Boxing", 6, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var boxing = GamePack<Boxing>("Boxing");
+        Registry.Game("Boxing", 6, Create("Boxing"), Shows);
+        Registry.Prefab("Bosspacks/Boxing", Boss());
+    }
+
+    // The boss form: the spider in the robot's place, its shield up or down by turns; the punches that land take its
+    // HP, and its missiles, falling late in a round, the player's.
+    static GameObject Boss()
+    {
+        var root = Create("Boxing_Boss");
+        root.GetComponent<Game>().isBossBattle = true;
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var boxing = GamePack<Boxing>(name);
         var root = boxing.gameObject;
         boxing.game = root.GetComponent<Game>();
 
