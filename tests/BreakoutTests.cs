@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BreakoutTests : GameTest
@@ -32,5 +33,37 @@ public class BreakoutTests : GameTest
 
         var names = System.blockList.Select(b => b.name).Where(n => n.StartsWith("Block")).Distinct().OrderBy(n => n);
         Assert.Equal(expected, names);
+    }
+
+    // The arcade form: the first round gives two balls, one a life; with the paddle left still, both are lost and
+    // the game is over, handing on to the arcade's end screen.
+    [Fact]
+    public void InArcadeLosingEveryBallEndsTheGame()
+    {
+        MainArcadeScene.Hand("Breakout");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260");
+        Assert.Contains("arcade=play level=ROUND_1", Host.State());
+
+        Type("up", "stop");
+        bool gameOver = false;
+        for (int i = 0; i < 200 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
+        {
+            Frames(10);
+            gameOver |= Host.State().Contains("lives=0 arcade=game over");
+        }
+        Assert.True(gameOver);
+        Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
+    }
+
+    // The boss form as a boss battle loads it (Bosspacks/Breakout): the ball released straight up meets the boss,
+    // which takes GotShot.
+    [Fact]
+    public void TheBallThatMeetsTheBossLowersItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Breakout"));
+        Type("wait 30", "up", "stop", "wait 60");
+        Assert.True(BossGameSystem.enemyHP < 100, "enemyHP " + BossGameSystem.enemyHP);
     }
 }

@@ -7,11 +7,60 @@ using static Build;
 
 public static class BomberPack
 {
-    public static void Register() => Registry.Game("Bomber", 4, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<BomberSystem>("Bomber");
+        Registry.Game("Bomber", 4, Create("Bomber"), Shows);
+        Registry.Prefab("Gamepacks/Bomber_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Bomber", arcadePrefabName = "Bomber_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+        Registry.Prefab("Bosspacks/Bomber", Boss());
+    }
+
+    // The boss form: the boss drives after the truck and, as the fight goes on, shoots at it and scatters viruses;
+    // a blast near the boss takes its HP, the boss or a shot on the truck the player's.
+    static GameObject Boss()
+    {
+        var root = Create("Bomber_Boss");
+        var system = root.GetComponent<BomberSystem>();
+        system.IsBossBattle = system.game.isBossBattle = true;
+        system.BossRen = Sprite(root, "Boss", 3, 0, 9);
+        system.BossEnemy = system.BossRen.transform;
+        system.BossHit = Clip("bossHit");
+        system.BossBullet = Shot(root, "BossBullet");
+        system.BossVirus = Shot(root, "BossVirus");
+        return root;
+    }
+
+    static GameObject Shot(GameObject root, string name)
+    {
+        var shot = Sprite(root, name, 0, 0, 9).gameObject;
+        shot.AddComponent<HShooterEnemyBullet>();
+        shot.SetActive(false);
+        return shot;
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame; each level's enemies (arcadeDef) are what is left to
+    // blast, and the last one blasted ends the level.
+    static GameObject Arcade()
+    {
+        var root = Create("Bomber_Arcade");
+        var system = root.GetComponent<BomberSystem>();
+        system.arcadeDef = new[]
+        {
+            new BomberSystem.ArcadeLevelDef { enemyDef = new[] { new BomberSystem.ArcadeEnemyDef { enemyType = BomberSystem.EnemyType.Follower, numEnemies = 1 } } },
+            new BomberSystem.ArcadeLevelDef { enemyDef = new[] { new BomberSystem.ArcadeEnemyDef { enemyType = BomberSystem.EnemyType.Shooter, numEnemies = 2 } } },
+        };
+        MainArcadeScene.Frame(root, system.game,
+            new GeneralArcade.Level { levelName = "TOWN 1", gameLevelIdx = 0 },
+            new GeneralArcade.Level { levelName = "TOWN 2", gameLevelIdx = 1, param1 = 4, param2 = 2 });
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<BomberSystem>(name);
         var root = system.gameObject;
         system.game = root.GetComponent<Game>();
         system.cam = system.game.cam;
@@ -43,7 +92,6 @@ public static class BomberPack
         system.smallCollectable = Gem(root, "Small", 50);
         system.bigCollectable = Gem(root, "Big", 200);
         system.redCollectable = Gem(root, "Red", 1000);
-        system.arcadeDef = new BomberSystem.ArcadeLevelDef[0];
         return root;
     }
 

@@ -6,11 +6,71 @@ using static Build;
 
 public static class BreakoutPack
 {
-    public static void Register() => Registry.Game("Breakout", 1, Create(), Shows);
-
-    static GameObject Create()
+    public static void Register()
     {
-        var system = GamePack<BreakoutSystem>("Breakout");
+        Registry.Game("Breakout", 1, Create("Breakout"), Shows);
+        Registry.Prefab("Gamepacks/Breakout_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Breakout", arcadePrefabName = "Breakout_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
+        });
+        Registry.Prefab("Bosspacks/Breakout", Boss());
+    }
+
+    // The boss form: no rows of blocks; the boss hangs over the paddle on the blocks' layer, a ball or a shot that
+    // meets it sends it GotShot (5 HP off the boss), and the shots it spits down cost the paddle's HP.
+    static GameObject Boss()
+    {
+        var root = Create("Breakout_Boss");
+        root.GetComponent<Game>().isBossBattle = true;
+        root.GetComponent<BreakoutSystem>().bossBattle = true;
+        var ren = Sprite(root, "Boss", 0, 2, 9);
+        ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2, 1);
+        var boss = ren.gameObject.AddComponent<HShooterBoss1>();
+        boss.ren = ren;
+        boss.yDist = 0.5f;
+        boss.mouth = Sprite(ren.gameObject, "Mouth", 0, -0.3f);
+        boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.3f), Sprite(ren.gameObject, "EyeR", 0.5f, 0.3f) };
+        boss.mouthClosed = Blank("mouthClosed");
+        boss.mouthOpened = Blank("mouthOpened");
+        boss.eyesClosed = Blank("eyesClosed");
+        boss.eyesOpened = Blank("eyesOpened");
+        boss.eyesFlash = Blank("eyesFlash");
+        boss.gotHit = Clip("bossHit");
+        boss.laserShootAudio = Clip("laser");
+        var spit = Box(root, "Spit", 0, 0, 0.3f, 0.3f, 9).gameObject;
+        spit.AddComponent<SpriteRenderer>().sprite = Blank("spit");
+        var shot = spit.AddComponent<HShooterEnemy>();
+        shot.ren = spit.GetComponent<SpriteRenderer>();
+        shot.destroyPrefab = Sprite(root, "SpitBurst").gameObject;
+        shot.destroyPrefab.SetActive(false);
+        shot.destroyOnOutOfScreen = true;
+        spit.SetActive(false);
+        boss.shootObject = spit;
+        boss.shootPositions = new[] { boss.mouth.transform };
+        boss.shootVel = new Vector3(0, -3, 0);
+        boss.randomShootAngle = 30;
+        boss.laserShootObject = Piece(root, "EyeLaser", 9);
+        boss.laserShootObject.AddComponent<HShooterEnemyBullet>();
+        return root;
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame. A level's param1 1 is "clear the field" of param2 rows
+    // (else param2 blocks to break while the rows scroll), param3 the balls it gives, one a life.
+    static GameObject Arcade()
+    {
+        var root = Create("Breakout_Arcade");
+        var system = root.GetComponent<BreakoutSystem>();
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "ROUND 1", gameLevelIdx = 0, param1 = 1, param2 = 1, param3 = 2 },
+            new GeneralArcade.Level { levelName = "ROUND 2", gameLevelIdx = 1, param1 = 2, param2 = 20, param3 = 3 });
+        frame.playerBase = system.player.gameObject;
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var system = GamePack<BreakoutSystem>(name);
         var root = system.gameObject;
         var game = system.GetComponent<Game>();
         system.cam = game.cam.transform;
