@@ -1,3 +1,6 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BubbleCommandoTests : GameTest
@@ -16,5 +19,23 @@ public class BubbleCommandoTests : GameTest
         Type("stop", "up", "up", "stop", "wait 180");
         Assert.Equal(lives - 1, MainArcadeSystem.numLives);
         Assert.Equal(100, MainGameSystem.score);
+    }
+
+    // Arcade: the level's param1 is the monsters to defeat; popping the last one completes the level.
+    [Fact]
+    public void InArcadePoppingTheMonstersToDefeatCompletesTheLevel()
+    {
+        MainArcadeScene.Hand("BubbleCommando");
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+        Type("wait 30", "button", "wait 230", "right", "stop", "button", "button", "button", "button", "button", "button", "wait 30");
+        Assert.Contains("left=1 ", Host.State());
+        Assert.Contains("bubbled=1", Host.State());
+
+        Type("up", "up", "up", "stop");
+        Assert.Equal(100, MainGameSystem.score);
+        Assert.True(EngineHost.Live<GeneralArcade>().Single().levelCompleteScreen.activeSelf);
     }
 }

@@ -7,11 +7,31 @@ using static Build;
 
 public static class BubbleCommandoPack
 {
-    public static void Register() => Registry.Game("BubbleCommando", 5, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("BubbleCommando");
+        Registry.Game("BubbleCommando", 5, Create("BubbleCommando"), Shows);
+        Registry.Prefab("Gamepacks/BubbleCommando_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "BubbleCommando", arcadePrefabName = "BubbleCommando_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, one level climbing the same rooms (its arcade
+    // source), where param1 is the number of monsters to defeat.
+    static GameObject Arcade()
+    {
+        var root = Create("BubbleCommando_Arcade");
+        var sys = root.GetComponent<BubbleCommandoSystem>();
+        sys.arcadeSources = new[] { sys.source };
+        MainArcadeScene.Frame(root, sys.game, new GeneralArcade.Level { levelName = "LEVEL 1", gameLevelIdx = 0, param1 = 1, timer = 60 });
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         var sys = root.AddComponent<BubbleCommandoSystem>();
         game.bgm = Child<AudioSource>(root, "Music");
