@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class AsteroidsTests : GameTest
@@ -29,5 +31,21 @@ public class AsteroidsTests : GameTest
         Assert.Equal(90, BossGameSystem.enemyHP);
         Type("stop");
         Assert.Equal(80, BossGameSystem.enemyHP);
+    }
+
+    // Arcade: defeating the first phase's spaceship starts the final phase, with a life for finishing the phase.
+    [Fact]
+    public void InArcadeDefeatingAPhasesEnemiesStartsTheNextWithALife()
+    {
+        MainArcadeScene.Hand("Asteroids");
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+        Type("wait 30", "button", "wait 230", "wait 100", "right", "stop", "wait 20", "down", "stop");
+        Type("wait 180", "button"); // the spaceship circling the ship passes below it
+        Assert.Equal(200, MainGameSystem.score);
+        Assert.Equal(4, MainArcadeSystem.numLives);
+        Assert.Equal("FINAL PHASE", EngineHost.Live<GeneralArcade>().Single().additionalText2.text);
     }
 }

@@ -8,15 +8,43 @@ public static class AsteroidsPack
 {
     public static void Register()
     {
-        Registry.Game("Asteroids", 3, Create(), Shows);
+        Registry.Game("Asteroids", 3, Create("Asteroids"), Shows);
         Registry.Prefab("Bosspacks/Asteroids", CreateBoss());
+        Registry.Prefab("Gamepacks/Asteroids_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Asteroids", arcadePrefabName = "Asteroids_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, one level of two phases: a spaceship to defeat (a
+    // life on finishing it), then the final phase with the UFO boss, whose end completes the level.
+    static GameObject Arcade()
+    {
+        var root = Create("Asteroids_Arcade");
+        var sys = root.GetComponent<Asteroids>();
+        var boss = Enemy(root, "UFOBoss", AsteroidEnemy.EnemyType.UFOBoss, 1.5f, 1000);
+        boss.numSpawnUnits = 12;
+        boss.shootObject = sys.ufo.GetComponent<AsteroidEnemy>().shootObject;
+        boss.shootCooldown = 1.5f;
+        boss.flashObject = Child(boss.gameObject, "Flash");
+        sys.bossufo = boss.gameObject;
+        var ships = new List<AsteroidEnemy.EnemyType> { AsteroidEnemy.EnemyType.Spaceship };
+        sys.arcadePhases = new[]
+        {
+            new Asteroids.ArcadePhase { maxEnemiesPerScreen = 2, totalEnemiesToDefeat = 2, eTypes = ships, finishExtraLife = true },
+            new Asteroids.ArcadePhase { maxEnemiesPerScreen = 12, totalEnemiesToDefeat = 12, eTypes = ships, hasBoss = true },
+        };
+        MainArcadeScene.Frame(root, root.GetComponent<Game>(), new GeneralArcade.Level { levelName = "SPACE", timer = 60 });
+        return root;
     }
 
     // The boss form: the same space in a boss battle with the boss ship, whose first form raises its shield when hit
     // and whose final form shoots, drops small ships and loses HP at each hit.
     public static GameObject CreateBoss()
     {
-        var root = Create();
+        var root = Create("Asteroids");
         root.GetComponent<Game>().isBossBattle = true;
         var sys = root.GetComponent<Asteroids>();
         var boss1 = Enemy(root, "Boss1", AsteroidEnemy.EnemyType.Boss1, 2, 0);
@@ -32,9 +60,9 @@ public static class AsteroidsPack
         return root;
     }
 
-    public static GameObject Create()
+    public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab("Asteroids");
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         var sys = root.AddComponent<Asteroids>();
         game.bgm = Child<AudioSource>(root, "Music");
