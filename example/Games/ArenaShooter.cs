@@ -8,11 +8,32 @@ using static Build;
 
 public static class ArenaShooterPack
 {
-    public static void Register() => Registry.Game("ArenaShooter", 2, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("ArenaShooter");
+        Registry.Game("ArenaShooter", 2, Create("ArenaShooter"), Shows);
+        Registry.Prefab("Gamepacks/ArenaShooter_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "ArenaShooter", arcadePrefabName = "ArenaShooter_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = ""
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, one timed level in its room (gameLevelIdx picks the
+    // level map, param1 the sections); nothing in the game finishes it, so its timer's end is the game's end.
+    static GameObject Arcade()
+    {
+        var root = Create("ArenaShooter_Arcade");
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "ARENA", gameLevelIdx = 0, param1 = 1, timer = 10 });
+        frame.startingLives = 0;
+        frame.gameOverOnNoLives = false;
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         var sys = root.AddComponent<ArenaShooterSystem>();
         game.bgm = Child<AudioSource>(root, "Music");
