@@ -1,3 +1,6 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class DragonShooterTests : GameTest
@@ -24,5 +27,18 @@ public class DragonShooterTests : GameTest
         Assert.Contains("gems=0 powerups=1", Host.State());
         Type("button");
         Assert.Contains("gems=1 powerups=1", Host.State());
+    }
+
+    // Arcade: nothing in the game sets arcadeSuccessFinish, so a level flown up at full speed still ends by its
+    // timer, as game over.
+    [Fact]
+    public void InArcadeTheLevelEndsByItsTimerAsGameOver()
+    {
+        MainArcadeScene.Hand("DragonShooter");
+        SceneManager.LoadScene("MainArcade");
+        Type("wait 30", "button", "wait 260", "up", "up", "up", "up", "up", "up", "stop", "wait 600");
+        var frame = EngineHost.Live<GeneralArcade>().Single();
+        Assert.True(frame.gameOver.activeSelf);
+        Assert.False(frame.levelCompleteScreen.activeSelf);
     }
 }

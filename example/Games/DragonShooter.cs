@@ -8,11 +8,36 @@ using static Build;
 
 public static class DragonShooterPack
 {
-    public static void Register() => Registry.Game("DragonShooter", 6, Create(), Shows);
-
-    public static GameObject Create()
+    public static void Register()
     {
-        var root = EngineHost.Prefab("DragonShooter");
+        Registry.Game("DragonShooter", 6, Create("DragonShooter"), Shows);
+        Registry.Prefab("Gamepacks/DragonShooter_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "DragonShooter", arcadePrefabName = "DragonShooter_Arcade", topScore = 2000, gameplayLevel = 20,
+            pregameTransition = "", progression = ""
+        });
+    }
+
+    // The arcade form: the Gamepack in the GeneralArcade frame, one timed level: param1 rooms of the town, then its
+    // finish area (the level's arcadeEnd: open grass) again and again. Nothing in the game finishes the level.
+    static GameObject Arcade()
+    {
+        var root = Create("DragonShooter_Arcade");
+        var sys = root.GetComponent<DragonShooterSystem>();
+        var finish = Tiles(root, "FinishArea", sys.grass, -7, 0, 7, 19);
+        finish.SetTile(new Vector3Int(0, 20, 0), Tile(sys.separator));
+        sys.levels[0].arcadeEnd = finish;
+        var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
+            new GeneralArcade.Level { levelName = "TOWN", gameLevelIdx = 0, param1 = 1, timer = 10 });
+        frame.startingLives = 0;
+        frame.gameOverOnNoLives = false;
+        return root;
+    }
+
+    public static GameObject Create(string name)
+    {
+        var root = EngineHost.Prefab(name);
         var game = root.AddComponent<Game>();
         var sys = root.AddComponent<DragonShooterSystem>();
         game.bgm = Child<AudioSource>(root, "Music");
