@@ -128,6 +128,23 @@ public class RacingTests : GameTest
         FinishLastRun("Race_Ski", 400);
     }
 
+    // Arcade: one run down the arcade slope; its gate scores 100, the finish 1000, and the skier's stop ends the level.
+    [Fact]
+    public void SkiInArcadeScoresTheGateAndTheFinishAndItsStopEndsTheLevel()
+    {
+        MainArcadeScene.Hand("Race_Ski");
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+        Type("wait 60", "button", "wait 10", "stop", "down");
+        Until<SkiRacing>(s => s.player.transform.localPosition.y < -4.5f, 600);
+        Assert.Equal(100, MainGameSystem.score);
+        Until<GeneralArcade>(a => a.levelCompleteScreen.activeSelf, 900);
+        Assert.Equal(1100, MainGameSystem.score);
+        Assert.Equal(3, MainArcadeSystem.numLives);
+    }
+
     // Holds up or down until the player is in the lane of the given height, then lets go.
     void ToLane(GameObject player, float y)
     {

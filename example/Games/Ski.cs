@@ -9,13 +9,45 @@ using static Build;
 
 public static class SkiPack
 {
-    public static void Register() => Registry.Game("Race_Ski", 4, Create(), Shows, "Racing");
+    public static void Register()
+    {
+        Registry.Game("Race_Ski", 4, Create("Race_Ski"), Shows, "Racing");
+        Registry.Prefab("Gamepacks/Race_Ski_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Race_Ski", arcadePrefabName = "Race_Ski_Arcade", topScore = 5000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
 
     const float Cell = 2f / 3f;
 
-    static GameObject Create()
+    // The arcade form: the race in the GeneralArcade frame, one run down its own slope (a gate straight ahead) to the
+    // finish laid from the end tilemap's rows above its last 52, with the coins and bushes lying off to the right;
+    // the frame's player is the skier with its sprite ("char") and explosion.
+    static GameObject Arcade()
     {
-        var racer = GeneralRacingPack.Create<SkiRacing>("Race_Ski");
+        var root = Create("Race_Ski_Arcade");
+        var racer = root.GetComponent<SkiRacing>();
+        var skier = Child(root, "ArcadePlayer", Cell / 2, 0);
+        Sprite(skier, "char");
+        Sprite(skier, "Explosion").gameObject.SetActive(false);
+        var slope = Map(root, "ArcadeSlope");
+        Gate(slope, racer, -3, 3, -6);
+        racer.mainTilemaps = new[] { slope };
+        racer.endTilemap = Map(root, "ArcadeEnd");
+        Fill(racer.endTilemap, racer.blank, -10, 0, -10, 0);
+        Fill(racer.endTilemap, racer.blank, 10, 52, 10, 52);
+        racer.cheerStands.AddComponent<Tilemap>();
+        racer.spawnBounds0 = new Utils.RectBounds { xMin = 4, xMax = 6, yMin = -40, yMax = -4 };
+        racer.generalArcade = MainArcadeScene.Frame(root, racer.game, new GeneralArcade.Level { levelName = "SKI", param1 = 0, timer = 60 });
+        racer.generalArcade.playerBase = skier;
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var racer = GeneralRacingPack.Create<SkiRacing>(name);
         var root = racer.gameObject;
         racer.player.transform.localPosition = new Vector3(Cell / 2, 0, 0);
         racer.playerRen = racer.player.GetComponent<SpriteRenderer>();
