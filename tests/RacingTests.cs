@@ -18,6 +18,16 @@ public class RacingTests : GameTest
         Frames(1);
     }
 
+    // A seeded arcade run of the race, as the hall's cabinet hands it on.
+    static void Arcade(string race)
+    {
+        MainArcadeScene.Hand(race);
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = 1;
+        SceneManager.LoadScene("MainArcade");
+        Frames(1);
+    }
+
     // Advances frames until the race is on screen and the condition holds; returns the frames advanced.
     static int Until<T>(System.Func<T, bool> condition, int maxFrames = 2000)
     {
@@ -132,17 +142,28 @@ public class RacingTests : GameTest
     [Fact]
     public void SkiInArcadeScoresTheGateAndTheFinishAndItsStopEndsTheLevel()
     {
-        MainArcadeScene.Hand("Race_Ski");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
-        Frames(1);
+        Arcade("Race_Ski");
         Type("wait 60", "button", "wait 10", "stop", "down");
         Until<SkiRacing>(s => s.player.transform.localPosition.y < -4.5f, 600);
         Assert.Equal(100, MainGameSystem.score);
         Until<GeneralArcade>(a => a.levelCompleteScreen.activeSelf, 900);
         Assert.Equal(1100, MainGameSystem.score);
         Assert.Equal(3, MainArcadeSystem.numLives);
+    }
+
+    // Arcade: two stretches of road; crossing the midpoint scores 50 a second left and a life, crossing the finish
+    // 10000, and the bike's stop ends the level.
+    [Fact]
+    public void SpeedBikeInArcadeScoresTheMidpointAndTheFinishAndItsStopEndsTheLevel()
+    {
+        Arcade("Race_SpeedBike");
+        Type("wait 60", "button", "wait 10", "stop");
+        Until<SpeedBikeRacing>(b => b.arcadeFinishTilemap.gameObject.activeSelf, 1200);
+        long midpoint = MainGameSystem.score;
+        Assert.Equal(4, MainArcadeSystem.numLives);
+        Until<GeneralArcade>(a => a.levelCompleteScreen.activeSelf, 1200);
+        Assert.Equal(21 * 50, midpoint);
+        Assert.Equal(midpoint + 10000, MainGameSystem.score);
     }
 
     // Holds up or down until the player is in the lane of the given height, then lets go.

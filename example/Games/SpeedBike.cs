@@ -8,11 +8,37 @@ using static Build;
 
 public static class SpeedBikePack
 {
-    public static void Register() => Registry.Game("Race_SpeedBike", 5, Create(), GeneralRacingPack.Shows, "Racing");
-
-    static GameObject Create()
+    public static void Register()
     {
-        var racer = GeneralRacingPack.Create<SpeedBikeRacing>("Race_SpeedBike");
+        Registry.Game("Race_SpeedBike", 5, Create("Race_SpeedBike"), GeneralRacingPack.Shows, "Racing");
+        Registry.Prefab("Gamepacks/Race_SpeedBike_Arcade", Arcade());
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "Race_SpeedBike", arcadePrefabName = "Race_SpeedBike_Arcade", topScore = 15000, gameplayLevel = 20,
+            pregameTransition = "", progression = "3Lives"
+        });
+    }
+
+    // The arcade form: the race in the GeneralArcade frame, two stretches of the road, gems then a block, each ended by
+    // a checkpoint line (layer 5) that scrolls in from the right: the midpoint, then the finish.
+    static GameObject Arcade()
+    {
+        var root = Create("Race_SpeedBike_Arcade");
+        var racer = root.GetComponent<SpeedBikeRacing>();
+        racer.arcadeMidPointTilemap = Box(root, "ArcadeMidPoint", 0, 0, 0.5f, 3, 5).transform;
+        racer.arcadeFinishTilemap = Box(root, "ArcadeFinish", 0, 0, 0.5f, 3, 5).transform;
+        racer.levels = new[]
+        {
+            new SpeedBikeRacing.ArcadeLevel { gameTime = 30, obstacles = new[] { new SpeedBikeRacing.ArcadeObstacle { type = SpeedBikeRacing.ObstacleType.Gems } } },
+            new SpeedBikeRacing.ArcadeLevel { gameTime = 30, obstacles = new[] { new SpeedBikeRacing.ArcadeObstacle { type = SpeedBikeRacing.ObstacleType.Block } } },
+        };
+        racer.generalArcade = MainArcadeScene.Frame(root, racer.game, new GeneralArcade.Level { levelName = "SPEED BIKE", timer = 30 });
+        return root;
+    }
+
+    static GameObject Create(string name)
+    {
+        var racer = GeneralRacingPack.Create<SpeedBikeRacing>(name);
         var root = racer.gameObject;
         racer.hlimit = 4;
         racer.vlimit = 1;
@@ -44,6 +70,7 @@ public static class SpeedBikePack
         racer.enemyPrefab = GeneralRacingPack.Piece(root, "Car", 9);
         racer.hole = Box(root, "Hole", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2 = Box(root, "Hole2", 0, 0, 1, 2.5f, 4).transform;
+        racer.hole2.gameObject.SetActive(false);
         racer.holeOrigin = Child(root, "HoleOrigin", 11, 0).transform;
         racer.explodeObj = Sprite(root, "Explosion").gameObject;
         racer.explodeObj.SetActive(false);
