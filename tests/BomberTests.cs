@@ -43,12 +43,12 @@ public class BomberTests : GameTest
     }
 
     // The boss form as a boss battle loads it (Bosspacks/Bomber): the boss drives at the truck, and a bomb whose
-    // blast meets it lowers its HP by 25.
+    // blast meets it lowers its HP by 25. The game is seeded so that its random town lies as in the run before.
     [Fact]
     public void ABlastOnTheBossLowersItsHP()
     {
         BossGameSystem.enemyHP = 100;
-        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Bomber"));
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Bomber")).GetComponent<Game>().SetSeed(2);
         Type("wait 60", "button", "wait 60");
         Assert.Equal(75, BossGameSystem.enemyHP);
     }

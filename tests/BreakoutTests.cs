@@ -57,12 +57,12 @@ public class BreakoutTests : GameTest
     }
 
     // The boss form as a boss battle loads it (Bosspacks/Breakout): the ball released straight up meets the boss,
-    // which takes GotShot.
+    // which takes GotShot. The game is seeded so that the ball leaves as in the run before.
     [Fact]
     public void TheBallThatMeetsTheBossLowersItsHP()
     {
         BossGameSystem.enemyHP = 100;
-        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Breakout"));
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Breakout")).GetComponent<Game>().SetSeed(2);
         Type("wait 30", "up", "stop", "wait 60");
         Assert.True(BossGameSystem.enemyHP < 100, "enemyHP " + BossGameSystem.enemyHP);
     }

@@ -45,7 +45,7 @@ public class FighterTests : GameTest
     public void PunchesOnTheBossLowerItsHP()
     {
         BossGameSystem.enemyHP = 100;
-        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Fighter"));
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Fighter")).GetComponent<Game>().SetSeed(2);
         Type("wait 30", "button", "wait 20");
         Assert.Equal(95, BossGameSystem.enemyHP);
     }
