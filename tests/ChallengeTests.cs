@@ -72,6 +72,20 @@ public class ChallengeTests : GameTest
         string date = new System.DateTime(2000, 1, 1).AddDays(Today).ToShortDateString().Replace("/", " ");
         Assert.EndsWith($"board={date}|NO ENTRIES YET|NO ENTRIES YET", State);
     }
+
+    [Fact]
+    public void TheRegularChallengesBlockShowsItsBoardAfterAChallenge()
+    {
+        Type("button", "wait 80");
+        Play();
+        Frames(90);
+        Type("button", "wait 120");
+        Assert.Contains("challenge=400", State);
+        Assert.Equal(400, SaveSystem.Instance.GetSaveData().dailyChallengeHighScore[MainMenuSettings.ChallengeBoard]);
+        Type("right", "stop", "right", "stop", "right", "stop", "left", "stop", "button", "wait 30");
+        Assert.Contains("x=84 sfx=on music=on", State);
+        Assert.EndsWith("|YOU 1       400|YOU 1       400", State);
+    }
 }
 
 public class SpeedRunTests : GameTest
@@ -85,12 +99,22 @@ public class SpeedRunTests : GameTest
         MainMenuManager.returnState = 3;
         SceneManager.LoadScene("MainMenu");
         Frames(10);
-        MainMenuScene.Current.settings.challenge.challengeType = RegularChallenge.ChallengeType.SpeedRun;
-
-        Type("button", "wait 80");
+        Type("right", "stop", "right", "stop", "right", "stop", "button", "wait 80");
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.Equal(100, MainGameSystem.curEvent);
         Assert.Equal(new[] { "Coins", "Gems", "Stars" }, MainGameSystem.gameplayListData.maingameList.OrderBy(g => g));
+    }
+
+    [Fact]
+    public void TheIntenseSpeedRunPipeStartsItsEvent()
+    {
+        MainMenuManager.returnState = 3;
+        SceneManager.LoadScene("MainMenu");
+        Frames(10);
+        Type("right", "stop", "right", "stop", "right", "stop", "left", "stop", "left", "stop", "button", "wait 80");
+        Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
+        Assert.Equal(101, MainGameSystem.curEvent);
+        Assert.Equal("speedrun_intense", ChallengeModes.challengeLeaderboardName);
     }
 }
 

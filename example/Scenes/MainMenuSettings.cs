@@ -2,7 +2,9 @@
 // (MainMenuManager.returnState 3): the daily challenge's pipe (ChallengeModes: today's fixed-seed session, its best and
 // the time left in the day) and a regular challenge's pipe (RegularChallenge), the block that shows the daily board
 // (DisableToggle DailyChallengeLeaderboard), and the sound and music blocks (DisableToggle SFX, Music), each hit from
-// below by a jump. The board is a tilemap whose separator tiles mark where ChallengeModes writes: the left arrow, the
+// below by a jump; at the room's right edge, where the character stops, the speed run's pipe (RegularChallenge
+// SpeedRun, curEvent 100), and on the way back from there, between the others, the block that shows the regular
+// challenge's board (DisableToggle ChallengeLeaderboard) and the intense speed run's pipe (IntenseSpeedRun, 101). The board is a tilemap whose separator tiles mark where ChallengeModes writes: the left arrow, the
 // title and the right arrow on the top row, ten rows of entries, then five rows of the top of the board.
 using System.Collections.Generic;
 using System.Linq;
@@ -12,10 +14,10 @@ using static Build;
 
 public class MainMenuSettings
 {
-    public const string ChallengeBoard = "challenge_1";
+    public const string ChallengeBoard = "challenge_1", SpeedRunBoard = "speedrun", IntenseBoard = "speedrun_intense";
     public ChallengeModes daily;
-    public RegularChallenge challenge;
-    public DisableToggle dailyBoard, sfx, music;
+    public RegularChallenge challenge, speedRun, intenseSpeedRun;
+    public DisableToggle dailyBoard, sfx, music, challengeBoard;
 
     public static MainMenuSettings Create(GameObject root, MainMenuManager manager, GameProgression progression, float x)
     {
@@ -41,28 +43,42 @@ public class MainMenuSettings
         daily.leaderboardFriends = Board(root, "LeaderboardFriends", daily.separator, 18, 0);
         daily.pleaseWait = Hidden(Sprite(root, "PleaseWait", x, 3).gameObject);
 
-        var challenge = s.challenge = Box(root, "ChallengePipe", x, 2.5f, 1, 1, 7).gameObject.AddComponent<RegularChallenge>();
-        Sprite(challenge.gameObject, "Sprite");
-        challenge.challengeType = RegularChallenge.ChallengeType.Challenge;
-        challenge.leaderboardName = ChallengeBoard;
-        challenge.deterministicValue = 1;
+        var challenge = s.challenge = Challenge(root, "ChallengePipe", x, RegularChallenge.ChallengeType.Challenge, ChallengeBoard);
         var games = InputManager.Instance.progression.Where(p => p.unlockLevel <= 1 && !p.gameName.StartsWith("Boss_") && !p.gameName.StartsWith("Long_"));
         challenge.gameNames = games.Where(p => p.genre != "Racing").Select(p => p.gameName).Take(3).ToArray();
         challenge.racingName = games.Where(p => p.genre == "Racing").Select(p => p.gameName).FirstOrDefault();
-        challenge.score = Child<Score>(challenge.gameObject, "Best", 0, 1.5f);
-        challenge.score.digit = Sprite(challenge.score.gameObject, "Digit");
 
         s.dailyBoard = Block(root, "DailyBoardBlock", x - MainMenuScene.Step, DisableToggle.DisableType.DailyChallengeLeaderboard);
         s.dailyBoard.challengeMode = daily;
         s.sfx = Block(root, "SFXBlock", x + MainMenuScene.Step, DisableToggle.DisableType.SFX);
         s.music = Block(root, "MusicBlock", x + 2 * MainMenuScene.Step, DisableToggle.DisableType.Music);
+        s.speedRun = Challenge(root, "SpeedRunPipe", x + 6.5f, RegularChallenge.ChallengeType.SpeedRun, SpeedRunBoard, 0.5f);
+        s.challengeBoard = Block(root, "ChallengeBoardBlock", x + 4, DisableToggle.DisableType.ChallengeLeaderboard, 0.5f);
+        s.challengeBoard.challengeMode = daily;
+        s.challengeBoard.leaderboardName = ChallengeBoard;
+        s.intenseSpeedRun = Challenge(root, "IntenseSpeedRunPipe", x + 1.5f, RegularChallenge.ChallengeType.IntenseSpeedRun, IntenseBoard, 0.5f);
+        s.speedRun.gameNames = s.intenseSpeedRun.gameNames = challenge.gameNames;
+        s.speedRun.racingName = s.intenseSpeedRun.racingName = challenge.racingName;
         return s;
     }
 
-    // A block hit from below (solid, layer 6) that toggles what its type says, showing its state by its icon.
-    public static DisableToggle Block(GameObject root, string name, float x, DisableToggle.DisableType type)
+    // A challenge pipe over the player's head (collectable, layer 7), entered by a jump, with its best above it.
+    static RegularChallenge Challenge(GameObject root, string name, float x, RegularChallenge.ChallengeType type, string board, float width = 1)
     {
-        var t = Box(root, name, x, 2.25f, 1, 0.5f, 6).gameObject.AddComponent<DisableToggle>();
+        var c = Box(root, name, x, 2.5f, width, 1, 7).gameObject.AddComponent<RegularChallenge>();
+        Sprite(c.gameObject, "Sprite");
+        c.challengeType = type;
+        c.leaderboardName = board;
+        c.deterministicValue = 1;
+        c.score = Child<Score>(c.gameObject, "Best", 0, 1.5f);
+        c.score.digit = Sprite(c.score.gameObject, "Digit");
+        return c;
+    }
+
+    // A block hit from below (solid, layer 6) that toggles what its type says, showing its state by its icon.
+    public static DisableToggle Block(GameObject root, string name, float x, DisableToggle.DisableType type, float width = 1)
+    {
+        var t = Box(root, name, x, 2.25f, width, 0.5f, 6).gameObject.AddComponent<DisableToggle>();
         t.disableType = type;
         t.ren = Sprite(t.gameObject, "Icon");
         t.enableIcon = t.ren.sprite = Blank("enabled");
