@@ -172,29 +172,13 @@ public class ArcadeModeScene
 
     static HUDManager Hud(GameObject root, Camera cam, PlatformerCharacter character)
     {
-        var hud = Child<HUDManager>(root, "HUD", 4, 3);
+        var hud = MainMenuScene.Hud(root, 4, 3, new Vector3Int(0, 9, 0), new Vector3Int(0, 4, 0), new Vector3Int(5, 0, 0));
         hud.isArcadeMode = true;
         hud.cam = cam.transform;
         hud.player = character.gameObject;
         hud.gameProgression = Child<GameProgression>(root, "GameProgression");
-        hud.coinHUD = Blank("coinHUD");
-        hud.ticketHUD = Blank("ticketHUD");
-        hud.coinSprite = Blank("coin");
-        hud.coinXSprite = Blank("coinX");
-        hud.HUD = Tiles(hud.gameObject, "Tiles");
-        hud.HUD.SetTile(new Vector3Int(0, 9, 0), Tile(hud.coinHUD));
-        hud.HUD.SetTile(new Vector3Int(0, 8, 0), Tile(hud.ticketHUD));
-        hud.closerBounds = Blank("closerBounds");
-        hud.closerBlack = Blank("closerBlack");
-        hud.closer = Tiles(hud.gameObject, "Closer", hud.closerBounds, 0, 4, 0, 4);
-        Fill(hud.closer, hud.closerBounds, 5, 0, 5, 0);
-        hud.coinFly = Hidden(Sprite(hud.gameObject, "CoinFly").gameObject);
-        hud.ticketFly = Hidden(Sprite(hud.gameObject, "TicketFly").gameObject);
         hud.music = Child<AudioSource>(root, "Music");
         hud.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
-        hud.coinAudio = Clip("coin");
-        hud.ticketAudio = Clip("ticket");
-        hud.closerClip = Clip("closer");
         return hud;
     }
 

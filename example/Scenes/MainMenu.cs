@@ -260,30 +260,38 @@ public class MainMenuScene
     // The HUD: level and next score on the coin row, the total score on the ticket row, the closer's bounds.
     void Hud(GameProgression progression)
     {
-        hud = Child<HUDManager>(root, "HUD", StartRoom, 3);
+        hud = Hud(root, StartRoom, 3, new Vector3Int(0, 9, 0), new Vector3Int(0, 0, 0), new Vector3Int(30, -10, 0));
         hud.isMainMenu = true;
         hud.cam = cam.transform;
         hud.player = character.gameObject;
         hud.gameProgression = progression;
+        hud.music = mom.mainMusic;
+    }
+
+    // A HUDManager: the coin mark at its cell and the ticket mark below it, the closer between its two bounds cells,
+    // the flying coin and ticket, and its sounds.
+    public static HUDManager Hud(GameObject parent, float x, float y, Vector3Int coin, Vector3Int closerFrom, Vector3Int closerTo)
+    {
+        var hud = Child<HUDManager>(parent, "HUD", x, y);
         hud.coinHUD = Blank("coinHUD");
         hud.ticketHUD = Blank("ticketHUD");
         hud.coinSprite = Blank("coin");
         hud.coinXSprite = Blank("coinX");
         hud.HUD = Tiles(hud.gameObject, "Tiles");
-        hud.HUD.SetTile(new Vector3Int(0, 9, 0), Tile(hud.coinHUD));
-        hud.HUD.SetTile(new Vector3Int(0, 8, 0), Tile(hud.ticketHUD));
+        hud.HUD.SetTile(coin, Tile(hud.coinHUD));
+        hud.HUD.SetTile(coin + new Vector3Int(0, -1, 0), Tile(hud.ticketHUD));
         hud.closerBounds = Blank("closerBounds");
         hud.closerBlack = Blank("closerBlack");
-        hud.closer = Tiles(hud.gameObject, "Closer", hud.closerBounds, 0, 0, 0, 0);
-        Fill(hud.closer, hud.closerBounds, 30, -10, 30, -10);
-        hud.coinFly = Sprite(hud.gameObject, "CoinFly").gameObject;
-        hud.ticketFly = Sprite(hud.gameObject, "TicketFly").gameObject;
-        hud.coinFly.SetActive(false);
-        hud.ticketFly.SetActive(false);
-        hud.music = mom.mainMusic;
+        hud.closer = Tiles(hud.gameObject, "Closer");
+        hud.closer.SetTile(closerFrom, Tile(hud.closerBounds));
+        hud.closer.SetTile(closerTo, Tile(hud.closerBounds));
+        hud.coinFly = Hidden(Sprite(hud.gameObject, "CoinFly").gameObject);
+        hud.ticketFly = Hidden(Sprite(hud.gameObject, "TicketFly").gameObject);
         hud.coinAudio = Clip("coin");
         hud.ticketAudio = Clip("ticket");
         hud.closerClip = Clip("closer");
+        hud.pauseAudio = Clip("pause");
+        return hud;
     }
 
     // What the player sees: the room on screen, the HUD's level, next score, score and coins, where the character

@@ -106,27 +106,7 @@ public static class WorldMapScene
     // The HUD: coin and ticket marks on its tilemap, the closer's corners on another.
     static HUDManager Hud(GameObject root, WorldMapManager manager)
     {
-        var hud = Child<HUDManager>(root, "HUD");
-        hud.coinHUD = Blank("coinHUD");
-        hud.ticketHUD = Blank("ticketHUD");
-        hud.HUD = Tiles(hud.gameObject, "HUDTiles");
-        hud.HUD.SetTile(new Vector3Int(22, 1, 0), Tile(hud.coinHUD));
-        hud.HUD.SetTile(new Vector3Int(22, 0, 0), Tile(hud.ticketHUD));
-        hud.coinSprite = Blank("coin");
-        hud.coinXSprite = Blank("coinX");
-        hud.closerBounds = Blank("closerBounds");
-        hud.closerBlack = Blank("closerBlack");
-        hud.closer = Tiles(hud.gameObject, "Closer");
-        hud.closer.SetTile(new Vector3Int(0, 3, 0), Tile(hud.closerBounds));
-        hud.closer.SetTile(new Vector3Int(3, 0, 0), Tile(hud.closerBounds));
-        hud.closerClip = Clip("closer");
-        hud.pauseAudio = Clip("pause");
-        hud.coinAudio = Clip("coin");
-        hud.ticketAudio = Clip("ticket");
-        hud.coinFly = Sprite(hud.gameObject, "CoinFly").gameObject;
-        hud.ticketFly = Sprite(hud.gameObject, "TicketFly").gameObject;
-        hud.coinFly.SetActive(false);
-        hud.ticketFly.SetActive(false);
+        var hud = MainMenuScene.Hud(root, 0, 0, new Vector3Int(22, 1, 0), new Vector3Int(0, 3, 0), new Vector3Int(3, 0, 0));
         hud.cam = manager.cam;
         hud.pauseMenu = manager.pauseMenu;
         hud.music = manager.music;
