@@ -20,8 +20,7 @@ public class ArenaShooterTests : GameTest
     [Fact]
     public void InArcadeTheLevelsTimerEndsTheGame()
     {
-        MainArcadeScene.Hand("ArenaShooter");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("ArenaShooter");
         Type("wait 30", "button", "wait 260", "button");
         Assert.Equal(50, MainGameSystem.score);
 

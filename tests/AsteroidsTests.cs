@@ -37,10 +37,7 @@ public class AsteroidsTests : GameTest
     [Fact]
     public void InArcadeDefeatingAPhasesEnemiesStartsTheNextWithALife()
     {
-        MainArcadeScene.Hand("Asteroids");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Asteroids", 1);
         Frames(1);
         Type("wait 30", "button", "wait 230", "wait 100", "right", "stop", "wait 20", "down", "stop");
         Type("wait 180", "button"); // the spaceship circling the ship passes below it

@@ -29,10 +29,7 @@ public class BarrelClimberTests : GameTest
     [Fact]
     public void InArcadeTheLongLadderLeadsToTheFinishWhoseGoalEndsTheLevel()
     {
-        MainArcadeScene.Hand("BarrelClimber");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("BarrelClimber", 1);
         Frames(1);
         Type("wait 60", "button", "wait 200", "wait 250"); // the first barrel knocks the climber down and back
         Type("left", "left", "wait 15", "up", "up", "up", "up", "up", "up", "up", "up", "up", "stop", "right", "wait 60");

@@ -26,8 +26,7 @@ public class BomberTests : GameTest
     [Fact]
     public void InArcadeTheLastLifeLostEndsTheGame()
     {
-        MainArcadeScene.Hand("Bomber");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Bomber");
         Type("wait 30");
         EngineHost.Live<Game>().Single().SetSeed(2);
         Type("button", "wait 260");

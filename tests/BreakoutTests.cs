@@ -40,8 +40,7 @@ public class BreakoutTests : GameTest
     [Fact]
     public void InArcadeLosingEveryBallEndsTheGame()
     {
-        MainArcadeScene.Hand("Breakout");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Breakout");
         Type("wait 30", "button", "wait 260");
         Assert.Contains("arcade=play level=ROUND_1", Host.State());
 

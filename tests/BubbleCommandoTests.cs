@@ -25,10 +25,7 @@ public class BubbleCommandoTests : GameTest
     [Fact]
     public void InArcadePoppingTheMonstersToDefeatCompletesTheLevel()
     {
-        MainArcadeScene.Hand("BubbleCommando");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("BubbleCommando", 1);
         Frames(1);
         Type("wait 30", "button", "wait 230", "right", "stop", "button", "button", "button", "button", "button", "button", "wait 30");
         Assert.Contains("left=1 ", Host.State());

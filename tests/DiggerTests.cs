@@ -52,8 +52,7 @@ public class DiggerTests : GameTest
     [Fact]
     public void InArcadeDiggingPastTheTreasureEndsTheLevel()
     {
-        MainArcadeScene.Hand("Digger");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Digger");
         Type("wait 30", "button", "wait 400");
         var frame = EngineHost.Live<GeneralArcade>().Single();
         var sys = EngineHost.Live<DiggerSystem>().Single();

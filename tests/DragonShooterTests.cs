@@ -34,8 +34,7 @@ public class DragonShooterTests : GameTest
     [Fact]
     public void InArcadeTheLevelEndsByItsTimerAsGameOver()
     {
-        MainArcadeScene.Hand("DragonShooter");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("DragonShooter");
         Type("wait 30", "button", "wait 260", "up", "up", "up", "up", "up", "up", "stop", "wait 600");
         var frame = EngineHost.Live<GeneralArcade>().Single();
         Assert.True(frame.gameOver.activeSelf);

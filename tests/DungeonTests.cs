@@ -27,8 +27,7 @@ public class DungeonTests : GameTest
     [Fact]
     public void InArcadeTheShotsTakeTheLivesAndTheLastEndsTheGame()
     {
-        MainArcadeScene.Hand("Dungeon");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Dungeon");
         Type("wait 30", "button", "wait 260");
         Assert.Contains("lives=3 arcade=play level=DUNGEON", Host.State());
 

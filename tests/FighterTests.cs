@@ -25,8 +25,7 @@ public class FighterTests : GameTest
     [Fact]
     public void InArcadeTheLastKnockOutEndsTheGame()
     {
-        MainArcadeScene.Hand("Fighter");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Fighter");
         Type("wait 30", "button", "wait 260");
         Assert.Contains("lives=3 arcade=play level=STAGE_1", Host.State());
 

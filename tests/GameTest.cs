@@ -101,6 +101,15 @@ public abstract class GameTest : IDisposable
         Frames(1);
     }
 
+    // An arcade run of one game as a cabinet hands it, with the seed that its random values follow.
+    protected static void PlayArcade(string game, int seed = 0)
+    {
+        MainArcadeScene.Hand(game);
+        MainArcadeSystem.gameplayListData.deterministic = true;
+        MainArcadeSystem.deterministicValue = seed;
+        SceneManager.LoadScene("MainArcade");
+    }
+
     // The main session scene with its own test list, switching the named test games.
     protected static MainGameSystem Session(params string[] games)
     {

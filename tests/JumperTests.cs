@@ -26,10 +26,7 @@ public class JumperTests : GameTest
     [Fact]
     public void InArcadeTheFinishAreaFollowsTheLevelsSections()
     {
-        MainArcadeScene.Hand("Jumper");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Jumper", 1);
         Frames(1);
         Assert.Empty(EngineHost.Live<JumperFireworks>());
         Type("wait 60", "button", "wait 300");

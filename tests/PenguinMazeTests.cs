@@ -68,8 +68,7 @@ public class PenguinMazeTests : GameTest
     [Fact]
     public void InArcadeThePictureFinishedEndsTheLevel()
     {
-        MainArcadeScene.Hand("PenguinMaze");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("PenguinMaze");
         Type("wait 30", "button", "wait 260");
         sys = EngineHost.Live<PenguinMazeSystem>().Single();
         var frame = EngineHost.Live<GeneralArcade>().Single();

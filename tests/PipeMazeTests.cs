@@ -49,8 +49,7 @@ public class PipeMazeTests : GameTest
     [Fact]
     public void TheWaterReachingTheFinishPipeFinishesTheArcadeLevel()
     {
-        MainArcadeScene.Hand("PipeMaze");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("PipeMaze");
         Type("wait 30", "button", "wait 260");
         Assert.Contains("arcade=play level=PIPES timer=60", Host.State());
         for (int x = -3; x <= 2; x++)

@@ -42,8 +42,7 @@ public class PlatformerGameTests : GameTest
     [Fact]
     public void InArcadeThePrizeEndsTheLevelAndTheNextStartShowsTheLivesLeft()
     {
-        MainArcadeScene.Hand("Platformer");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Platformer");
         Frames(1);
         Type("wait 60", "button", "wait 150", "right", "wait 55", "button", "stop", "wait 150");
         Assert.Equal(2, MainArcadeSystem.numLives);

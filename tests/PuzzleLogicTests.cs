@@ -61,8 +61,7 @@ public class PuzzleLogicTests : GameTest
     [Fact]
     public void InArcadeAMatchGetsTheBlocksTheLevelAsksFor()
     {
-        MainArcadeScene.Hand("PuzzleLogic");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("PuzzleLogic");
         Type("wait 30", "button", "wait 300");
         Assert.Contains("arcade=play level=LEVEL_1 timer=59 left=3", Host.State());
 

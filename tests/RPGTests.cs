@@ -105,8 +105,7 @@ public class RPGTests : GameTest
     [Fact]
     public void InArcadeAWonBattleGivesItsGems()
     {
-        MainArcadeScene.Hand("RPG");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("RPG");
         Type("wait 30", "button", "wait 300");
         Assert.Contains("arcade=play level=QUEST", Host.State());
 

@@ -21,10 +21,7 @@ public class RacingTests : GameTest
     // A seeded arcade run of the race, as the hall's cabinet hands it on.
     static void Arcade(string race)
     {
-        MainArcadeScene.Hand(race);
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade(race, 1);
         Frames(1);
     }
 

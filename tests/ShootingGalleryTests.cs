@@ -24,8 +24,7 @@ public class ShootingGalleryTests : GameTest
     [Fact]
     public void InArcadeALevelWhoseScoreIsNotMetWhenItsTimerEndsIsGameOver()
     {
-        MainArcadeScene.Hand("ShootingGallery");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("ShootingGallery");
         Type("wait 30", "button", "wait 260");
         var frame = EngineHost.Live<GeneralArcade>().Single();
         Assert.False(frame.startScreen.activeSelf);

@@ -35,10 +35,7 @@ public class SlimeFallTests : GameTest
     [Fact]
     public void InArcadeEachDropScoresTheTimeLeftAndTheLastAddsALifeAndEndsTheLevel()
     {
-        MainArcadeScene.Hand("SlimeFall");
-        MainArcadeSystem.gameplayListData.deterministic = true;
-        MainArcadeSystem.deterministicValue = 1;
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("SlimeFall", 1);
         Frames(1);
         Type("wait 60", "button", "wait 450");
         Assert.Equal(1300, MainGameSystem.score); // 26 seconds left, 50 each

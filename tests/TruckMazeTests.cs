@@ -67,8 +67,7 @@ public class TruckMazeTests : GameTest
     [Fact]
     public void InArcadeTheQuotaOfBagsEndsTheLevel()
     {
-        MainArcadeScene.Hand("TruckMaze");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("TruckMaze");
         Type("wait 30", "button", "wait 400");
         sys = EngineHost.Live<TruckMazeSystem>().Single();
         var frame = EngineHost.Live<GeneralArcade>().Single();

@@ -26,8 +26,7 @@ public class WreckingTests : GameTest
     [Fact]
     public void InArcadeMeetingTheQuotaCompletesTheLevel()
     {
-        MainArcadeScene.Hand("Wrecking");
-        SceneManager.LoadScene("MainArcade");
+        PlayArcade("Wrecking");
         Type("wait 30", "button", "wait 260");
         Assert.Contains("lives=3 arcade=play level=WALL_1 timer=0 left=100", Host.State());
 
