@@ -5,8 +5,7 @@ using Xunit;
 public class SharkAttackTests : GameTest
 {
     // A session with a fixed seed, so that the rooms stacked above are known: the diver strokes upwards through them,
-    // past rooms of plain water (no gem there to turn red), collecting green gems (50) and, once it is high enough,
-    // the red one that replaces a green gem (500).
+    // collecting green gems (50) and, once it is high enough, the red one that replaces a green gem (500).
     [Fact]
     public void StrokingUpwardsCollectsTheGemsAndARedOneOnTheWay()
     {

@@ -1,7 +1,7 @@
 // The SharkAttack micro-game's prefab: the diver (its eight swimming directions), the shark below, the bubbles, and
 // the two source tilemaps whose rooms (split by the separator tile) the system stacks upwards into its target
-// tilemap: a start room, a room of green gems, a room with an urchin, and a room of plain water. Object tiles become
-// the gems and hazards of objectReplace; eels and sawfish swim in from its templates.
+// tilemap: a start room, a room of green gems, a room with an urchin, and a room of water weed and a gem. Object tiles
+// become the gems and hazards of objectReplace; eels and sawfish swim in from its templates.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -74,13 +74,13 @@ public static class SharkAttackPack
     }
 
     // Four rooms, each closed by a separator tile: the start (rows -5 to -1), gems (1 to 8), an urchin and a gem
-    // (10 to 17), plain water (19 to 26).
+    // (10 to 17), water weed and a gem (19 to 26).
     static Tilemap Rooms(SharkAttackSystem system, string name)
     {
         var map = Tiles(system.gameObject, name, Blank("sand"), -4, -5, 4, -5);
         Sprite gem = system.objectReplace[0].sprite, urchin = system.objectReplace[1].sprite;
         foreach (int row in new[] { 0, 9, 18, 27 }) map.SetTile(new Vector3Int(-4, row, 0), Tile(system.separator));
-        foreach (var (x, y) in new[] { (0, 3), (0, 5), (0, 7), (0, 15) }) map.SetTile(new Vector3Int(x, y, 0), Tile(gem));
+        foreach (var (x, y) in new[] { (0, 3), (0, 5), (0, 7), (0, 15), (0, 22) }) map.SetTile(new Vector3Int(x, y, 0), Tile(gem));
         map.SetTile(new Vector3Int(0, 12, 0), Tile(urchin));
         map.SetTile(new Vector3Int(-4, 19, 0), Tile(Blank("weed")));
         return map;

@@ -151,7 +151,7 @@ public class SharkAttackSystem : MonoBehaviour
 		var spawned = Utils.ReplaceObjectsV(sourceInstance, target, placed, idx, objectReplace, placedX, y, objectBase.transform, replaceSpr);
 		y += placed[idx].max - placed[idx].min;
 
-		if (y > nextRedGem && spawned.Count > 0)
+		if (y > nextRedGem)
 		{
 			int count = 0;
 			while (count < 1000)
