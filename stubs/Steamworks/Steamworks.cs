@@ -1,7 +1,6 @@
 // Stand-in for Steamworks.NET (Steam cannot be had here): an in-memory leaderboard and stats store for one local user; answers arrive through CallResult on a later frame.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Steamworks
 {
@@ -54,42 +53,34 @@ namespace Steamworks
     {
         public delegate void APIDispatchDelegate(T param, bool bIOFailure);
 
-        APIDispatchDelegate m_Func;
         object m_Pending;
 
-        public CallResult(APIDispatchDelegate func = null) { m_Func = func; }
-
         // Like Steam, an unknown or invalid handle is never answered; any earlier pending answer is dropped either way.
-        public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func = null)
+        public void Set(SteamAPICall_t hAPICall, APIDispatchDelegate func)
         {
-            if (func != null) m_Func = func;
             m_Pending = null;
-            if (!SteamUserStats.TakeResult(hAPICall, out object found) || !(found is T)) return;
-            T result = (T)found;
-            APIDispatchDelegate handler = m_Func;
+            if (!SteamUserStats.TakeResult(hAPICall, out object found) || !(found is T result)) return;
             object token = new object();
             m_Pending = token;
             UnityEngine.EngineHost.Later(() =>
             {
                 if (m_Pending != token) return;
                 m_Pending = null;
-                if (handler != null) handler(result, false);
+                func(result, false);
             });
         }
     }
 
     public static class SteamUser
     {
-        internal const ulong LocalId = 76561197960265729UL;
-
-        public static CSteamID GetSteamID() { return new CSteamID(LocalId); }
+        public static CSteamID GetSteamID() { return new CSteamID(76561197960265729UL); }
     }
 
     public static class SteamFriends
     {
+        // The local user is the only one on any board.
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
-            if (steamIDFriend.m_SteamID != SteamUser.LocalId) return "User " + steamIDFriend.m_SteamID;
             string name = Environment.UserName;
             return string.IsNullOrEmpty(name) ? "Player" : name;
         }
@@ -97,17 +88,12 @@ namespace Steamworks
 
     public static class SteamUserStats
     {
-        sealed class Row
-        {
-            internal ulong user;
-            internal int score;
-        }
-
         // Handles of all kinds come from one counter that Clear does not reset, so stale handles never alias new ones.
         static ulong s_NextHandle = 1;
         static readonly Dictionary<ulong, object> s_Results = new Dictionary<ulong, object>();
         static readonly Dictionary<string, ulong> s_BoardIds = new Dictionary<string, ulong>();
-        static readonly Dictionary<ulong, List<Row>> s_Boards = new Dictionary<ulong, List<Row>>();
+        // The local user's score on each board, once uploaded: the one entry a board holds.
+        static readonly Dictionary<ulong, int?> s_Boards = new Dictionary<ulong, int?>();
         static readonly Dictionary<ulong, LeaderboardEntry_t[]> s_Downloads = new Dictionary<ulong, LeaderboardEntry_t[]>();
         static readonly Dictionary<string, int> s_Stats = new Dictionary<string, int>();
 
@@ -143,7 +129,7 @@ namespace Steamworks
                 {
                     id = s_NextHandle++;
                     s_BoardIds[pchLeaderboardName] = id;
-                    s_Boards[id] = new List<Row>();
+                    s_Boards[id] = null;
                 }
                 result.m_hSteamLeaderboard = new SteamLeaderboard_t { m_SteamLeaderboard = id };
                 result.m_bLeaderboardFound = 1;
@@ -152,31 +138,15 @@ namespace Steamworks
         }
 
         // Global: ranks nRangeStart..nRangeEnd (1-based, inclusive). GlobalAroundUser: offsets from the user's own rank.
+        // The user's entry is rank 1, offset 0.
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
-            var found = new List<LeaderboardEntry_t>();
-            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out List<Row> rows))
-            {
-                long first = nRangeStart, last = nRangeEnd;
-                if (eLeaderboardDataRequest == ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser)
-                {
-                    int own = rows.FindIndex(r => r.user == SteamUser.LocalId) + 1;
-                    if (own == 0) last = first - 1;
-                    first += own;
-                    last += own;
-                }
-                else if (eLeaderboardDataRequest != ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal)
-                {
-                    last = first - 1;
-                }
-                for (long rank = Math.Max(first, 1); rank <= Math.Min(last, rows.Count); rank++)
-                {
-                    Row row = rows[(int)rank - 1];
-                    found.Add(new LeaderboardEntry_t { m_steamIDUser = new CSteamID(row.user), m_nGlobalRank = (int)rank, m_nScore = row.score });
-                }
-            }
+            int own = eLeaderboardDataRequest == ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal ? 1 : 0;
+            bool listed = s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? score) && score is object && nRangeStart <= own && own <= nRangeEnd;
             ulong entriesId = s_NextHandle++;
-            s_Downloads[entriesId] = found.ToArray();
+            s_Downloads[entriesId] = listed
+                ? new[] { new LeaderboardEntry_t { m_steamIDUser = SteamUser.GetSteamID(), m_nGlobalRank = 1, m_nScore = score.Value } }
+                : new LeaderboardEntry_t[0];
             return NewCall(new LeaderboardScoresDownloaded_t
             {
                 m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t { m_SteamLeaderboardEntries = entriesId },
@@ -194,30 +164,19 @@ namespace Steamworks
         // Method 2 (Steam's ForceUpdate) replaces the user's score; anything else keeps the best (highest) one.
         public static SteamAPICall_t UploadLeaderboardScore(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardUploadScoreMethod eLeaderboardUploadScoreMethod, int nScore, int[] pScoreDetails, int cScoreDetailsCount)
         {
-            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out List<Row> rows))
-            {
-                int old = rows.FindIndex(r => r.user == SteamUser.LocalId);
-                if (old < 0 || (int)eLeaderboardUploadScoreMethod == 2 || nScore > rows[old].score)
-                {
-                    if (old >= 0) rows.RemoveAt(old);
-                    rows.Add(new Row { user = SteamUser.LocalId, score = nScore });
-                    List<Row> sorted = rows.OrderByDescending(r => r.score).ToList();
-                    rows.Clear();
-                    rows.AddRange(sorted);
-                }
-            }
+            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? old) &&
+                (old is null || (int)eLeaderboardUploadScoreMethod == 2 || nScore > old))
+                s_Boards[hSteamLeaderboard.m_SteamLeaderboard] = nScore;
             return NewCall(new LeaderboardScoreUploaded_t());
         }
 
         public static bool GetStat(string pchName, out int pData)
         {
-            pData = 0;
-            return pchName != null && s_Stats.TryGetValue(pchName, out pData);
+            return s_Stats.TryGetValue(pchName, out pData);
         }
 
         public static bool SetStat(string pchName, int nData)
         {
-            if (pchName == null) return false;
             s_Stats[pchName] = nData;
             return true;
         }
