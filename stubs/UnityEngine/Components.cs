@@ -16,7 +16,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material material { get; set; } = new Material();
+        public Material material { get; } = new Material();
         public int sortingOrder { get; set; }
     }
 
@@ -125,7 +125,7 @@ namespace UnityEngine.InputSystem
         readonly object value;
         internal InputValue(object value) { this.value = value; }
         public T Get<T>() where T : struct => value is T t ? t : default;
-        public bool isPressed => value is bool b ? b : value is float f && f >= 0.5f;
+        public bool isPressed => value is bool b && b;
     }
 
     public class PlayerInput : MonoBehaviour

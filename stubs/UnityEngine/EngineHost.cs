@@ -36,7 +36,7 @@ namespace UnityEngine
         /// <summary>What SceneManager.LoadScene(name) builds once the old scene's objects are gone.</summary>
         public static void Scene(string name, Action build) => scenes[name] = build;
 
-        /// <summary>An input value as PlayerInput sends it: a Vector2 for a stick, a bool or float for a button.</summary>
+        /// <summary>An input value as PlayerInput sends it: a Vector2 for a stick, a bool for a button.</summary>
         public static InputValue Input(object value) => new InputValue(value);
 
         /// <summary>Gives the object a PlayerInput for the next player that joins, as PlayerInputManager does.</summary>

@@ -53,9 +53,8 @@ namespace UnityEngine
 
         public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, SendMessageOptions options = SendMessageOptions.RequireReceiver) =>
+            SendMessage(methodName, null, options);
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
@@ -157,14 +156,7 @@ namespace UnityEngine
             set => localRotation = parentValue is null ? value : Inverse(parentValue.rotation) * value;
         }
 
-        internal Vector3 LossyScale
-        {
-            get
-            {
-                Vector3 s = localScale;
-                return parentValue is null ? s : Scale(parentValue.LossyScale, s);
-            }
-        }
+        internal Vector3 LossyScale => parentValue is null ? localScale : Scale(parentValue.LossyScale, localScale);
 
         internal Transform Root() => parentValue is null ? this : parentValue.Root();
 
@@ -178,7 +170,7 @@ namespace UnityEngine
         {
             Vector3 local = parentValue is null ? p : parentValue.InverseTransformPoint(p);
             Vector3 r = Inverse(localRotation) * (local - localPosition);
-            return new Vector3(Div(r.x, localScale.x), Div(r.y, localScale.y), Div(r.z, localScale.z));
+            return Div(r, localScale);
         }
 
         internal void SetParent(Transform newParent, bool worldPositionStays)
@@ -191,11 +183,10 @@ namespace UnityEngine
             if (!worldPositionStays) return;
             position = pos;
             rotation = rot;
-            Vector3 ps = newParent is null ? Vector3.one : newParent.LossyScale;
-            localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+            localScale = Div(scale, newParent is null ? Vector3.one : newParent.LossyScale);
         }
 
-        static float Div(float a, float b) => b == 0 ? 0 : a / b;
+        static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
         static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 

@@ -69,7 +69,7 @@ namespace UnityEngine
             }
             var map = new Dictionary<object, object>();
             GameObject clone = CloneTree(source, map);
-            foreach (var pair in map.ToList())
+            foreach (var pair in map)
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
@@ -106,11 +106,8 @@ namespace UnityEngine
                 bool engine = type.Assembly == typeof(Object).Assembly;
                 if (type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Transform)) continue;
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!engine && !Serialized(f)) continue;
-                    if (!engine && !Serializable(f.FieldType)) continue;
-                    f.SetValue(to, Copy(f.GetValue(from), map, engine));
-                }
+                    if (engine || Serialized(f) && Serializable(f.FieldType))
+                        f.SetValue(to, Copy(f.GetValue(from), map, engine));
             }
             if (from is Transform a && to is Transform b)
             {
@@ -157,14 +154,10 @@ namespace UnityEngine
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly && type.IsValueType) return value;
             if (!engine && !Serializable(type)) return null;
-            engine |= type.Assembly == typeof(Object).Assembly;
             object copy = type.IsValueType ? value
                 : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is object
                 ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (engine || Serialized(f) && Serializable(f.FieldType))
-                        f.SetValue(copy, Copy(f.GetValue(value), map, engine));
+            CopyFields(value, copy, map);
             return copy;
         }
     }
