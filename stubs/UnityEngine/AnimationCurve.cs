@@ -1,6 +1,4 @@
 // Stand-in for Unity's AnimationCurve and Keyframe (the engine is not available here): only the members the game calls.
-using System;
-
 namespace UnityEngine
 {
     public struct Keyframe
@@ -13,20 +11,12 @@ namespace UnityEngine
 
     public class AnimationCurve
     {
-        [SerializeField] private Keyframe[] m_Keys = new Keyframe[0];
+        private Keyframe[] m_Keys;
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        // Keys in order of time, as every caller gives them.
+        public AnimationCurve(params Keyframe[] keys) { m_Keys = keys; }
 
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Keys.Clone();
-            set
-            {
-                Keyframe[] k = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
-                m_Keys = k;
-            }
-        }
+        public Keyframe[] keys => m_Keys;
 
         public float Evaluate(float time)
         {
@@ -38,9 +28,7 @@ namespace UnityEngine
             {
                 if (time <= k[i].time)
                 {
-                    float dt = k[i].time - k[i - 1].time;
-                    if (dt <= 0f) return k[i].value;
-                    return k[i - 1].value + (k[i].value - k[i - 1].value) * ((time - k[i - 1].time) / dt);
+                    return k[i - 1].value + (k[i].value - k[i - 1].value) * ((time - k[i - 1].time) / (k[i].time - k[i - 1].time));
                 }
             }
             return k[k.Length - 1].value;
