@@ -45,17 +45,10 @@ namespace UnityEngine
             if (go is object) go.transform.Root().gameObject.keepOnLoad = true;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
+        public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object =>
             Clone(original, parent, worldPositionStays, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Clone(original, null, false, (position, rotation));
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object =>
             Clone(original, parent, false, (position, rotation));
 
         static T Clone<T>(T original, Transform parent, bool worldStays, (Vector3, Quaternion)? place) where T : Object

@@ -10,14 +10,13 @@ namespace UnityEngine
         internal virtual Vector2 shapeSize => Vector2.zero;
 
         // Axis-aligned box around the transform's position, rotation ignored.
-        public Bounds bounds
+        public Bounds bounds => new Bounds(transform.position, Scaled(shapeSize));
+
+        // A size in the transform's scale.
+        internal Vector3 Scaled(Vector2 size)
         {
-            get
-            {
-                Vector3 s = transform.LossyScale;
-                Vector2 size = shapeSize;
-                return new Bounds(transform.position, new Vector3(size.x * Math.Abs(s.x), size.y * Math.Abs(s.y), 0f));
-            }
+            Vector3 s = transform.LossyScale;
+            return new Vector3(size.x * Math.Abs(s.x), size.y * Math.Abs(s.y), 0f);
         }
 
         public Vector2 ClosestPoint(Vector2 position) => bounds.ClosestPoint(position);
@@ -41,11 +40,9 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         internal Collider2D collider;
-        internal float hitDistance;
-        internal Vector2 hitPoint;
 
-        public float distance => hitDistance;
-        public Vector2 point => hitPoint;
+        public float distance { get; internal set; }
+        public Vector2 point { get; internal set; }
         public Transform transform => collider is null ? null : collider.transform;
 
         public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
@@ -90,9 +87,9 @@ namespace UnityEngine
                 foreach (Bounds shape in float.IsInfinity(distance) ? c.shapes : c.ShapesNear(along))
                     if (Cast(shape, origin, dir, out float enter)) t = Math.Min(t, enter);
                 if (t <= distance)
-                    hits.Add(new RaycastHit2D { collider = c, hitDistance = t, hitPoint = origin + dir * t });
+                    hits.Add(new RaycastHit2D { collider = c, distance = t, point = origin + dir * t });
             }
-            return hits.OrderBy(h => h.hitDistance).ToArray();
+            return hits.OrderBy(h => h.distance).ToArray();
         }
 
         // Slab test of a ray against a 2D box; a box holding the origin is hit at 0 (queriesStartInColliders).

@@ -50,7 +50,7 @@ namespace UnityEngine.Tilemaps
         public Color color { get; set; } = Color.white;
 
         // Grows with every tile set since the last ClearAllTiles; removing a tile does not shrink it.
-        public BoundsInt cellBounds => hasBounds ? new BoundsInt(boundsMin, boundsMax - boundsMin) : new BoundsInt(Vector3Int.zero, Vector3Int.zero);
+        public BoundsInt cellBounds => hasBounds ? new BoundsInt(boundsMin, boundsMax - boundsMin) : default;
 
         public TileBase GetTile(Vector3Int position) => cells.TryGetValue(position, out TileBase tile) ? tile : null;
 
@@ -97,29 +97,26 @@ namespace UnityEngine.Tilemaps
     // The collider a scene gives a tilemap: every cell that holds a tile with a sprite is a box of the cell's size.
     public class TilemapCollider2D : Collider2D
     {
-        internal override IEnumerable<Bounds> shapes
-        {
-            get
-            {
-                var map = GetComponent<Tilemap>();
-                Vector3 s = transform.LossyScale;
-                var size = new Vector3(map.cellSize.x * Math.Abs(s.x), map.cellSize.y * Math.Abs(s.y), 0f);
-                foreach (Vector3Int cell in map.filledCells)
-                    if (!(map.GetTile(cell) is Tile tile && tile.sprite == null))
-                        yield return new Bounds(map.GetCellCenterWorld(cell), size);
-            }
-        }
+        internal override IEnumerable<Bounds> shapes => Boxes(GetComponent<Tilemap>().filledCells);
 
-        internal override IEnumerable<Bounds> ShapesNear(Bounds area)
+        internal override IEnumerable<Bounds> ShapesNear(Bounds area) => Boxes(Near(area));
+
+        IEnumerable<Vector3Int> Near(Bounds area)
         {
             var map = GetComponent<Tilemap>();
-            Vector3 s = transform.LossyScale;
-            var size = new Vector3(map.cellSize.x * Math.Abs(s.x), map.cellSize.y * Math.Abs(s.y), 0f);
             Vector3Int a = map.WorldToCell(area.min), b = map.WorldToCell(area.max);
             for (int x = Math.Min(a.x, b.x) - 1; x <= Math.Max(a.x, b.x) + 1; x++)
                 for (int y = Math.Min(a.y, b.y) - 1; y <= Math.Max(a.y, b.y) + 1; y++)
-                    if (map.GetTile(new Vector3Int(x, y, 0)) is TileBase t && !(t is Tile tile && tile.sprite == null))
-                        yield return new Bounds(map.GetCellCenterWorld(new Vector3Int(x, y, 0)), size);
+                    yield return new Vector3Int(x, y, 0);
+        }
+
+        IEnumerable<Bounds> Boxes(IEnumerable<Vector3Int> cells)
+        {
+            var map = GetComponent<Tilemap>();
+            Vector3 size = Scaled(map.cellSize);
+            foreach (Vector3Int cell in cells)
+                if (map.GetTile(cell) is TileBase t && !(t is Tile tile && tile.sprite == null))
+                    yield return new Bounds(map.GetCellCenterWorld(cell), size);
         }
     }
 }
