@@ -62,7 +62,7 @@ namespace Steamworks
             if (!SteamUserStats.TakeResult(hAPICall, out object found) || !(found is T result)) return;
             object token = new object();
             m_Pending = token;
-            UnityEngine.EngineHost.Later(() =>
+            UnityEngine.EngineHost.later.Add(() =>
             {
                 if (m_Pending != token) return;
                 m_Pending = null;
@@ -94,7 +94,8 @@ namespace Steamworks
         static readonly Dictionary<string, ulong> s_BoardIds = new Dictionary<string, ulong>();
         // The local user's score on each board, once uploaded: the one entry a board holds.
         static readonly Dictionary<ulong, int?> s_Boards = new Dictionary<ulong, int?>();
-        static readonly Dictionary<ulong, LeaderboardEntry_t[]> s_Downloads = new Dictionary<ulong, LeaderboardEntry_t[]>();
+        // The user's score in each download that lists it.
+        static readonly Dictionary<ulong, int> s_Downloads = new Dictionary<ulong, int>();
         static readonly Dictionary<string, int> s_Stats = new Dictionary<string, int>();
 
         internal static void Clear()
@@ -142,11 +143,9 @@ namespace Steamworks
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
             int own = eLeaderboardDataRequest == ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal ? 1 : 0;
-            bool listed = s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? score) && score is object && nRangeStart <= own && own <= nRangeEnd;
             ulong entriesId = s_NextHandle++;
-            s_Downloads[entriesId] = listed
-                ? new[] { new LeaderboardEntry_t { m_steamIDUser = SteamUser.GetSteamID(), m_nGlobalRank = 1, m_nScore = score.Value } }
-                : new LeaderboardEntry_t[0];
+            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? score) && score is object && nRangeStart <= own && own <= nRangeEnd)
+                s_Downloads[entriesId] = score.Value;
             return NewCall(new LeaderboardScoresDownloaded_t
             {
                 m_hSteamLeaderboardEntries = new SteamLeaderboardEntries_t { m_SteamLeaderboardEntries = entriesId },
@@ -156,8 +155,8 @@ namespace Steamworks
         public static bool GetDownloadedLeaderboardEntry(SteamLeaderboardEntries_t hSteamLeaderboardEntries, int index, out LeaderboardEntry_t pLeaderboardEntry, int[] pDetails, int cDetailsMax)
         {
             pLeaderboardEntry = default;
-            if (!s_Downloads.TryGetValue(hSteamLeaderboardEntries.m_SteamLeaderboardEntries, out var entries) || index < 0 || index >= entries.Length) return false;
-            pLeaderboardEntry = entries[index];
+            if (index != 0 || !s_Downloads.TryGetValue(hSteamLeaderboardEntries.m_SteamLeaderboardEntries, out int score)) return false;
+            pLeaderboardEntry = new LeaderboardEntry_t { m_steamIDUser = SteamUser.GetSteamID(), m_nGlobalRank = 1, m_nScore = score };
             return true;
         }
 

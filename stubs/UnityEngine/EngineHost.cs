@@ -13,8 +13,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
-        static readonly List<Action> later = new List<Action>();
-        static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
+        internal static readonly List<Action> later = new List<Action>();
+        internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static float clock;
@@ -94,10 +94,6 @@ namespace UnityEngine
             Steamworks.SteamUserStats.Clear();
         }
 
-        internal static void Later(Action action) => later.Add(action);
-
-        internal static T LoadResource<T>(string path) where T : Object => resources.TryGetValue(path, out Object o) ? o as T : null;
-
         /// <summary>The live components of type T: enabled, on active objects of the scene.</summary>
         public static IEnumerable<T> Live<T>() =>
             objects.Where(g => g.activeInHierarchy && g.InScene).SelectMany(g => g.components)
@@ -168,7 +164,7 @@ namespace UnityEngine
                     mb.awoken = true;
                     Call(mb, "Awake", null, false);
                 }
-                bool live = go.activeInHierarchy && go.InScene && mb.enabled && !mb.destroyed;
+                bool live = go.activeInHierarchy && go.InScene && mb.enabled;
                 if (live != mb.enabledState)
                 {
                     mb.enabledState = live;

@@ -58,7 +58,7 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static T Load<T>(string path) where T : Object => EngineHost.LoadResource<T>(path);
+        public static T Load<T>(string path) where T : Object => EngineHost.resources.TryGetValue(path, out Object o) ? o as T : null;
     }
 }
 
