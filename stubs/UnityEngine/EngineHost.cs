@@ -61,15 +61,15 @@ namespace UnityEngine
             later.Clear();
             foreach (Action a in answers) a();
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && !mb.started && !mb.destroyed)
+                if (mb.enabledState && !mb.started)
                 {
                     mb.started = true;
-                    Call(mb, "Start", null, false);
+                    Call(mb, "Start");
                 }
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && mb.started && !mb.destroyed) Call(mb, "Update", null, false);
+                if (mb.enabledState && mb.started) Call(mb, "Update");
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && mb.started && !mb.destroyed) Call(mb, "LateUpdate", null, false);
+                if (mb.enabledState && mb.started) Call(mb, "LateUpdate");
             EndOfFrame();
         }
 
@@ -143,9 +143,9 @@ namespace UnityEngine
                 if (mb.enabledState)
                 {
                     mb.enabledState = false;
-                    Call(mb, "OnDisable", null, false);
+                    Call(mb, "OnDisable");
                 }
-                if (mb.awoken) Call(mb, "OnDestroy", null, false);
+                if (mb.awoken) Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
             c.destroyed = true;
@@ -162,20 +162,20 @@ namespace UnityEngine
                 if (active && !mb.awoken)
                 {
                     mb.awoken = true;
-                    Call(mb, "Awake", null, false);
+                    Call(mb, "Awake");
                 }
                 bool live = go.activeInHierarchy && go.InScene && mb.enabled;
                 if (live != mb.enabledState)
                 {
                     mb.enabledState = live;
-                    Call(mb, live ? "OnEnable" : "OnDisable", null, false);
+                    Call(mb, live ? "OnEnable" : "OnDisable");
                 }
             }
             foreach (Transform child in go.transform.children.ToList()) Refresh(child.gameObject);
         }
 
         // Calls the method of that name on the most-derived class that declares it, private ones too.
-        internal static bool Call(MonoBehaviour mb, string name, object arg, bool send)
+        internal static bool Call(MonoBehaviour mb, string name, object arg = null, bool send = false)
         {
             var key = (mb.GetType(), name, send ? (arg is null ? 1 : 2) : 0);
             if (!methods.TryGetValue(key, out MethodInfo m))
