@@ -54,13 +54,13 @@ namespace UnityEngine
         static T Clone<T>(T original, Transform parent, bool worldStays, (Vector3, Quaternion)? place) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            var map = new Dictionary<object, object>();
             if (source is null)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<object, object>());
+                CopyFields(original, copy, map);
                 return (T)copy;
             }
-            var map = new Dictionary<object, object>();
             GameObject clone = CloneTree(source, map);
             foreach (var pair in map)
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);

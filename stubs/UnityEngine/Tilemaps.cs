@@ -43,7 +43,7 @@ namespace UnityEngine.Tilemaps
     {
         internal static readonly Matrix4x4 identity = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, Vector3.one);
 
-        Dictionary<Vector3Int, TileBase> cells = new Dictionary<Vector3Int, TileBase>();
+        internal Dictionary<Vector3Int, TileBase> cells = new Dictionary<Vector3Int, TileBase>();
         bool hasBounds;
         Vector3Int boundsMin, boundsMax;
 
@@ -90,14 +90,12 @@ namespace UnityEngine.Tilemaps
         public void RefreshAllTiles() { }
 
         public void RefreshTile(Vector3Int position) { }
-
-        internal IEnumerable<Vector3Int> filledCells => cells.Keys;
     }
 
     // The collider a scene gives a tilemap: every cell that holds a tile with a sprite is a box of the cell's size.
     public class TilemapCollider2D : Collider2D
     {
-        internal override IEnumerable<Bounds> shapes => Boxes(GetComponent<Tilemap>().filledCells);
+        internal override IEnumerable<Bounds> shapes => Boxes(GetComponent<Tilemap>().cells.Keys);
 
         internal override IEnumerable<Bounds> ShapesNear(Bounds area) => Boxes(Near(area));
 
