@@ -149,7 +149,7 @@ namespace Unity.VisualScripting
     public static class ComponentHolderProtocol
     {
         public static T AddComponent<T>(this UnityEngine.Object uo) where T : UnityEngine.Component, new() =>
-            (uo as UnityEngine.GameObject ?? ((UnityEngine.Component)uo).gameObject).AddComponent<T>();
+            ((UnityEngine.Component)uo).gameObject.AddComponent<T>();
     }
 }
 

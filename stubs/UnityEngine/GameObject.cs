@@ -132,15 +132,7 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                t = t?.children.FirstOrDefault(c => c.gameObject.name == part);
-            }
-            return t;
-        }
+        public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n);
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

@@ -39,11 +39,7 @@ namespace UnityEngine
             if (!IsNull(obj)) EngineHost.pendingDestroy.Add(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go is object) go.transform.Root().gameObject.keepOnLoad = true;
-        }
+        public static void DontDestroyOnLoad(Object target) => ((GameObject)target).transform.Root().gameObject.keepOnLoad = true;
 
         public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object =>
             Clone(original, parent, worldPositionStays, null);
@@ -119,7 +115,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             if (t.Assembly == typeof(Object).Assembly) return true;
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType && !t.IsInterface;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType;
         }
 
         static object Copy(object value, Dictionary<object, object> map, bool engine)
