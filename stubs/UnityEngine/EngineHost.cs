@@ -13,8 +13,8 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
-        static readonly List<Action> later = new List<Action>();
-        static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
+        internal static readonly List<Action> later = new List<Action>();
+        internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         internal static float clock;
@@ -36,7 +36,7 @@ namespace UnityEngine
         /// <summary>What SceneManager.LoadScene(name) builds once the old scene's objects are gone.</summary>
         public static void Scene(string name, Action build) => scenes[name] = build;
 
-        /// <summary>An input value as PlayerInput sends it: a Vector2 for a stick, a bool or float for a button.</summary>
+        /// <summary>An input value as PlayerInput sends it: a Vector2 for a stick, a bool for a button.</summary>
         public static InputValue Input(object value) => new InputValue(value);
 
         /// <summary>Gives the object a PlayerInput for the next player that joins, as PlayerInputManager does.</summary>
@@ -61,15 +61,15 @@ namespace UnityEngine
             later.Clear();
             foreach (Action a in answers) a();
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && !mb.started && !mb.destroyed)
+                if (mb.enabledState && !mb.started)
                 {
                     mb.started = true;
-                    Call(mb, "Start", null, false);
+                    Call(mb, "Start");
                 }
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && mb.started && !mb.destroyed) Call(mb, "Update", null, false);
+                if (mb.enabledState && mb.started) Call(mb, "Update");
             foreach (var mb in behaviours.ToList())
-                if (mb.enabledState && mb.started && !mb.destroyed) Call(mb, "LateUpdate", null, false);
+                if (mb.enabledState && mb.started) Call(mb, "LateUpdate");
             EndOfFrame();
         }
 
@@ -93,10 +93,6 @@ namespace UnityEngine
             Time.timeScale = 1;
             Steamworks.SteamUserStats.Clear();
         }
-
-        internal static void Later(Action action) => later.Add(action);
-
-        internal static T LoadResource<T>(string path) where T : Object => resources.TryGetValue(path, out Object o) ? o as T : null;
 
         /// <summary>The live components of type T: enabled, on active objects of the scene.</summary>
         public static IEnumerable<T> Live<T>() =>
@@ -147,9 +143,9 @@ namespace UnityEngine
                 if (mb.enabledState)
                 {
                     mb.enabledState = false;
-                    Call(mb, "OnDisable", null, false);
+                    Call(mb, "OnDisable");
                 }
-                if (mb.awoken) Call(mb, "OnDestroy", null, false);
+                if (mb.awoken) Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
             c.destroyed = true;
@@ -166,20 +162,20 @@ namespace UnityEngine
                 if (active && !mb.awoken)
                 {
                     mb.awoken = true;
-                    Call(mb, "Awake", null, false);
+                    Call(mb, "Awake");
                 }
-                bool live = go.activeInHierarchy && go.InScene && mb.enabled && !mb.destroyed;
+                bool live = go.activeInHierarchy && go.InScene && mb.enabled;
                 if (live != mb.enabledState)
                 {
                     mb.enabledState = live;
-                    Call(mb, live ? "OnEnable" : "OnDisable", null, false);
+                    Call(mb, live ? "OnEnable" : "OnDisable");
                 }
             }
             foreach (Transform child in go.transform.children.ToList()) Refresh(child.gameObject);
         }
 
         // Calls the method of that name on the most-derived class that declares it, private ones too.
-        internal static bool Call(MonoBehaviour mb, string name, object arg, bool send)
+        internal static bool Call(MonoBehaviour mb, string name, object arg = null, bool send = false)
         {
             var key = (mb.GetType(), name, send ? (arg is null ? 1 : 2) : 0);
             if (!methods.TryGetValue(key, out MethodInfo m))

@@ -39,37 +39,26 @@ namespace UnityEngine
             if (!IsNull(obj)) EngineHost.pendingDestroy.Add(obj);
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go is object) go.transform.Root().gameObject.keepOnLoad = true;
-        }
+        public static void DontDestroyOnLoad(Object target) => ((GameObject)target).transform.Root().gameObject.keepOnLoad = true;
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
+        public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object =>
             Clone(original, parent, worldPositionStays, null);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Clone(original, null, false, (position, rotation));
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object =>
             Clone(original, parent, false, (position, rotation));
 
         static T Clone<T>(T original, Transform parent, bool worldStays, (Vector3, Quaternion)? place) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            var map = new Dictionary<object, object>();
             if (source is null)
             {
                 var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<object, object>());
+                CopyFields(original, copy, map);
                 return (T)copy;
             }
-            var map = new Dictionary<object, object>();
             GameObject clone = CloneTree(source, map);
-            foreach (var pair in map.ToList())
+            foreach (var pair in map)
                 if (pair.Key is Component from) CopyFields(from, (Component)pair.Value, map);
             clone.name = source.name + "(Clone)";
             Transform t = clone.transform;
@@ -106,11 +95,8 @@ namespace UnityEngine
                 bool engine = type.Assembly == typeof(Object).Assembly;
                 if (type == typeof(Component) || type == typeof(MonoBehaviour) || type == typeof(Transform)) continue;
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (!engine && !Serialized(f)) continue;
-                    if (!engine && !Serializable(f.FieldType)) continue;
-                    f.SetValue(to, Copy(f.GetValue(from), map, engine));
-                }
+                    if (engine || Serialized(f) && Serializable(f.FieldType))
+                        f.SetValue(to, Copy(f.GetValue(from), map, engine));
             }
             if (from is Transform a && to is Transform b)
             {
@@ -129,7 +115,7 @@ namespace UnityEngine
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
             if (t.Assembly == typeof(Object).Assembly) return true;
-            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType && !t.IsInterface;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsGenericType;
         }
 
         static object Copy(object value, Dictionary<object, object> map, bool engine)
@@ -157,14 +143,10 @@ namespace UnityEngine
             Type type = value.GetType();
             if (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly && type.IsValueType) return value;
             if (!engine && !Serializable(type)) return null;
-            engine |= type.Assembly == typeof(Object).Assembly;
             object copy = type.IsValueType ? value
                 : type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is object
                 ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
-            for (Type t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (engine || Serialized(f) && Serializable(f.FieldType))
-                        f.SetValue(copy, Copy(f.GetValue(value), map, engine));
+            CopyFields(value, copy, map);
             return copy;
         }
     }
