@@ -115,12 +115,12 @@ public static class Build
         return map;
     }
 
-    // A micro-game's prefab: its root's Game with the music and the camera.
-    public static Game GamePrefab(string name)
+    // A micro-game's prefab: its root's Game with the music and the camera (at x, y).
+    public static Game GamePrefab(string name, float camX = 0, float camY = 0)
     {
         var game = EngineHost.Prefab(name).AddComponent<Game>();
         game.bgm = Child<AudioSource>(game.gameObject, "Music");
-        game.cam = Child<Camera>(game.gameObject, "Camera");
+        game.cam = Child<Camera>(game.gameObject, "Camera", camX, camY);
         return game;
     }
 

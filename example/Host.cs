@@ -50,7 +50,7 @@ public class Host
         return host;
     }
 
-    static GameInputHandler Join(string name)
+    public static GameInputHandler Join(string name)
     {
         var player = new GameObject(name);
         player.SetActive(false);

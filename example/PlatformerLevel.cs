@@ -17,14 +17,10 @@ public static class PlatformerLevel
     // The standalone Platformer level: ground with a pit, a coin, and the finish button at the far end.
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("PlatformerLevel");
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab("PlatformerLevel", 0, 3);
+        var root = game.gameObject;
         var system = root.AddComponent<PlatformerSystem>();
-
-        game.bgm = Child(root, "Music", 0, 0).AddComponent<AudioSource>();
-        var cam = Child(root, "Camera", 0, 3).AddComponent<Camera>();
-        game.cam = cam;
-        system.cam = cam;
+        system.cam = game.cam;
 
         system.HUDBase = Child(root, "HUDBase", 0, 0);
         system.HUD = Child(system.HUDBase, "HUD", 0, 0).AddComponent<Tilemap>();

@@ -33,11 +33,9 @@ public static class ArenaShooterPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var sys = root.AddComponent<ArenaShooterSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         sys.game = game;
         sys.cam = game.cam;
         sys.objectBase = Child(root, "Objects");

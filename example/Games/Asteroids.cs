@@ -62,11 +62,9 @@ public static class AsteroidsPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var sys = root.AddComponent<Asteroids>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         sys.cam = game.cam;
         sys.audioSource = Child<AudioSource>(root, "SFX");
         sys.baseTransform = Child(root, "Objects").transform;

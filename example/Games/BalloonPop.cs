@@ -9,11 +9,9 @@ public static class BalloonPopPack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("BalloonPop");
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab("BalloonPop");
+        var root = game.gameObject;
         var sys = root.AddComponent<BalloonPopSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         sys.game = game;
         sys.topLeft = Child(root, "TopLeft", -5.5f, 4).transform;
         sys.bottomRight = Child(root, "BottomRight", 5.5f, -4).transform;

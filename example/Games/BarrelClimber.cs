@@ -46,10 +46,8 @@ public static class BarrelClimberPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab(name, 0, 3);
+        var root = game.gameObject;
         var system = root.AddComponent<BarrelClimberSystem>();
         system.game = game;
         system.cam = game.cam;

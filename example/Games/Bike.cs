@@ -48,9 +48,9 @@ public static class BikePack
         bike.cheer = Clip("cheer");
         bike.speedBoostSFX = Clip("speedBoost");
 
-        bike.collectable1 = Coin(root, "Coin", 100);
-        bike.collectable2 = Coin(root, "BigCoin", 200);
-        bike.collectable3 = Coin(root, "Arrow", 500);
+        bike.collectable1 = Pickup(root, "Coin", 100).gameObject;
+        bike.collectable2 = Pickup(root, "BigCoin", 200).gameObject;
+        bike.collectable3 = Pickup(root, "Arrow", 500).gameObject;
         bike.speedBoost = Pad(root, "SpeedBoost");
         bike.bouncePad = Pad(root, "BouncePad");
         bike.bouncePad.AddComponent<SpriteAnimation>().spr = Blanks("bounce", 2);
@@ -72,24 +72,11 @@ public static class BikePack
         return rider;
     }
 
-    static GameObject Coin(GameObject root, string name, int score)
-    {
-        var coin = Box(root, name, 0, 0, 0.5f, 0.5f, 7).gameObject;
-        coin.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        var collectable = coin.AddComponent<Collectable>();
-        collectable.collectScore = score;
-        collectable.spawnScore = true;
-        coin.SetActive(false);
-        return coin;
-    }
-
     // A pad on the road that the bike rides over (boost arrow, bounce pad, ice, bomb): it sounds when touched.
     static GameObject Pad(GameObject root, string name)
     {
-        var pad = Box(root, name, 0, 0, 0.5f, 0.5f, 7).gameObject;
-        pad.AddComponent<SpriteRenderer>().sprite = Blank(name);
+        var pad = Piece(root, name, 7);
         pad.AddComponent<AudioSource>();
-        pad.SetActive(false);
         return pad;
     }
 

@@ -2,7 +2,6 @@
 // that the system fills with roads, buildings and water, and the templates it spawns: the bomb, the enemy trucks and
 // the collectables.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class BomberPack
@@ -64,8 +63,7 @@ public static class BomberPack
         var root = system.gameObject;
         system.game = root.GetComponent<Game>();
         system.cam = system.game.cam;
-        system.source = Child<Tilemap>(root, "Town");
-        system.source.cellSize = new Vector3(2f / 3, 2f / 3, 0);
+        system.source = Grid(root, "Town", 2f / 3);
         system.roads = new[] { Blank("road") };
         system.buildingsSmall = new[] { Blank("building") };
         system.water = Blanks("water", 3);

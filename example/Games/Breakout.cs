@@ -123,13 +123,7 @@ public static class BreakoutPack
     }
 
     // A block or a falling power-up: a template that the system clones into place.
-    static GameObject Piece(GameObject root, string name, int layer)
-    {
-        var piece = Box(root, name, 0, 0, layer == 9 ? 0.64f : 0.3f, 0.3f, layer).gameObject;
-        piece.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        piece.SetActive(false);
-        return piece;
-    }
+    static GameObject Piece(GameObject root, string name, int layer) => Build.Piece(root, name, layer, layer == 9 ? 0.64f : 0.3f, 0.3f);
 
     static GameObject Ball(GameObject root, string name, bool fire = false)
     {

@@ -31,11 +31,9 @@ public static class BubbleCommandoPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name, 0, 2);
+        var root = game.gameObject;
         var sys = root.AddComponent<BubbleCommandoSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 2);
         sys.game = game;
         sys.cam = game.cam;
         sys.audioSource = Child<AudioSource>(root, "SFX");

@@ -8,10 +8,8 @@ public static class CardsPack
 
     static GameObject Create()
     {
-        var root = EngineHost.Prefab("Cards");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab("Cards");
+        var root = game.gameObject;
         var sys = root.AddComponent<CardsSystem>();
         sys.game = game;
 

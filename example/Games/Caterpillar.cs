@@ -9,10 +9,8 @@ public static class CaterpillarPack
 
     static GameObject Create()
     {
-        var root = EngineHost.Prefab("Caterpillar");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab("Caterpillar");
+        var root = game.gameObject;
         var sys = root.AddComponent<CaterpillarSystem>();
         sys.game = game;
         sys.success = Clip("success");

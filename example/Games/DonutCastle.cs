@@ -13,10 +13,8 @@ public static class DonutCastlePack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("DonutCastle");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 1);
+        var game = GamePrefab("DonutCastle", 0, 1);
+        var root = game.gameObject;
         var system = root.AddComponent<DonutCastleSystem>();
         system.game = game;
         system.xLeft = -6;

@@ -2,7 +2,6 @@
 // (doors leading two floors up, lifts one floor up, gems, blocks and enemies on the floors), with the player and its
 // gun, the shots, and the pieces as templates wired to the system.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class DoorsPack

@@ -37,11 +37,9 @@ public static class DragonShooterPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var sys = root.AddComponent<DragonShooterSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         sys.cam = game.cam;
         sys.objectBase = Child(root, "Objects");
         sys.separator = Blank("separator");

@@ -29,13 +29,12 @@ public static class DungeonPack
     // objectReplace names becomes that object in the room.
     public static GameObject Create(string name, bool boss)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name, 6.7f, 10.1f);
         game.isBossBattle = boss;
+        var root = game.gameObject;
         var system = root.AddComponent<DungeonSystem>();
         system.game = game;
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = system.cam = Child<Camera>(root, "Camera", 6.7f, 10.1f);
+        system.cam = game.cam;
         system.objectBase = Child(root, "Objects");
         system.separator = Blank("separator");
         system.mapStart = Blank("mapStart");
@@ -48,15 +47,9 @@ public static class DungeonPack
         system.DoorsCloseOrOpen = Clip("doors");
         system.PlayerinDangerArcade = Clip("danger");
 
-        Tilemap Map(string name)
-        {
-            var map = Tiles(root, name);
-            map.cellSize = new Vector3(Cell, Cell, 0);
-            return map;
-        }
-        system.target = Map("Target");
-        system.targetCollision = Map("TargetCollision");
-        system.map = Map("Map");
+        system.target = Grid(root, "Target", Cell);
+        system.targetCollision = Grid(root, "TargetCollision", Cell);
+        system.map = Grid(root, "Map", Cell);
         system.map.SetTile(new Vector3Int(0, 0, 0), Tile(system.mapStart));
         if (!boss)
         {

@@ -2,7 +2,6 @@
 // tilemap (cells of two thirds of a unit, a separator row between sections): floor with a robot to punch and a road
 // whose cars kill; then a river with floating platforms and a laser and a fireball shooter; then plain floor.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class FutureJumperPack
@@ -13,10 +12,8 @@ public static class FutureJumperPack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("FutureJumper");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab("FutureJumper", 0, 3);
+        var root = game.gameObject;
         var system = root.AddComponent<FutureJumperSystem>();
         system.cam = game.cam;
         system.tileSprDark = Blank("dark");

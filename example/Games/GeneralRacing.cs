@@ -39,24 +39,6 @@ public static class GeneralRacingPack
         return racer;
     }
 
-    // A piece that the race lays on its course, as a template: a coin (layer 7) or a hazard (layer 9).
-    public static GameObject Piece(GameObject root, string name, int layer, float size = 0.5f)
-    {
-        var piece = Box(root, name, 0, 0, size, size, layer).gameObject;
-        piece.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        piece.SetActive(false);
-        return piece;
-    }
-
-    public static GameObject Coin(GameObject root, string name, int score)
-    {
-        var coin = Piece(root, name, 7);
-        var collectable = coin.AddComponent<Collectable>();
-        collectable.collectScore = score;
-        collectable.spawnScore = true;
-        return coin;
-    }
-
     // The start light and where the player is on the course.
     public static string Shows(Game game)
     {

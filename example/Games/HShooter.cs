@@ -3,7 +3,6 @@
 // map adds a fish to the level map and the rare bonus map, now and then, a gem.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class HShooterPack
@@ -24,10 +23,8 @@ public static class HShooterPack
     // with the arcade's HUD (score, lives) and pause menu.
     public static GameObject CreateArcade()
     {
-        var root = EngineHost.Prefab("HShooterArcade");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab("HShooterArcade");
+        var root = game.gameObject;
         var arcade = root.AddComponent<HShooterArcade>();
         arcade.game = game;
         arcade.cam = game.cam;
@@ -127,10 +124,8 @@ public static class HShooterPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var gen = Cave(root, game, 100);
         game.player = Sub(root, game, gen).gameObject;
         return root;

@@ -3,7 +3,6 @@
 // rooms with a ledge and a walker on it. Ledges are one-way (layer 6), blocks are solid (layer 4).
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class JumperPack
@@ -46,10 +45,8 @@ public static class JumperPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 2);
+        var game = GamePrefab(name, 0, 2);
+        var root = game.gameObject;
         var system = root.AddComponent<JumperSystem>();
         system.cam = game.cam;
 

@@ -11,11 +11,9 @@ public static class MonsterAttackPack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("MonsterAttack");
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab("MonsterAttack");
+        var root = game.gameObject;
         var sys = root.AddComponent<MonsterAttackSystem>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         sys.cam = game.cam;
         // Deep water, water, sand, grass, trees, mountains, as the map's heights are laid out.
         sys.terrain = new[] { Blank("deepWater"), Blank("water"), Blank("sand"), Blank("grass"), Blank("trees"), Blank("mountain") };

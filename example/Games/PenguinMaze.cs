@@ -4,7 +4,6 @@
 // pickups, the star, the bomb and the spike enemy as templates. Its arcade form (PenguinMaze_Arcade) plays a drawn
 // level in the GeneralArcade frame: a walled field with one picture's place marked and a hidden item.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class PenguinMazePack

@@ -32,10 +32,8 @@ public static class PipeMazePack
 
     static GameObject Create(string name, bool arcade)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", Cell, 0);
+        var game = GamePrefab(name, Cell, 0);
+        var root = game.gameObject;
         Sprite floor = Blank("floor"), wall = Blank("wall"), mark = Blank("doorMark"), separator = Blank("separator");
         Sprite pipeRight = Blank("pipeRight"), pipeFinish = Blank("pipeFinish");
 

@@ -27,10 +27,8 @@ public static class PlatformerPack
 
     public static GameObject Arcade()
     {
-        var root = EngineHost.Prefab("PlatformerArcade");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab("PlatformerArcade", 0, 3);
+        var root = game.gameObject;
         var arcade = root.AddComponent<PlatformerArcade>();
         arcade.arcadeBase = MainArcadeScene.Base(root);
         arcade.game = game;
@@ -68,10 +66,8 @@ public static class PlatformerPack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("Platformer");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab("Platformer", 0, 3);
+        var root = game.gameObject;
         Box(root, "Ground", 10, -0.5f, 40, 1, 6);
         Box(root, "Block", 3, 3.5f, 1, 1, 6).gameObject.AddComponent<Toggle>();
         Box(root, "Coin", 2, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;

@@ -1,7 +1,6 @@
 // The PuzzleFall micro-game's prefab: the platform character at the bottom of a well eight blocks wide, where pieces of
 // blocks (layer 6) fall row by row; the well's walls come in rooms cut from the source map, with a coin in one.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class PuzzleFallPack
@@ -10,10 +9,8 @@ public static class PuzzleFallPack
 
     static GameObject Create()
     {
-        var root = EngineHost.Prefab("PuzzleFall");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 5.333f, 4);
+        var game = GamePrefab("PuzzleFall", 5.333f, 4);
+        var root = game.gameObject;
         var sys = root.AddComponent<PuzzleFallSystem>();
         sys.cam = game.cam;
 
@@ -21,9 +18,8 @@ public static class PuzzleFallPack
         sys.separator = Blank("separator");
         var wall = Blank("wall");
         var coin = Blank("coinTile");
-        sys.source = Tiles(root, "Source");
-        sys.target = Tiles(root, "Target");
-        sys.source.cellSize = sys.target.cellSize = new Vector3(2f / 3, 2f / 3, 0);
+        sys.source = Grid(root, "Source", 2f / 3);
+        sys.target = Grid(root, "Target", 2f / 3);
         for (int room = 0; room < 3; room++)
         {
             Fill(sys.source, wall, -1, room * 7, -1, room * 7 + 5);
@@ -37,7 +33,7 @@ public static class PuzzleFallPack
         sys.objectReplace = new[] { new Utils.ObjectReplace { sprite = coin, obj = coinObj } };
         sys.objectBase = Child(root, "Objects");
 
-        sys.blocks = new[] { Block(root, "BlockA"), Block(root, "BlockB") };
+        sys.blocks = new[] { Piece(root, "BlockA", 6, 4f / 3), Piece(root, "BlockB", 6, 4f / 3) };
         sys.shadowBlock = Sprite(root, "Shadow").gameObject;
         sys.shadowBlock.SetActive(false);
         sys.blockPosStart = Child(root, "BlockStart", 2f / 3, 2f / 3);
@@ -53,14 +49,6 @@ public static class PuzzleFallPack
         sys.playerDead.gameObject.SetActive(false);
         sys.gotHit = Clip("gotHit");
         return root;
-    }
-
-    static GameObject Block(GameObject root, string name)
-    {
-        var block = Box(root, name, 0, 0, 4f / 3, 4f / 3, 6).gameObject;
-        block.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        block.SetActive(false);
-        return block;
     }
 
     // How far the camera has climbed (a row of blocks each), where the character stands, and squished while it is

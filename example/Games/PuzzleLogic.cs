@@ -22,10 +22,8 @@ public static class PuzzleLogicPack
 
     static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var sys = root.AddComponent<PuzzleLogic>();
         sys.game = game;
         sys.cam = game.cam;

@@ -3,7 +3,6 @@
 // marks tell the rivals where to turn) and the end, with grass around them that the cars bounce off. The player steers
 // with the direction and drives with the button; the last run is a dash up to the finish line.
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class RCPack
@@ -21,8 +20,8 @@ public static class RCPack
         racer.blueGemSpr = Blank("blueGemMark");
         racer.greenGemSpr = Blank("greenGemMark");
         racer.dirtSpr = Blank("dirtMark");
-        racer.blueGem = GeneralRacingPack.Coin(root, "BlueGem", 100);
-        racer.greenGem = GeneralRacingPack.Coin(root, "GreenGem", 200);
+        racer.blueGem = Pickup(root, "BlueGem", 100).gameObject;
+        racer.greenGem = Pickup(root, "GreenGem", 200).gameObject;
         racer.boost = Mark(root, "Boost");
         racer.dirt = Mark(root, "Dirt");
 
@@ -60,8 +59,7 @@ public static class RCPack
     // patch of dirt) on the road in its middle column, which the race turns into their objects.
     static GameObject Area(GameObject root, string name, RacingRC racer, params Sprite[] marks)
     {
-        var map = Child<Tilemap>(root, name);
-        map.cellSize = new Vector3(Cell, Cell, 0);
+        var map = Grid(root, name, Cell);
         Fill(map, racer.blankRoadSpr, -1, -6, 0, 5);
         for (int i = 0; i < marks.Length; i++) Fill(map, marks[i], -1 + i, -2 + 3 * i, -1 + i, -2 + 3 * i);
         map.gameObject.SetActive(false);

@@ -2,7 +2,6 @@
 // line's sprite from two sets, which alternate to show the speed), curving with the turns; trees, turn signs, rival
 // cars and green gems come up the road as sprites placed on its lines. The button accelerates, left/right steer; a gem
 // in the car's lane gives 250, a rival or a sign in it crashes the car. The last run ends past the finish flags.
-using System.Linq;
 using UnityEngine;
 using static Build;
 

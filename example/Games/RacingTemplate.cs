@@ -10,7 +10,7 @@ public static class RacingTemplatePack
     {
         var racer = GeneralRacingPack.Create<RacingTemplate>("Race_Template");
         racer.playerRen = racer.player.GetComponent<SpriteRenderer>();
-        var coin = GeneralRacingPack.Coin(racer.gameObject, "Coin", 100);
+        var coin = Build.Pickup(racer.gameObject, "Coin", 100).gameObject;
         coin.SetActive(true);
         return racer.gameObject;
     }

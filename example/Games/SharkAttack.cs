@@ -65,14 +65,6 @@ public static class SharkAttackPack
         return root;
     }
 
-    static GameObject Piece(GameObject root, string name, int layer)
-    {
-        var piece = Box(root, name, 0, 0, 0.5f, 0.5f, layer).gameObject;
-        piece.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        piece.SetActive(false);
-        return piece;
-    }
-
     // Four rooms, each closed by a separator tile: the start (rows -5 to -1), gems (1 to 8), an urchin and a gem
     // (10 to 17), plain water (19 to 26).
     static Tilemap Rooms(SharkAttackSystem system, string name)

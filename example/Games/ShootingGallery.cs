@@ -36,11 +36,9 @@ public static class ShootingGalleryPack
 
     public static GameObject Create(string name, bool boss = false)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var sys = root.AddComponent<ShootingGallery>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
         game.isBossBattle = boss;
         sys.game = game;
         sys.shotSFX = Clip("shot");

@@ -39,13 +39,13 @@ public static class SkateboardPack
         map.camera = racer.cam;
         map.GenMapOnStart = false;
         map.separator = separator;
-        racer.tilemap = Map(map.gameObject, "Street");
+        racer.tilemap = Grid(map.gameObject, "Street", Cell);
         map.targetData = new[] { new GenerateTilemaps.TargetData { destMap = racer.tilemap, targetSprites = new[] { racer.floorSprite, racer.boostSprite } } };
         map.sectionList = new[] { new GenerateTilemaps.SectionData { sourceMap = Sections(root, "Sections", racer, separator, coin, spring, tire), numSections = 100 } };
         racer.midStartTilemap = Sections(root, "MidSections", racer, separator, coin, spring, tire);
         map.objectReplace = new[]
         {
-            new Utils.ObjectReplace { sprite = coin, obj = GeneralRacingPack.Coin(root, "Coin", 100) },
+            new Utils.ObjectReplace { sprite = coin, obj = Pickup(root, "Coin", 100).gameObject },
             new Utils.ObjectReplace { sprite = spring, obj = Spring(root) },
             new Utils.ObjectReplace { sprite = tire, obj = Tire(root, racer.cam) },
         };
@@ -64,18 +64,11 @@ public static class SkateboardPack
         return root;
     }
 
-    static Tilemap Map(GameObject parent, string name)
-    {
-        var map = Child<Tilemap>(parent, name);
-        map.cellSize = new Vector3(Cell, Cell, 0);
-        return map;
-    }
-
     // Three sections of 24 cells, each ended by a separator: the floor row (cell y -1) with a boost tile in the first,
     // and on the row above, near the end (off screen when the race starts), a coin, a spring and a tire, one in each.
     static Tilemap Sections(GameObject root, string name, SkateboardRacing racer, Sprite separator, params Sprite[] objects)
     {
-        var map = Map(root, name);
+        var map = Grid(root, name, Cell);
         for (int s = 0; s < 3; s++)
         {
             Fill(map, racer.floorSprite, s * 25, -1, s * 25 + 23, -1);
@@ -88,7 +81,7 @@ public static class SkateboardPack
 
     static GameObject Spring(GameObject root)
     {
-        var spring = GeneralRacingPack.Piece(root, "Spring", 7);
+        var spring = Piece(root, "Spring", 7);
         var anim = spring.AddComponent<SpriteAnimation>();
         anim.spr = Blanks("spring", 2);
         anim.enabled = false;
@@ -97,7 +90,7 @@ public static class SkateboardPack
 
     static GameObject Tire(GameObject root, Camera cam)
     {
-        var tire = GeneralRacingPack.Piece(root, "Tire", 9);
+        var tire = Piece(root, "Tire", 9);
         var rolling = tire.AddComponent<SkateboardTire>();
         rolling.coll = tire.GetComponent<BoxCollider2D>();
         rolling.cam = cam;

@@ -32,10 +32,10 @@ public static class SkiPack
         var skier = Child(root, "ArcadePlayer", Cell / 2, 0);
         Sprite(skier, "char");
         Sprite(skier, "Explosion").gameObject.SetActive(false);
-        var slope = Map(root, "ArcadeSlope");
+        var slope = Grid(root, "ArcadeSlope", Cell);
         Gate(slope, racer, -3, 3, -6);
         racer.mainTilemaps = new[] { slope };
-        racer.endTilemap = Map(root, "ArcadeEnd");
+        racer.endTilemap = Grid(root, "ArcadeEnd", Cell);
         Fill(racer.endTilemap, racer.blank, -10, 0, -10, 0);
         Fill(racer.endTilemap, racer.blank, 10, 52, 10, 52);
         racer.cheerStands.AddComponent<Tilemap>();
@@ -71,18 +71,18 @@ public static class SkiPack
         var rock = Blank("rock");
         var sasquatch = Blank("sasquatch");
         racer.mainTilemaps = new[] { Course(root, "Slope0", racer, tree), Course(root, "Slope1", racer, tree) };
-        racer.target = Map(root, "Rooms");
+        racer.target = Grid(root, "Rooms", Cell);
         racer.sourceFlags = new[] { Rooms(root, "FlagRooms", racer) };
         racer.sourceObstacles = new[] { Rooms(root, "ObstacleRooms", racer, tree, rock, sasquatch) };
 
-        var rolling = GeneralRacingPack.Piece(root, "Rock", 9);
+        var rolling = Piece(root, "Rock", 9);
         var rocks = rolling.AddComponent<SkiingRocks>();
         rocks.skiRacing = racer;
         rocks.neutralSprite = Blank("rockNeutral");
         racer.rockSmall = rolling;
-        racer.rockLarge = GeneralRacingPack.Piece(root, "LargeRock", 9, 1);
+        racer.rockLarge = Piece(root, "LargeRock", 9, 1);
         racer.rockLarge.AddComponent<SkiingRocks>().skiRacing = racer;
-        var beast = GeneralRacingPack.Piece(root, "Sasquatch", 9);
+        var beast = Piece(root, "Sasquatch", 9);
         var chase = beast.AddComponent<SkiingSasquatch>();
         chase.racing = racer;
         chase.anim = beast.AddComponent<SpriteAnimation>();
@@ -94,19 +94,12 @@ public static class SkiPack
         };
         racer.spawnObjects = new[]
         {
-            new Utils.SpawnObjects { obj = GeneralRacingPack.Coin(root, "Coin", 100), weight = 0.03f },
-            new Utils.SpawnObjects { obj = GeneralRacingPack.Piece(root, "Bush", 9), weight = 0.02f },
+            new Utils.SpawnObjects { obj = Pickup(root, "Coin", 100).gameObject, weight = 0.03f },
+            new Utils.SpawnObjects { obj = Piece(root, "Bush", 9), weight = 0.02f },
         };
         racer.spawnBounds0 = new Utils.RectBounds { xMin = -6, xMax = 6, yMin = -40, yMax = -4 };
         racer.spawnBounds1 = new Utils.RectBounds { xMin = -6, xMax = 6, yMin = -50, yMax = -4 };
         return root;
-    }
-
-    static Tilemap Map(GameObject parent, string name)
-    {
-        var map = Child<Tilemap>(parent, name);
-        map.cellSize = new Vector3(Cell, Cell, 0);
-        return map;
     }
 
     static void Gate(Tilemap map, SkiRacing racer, int left, int right, int y)
@@ -119,7 +112,7 @@ public static class SkiPack
     // ahead, and a gate far to the left.
     static Tilemap Course(GameObject root, string name, SkiRacing racer, Sprite tree)
     {
-        var map = Map(root, name);
+        var map = Grid(root, name, Cell);
         Gate(map, racer, -3, 3, -6);
         Gate(map, racer, 2, 7, -12);
         Fill(map, tree, 0, -18, 0, -18);
@@ -133,7 +126,7 @@ public static class SkiPack
     // marker).
     static Tilemap Rooms(GameObject root, string name, SkiRacing racer, params Sprite[] pieces)
     {
-        var map = Map(root, name);
+        var map = Grid(root, name, Cell);
         for (int r = 0; r < 3; r++)
         {
             Fill(map, racer.blank, 0, r * 7, 0, r * 7);

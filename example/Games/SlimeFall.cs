@@ -45,10 +45,8 @@ public static class SlimeFallPack
 
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 6);
+        var game = GamePrefab(name, 0, 6);
+        var root = game.gameObject;
         var system = root.AddComponent<SlimeFallSystem>();
         system.game = game;
         system.cam = game.cam;

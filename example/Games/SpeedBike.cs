@@ -62,12 +62,12 @@ public static class SpeedBikePack
         Bike(rival1);
         racer.enemies = new[] { rival0, rival1 };
 
-        racer.collectable1 = GeneralRacingPack.Coin(root, "BigGem", 500);
-        racer.collectable2 = GeneralRacingPack.Coin(root, "Gem", 100);
-        racer.spawnObjectObstacle = GeneralRacingPack.Piece(root, "Block", 9);
-        racer.spawnObjectRamp = GeneralRacingPack.Piece(root, "Ramp", 6);
-        racer.spawnObjectSpike = GeneralRacingPack.Piece(root, "Spike", 9);
-        racer.enemyPrefab = GeneralRacingPack.Piece(root, "Car", 9);
+        racer.collectable1 = Pickup(root, "BigGem", 500).gameObject;
+        racer.collectable2 = Pickup(root, "Gem", 100).gameObject;
+        racer.spawnObjectObstacle = Piece(root, "Block", 9);
+        racer.spawnObjectRamp = Piece(root, "Ramp", 6);
+        racer.spawnObjectSpike = Piece(root, "Spike", 9);
+        racer.enemyPrefab = Piece(root, "Car", 9);
         racer.hole = Box(root, "Hole", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2 = Box(root, "Hole2", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2.gameObject.SetActive(false);

@@ -14,7 +14,7 @@ public static class WaterPack
         racer.hlimit = 4;
         racer.vlimit = 4;
 
-        var rock = GeneralRacingPack.Piece(root, "Rock", 9);
+        var rock = Piece(root, "Rock", 9);
         var enemy = rock.AddComponent<HShooterEnemy>();
         enemy.score = 100;
         enemy.ren = rock.GetComponent<SpriteRenderer>();
@@ -24,7 +24,7 @@ public static class WaterPack
         racer.spawnObjects = new[]
         {
             new Utils.SpawnObjects { obj = rock, weight = 0.05f },
-            new Utils.SpawnObjects { obj = GeneralRacingPack.Coin(root, "Coin", 100), weight = 0.05f },
+            new Utils.SpawnObjects { obj = Pickup(root, "Coin", 100).gameObject, weight = 0.05f },
         };
         racer.spawnBounds0 = new Utils.RectBounds { xMin = -5, xMax = 5, yMin = 3, yMax = 40 };
         racer.spawnBounds1 = new Utils.RectBounds { xMin = -5, xMax = 5, yMin = 2, yMax = 50 };

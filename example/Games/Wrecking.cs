@@ -71,12 +71,12 @@ public static class WreckingPack
         system.bombVBlock = Block(root, "BombV", system.bombUpDownBlock, WreckingBlock.SpecialBlockType.VBomb);
         system.blastBlock = Block(root, "Pow", system.powBlock, WreckingBlock.SpecialBlockType.Pow);
 
-        system.enemySpikeBall = Enemy(root, "SpikeBall").AddComponent<WreckingEnemySpike>().gameObject;
+        system.enemySpikeBall = Piece(root, "SpikeBall", 9).AddComponent<WreckingEnemySpike>().gameObject;
         system.enemySpikeBall.GetComponent<WreckingEnemySpike>().sfx = system.audioSource;
-        system.enemyIcicle = Enemy(root, "Icicle").AddComponent<WreckingEnemyIcicle>().gameObject;
+        system.enemyIcicle = Piece(root, "Icicle", 9).AddComponent<WreckingEnemyIcicle>().gameObject;
         system.enemyIcicle.GetComponent<WreckingEnemyIcicle>().sfx = system.audioSource;
-        system.fireball = Enemy(root, "Fireball").AddComponent<WreckingFireball>().gameObject;
-        system.ghost = Enemy(root, "Ghost");
+        system.fireball = Piece(root, "Fireball", 9).AddComponent<WreckingFireball>().gameObject;
+        system.ghost = Piece(root, "Ghost", 9);
 
         system.uiImages = new[] { Child<Image>(root, "UI0"), Child<Image>(root, "UI1") };
         system.mainQty = Child(root, "MainQty");
@@ -117,14 +117,6 @@ public static class WreckingPack
         block.explode = Clip("explode");
         ren.gameObject.SetActive(false);
         return ren.gameObject;
-    }
-
-    static GameObject Enemy(GameObject root, string name)
-    {
-        var enemy = Box(root, name, 0, 0, 0.5f, 0.5f, 9).gameObject;
-        enemy.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        enemy.SetActive(false);
-        return enemy;
     }
 
     // The player's place on the wall, or that it is falling after a hit.

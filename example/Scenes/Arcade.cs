@@ -79,9 +79,9 @@ public static class ArcadeScene
         var attract = current.arcadeGames[0].arcadeGame;
         string s = "";
         if (!attract.gameObject.activeSelf) s = "screen=play";
-        else if (attract.gameover.gameObject.activeSelf) s = "screen=game-over " + Read(attract.gameover, 0, 5, 14).Trim().Replace(' ', '_');
+        else if (attract.gameover.gameObject.activeSelf) s = "screen=game-over " + Text(attract.gameover, 0, 5, 14).Replace(' ', '_');
         else if (attract.hiScore.gameObject.activeSelf)
-            s = "screen=hiscores " + string.Join(",", Enumerable.Range(0, 10).Select(i => Regex.Replace(Read(attract.hiScore, 0, 9 - i, 12).Trim(), " +", ":")));
+            s = "screen=hiscores " + string.Join(",", Enumerable.Range(0, 10).Select(i => Regex.Replace(Text(attract.hiScore, 0, 9 - i, 12), " +", ":")));
         else s = "screen=title";
         s += current.coinsBase.activeSelf ? " coins=" + Digits(current.coinImages) : " tickets=" + Digits(current.ticketsImages);
         s += " score=" + Digits(current.scoreImages);

@@ -194,7 +194,7 @@ public class ArcadeModeScene
     // closer and the leaderboard's first rows when shown.
     public string State()
     {
-        string s = $"score={Read(hud.HUD, 6, 8, 10).Trim()} next={Read(hud.HUD, 5, 9, 8).Trim()} " +
+        string s = $"score={Text(hud.HUD, 6, 8, 10)} next={Text(hud.HUD, 5, 9, 8)} " +
                    $"coins={SaveSystem.Instance.GetSaveData().arcadeCoins} x={(int)Math.Round(character.transform.position.x)}";
         foreach (Transform t in arcade.transform)
         {
@@ -209,10 +209,10 @@ public class ArcadeModeScene
         }
         if (!hud.IsCloserEnded()) s += " closing";
         if (challenge.leaderboard.gameObject.activeSelf)
-            s += " leaderboard=" + string.Join(",", Enumerable.Range(3, 3).Select(i => Regex.Replace(Read(challenge.leaderboard, 0, 20 - i, 24).Trim(), " +", " ")).Where(r => r != ""));
+            s += " leaderboard=" + string.Join(",", Enumerable.Range(3, 3).Select(i => Regex.Replace(Text(challenge.leaderboard, 0, 20 - i, 24), " +", " ")).Where(r => r != ""));
         if (slots.gameObject.activeSelf)
             s += " slots=" + string.Join(",", slots.slotRen.Select(r => r.sprite.name.Replace("symbol", ""))) +
-                 (slots.winTilemap.gameObject.activeSelf ? " win=" + Read(slots.winTilemap, 0, 1, 10).Trim() : "") + " paid=" + MainGameSystem.score;
+                 (slots.winTilemap.gameObject.activeSelf ? " win=" + Text(slots.winTilemap, 0, 1, 10) : "") + " paid=" + MainGameSystem.score;
         if (speak.IsActive()) s += " speaking";
         return s;
     }

@@ -43,7 +43,7 @@ public static class EndGameArcadeScene
 
     static string Row(EndGameArcade end, int i)
     {
-        string row = Read(end.scoreTileMap, 0, 7 - i, 18).Trim();
+        string row = Text(end.scoreTileMap, 0, 7 - i, 18);
         while (row.Contains("  ")) row = row.Replace("  ", " ");
         bool mine = end.scoreBGTileMap.GetTile<Tile>(new Vector3Int(0, 7 - i, 0)).sprite == end.yourScoreBG;
         return row.Replace(' ', ':') + (mine ? "*" : "");

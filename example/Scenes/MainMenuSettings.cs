@@ -6,7 +6,6 @@
 // SpeedRun, curEvent 100), and on the way back from there, between the others, the block that shows the regular
 // challenge's board (DisableToggle ChallengeLeaderboard) and the intense speed run's pipe (IntenseSpeedRun, 101). The board is a tilemap whose separator tiles mark where ChallengeModes writes: the left arrow, the
 // title and the right arrow on the top row, ten rows of entries, then five rows of the top of the board.
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
