@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -8,10 +7,6 @@ using Xunit;
 
 public class ArcadeTests : GameTest
 {
-    static string[] Shots(int n) => Enumerable.Range(0, n).SelectMany(i => new[] { "button", "wait 10" }).ToArray();
-
-    static string Scene => SceneManager.GetActiveScene().name;
-
     static string Hall => Registry.ShowScene("ArcadeMode");
 
     static void OpenHall(params string[] owned)

@@ -8,8 +8,6 @@ public class BossTests : GameTest
         WorldMapManager.returningFromGame = false;
     }
 
-    static string Scene => SceneManager.GetActiveScene().name;
-
     // Punches the boss whenever a boss game is on screen and the player is not hurt, until the fight is over.
     internal static void Fight(Host host, bool punch)
     {

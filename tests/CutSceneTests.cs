@@ -1,13 +1,10 @@
 using System.Collections.Generic;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
 // The story's cut scenes: the opening, its text, moves and sprites, its session, and the story after it.
 public class CutSceneTests : GameTest
 {
-    static string Scene => SceneManager.GetActiveScene().name;
-
     [Fact]
     public void ACutScenePlaysToItsGameAndTheStoryResumesAfterIt()
     {

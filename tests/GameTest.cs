@@ -60,25 +60,19 @@ public abstract class GameTest : IDisposable
         Frames(2);
     }
 
-    // What the state line shows as name=value.
-    protected static string Field(string name) => Host.State().Split(' ').Single(p => p.StartsWith(name + "=")).Substring(name.Length + 1);
+    protected static string Scene => SceneManager.GetActiveScene().name;
 
-    protected static GameObject Child(GameObject parent, string name)
-    {
-        var go = new GameObject(name);
-        go.transform.parent = parent.transform;
-        return go;
-    }
+    // Presses of the button, ten frames apart.
+    protected static string[] Shots(int n) => Enumerable.Range(0, n).SelectMany(i => new[] { "button", "wait 10" }).ToArray();
+
+    // What the state line shows as name=value.
+    protected static string Field(string name) => Host.State().Split(' ').SingleOrDefault(p => p.StartsWith(name + "="))?.Substring(name.Length + 1);
 
     // A micro-game prefab as Resources serves it: a Game with its music and camera, and a coin.
     protected static GameObject MicroGame(string name)
     {
-        var prefab = EngineHost.Prefab(name);
-        var game = prefab.AddComponent<Game>();
-        game.bgm = Child(prefab, "Music").AddComponent<AudioSource>();
-        game.cam = Child(prefab, "Camera").AddComponent<Camera>();
-        var coin = Child(prefab, "Coin");
-        coin.layer = 7;
+        var prefab = Build.GamePrefab(name).gameObject;
+        var coin = Build.Child(prefab, "Coin", layer: 7);
         coin.AddComponent<BoxCollider2D>();
         var collectable = coin.AddComponent<Collectable>();
         collectable.collectScore = 100;

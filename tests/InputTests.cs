@@ -21,11 +21,7 @@ public class InputTests : GameTest
     [Fact]
     public void MovesAndPressesReachTheirPlayersListeners()
     {
-        var second = new GameObject("Player2");
-        second.SetActive(false);
-        var handler2 = second.AddComponent<GameInputHandler>();
-        handler2.playerInput = EngineHost.JoinPlayer(second);
-        second.SetActive(true);
+        var handler2 = Host.Join("Player2");
         Listener any = Listen(-1), first = Listen(0), other = Listen(1), hidden = Listen(1);
         hidden.gameObject.SetActive(false);
 

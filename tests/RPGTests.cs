@@ -7,9 +7,7 @@ using Xunit;
 
 public class RPGTests : GameTest
 {
-    static string Shown(string name) => Host.State().Split(' ').SingleOrDefault(p => p.StartsWith(name + "="))?.Substring(name.Length + 1);
-
-    static Vector3Int At => new Vector3Int(int.Parse(Shown("at").Split(',')[0]), int.Parse(Shown("at").Split(',')[1]), 0);
+    static Vector3Int At => new Vector3Int(int.Parse(Field("at").Split(',')[0]), int.Parse(Field("at").Split(',')[1]), 0);
 
     // The first steps from the hero towards the nearest enemy on the map, over the grass and trees the map shows.
     static List<Vector3Int> PathToEnemy(RPGSystem sys)
@@ -52,20 +50,20 @@ public class RPGTests : GameTest
         var sys = EngineHost.Live<RPGSystem>().Single();
         foreach (var cell in PathToEnemy(sys))
         {
-            if (Shown("state") != "Map") break;
+            if (Field("state") != "Map") break;
             var dir = cell - At;
             host.handler.OnMove(EngineHost.Input(new Vector2(dir.x, dir.y)));
-            Until(() => At == cell || Shown("state") != "Map", 60);
+            Until(() => At == cell || Field("state") != "Map", 60);
             host.handler.OnMove(EngineHost.Input(Vector2.zero));
             Frames(10);
         }
-        Until(() => Shown("state") == "Attack" || Shown("state") == "Attacking");
-        Assert.Equal("HERO_LV5__30_30HP", Shown("hero"));
+        Until(() => Field("state") == "Attack" || Field("state") == "Attacking");
+        Assert.Equal("HERO_LV5__30_30HP", Field("hero"));
 
-        for (int i = 0; i < 20 && Shown("state") != "BattleDone" && Shown("state") != "LevelUp"; i++)
+        for (int i = 0; i < 20 && Field("state") != "BattleDone" && Field("state") != "LevelUp"; i++)
         {
-            Until(() => Shown("state") == "Attack" || Shown("state") == "BattleDone" || Shown("state") == "LevelUp");
-            if (Shown("state") == "Attack") Type("button", "button");
+            Until(() => Field("state") == "Attack" || Field("state") == "BattleDone" || Field("state") == "LevelUp");
+            if (Field("state") == "Attack") Type("button", "button");
         }
     }
 
@@ -75,15 +73,15 @@ public class RPGTests : GameTest
         PlaySession(60, "RPG");
         Frames(60);
         WalkToAnEnemyAndFight();
-        Assert.Equal("ENEMY_DEFEATED", Shown("message"));
+        Assert.Equal("ENEMY_DEFEATED", Field("message"));
         Assert.True(MainGameSystem.score > 100 && MainGameSystem.score % 2 == 0); // the enemy's points and twice each hit's damage
 
-        for (int i = 0; i < 3 && Shown("state") != "Map"; i++)
+        for (int i = 0; i < 3 && Field("state") != "Map"; i++)
         {
             Type("button");
-            Until(() => Shown("state") == "Map" || Shown("state") == "BattleDone");
+            Until(() => Field("state") == "Map" || Field("state") == "BattleDone");
         }
-        Assert.Equal("Map", Shown("state"));
+        Assert.Equal("Map", Field("state"));
     }
 
     // The boss form in the final boss's fight: the spells that the boss fight scripts (ice, ice, the cat, ice) take
@@ -110,8 +108,8 @@ public class RPGTests : GameTest
         Assert.Contains("arcade=play level=QUEST", Host.State());
 
         WalkToAnEnemyAndFight();
-        Assert.Equal("ENEMY_DEFEATED", Shown("message"));
+        Assert.Equal("ENEMY_DEFEATED", Field("message"));
         Assert.True(ArcadeBase.Quantity == 5 || ArcadeBase.Quantity == 10, "gems " + ArcadeBase.Quantity);
-        Assert.Equal(ArcadeBase.Quantity, int.Parse(Shown("left")));
+        Assert.Equal(ArcadeBase.Quantity, int.Parse(Field("left")));
     }
 }

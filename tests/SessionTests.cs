@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Tilemaps;
 using Xunit;
 
 public class SessionTests : GameTest
@@ -75,10 +74,8 @@ public class SessionTests : GameTest
     // each screen of a two-player session renders from.
     static GameObject Walk(string name)
     {
-        var prefab = EngineHost.Prefab(name);
-        var game = prefab.AddComponent<Game>();
-        game.bgm = Build.Child<AudioSource>(prefab, "Music");
-        game.cam = Build.Child<Camera>(prefab, "Camera");
+        var game = Build.GamePrefab(name);
+        var prefab = game.gameObject;
         game.useMPCameraFix = true;
         Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
         Walker(prefab, game, game.cam);
@@ -110,13 +107,7 @@ public class SessionTests : GameTest
     }
 
     // A line of the hub's HUD as its tile font shows it, from the marked cell (the coin's line or the score's).
-    static string HudLine(int y)
-    {
-        var im = InputManager.Instance;
-        return string.Concat(Enumerable.Range(0, 22).Select(x => HUDManager.instance.HUD.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite).Select(sprite =>
-            System.Array.IndexOf(im.numbersTransparent, sprite) is int d && d >= 0 ? (char)('0' + d) :
-            System.Array.IndexOf(im.lettersTransparent, sprite) is int l && l >= 0 ? (char)('A' + l) : ' ')).TrimEnd();
-    }
+    static string HudLine(int y) => Build.Read(HUDManager.instance.HUD, 0, y, 22).TrimEnd();
 
     // Plays the session on screen until its scene is left: the coin of each game on screen is collected as the
     // player's character would; adds the games to seen in the order they come on screen.

@@ -1,13 +1,9 @@
-using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class ShootingGalleryTests : GameTest
 {
-    static string[] Shots(int n) => Enumerable.Range(0, n).SelectMany(i => new[] { "button", "wait 10" }).ToArray();
-
     [Fact]
     public void ShotsAtTheBeltScoreTheTargetsHit()
     {

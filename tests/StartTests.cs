@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -20,7 +19,6 @@ public class StartTests : GameTest
         Frames(frames);
     }
 
-    static string Scene => SceneManager.GetActiveScene().name;
     static string State => Host.State();
     static SaveSystem.GameData Slot(int i) => SaveSystem.Instance.GetSaveDataAtIndex(i);
 

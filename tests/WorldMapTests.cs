@@ -1,4 +1,3 @@
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -11,8 +10,6 @@ public class WorldMapTests : GameTest
         BossGameSystem.fromBossSystem = false;
         MainGameSystem.deterministicValue = 0; // as a fresh start has it: a seeded session left its own
     }
-
-    static string Scene => SceneManager.GetActiveScene().name;
 
     SaveSystem.WorldData World => host.save.GetWorldData(0);
 
