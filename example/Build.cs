@@ -1,8 +1,10 @@
 // The shared helpers of the builders: blank placeholders for the art and sound, and the objects, colliders and tiles
 // that scenes and prefabs hold.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
+using UnityEngine.UI;
 
 public static class Build
 {
@@ -150,6 +152,10 @@ public static class Build
     public static T GamePack<T>(string name) where T : Component, new() => GamePrefab(name).gameObject.AddComponent<T>();
 
     public static List<Sprite> List(params Sprite[] sprites) => new List<Sprite>(sprites);
+
+    // A row of UI images, name0 to name(n-1), as a HUD's digits are.
+    public static Image[] Images(GameObject parent, string name, int n) =>
+        Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
     // The same text, without the blanks around it.
     public static string Text(Tilemap map, int x, int y, int length) => Read(map, x, y, length).Trim();

@@ -1,5 +1,4 @@
 using System.Linq;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class PipeMazeTests : GameTest

@@ -37,7 +37,7 @@ public static class HShooterPack
         hud.livesIcon.SetActive(false);
         hud.scoreHUD = Child(hud.HUD, "Score");
         hud.timerHUD = Child(hud.HUD, "Timer");
-        hud.scoreImages = new[] { Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit0"), Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit1") };
+        hud.scoreImages = Images(hud.scoreHUD, "Digit", 2);
         hud.timerImages = new UnityEngine.UI.Image[0];
         hud.scoreSprites = Blanks("digit", 10);
         hud.toEnable = new GameObject[0];

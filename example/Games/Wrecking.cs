@@ -3,7 +3,6 @@
 // enemy templates (spike balls, icicles, the fireball and the ghost) that drop or fly in on layer 9.
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using static Build;
 
 public static class WreckingPack
@@ -78,11 +77,11 @@ public static class WreckingPack
         system.fireball = Piece(root, "Fireball", 9).AddComponent<WreckingFireball>().gameObject;
         system.ghost = Piece(root, "Ghost", 9);
 
-        system.uiImages = new[] { Child<Image>(root, "UI0"), Child<Image>(root, "UI1") };
+        system.uiImages = Images(root, "UI", 2);
         system.mainQty = Child(root, "MainQty");
         system.ratioQty = Child(root, "RatioQty");
-        system.ratioLeft = new[] { Child<Image>(root, "RatioL0"), Child<Image>(root, "RatioL1") };
-        system.ratioRight = new[] { Child<Image>(root, "RatioR0"), Child<Image>(root, "RatioR1") };
+        system.ratioLeft = Images(root, "RatioL", 2);
+        system.ratioRight = Images(root, "RatioR", 2);
         return root;
     }
 

@@ -30,7 +30,7 @@ public static class ArcadeScene
         sys.ticketsBase = Child(sys.canvas, "Tickets");
         sys.coinImages = Images(sys.coinsBase, "Coin", 2);
         sys.ticketsImages = Images(sys.ticketsBase, "Ticket", 6);
-        sys.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        sys.scoreSprites = Blanks("", 10);
         sys.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
         sys.coin = Clip("coin");
         sys.ticket = Clip("ticket");
@@ -65,9 +65,6 @@ public static class ArcadeScene
         root.SetActive(true);
         return current = sys;
     }
-
-    static Image[] Images(GameObject parent, string name, int n) =>
-        Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
     static string Digits(Image[] images) => string.Concat(images.Select(i => i.sprite == null ? "0" : i.sprite.name));
 

@@ -1,8 +1,6 @@
 // The boss fight: BossGameSystem switches between the boss micro-games (Bosspacks/) while the boss and the player
 // lose HP, and returns to the scene that started it (MainGameSystem.returnGameScene) when one of them is out of HP.
-using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using static Build;
 
 public static class Boss1GameScene
@@ -24,7 +22,7 @@ public static class Boss1GameScene
         fight.music = Child<AudioSource>(root, "Music");
         fight.musicBoss1Loop = Clip("boss1Loop");
         fight.canvas = Child(root, "Canvas");
-        fight.heartImages = Enumerable.Range(0, 3).Select(i => Child<Image>(fight.canvas, "Heart" + i)).ToArray();
+        fight.heartImages = Images(fight.canvas, "Heart", 3);
         fight.heartSprites = Blanks("heart", 4);
         fight.bossProgress = Child(fight.canvas, "BossProgress").transform;
         fight.flashProgress = Child(fight.canvas, "Flash");

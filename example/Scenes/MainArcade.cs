@@ -5,7 +5,6 @@
 using System.Linq;
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using static Build;
 
 public static class MainArcadeScene
@@ -27,7 +26,7 @@ public static class MainArcadeScene
         run.flashProgress2 = Child(run.canvas, "Flash2");
         run.scoreImages = Images(run.canvas, "Score", 6);
         run.timerImages = Images(run.canvas, "Timer", 2);
-        run.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        run.scoreSprites = Blanks("", 10);
         run.arcadeTitles = Child(run.canvas, "Titles").transform;
         run.arcadeLives = Child(run.canvas, "Lives").transform;
         foreach (var data in Registry.Arcades)
@@ -61,9 +60,6 @@ public static class MainArcadeScene
         MainGameSystem.returnGameScene = returnScene;
         ChallengeModes.challengeLeaderboardName = "arcade_" + game;
     }
-
-    static Image[] Images(GameObject parent, string name, int n) =>
-        Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
     // The GeneralArcade frame on a game's arcade prefab: title, intro, ready, level-complete, game-over and end
     // screens, its music, and the ArcadeBase HUD (score, timer, quantity, lives) with its pause menu.
@@ -113,7 +109,7 @@ public static class MainArcadeScene
         arcade.scoreImages = Images(arcade.scoreHUD, "Score", 7);
         arcade.timerImages = Images(arcade.timerHUD, "Timer", 3);
         arcade.qtyImages = Images(arcade.HUD, "Quantity", 4);
-        arcade.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        arcade.scoreSprites = Blanks("", 10);
         arcade.tickAudio = Child<AudioSource>(hud, "Tick");
         arcade.scoreUpAudio = Clip("scoreUp");
         arcade.pauseMenu = Child<PauseMenu>(hud, "PauseMenu");

@@ -40,10 +40,10 @@ public static class MainGameScene
         session.trophyImage = Child<Image>(session.canvas, "Trophy");
         session.speedRunTrophyImage = Child<Image>(session.speedRunHUD, "Trophy");
         session.trophies = new[] { Blank("bronze"), Blank("silver"), Blank("gold") };
-        session.scoreImages = Digits(session.regularHUD, "Digit", 4);
-        session.speedRunScoreImages = Digits(session.speedRunHUD, "Digit", 4);
-        session.speedRunTimerImages = Digits(session.speedRunHUD, "Timer", 4);
-        session.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        session.scoreImages = Images(session.regularHUD, "Digit", 4);
+        session.speedRunScoreImages = Images(session.speedRunHUD, "Digit", 4);
+        session.speedRunTimerImages = Images(session.speedRunHUD, "Timer", 4);
+        session.scoreSprites = Blanks("", 10);
         session.finishAudio = Clip("finish");
         session.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
         events = MainMenuMom.Events(root);
@@ -71,9 +71,6 @@ public static class MainGameScene
         MainGameSystem.progressionScore = true;
         MainGameSystem.isDailyChallenge = false;
     }
-
-    static Image[] Digits(GameObject parent, string name, int n) =>
-        Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
 
     // The session's score digits, the trophy once one is reached, and the static screen between games, and pause.
     public static string Shows()
