@@ -5,14 +5,6 @@ using Xunit;
 
 public class DiggerTests : GameTest
 {
-    // Seeded, so that the pickups lie in the dirt where they lay before.
-    static DiggerSystem Play(int seed)
-    {
-        PlaySeeded(seed, 30, "Digger");
-        Frames(59);
-        return EngineHost.Live<DiggerSystem>().Single();
-    }
-
     static Vector3Int Cell(DiggerSystem sys) => sys.targetCollision2.WorldToCell(sys.player.transform.position);
 
     static int DirtAround(DiggerSystem sys, Vector3Int at)
@@ -28,7 +20,9 @@ public class DiggerTests : GameTest
     [Fact]
     public void DiggingScoresTwentyATileAndAPickedUpBombBlastsTheDirtAround()
     {
-        var sys = Play(5);
+        PlaySeeded(5, 30, "Digger"); // seeded, so that the pickups lie in the dirt where they lay before
+        Frames(59);
+        var sys = EngineHost.Live<DiggerSystem>().Single();
         Type("left", "stop");
         Assert.Equal(100, MainGameSystem.score);
         Assert.Equal(-5, Cell(sys).x);

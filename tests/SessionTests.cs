@@ -78,18 +78,18 @@ public class SessionTests : GameTest
         var prefab = game.gameObject;
         game.useMPCameraFix = true;
         Build.Box(prefab, "Coin", 1.5f, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
-        Walker(prefab, game, game.cam);
+        Walker(prefab, game);
         Registry.Game(name, 1, prefab);
         return prefab;
     }
 
-    // A character who walks the ground (layer 6) of its game or of the hub and collects what it touches.
-    static PlatformerCharacter Walker(GameObject parent, Game game, Camera cam)
+    // A character who walks the ground (layer 6) of its game and collects what it touches.
+    static PlatformerCharacter Walker(GameObject parent, Game game)
     {
         Build.Box(parent, "Ground", 0, -0.5f, 20, 1, 6);
         var walker = Build.Child<PlatformerCharacter>(parent, "Character");
         walker.game = game;
-        walker.platCamera = cam;
+        walker.platCamera = game.cam;
         walker.gravity = -40;
         walker.xVelMax = 5;
         walker.xAccel = 20;

@@ -9,13 +9,6 @@ public class TruckMazeTests : GameTest
 {
     TruckMazeSystem sys;
 
-    void Play(int seed)
-    {
-        PlaySeeded(seed, 30, "TruckMaze");
-        Frames(59);
-        sys = EngineHost.Live<TruckMazeSystem>().Single();
-    }
-
     Vector3Int Cell(Transform t) => sys.source.WorldToCell(t.position);
 
     bool Crashed => System.Array.IndexOf(sys.playerTruck, sys.playerRen.sprite) >= 6;
@@ -47,7 +40,9 @@ public class TruckMazeTests : GameTest
     [Fact]
     public void TheTruckPicksUpTheBagsOnTheRoadsAndCrashesIntoAnEnemyTruck()
     {
-        Play(1);
+        PlaySeeded(1, 30, "TruckMaze");
+        Frames(59);
+        sys = EngineHost.Live<TruckMazeSystem>().Single();
         Type("right");
         Assert.True(Cell(sys.player).x > 1);
         Assert.Equal(10 * Cell(sys.player).x, MainGameSystem.score);

@@ -31,13 +31,7 @@ public static class BreakoutPack
         boss.yDist = 0.5f;
         boss.mouth = Sprite(ren.gameObject, "Mouth", 0, -0.3f);
         boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.3f), Sprite(ren.gameObject, "EyeR", 0.5f, 0.3f) };
-        boss.mouthClosed = Blank("mouthClosed");
-        boss.mouthOpened = Blank("mouthOpened");
-        boss.eyesClosed = Blank("eyesClosed");
-        boss.eyesOpened = Blank("eyesOpened");
-        boss.eyesFlash = Blank("eyesFlash");
-        boss.gotHit = Clip("bossHit");
-        boss.laserShootAudio = Clip("laser");
+        HShooterPack.Face(boss);
         var spit = Box(root, "Spit", 0, 0, 0.3f, 0.3f, 9).gameObject;
         spit.AddComponent<SpriteRenderer>().sprite = Blank("spit");
         var shot = spit.AddComponent<HShooterEnemy>();

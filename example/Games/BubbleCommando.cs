@@ -73,10 +73,10 @@ public static class BubbleCommandoPack
         player.sprRen.sprite = player.moveV;
         player.collision = Child(body, "Collision").transform;
         player.shootPos = Child(body, "ShootPos", 0, 0.4f).transform;
-        player.movingH = Anim(body, "MovingH", false);
-        player.movingV = Anim(body, "MovingV", false);
-        player.movingD = Anim(body, "MovingD", false);
-        player.explode = Anim(body, "Explode", false);
+        player.movingH = Anim(body, "MovingH");
+        player.movingV = Anim(body, "MovingV");
+        player.movingD = Anim(body, "MovingD");
+        player.explode = Anim(body, "Explode");
         player.shootSFX = Clip("shoot");
         player.explodeSFX = Clip("explode");
         player.popSFX = Clip("pop");
@@ -96,11 +96,11 @@ public static class BubbleCommandoPack
         return root;
     }
 
-    static SpriteAnimation Anim(GameObject parent, string name, bool active)
+    static SpriteAnimation Anim(GameObject parent, string name)
     {
         var anim = Sprite(parent, name).gameObject.AddComponent<SpriteAnimation>();
         anim.spr = Blanks(name, 2);
-        anim.gameObject.SetActive(active);
+        anim.gameObject.SetActive(false);
         return anim;
     }
 
@@ -119,7 +119,7 @@ public static class BubbleCommandoPack
         enemy.DeadSprite = Blank(name + "Bubbled");
         enemy.bubble = Sprite(ren.gameObject, "Bubble").gameObject;
         enemy.bubble.SetActive(false);
-        enemy.destroyAnim = Anim(ren.gameObject, "Pop", false);
+        enemy.destroyAnim = Anim(ren.gameObject, "Pop");
         ren.gameObject.SetActive(false);
         return ren.gameObject;
     }

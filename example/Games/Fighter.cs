@@ -78,17 +78,17 @@ public static class FighterPack
         system.arcadeRobot = Child(root, "Robot");
         system.arcadeRobot.SetActive(false);
 
-        system.player = Fighter(system, "Player", 0, -1, 10, false);
+        system.player = Fighter(system, "Player", -1, 10, false);
         system.player.healths = new[] { Sprite(root, "Heart0", -3, 2), Sprite(root, "Heart1", -2.5f, 2), Sprite(root, "Heart2", -2, 2) };
         system.player.healthFull = Blank("heartFull");
         system.player.healthEmpty = Blank("heartEmpty");
-        system.enemy = Template(Fighter(system, "Thug", 0, 0, 9, true));
-        system.enemyB = Template(Fighter(system, "ThugB", 0, 0, 9, true));
-        var big = Fighter(system, "BigGuy", 0, 0, 9, true);
+        system.enemy = Template(Fighter(system, "Thug", 0, 9, true));
+        system.enemyB = Template(Fighter(system, "ThugB", 0, 9, true));
+        var big = Fighter(system, "BigGuy", 0, 9, true);
         big.enemyType = FighterPlayer.EnemyType.Strong;
         big.hp = 5;
         system.enemy2 = Template(big);
-        system.enemyRat = Template(Fighter(system, "Rat", 0, 0, 9, true));
+        system.enemyRat = Template(Fighter(system, "Rat", 0, 9, true));
         system.enemyRoboBoss = system.enemy2;
         system.bossEnemy = system.enemy2;
         system.defs = new[] { new FighterSystem.EnemyDef { startXOfs = 4, startYOfs = -1 }, new FighterSystem.EnemyDef { startXOfs = -4, startYOfs = -1.5f } };
@@ -102,9 +102,9 @@ public static class FighterPack
         return root;
     }
 
-    static FighterPlayer Fighter(FighterSystem system, string name, float x, float y, int layer, bool enemy)
+    static FighterPlayer Fighter(FighterSystem system, string name, float y, int layer, bool enemy)
     {
-        var body = Box(system.gameObject, name, x, y, 0.5f, 1, layer).gameObject;
+        var body = Box(system.gameObject, name, 0, y, 0.5f, 1, layer).gameObject;
         var fighter = body.AddComponent<FighterPlayer>();
         fighter.sys = system;
         fighter.enemy = enemy;

@@ -102,13 +102,7 @@ public static class HShooterPack
         boss.ren = ren;
         boss.mouth = Sprite(ren.gameObject, "Mouth", -0.8f, -0.3f);
         boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.5f), Sprite(ren.gameObject, "EyeR", 0, 0.5f) };
-        boss.mouthClosed = Blank("mouthClosed");
-        boss.mouthOpened = Blank("mouthOpened");
-        boss.eyesClosed = Blank("eyesClosed");
-        boss.eyesOpened = Blank("eyesOpened");
-        boss.eyesFlash = Blank("eyesFlash");
-        boss.gotHit = Clip("bossHit");
-        boss.laserShootAudio = Clip("laser");
+        Face(boss);
         var spat = Asset("SpatFish", 9, 0.6f).AddComponent<HShooterEnemy>();
         spat.ren = spat.GetComponent<SpriteRenderer>();
         spat.destroyPrefab = Asset("SpatFishExplosion", 0, 0);
@@ -120,6 +114,18 @@ public static class HShooterPack
         boss.laserShootObject = Asset("Laser", 9, 0.3f);
         boss.laserShootObject.AddComponent<HShooterEnemyBullet>();
         return root;
+    }
+
+    // The boss fish's face (its mouth's and eyes' sprites) and its sounds.
+    public static void Face(HShooterBoss1 boss)
+    {
+        boss.mouthClosed = Blank("mouthClosed");
+        boss.mouthOpened = Blank("mouthOpened");
+        boss.eyesClosed = Blank("eyesClosed");
+        boss.eyesOpened = Blank("eyesOpened");
+        boss.eyesFlash = Blank("eyesFlash");
+        boss.gotHit = Clip("bossHit");
+        boss.laserShootAudio = Clip("laser");
     }
 
     public static GameObject Create(string name)

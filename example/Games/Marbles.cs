@@ -57,14 +57,14 @@ public static class MarblesPack
         section.mainTilemap = Child<Tilemap>(section.gameObject, "Tiles");
         section.mainTilemap.SetTile(new Vector3Int(0, 0, 0), Tile(system.separation));
         section.mainTilemap.SetTile(new Vector3Int(0, -cells, 0), Tile(system.separation));
-        Floor(system, section, "Floor", 0.5f, 0.5f - cells / 2f, 6, cells, 6);
-        Floor(system, section, "RespawnPoint", 0.5f, -0.5f, 1, 1, 11);
+        Floor(system, section, "Floor", 0.5f - cells / 2f, 6, cells, 6);
+        Floor(system, section, "RespawnPoint", -0.5f, 1, 1, 11);
         return section;
     }
 
-    static void Floor(MarblesSystem system, MarbleSection section, string name, float x, float y, float w, float h, int layer)
+    static void Floor(MarblesSystem system, MarbleSection section, string name, float y, float w, float h, int layer)
     {
-        var floor = Box(section.gameObject, name, x, y, w, h, layer).gameObject.AddComponent<MarbleFloor>();
+        var floor = Box(section.gameObject, name, 0.5f, y, w, h, layer).gameObject.AddComponent<MarbleFloor>();
         floor.sys = system;
         floor.heightValues = new[] { 0f };
         floor.slopePoints = new Transform[0];

@@ -98,10 +98,10 @@ public static class RPGPack
         sys.blank = Blank("blank");
         sys.battleVisualOverlay = Off(Tiles(root, "BattleVisual"));
         sys.battleVisualOverlayFade = Off(Tiles(root, "BattleVisualFade"));
-        sys.battleOverlay = Menu(root, "Battle", sys.cursor, 2, 1);
-        sys.commandOverlay = Menu(root, "Command", sys.cursor, 3, 1);
-        sys.magicOrItemOverlay = Menu(root, "Magic", sys.cursor, 4, 1);
-        sys.battleFinishedOverlay = Menu(root, "Finished", sys.cursor, 3, 1);
+        sys.battleOverlay = Menu(root, "Battle", sys.cursor, 2);
+        sys.commandOverlay = Menu(root, "Command", sys.cursor, 3);
+        sys.magicOrItemOverlay = Menu(root, "Magic", sys.cursor, 4);
+        sys.battleFinishedOverlay = Menu(root, "Finished", sys.cursor, 3);
         sys.battleCursor = Sprite(root, "BattleCursor").transform;
         var damage = Child<Score>(root, "Damage");
         damage.digit = Sprite(damage.gameObject, "Digit");
@@ -151,12 +151,11 @@ public static class RPGPack
     }
 
     // A menu overlay: a cursor cell at the start of each of its lines, two rows apart.
-    static Tilemap Menu(GameObject root, string name, Sprite cursor, int rows, int cols)
+    static Tilemap Menu(GameObject root, string name, Sprite cursor, int rows)
     {
         var map = Off(Tiles(root, name));
         for (int r = 0; r < rows; r++)
-            for (int c = 0; c < cols; c++)
-                map.SetTile(new Vector3Int(2 + c * 12, 20 - r * 2, 0), Tile(cursor));
+            map.SetTile(new Vector3Int(2, 20 - r * 2, 0), Tile(cursor));
         return map;
     }
 

@@ -55,7 +55,7 @@ public static class EndGameMPScene
     {
         if (current == null) return "";
         if (current.staticScreen.activeSelf) return "static";
-        string line = $"left={Number(current.scoreTileMap, 0, 0)} right={Number(current.scoreTileMap, 10, 0)}";
+        string line = $"left={Number(current.scoreTileMap, 0)} right={Number(current.scoreTileMap, 10)}";
         if (current.playerGoldB.activeSelf) line += " winner=tie";
         else if (current.playerRejected.activeSelf)
             line += " winner=" + (current.playerRejected.transform.position.x == current.rightPlayer.transform.position.x ? "left" : "right");
@@ -65,7 +65,7 @@ public static class EndGameMPScene
     }
 
     // The number written at a cell of the table, in the tile font's digits.
-    static string Number(Tilemap map, int x, int y) =>
-        string.Concat(Enumerable.Range(x, 8).Select(i => Array.IndexOf(InputManager.Instance.numbers, map.GetTile<Tile>(new Vector3Int(i, y, 0))?.sprite))
+    static string Number(Tilemap map, int x) =>
+        string.Concat(Enumerable.Range(x, 8).Select(i => Array.IndexOf(InputManager.Instance.numbers, map.GetTile<Tile>(new Vector3Int(i, 0, 0))?.sprite))
             .TakeWhile(d => d >= 0));
 }

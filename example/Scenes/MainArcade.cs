@@ -48,7 +48,7 @@ public static class MainArcadeScene
 
     // A run of one game, handed on as the hall's cabinet hands it (ArcadePlayInst): its arcade data, three
     // iterations, the scene to return to and the cabinet's leaderboard.
-    public static void Hand(string game, string returnScene = "ArcadeMode")
+    public static void Hand(string game)
     {
         MainArcadeSystem.gameplayListData = new GameList.GameplayEntries
         {
@@ -56,8 +56,8 @@ public static class MainArcadeScene
             timeBetweenMin = 10, timeBetweenMax = 10,
         };
         MainArcadeSystem.arcadeData = Registry.Arcades.FirstOrDefault(a => a.gameName == game);
-        MainArcadeSystem.returnGameScene = returnScene;
-        MainGameSystem.returnGameScene = returnScene;
+        MainArcadeSystem.returnGameScene = "ArcadeMode";
+        MainGameSystem.returnGameScene = "ArcadeMode";
         ChallengeModes.challengeLeaderboardName = "arcade_" + game;
     }
 
