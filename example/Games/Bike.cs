@@ -59,8 +59,7 @@ public static class BikePack
         var blast = bike.bomb.AddComponent<SpriteAnimation>();
         blast.spr = Blanks("blast", 3);
         blast.enabled = false;
-        bike.smoke = Sprite(root, "Smoke").gameObject;
-        bike.smoke.SetActive(false);
+        bike.smoke = Hidden(Sprite(root, "Smoke").gameObject);
         return root;
     }
 

@@ -29,10 +29,8 @@ public static class BoxingPack
         boxing.game = root.GetComponent<Game>();
 
         boxing.player = Sprite(root, "Player", 0, -2).gameObject;
-        boxing.playerBlock = Sprite(root, "PlayerBlock", 0, -2).gameObject;
-        boxing.playerBlock.SetActive(false);
-        boxing.playerHurt = Sprite(root, "PlayerHurt", 0, -2).gameObject;
-        boxing.playerHurt.SetActive(false);
+        boxing.playerBlock = Hidden(Sprite(root, "PlayerBlock", 0, -2).gameObject);
+        boxing.playerHurt = Hidden(Sprite(root, "PlayerHurt", 0, -2).gameObject);
         boxing.dodgeLeft = Timeline(root, "DodgeLeft", 0.5f);
         boxing.dodgeRight = Timeline(root, "DodgeRight", 0.5f);
         boxing.punchLow = Timeline(root, "PunchLow", 0.25f);
@@ -44,8 +42,7 @@ public static class BoxingPack
         boxing.enemyHeadFlip.spr = Blanks("headFlip", 3);
         boxing.enemyHeadFlip.gameObject.SetActive(false);
         boxing.enemyArms = Sprite(boxing.enemy, "Arms").gameObject;
-        boxing.enemyAntennae = Sprite(boxing.enemy, "Antennae", 0, 2).gameObject;
-        boxing.enemyAntennae.SetActive(false);
+        boxing.enemyAntennae = Hidden(Sprite(boxing.enemy, "Antennae", 0, 2).gameObject);
         boxing.shieldUpper = Sprite(boxing.enemy, "ShieldUpper", 0, 0.5f).gameObject;
         boxing.shieldLower = Sprite(boxing.enemy, "ShieldLower", 0, -0.5f).gameObject;
         boxing.shieldUpper.SetActive(false);
@@ -55,10 +52,8 @@ public static class BoxingPack
             Sprite(boxing.enemyScreenStates.gameObject, face).gameObject.SetActive(face == "Normal");
         boxing.scoreSpawn = Child(root, "ScoreSpawn", 0, 2);
 
-        boxing.missile = Sprite(root, "Missile").gameObject;
-        boxing.missile.SetActive(false);
-        boxing.missileExplosion = Sprite(root, "Explosion").gameObject;
-        boxing.missileExplosion.SetActive(false);
+        boxing.missile = Hidden(Sprite(root, "Missile").gameObject);
+        boxing.missileExplosion = Hidden(Sprite(root, "Explosion").gameObject);
         boxing.missileOrigin = Child(root, "MissileOrigin", 0, 1);
         boxing.missileTarget = Child(root, "MissileTarget", 0, -2);
         boxing.missileLaunch = Clip("missileLaunch");

@@ -36,8 +36,7 @@ public static class BreakoutPack
         spit.AddComponent<SpriteRenderer>().sprite = Blank("spit");
         var shot = spit.AddComponent<HShooterEnemy>();
         shot.ren = spit.GetComponent<SpriteRenderer>();
-        shot.destroyPrefab = Sprite(root, "SpitBurst").gameObject;
-        shot.destroyPrefab.SetActive(false);
+        shot.destroyPrefab = Hidden(Sprite(root, "SpitBurst").gameObject);
         shot.destroyOnOutOfScreen = true;
         spit.SetActive(false);
         boss.shootObject = spit;

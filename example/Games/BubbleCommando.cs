@@ -117,8 +117,7 @@ public static class BubbleCommandoPack
         enemy.sprAnim = ren.gameObject.AddComponent<SpriteAnimation>();
         enemy.sprAnim.spr = Blanks(name, 2);
         enemy.DeadSprite = Blank(name + "Bubbled");
-        enemy.bubble = Sprite(ren.gameObject, "Bubble").gameObject;
-        enemy.bubble.SetActive(false);
+        enemy.bubble = Hidden(Sprite(ren.gameObject, "Bubble").gameObject);
         enemy.destroyAnim = Anim(ren.gameObject, "Pop");
         ren.gameObject.SetActive(false);
         return ren.gameObject;

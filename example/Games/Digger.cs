@@ -64,8 +64,7 @@ public static class DiggerPack
         player.digUpDown = Anim(body, "DigDown");
         player.dig = Clip("dig");
         player.bomb = Clip("bomb");
-        player.bombInst = Sprite(root, "BombFollow").gameObject;
-        player.bombInst.SetActive(false);
+        player.bombInst = Hidden(Sprite(root, "BombFollow").gameObject);
         player.digParticleSprite = Floating(root, "DigParticle");
 
         var bomb = Pickup(root, "Bomb", 50);
@@ -119,10 +118,8 @@ public static class DiggerPack
         // The arcade's last room, with the treasure that ends the level when the player passes it.
         sys.source2 = Grid(root, "Bottom", Cell);
         Room(sys.source2, wall, dirt, 0, 9, 0);
-        sys.treasure = Child(root, "Treasure");
-        sys.treasure.SetActive(false);
-        var burst = Child(sys.treasure, "Burst");
-        burst.SetActive(false);
+        sys.treasure = Hidden(Child(root, "Treasure"));
+        var burst = Hidden(Child(sys.treasure, "Burst"));
         for (int i = 0; i < 3; i++) Child<GemFly>(burst, "Gem" + i);
         sys.arcadeSpawns = new[] { new DiggerSystem.ArcadeSpawn { tileMapNo = 0, rewards = sys.rewards } };
         return root;

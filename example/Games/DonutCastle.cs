@@ -40,8 +40,7 @@ public static class DonutCastlePack
         Fill(source, system.door, 4, 3, 4, 3);
         system.source = source;
 
-        var particle = Sprite(root, "Particle").gameObject;
-        particle.SetActive(false);
+        var particle = Hidden(Sprite(root, "Particle").gameObject);
         system.specialGem = Pickup(root, "SpecialGem", 500);
         var jar = Enemy<DonutJar>(root, "Jar", system, particle, 0 * Cell + Cell / 2);
         jar.objToSpawn = Pickup(root, "Donut", 100);

@@ -64,8 +64,7 @@ public static class DungeonPack
         };
 
         // The pieces, as inactive templates: gems, the heart, the enemies and their shots, the end-room bosses.
-        var templates = Child(root, "Templates");
-        templates.SetActive(false);
+        var templates = Hidden(Child(root, "Templates"));
         GameObject Piece(string name, int layer)
         {
             var piece = Sprite(templates, name, 0, 0, layer).gameObject;
@@ -216,8 +215,7 @@ public static class DungeonPack
         player.punch = Clip("punch");
         player.punchHit = Clip("punchHit");
         player.hurt = Clip("hurt");
-        var projectile = Sprite(root, "Punch").gameObject;
-        projectile.SetActive(false);
+        var projectile = Hidden(Sprite(root, "Punch").gameObject);
         projectile.AddComponent<DungeonProjectile>().punchHit = player.punchHit;
         player.projectile = projectile;
         return player;

@@ -42,8 +42,7 @@ public static class FighterPack
         missile.fightPlayer = system.player;
         missile.sprRen = missile.GetComponent<SpriteRenderer>();
         missile.targetReticule = Child(missile.gameObject, "Target").transform;
-        missile.explosion = Child(missile.gameObject, "Blast");
-        missile.explosion.SetActive(false);
+        missile.explosion = Hidden(Child(missile.gameObject, "Blast"));
         missile.gameObject.SetActive(false);
         boss.missile = missile.gameObject;
         return root;
@@ -75,8 +74,7 @@ public static class FighterPack
         system.cam = system.game.cam;
         system.goNext = Clip("goNext");
         system.arcadeGoHUD = Child(root, "GoHUD");
-        system.arcadeRobot = Child(root, "Robot");
-        system.arcadeRobot.SetActive(false);
+        system.arcadeRobot = Hidden(Child(root, "Robot"));
 
         system.player = Fighter(system, "Player", -1, 10, false);
         system.player.healths = new[] { Sprite(root, "Heart0", -3, 2), Sprite(root, "Heart1", -2.5f, 2), Sprite(root, "Heart2", -2, 2) };

@@ -51,8 +51,7 @@ public static class FutureJumperPack
         system.source = source;
         system.source2 = source;
 
-        var particles = Sprite(root, "Particles").gameObject;
-        particles.SetActive(false);
+        var particles = Hidden(Sprite(root, "Particles").gameObject);
         var robot = Enemy<FutureJumperRobot>(root, "Robot", system, particles);
         robot.ren = robot.GetComponent<SpriteRenderer>();
         robot.dirSpr = Blanks("robotDir", 4);

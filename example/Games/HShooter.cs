@@ -33,8 +33,7 @@ public static class HShooterPack
         hud.canvas = Child(root, "Canvas");
         hud.HUD = Child(hud.canvas, "HUD");
         hud.livesHUD = Child(hud.HUD, "Lives");
-        hud.livesIcon = Child(hud.livesHUD, "Life");
-        hud.livesIcon.SetActive(false);
+        hud.livesIcon = Hidden(Child(hud.livesHUD, "Life"));
         hud.scoreHUD = Child(hud.HUD, "Score");
         hud.timerHUD = Child(hud.HUD, "Timer");
         hud.scoreImages = Images(hud.scoreHUD, "Digit", 2);
@@ -84,8 +83,7 @@ public static class HShooterPack
         {
             new HShooterArcade.HShooterLevel { stageNo = 1, tilemap = gen, timer = 90, scrollSpeed = 2 }
         };
-        arcade.playerBase = Sub(root, game, gen).gameObject;
-        arcade.playerBase.SetActive(false);
+        arcade.playerBase = Hidden(Sub(root, game, gen).gameObject);
         return root;
     }
 

@@ -37,18 +37,15 @@ public static class PlatformerPack
         arcade.canvasOverlay = Child(root, "Overlay");
         arcade.titleScreen = Child(arcade.canvasOverlay, "Title");
         arcade.startScreen = Child(arcade.canvasOverlay, "Start");
-        arcade.endScreen = Child(arcade.canvasOverlay, "End");
-        arcade.endScreen.SetActive(false);
-        arcade.gameOver = Child(arcade.canvasOverlay, "GameOver");
-        arcade.gameOver.SetActive(false);
+        arcade.endScreen = Hidden(Child(arcade.canvasOverlay, "End"));
+        arcade.gameOver = Hidden(Child(arcade.canvasOverlay, "GameOver"));
         arcade.worldNo = Child<Image>(arcade.startScreen, "World");
         arcade.levelNo = Child<Image>(arcade.startScreen, "Level");
         arcade.livesNo = Child<Image>(arcade.startScreen, "Lives");
         arcade.gameOverMusic = Clip("gameOver");
         arcade.finishLevelMusic = Clip("finishLevel");
         arcade.character = Character(root, game);
-        arcade.playerBase = arcade.character.gameObject;
-        arcade.playerBase.SetActive(false);
+        arcade.playerBase = Hidden(arcade.character.gameObject);
 
         var prize = Box(root, "Prize", 0, 0, 0.5f, 0.5f, 7).gameObject.AddComponent<PlatformerEndLevelCollect>();
         prize.arcade = arcade;
@@ -151,8 +148,7 @@ public static class PlatformerPack
         missile.cam = cam;
         missile.sprRen = missile.gameObject.AddComponent<SpriteRenderer>();
         missile.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-        missile.explosion = Sprite(missile.gameObject, "Explosion").gameObject;
-        missile.explosion.SetActive(false);
+        missile.explosion = Hidden(Sprite(missile.gameObject, "Explosion").gameObject);
         missile.missileDestroy = Clip("missileDestroy");
         missile.gameObject.SetActive(false);
         return missile.gameObject;

@@ -34,8 +34,7 @@ public static class PuzzleFallPack
         sys.objectBase = Child(root, "Objects");
 
         sys.blocks = new[] { Piece(root, "BlockA", 6, 4f / 3), Piece(root, "BlockB", 6, 4f / 3) };
-        sys.shadowBlock = Sprite(root, "Shadow").gameObject;
-        sys.shadowBlock.SetActive(false);
+        sys.shadowBlock = Hidden(Sprite(root, "Shadow").gameObject);
         sys.blockPosStart = Child(root, "BlockStart", 2f / 3, 2f / 3);
 
         Box(root, "Ground", 5.333f, -2, 14, 4, 6);

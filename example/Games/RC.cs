@@ -69,8 +69,7 @@ public static class RCPack
     // A boost pad or a patch of dirt, which the cars drive over (layer 8).
     static GameObject Mark(GameObject root, string name)
     {
-        var mark = Box(root, name, 0, 0, Cell, Cell, 8).gameObject;
-        mark.SetActive(false);
+        var mark = Hidden(Box(root, name, 0, 0, Cell, Cell, 8).gameObject);
         return mark;
     }
 

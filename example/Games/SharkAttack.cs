@@ -39,8 +39,7 @@ public static class SharkAttackPack
         }).ToArray();
         system.shark = Box(root, "Shark", 0.5f, -6, 1, 0.5f, 9).transform;
         system.bubbleBase = Child(root, "Bubbles").transform;
-        system.bubble = Sprite(root, "Bubble").gameObject;
-        system.bubble.SetActive(false);
+        system.bubble = Hidden(Sprite(root, "Bubble").gameObject);
 
         var gem = Piece(root, "Gem-Green", 7);
         gem.AddComponent<Collectable>().collectScore = 50;

@@ -50,8 +50,7 @@ public static class SkateboardPack
             new Utils.ObjectReplace { sprite = tire, obj = Tire(root, racer.cam) },
         };
 
-        racer.explodeObj = Sprite(root, "Explosion").gameObject;
-        racer.explodeObj.SetActive(false);
+        racer.explodeObj = Hidden(Sprite(root, "Explosion").gameObject);
         racer.boardLose = Sprite(root, "BoardLose").gameObject;
         racer.boardLose.AddComponent<SpriteAnimation>().spr = Blanks("boardLose", 2);
         racer.dogLose = Sprite(root, "DogLose").gameObject;

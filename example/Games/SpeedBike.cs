@@ -53,8 +53,7 @@ public static class SpeedBikePack
         racer.playerVehicleUp = Sprite(vehicle, "Up").gameObject;
         racer.playerVehicleDown = Sprite(vehicle, "Down").gameObject;
         racer.playerShadow = Sprite(racer.player, "Shadow").gameObject;
-        racer.playerCrash = Sprite(racer.player, "Crash").gameObject;
-        racer.playerCrash.SetActive(false);
+        racer.playerCrash = Hidden(Sprite(racer.player, "Crash").gameObject);
         racer.playerSprites = Blanks("speedBike", 3);
         var rival0 = Child(root, "Rival0", -1, 2f / 3f);
         var rival1 = Child(root, "Rival1", -1, -2f / 3f);
@@ -72,8 +71,7 @@ public static class SpeedBikePack
         racer.hole2 = Box(root, "Hole2", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2.gameObject.SetActive(false);
         racer.holeOrigin = Child(root, "HoleOrigin", 11, 0).transform;
-        racer.explodeObj = Sprite(root, "Explosion").gameObject;
-        racer.explodeObj.SetActive(false);
+        racer.explodeObj = Hidden(Sprite(root, "Explosion").gameObject);
         racer.endPosition = Child(root, "Finish", 10, 0).transform;
         racer.startEndPosition = Child(root, "FinishStart", 10, 0).transform;
         racer.turn = Clip("turn");

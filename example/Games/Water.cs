@@ -18,8 +18,7 @@ public static class WaterPack
         var enemy = rock.AddComponent<HShooterEnemy>();
         enemy.score = 100;
         enemy.ren = rock.GetComponent<SpriteRenderer>();
-        enemy.destroyPrefab = Sprite(root, "RockBreak").gameObject;
-        enemy.destroyPrefab.SetActive(false);
+        enemy.destroyPrefab = Hidden(Sprite(root, "RockBreak").gameObject);
         enemy.destroyAudio = Clip("rockBreak");
         racer.spawnObjects = new[]
         {
@@ -33,8 +32,7 @@ public static class WaterPack
         racer.bullet = shot.gameObject.AddComponent<HShooterBullet>();
         racer.bullet.vel = new Vector3(0, 10, 0);
         shot.gameObject.SetActive(false);
-        racer.explodeObj = Sprite(root, "Explosion").gameObject;
-        racer.explodeObj.SetActive(false);
+        racer.explodeObj = Hidden(Sprite(root, "Explosion").gameObject);
         racer.endPosition = Child(root, "Finish", 0, 12).transform;
         racer.shoot = Clip("shoot");
         racer.destroy = Clip("destroy");

@@ -54,8 +54,7 @@ public static class WreckingPack
         system.playerPunchAnimation = Animation(system.player.gameObject, "punch", 0.05f);
         system.playerUpAnimation = Frames(root, "Climb");
         system.playerDownAnimation = Frames(root, "Drop");
-        system.playerDead = Sprite(root, "PlayerDead").gameObject;
-        system.playerDead.SetActive(false);
+        system.playerDead = Hidden(Sprite(root, "PlayerDead").gameObject);
         system.bom = Sprite(root, "Bom").gameObject;
         system.target = Child(root, "Target").transform;
         system.cornerPositions = new[] { Child(root, "CornerBL", -5f / 3, -2), Child(root, "CornerTR", 5f / 3, 4f / 3) };

@@ -25,8 +25,7 @@ public static class Boss1Scene
         nis.mom = Sprite(nis.gameObject, "MomSprite").transform;
         nis.sceneToLoad = manager.bossScene;
         nis.blastOff = Clip("blastOff");
-        nis.blasters = Child(nis.gameObject, "Blasters");
-        nis.blasters.SetActive(false);
+        nis.blasters = Hidden(Child(nis.gameObject, "Blasters"));
         Cut(manager.intro, Message(root, "StartMusic"), Say(manager.intro, "Boss"), Message(nis.gameObject, "StartMotion"));
 
         manager.outtroLong = Child(root, "OuttroLong");

@@ -13,8 +13,7 @@ public static class LogoScene
         var root = new GameObject("Logo");
         root.SetActive(false);
         Child<Camera>(root, "Camera");
-        logo = Sprite(root, "Logo").gameObject;
-        logo.SetActive(false);
+        logo = Hidden(Sprite(root, "Logo").gameObject);
         var cutScene = root.AddComponent<CutScene>();
         cutScene.entries = new[]
         {

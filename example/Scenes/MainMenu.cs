@@ -115,8 +115,7 @@ public class MainMenuScene
         world2Pipe.SetActive(false);
 
         manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 1, 0.5f, 2, 6).gameObject;
-        manager.arcadeUnlock = Sprite(root, "ArcadeUnlock", WorldsRoom + 5.75f, 2.5f).gameObject;
-        manager.arcadeUnlock.SetActive(false);
+        manager.arcadeUnlock = Hidden(Sprite(root, "ArcadeUnlock", WorldsRoom + 5.75f, 2.5f).gameObject);
         Pipe("DuoPipe", WorldsRoom + 6.25f, 1, HUDManager.HUDMode.Multiplayer, right: true);
 
         // The two-player room: back on the left wall; the left and right pipes that both players enter to start.

@@ -28,8 +28,7 @@ public class MainMenuDisable
         room.mainTilemap.SetTile(new Vector3Int(0, 3, 0), Tile(room.cloudMarkers));
         room.mainTilemap.SetTile(new Vector3Int(1, -3, 0), Tile(room.cloudMarkers));
         room.mainTilemap.SetTile(new Vector3Int(3, 0, 0), Tile(room.toErase));
-        room.starIcon = Sprite(root, "Star", x - MainMenuScene.Step, 0.5f).gameObject;
-        room.starIcon.SetActive(false);
+        room.starIcon = Hidden(Sprite(root, "Star", x - MainMenuScene.Step, 0.5f).gameObject);
 
         var left = room.disablesLeft = Child<DisableIconsLeft>(root, "DisablesLeft");
         left.player = character.transform;

@@ -29,14 +29,12 @@ public static class PostGameBossScene
         boss.playerPaddle = Sprite(root, "PlayerPaddle", -5, 0).gameObject;
         boss.robotPaddle = Sprite(root, "RobotPaddle", 6, 0).gameObject;
         boss.virus = Sprite(root, "Virus", 0, 0).gameObject;
-        boss.ballBomb = Sprite(root, "Ball", 4.67f, 0).gameObject;
-        boss.ballBomb.SetActive(false);
+        boss.ballBomb = Hidden(Sprite(root, "Ball", 4.67f, 0).gameObject);
         boss.oldBall = Sprite(root, "OldBall").transform;
         boss.explosion = Explosion(root, "Explosion");
         boss.grid = Child(root, "Grid").transform;
         boss.enableOld = new[] { Sprite(root, "OldScreen").gameObject };
-        boss.oldDialog = Sprite(root, "OldDialog").gameObject;
-        boss.oldDialog.SetActive(false);
+        boss.oldDialog = Hidden(Sprite(root, "OldDialog").gameObject);
         boss.camImage = Child<MeshRenderer>(root, "CamImage");
         float[] bombX = { -3, -1.5f, 1.5f, 3, 0 };
         boss.bombs = bombX.Select((x, i) => Sprite(root, "Bomb" + i, x, 0).gameObject).ToArray();

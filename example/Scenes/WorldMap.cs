@@ -116,8 +116,7 @@ public static class WorldMapScene
 
     static GameObject Path(WorldMap map, string name, float x)
     {
-        var path = Sprite(map.gameObject, name, x, 0).gameObject;
-        path.SetActive(false);
+        var path = Hidden(Sprite(map.gameObject, name, x, 0).gameObject);
         return path;
     }
 
