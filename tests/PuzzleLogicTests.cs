@@ -1,6 +1,4 @@
 using System.Linq;
-using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class PuzzleLogicTests : GameTest

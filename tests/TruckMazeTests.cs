@@ -2,20 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.Tilemaps;
 using Xunit;
 
 public class TruckMazeTests : GameTest
 {
     TruckMazeSystem sys;
-
-    void Play(int seed)
-    {
-        PlaySeeded(seed, 30, "TruckMaze");
-        Frames(59);
-        sys = EngineHost.Live<TruckMazeSystem>().Single();
-    }
 
     Vector3Int Cell(Transform t) => sys.source.WorldToCell(t.position);
 
@@ -48,7 +40,9 @@ public class TruckMazeTests : GameTest
     [Fact]
     public void TheTruckPicksUpTheBagsOnTheRoadsAndCrashesIntoAnEnemyTruck()
     {
-        Play(1);
+        PlaySeeded(1, 30, "TruckMaze");
+        Frames(59);
+        sys = EngineHost.Live<TruckMazeSystem>().Single();
         Type("right");
         Assert.True(Cell(sys.player).x > 1);
         Assert.Equal(10 * Cell(sys.player).x, MainGameSystem.score);

@@ -31,19 +31,12 @@ public static class BreakoutPack
         boss.yDist = 0.5f;
         boss.mouth = Sprite(ren.gameObject, "Mouth", 0, -0.3f);
         boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.3f), Sprite(ren.gameObject, "EyeR", 0.5f, 0.3f) };
-        boss.mouthClosed = Blank("mouthClosed");
-        boss.mouthOpened = Blank("mouthOpened");
-        boss.eyesClosed = Blank("eyesClosed");
-        boss.eyesOpened = Blank("eyesOpened");
-        boss.eyesFlash = Blank("eyesFlash");
-        boss.gotHit = Clip("bossHit");
-        boss.laserShootAudio = Clip("laser");
+        HShooterPack.Face(boss);
         var spit = Box(root, "Spit", 0, 0, 0.3f, 0.3f, 9).gameObject;
         spit.AddComponent<SpriteRenderer>().sprite = Blank("spit");
         var shot = spit.AddComponent<HShooterEnemy>();
         shot.ren = spit.GetComponent<SpriteRenderer>();
-        shot.destroyPrefab = Sprite(root, "SpitBurst").gameObject;
-        shot.destroyPrefab.SetActive(false);
+        shot.destroyPrefab = Hidden(Sprite(root, "SpitBurst").gameObject);
         shot.destroyOnOutOfScreen = true;
         spit.SetActive(false);
         boss.shootObject = spit;
@@ -123,13 +116,7 @@ public static class BreakoutPack
     }
 
     // A block or a falling power-up: a template that the system clones into place.
-    static GameObject Piece(GameObject root, string name, int layer)
-    {
-        var piece = Box(root, name, 0, 0, layer == 9 ? 0.64f : 0.3f, 0.3f, layer).gameObject;
-        piece.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        piece.SetActive(false);
-        return piece;
-    }
+    static GameObject Piece(GameObject root, string name, int layer) => Build.Piece(root, name, layer, layer == 9 ? 0.64f : 0.3f, 0.3f);
 
     static GameObject Ball(GameObject root, string name, bool fire = false)
     {

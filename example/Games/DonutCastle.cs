@@ -13,10 +13,8 @@ public static class DonutCastlePack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("DonutCastle");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 1);
+        var game = GamePrefab("DonutCastle", 0, 1);
+        var root = game.gameObject;
         var system = root.AddComponent<DonutCastleSystem>();
         system.game = game;
         system.xLeft = -6;
@@ -42,8 +40,7 @@ public static class DonutCastlePack
         Fill(source, system.door, 4, 3, 4, 3);
         system.source = source;
 
-        var particle = Sprite(root, "Particle").gameObject;
-        particle.SetActive(false);
+        var particle = Hidden(Sprite(root, "Particle").gameObject);
         system.specialGem = Pickup(root, "SpecialGem", 500);
         var jar = Enemy<DonutJar>(root, "Jar", system, particle, 0 * Cell + Cell / 2);
         jar.objToSpawn = Pickup(root, "Donut", 100);

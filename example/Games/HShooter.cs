@@ -3,7 +3,6 @@
 // map adds a fish to the level map and the rare bonus map, now and then, a gem.
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Tilemaps;
 using static Build;
 
 public static class HShooterPack
@@ -24,10 +23,8 @@ public static class HShooterPack
     // with the arcade's HUD (score, lives) and pause menu.
     public static GameObject CreateArcade()
     {
-        var root = EngineHost.Prefab("HShooterArcade");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab("HShooterArcade");
+        var root = game.gameObject;
         var arcade = root.AddComponent<HShooterArcade>();
         arcade.game = game;
         arcade.cam = game.cam;
@@ -36,11 +33,10 @@ public static class HShooterPack
         hud.canvas = Child(root, "Canvas");
         hud.HUD = Child(hud.canvas, "HUD");
         hud.livesHUD = Child(hud.HUD, "Lives");
-        hud.livesIcon = Child(hud.livesHUD, "Life");
-        hud.livesIcon.SetActive(false);
+        hud.livesIcon = Hidden(Child(hud.livesHUD, "Life"));
         hud.scoreHUD = Child(hud.HUD, "Score");
         hud.timerHUD = Child(hud.HUD, "Timer");
-        hud.scoreImages = new[] { Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit0"), Child<UnityEngine.UI.Image>(hud.scoreHUD, "Digit1") };
+        hud.scoreImages = Images(hud.scoreHUD, "Digit", 2);
         hud.timerImages = new UnityEngine.UI.Image[0];
         hud.scoreSprites = Blanks("digit", 10);
         hud.toEnable = new GameObject[0];
@@ -87,8 +83,7 @@ public static class HShooterPack
         {
             new HShooterArcade.HShooterLevel { stageNo = 1, tilemap = gen, timer = 90, scrollSpeed = 2 }
         };
-        arcade.playerBase = Sub(root, game, gen).gameObject;
-        arcade.playerBase.SetActive(false);
+        arcade.playerBase = Hidden(Sub(root, game, gen).gameObject);
         return root;
     }
 
@@ -105,13 +100,7 @@ public static class HShooterPack
         boss.ren = ren;
         boss.mouth = Sprite(ren.gameObject, "Mouth", -0.8f, -0.3f);
         boss.eyes = new[] { Sprite(ren.gameObject, "EyeL", -0.5f, 0.5f), Sprite(ren.gameObject, "EyeR", 0, 0.5f) };
-        boss.mouthClosed = Blank("mouthClosed");
-        boss.mouthOpened = Blank("mouthOpened");
-        boss.eyesClosed = Blank("eyesClosed");
-        boss.eyesOpened = Blank("eyesOpened");
-        boss.eyesFlash = Blank("eyesFlash");
-        boss.gotHit = Clip("bossHit");
-        boss.laserShootAudio = Clip("laser");
+        Face(boss);
         var spat = Asset("SpatFish", 9, 0.6f).AddComponent<HShooterEnemy>();
         spat.ren = spat.GetComponent<SpriteRenderer>();
         spat.destroyPrefab = Asset("SpatFishExplosion", 0, 0);
@@ -125,12 +114,22 @@ public static class HShooterPack
         return root;
     }
 
+    // The boss fish's face (its mouth's and eyes' sprites) and its sounds.
+    public static void Face(HShooterBoss1 boss)
+    {
+        boss.mouthClosed = Blank("mouthClosed");
+        boss.mouthOpened = Blank("mouthOpened");
+        boss.eyesClosed = Blank("eyesClosed");
+        boss.eyesOpened = Blank("eyesOpened");
+        boss.eyesFlash = Blank("eyesFlash");
+        boss.gotHit = Clip("bossHit");
+        boss.laserShootAudio = Clip("laser");
+    }
+
     public static GameObject Create(string name)
     {
-        var root = EngineHost.Prefab(name);
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera");
+        var game = GamePrefab(name);
+        var root = game.gameObject;
         var gen = Cave(root, game, 100);
         game.player = Sub(root, game, gen).gameObject;
         return root;

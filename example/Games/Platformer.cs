@@ -27,10 +27,8 @@ public static class PlatformerPack
 
     public static GameObject Arcade()
     {
-        var root = EngineHost.Prefab("PlatformerArcade");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab("PlatformerArcade", 0, 3);
+        var root = game.gameObject;
         var arcade = root.AddComponent<PlatformerArcade>();
         arcade.arcadeBase = MainArcadeScene.Base(root);
         arcade.game = game;
@@ -39,18 +37,15 @@ public static class PlatformerPack
         arcade.canvasOverlay = Child(root, "Overlay");
         arcade.titleScreen = Child(arcade.canvasOverlay, "Title");
         arcade.startScreen = Child(arcade.canvasOverlay, "Start");
-        arcade.endScreen = Child(arcade.canvasOverlay, "End");
-        arcade.endScreen.SetActive(false);
-        arcade.gameOver = Child(arcade.canvasOverlay, "GameOver");
-        arcade.gameOver.SetActive(false);
+        arcade.endScreen = Hidden(Child(arcade.canvasOverlay, "End"));
+        arcade.gameOver = Hidden(Child(arcade.canvasOverlay, "GameOver"));
         arcade.worldNo = Child<Image>(arcade.startScreen, "World");
         arcade.levelNo = Child<Image>(arcade.startScreen, "Level");
         arcade.livesNo = Child<Image>(arcade.startScreen, "Lives");
         arcade.gameOverMusic = Clip("gameOver");
         arcade.finishLevelMusic = Clip("finishLevel");
         arcade.character = Character(root, game);
-        arcade.playerBase = arcade.character.gameObject;
-        arcade.playerBase.SetActive(false);
+        arcade.playerBase = Hidden(arcade.character.gameObject);
 
         var prize = Box(root, "Prize", 0, 0, 0.5f, 0.5f, 7).gameObject.AddComponent<PlatformerEndLevelCollect>();
         prize.arcade = arcade;
@@ -68,10 +63,8 @@ public static class PlatformerPack
 
     public static GameObject Create()
     {
-        var root = EngineHost.Prefab("Platformer");
-        var game = root.AddComponent<Game>();
-        game.bgm = Child<AudioSource>(root, "Music");
-        game.cam = Child<Camera>(root, "Camera", 0, 3);
+        var game = GamePrefab("Platformer", 0, 3);
+        var root = game.gameObject;
         Box(root, "Ground", 10, -0.5f, 40, 1, 6);
         Box(root, "Block", 3, 3.5f, 1, 1, 6).gameObject.AddComponent<Toggle>();
         Box(root, "Coin", 2, 0.5f, 0.5f, 0.5f, 7).gameObject.AddComponent<Collectable>().collectScore = 100;
@@ -155,8 +148,7 @@ public static class PlatformerPack
         missile.cam = cam;
         missile.sprRen = missile.gameObject.AddComponent<SpriteRenderer>();
         missile.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(0.5f, 0.5f);
-        missile.explosion = Sprite(missile.gameObject, "Explosion").gameObject;
-        missile.explosion.SetActive(false);
+        missile.explosion = Hidden(Sprite(missile.gameObject, "Explosion").gameObject);
         missile.missileDestroy = Clip("missileDestroy");
         missile.gameObject.SetActive(false);
         return missile.gameObject;

@@ -39,8 +39,7 @@ public static class SharkAttackPack
         }).ToArray();
         system.shark = Box(root, "Shark", 0.5f, -6, 1, 0.5f, 9).transform;
         system.bubbleBase = Child(root, "Bubbles").transform;
-        system.bubble = Sprite(root, "Bubble").gameObject;
-        system.bubble.SetActive(false);
+        system.bubble = Hidden(Sprite(root, "Bubble").gameObject);
 
         var gem = Piece(root, "Gem-Green", 7);
         gem.AddComponent<Collectable>().collectScore = 50;
@@ -63,14 +62,6 @@ public static class SharkAttackPack
         system.source = Rooms(system, "Source");
         system.source2 = Rooms(system, "Source2");
         return root;
-    }
-
-    static GameObject Piece(GameObject root, string name, int layer)
-    {
-        var piece = Box(root, name, 0, 0, 0.5f, 0.5f, layer).gameObject;
-        piece.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        piece.SetActive(false);
-        return piece;
     }
 
     // Four rooms, each closed by a separator tile: the start (rows -5 to -1), gems (1 to 8), an urchin and a gem

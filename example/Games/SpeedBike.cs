@@ -53,8 +53,7 @@ public static class SpeedBikePack
         racer.playerVehicleUp = Sprite(vehicle, "Up").gameObject;
         racer.playerVehicleDown = Sprite(vehicle, "Down").gameObject;
         racer.playerShadow = Sprite(racer.player, "Shadow").gameObject;
-        racer.playerCrash = Sprite(racer.player, "Crash").gameObject;
-        racer.playerCrash.SetActive(false);
+        racer.playerCrash = Hidden(Sprite(racer.player, "Crash").gameObject);
         racer.playerSprites = Blanks("speedBike", 3);
         var rival0 = Child(root, "Rival0", -1, 2f / 3f);
         var rival1 = Child(root, "Rival1", -1, -2f / 3f);
@@ -62,18 +61,17 @@ public static class SpeedBikePack
         Bike(rival1);
         racer.enemies = new[] { rival0, rival1 };
 
-        racer.collectable1 = GeneralRacingPack.Coin(root, "BigGem", 500);
-        racer.collectable2 = GeneralRacingPack.Coin(root, "Gem", 100);
-        racer.spawnObjectObstacle = GeneralRacingPack.Piece(root, "Block", 9);
-        racer.spawnObjectRamp = GeneralRacingPack.Piece(root, "Ramp", 6);
-        racer.spawnObjectSpike = GeneralRacingPack.Piece(root, "Spike", 9);
-        racer.enemyPrefab = GeneralRacingPack.Piece(root, "Car", 9);
+        racer.collectable1 = Pickup(root, "BigGem", 500).gameObject;
+        racer.collectable2 = Pickup(root, "Gem", 100).gameObject;
+        racer.spawnObjectObstacle = Piece(root, "Block", 9);
+        racer.spawnObjectRamp = Piece(root, "Ramp", 6);
+        racer.spawnObjectSpike = Piece(root, "Spike", 9);
+        racer.enemyPrefab = Piece(root, "Car", 9);
         racer.hole = Box(root, "Hole", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2 = Box(root, "Hole2", 0, 0, 1, 2.5f, 4).transform;
         racer.hole2.gameObject.SetActive(false);
         racer.holeOrigin = Child(root, "HoleOrigin", 11, 0).transform;
-        racer.explodeObj = Sprite(root, "Explosion").gameObject;
-        racer.explodeObj.SetActive(false);
+        racer.explodeObj = Hidden(Sprite(root, "Explosion").gameObject);
         racer.endPosition = Child(root, "Finish", 10, 0).transform;
         racer.startEndPosition = Child(root, "FinishStart", 10, 0).transform;
         racer.turn = Clip("turn");

@@ -14,17 +14,16 @@ public static class WaterPack
         racer.hlimit = 4;
         racer.vlimit = 4;
 
-        var rock = GeneralRacingPack.Piece(root, "Rock", 9);
+        var rock = Piece(root, "Rock", 9);
         var enemy = rock.AddComponent<HShooterEnemy>();
         enemy.score = 100;
         enemy.ren = rock.GetComponent<SpriteRenderer>();
-        enemy.destroyPrefab = Sprite(root, "RockBreak").gameObject;
-        enemy.destroyPrefab.SetActive(false);
+        enemy.destroyPrefab = Hidden(Sprite(root, "RockBreak").gameObject);
         enemy.destroyAudio = Clip("rockBreak");
         racer.spawnObjects = new[]
         {
             new Utils.SpawnObjects { obj = rock, weight = 0.05f },
-            new Utils.SpawnObjects { obj = GeneralRacingPack.Coin(root, "Coin", 100), weight = 0.05f },
+            new Utils.SpawnObjects { obj = Pickup(root, "Coin", 100).gameObject, weight = 0.05f },
         };
         racer.spawnBounds0 = new Utils.RectBounds { xMin = -5, xMax = 5, yMin = 3, yMax = 40 };
         racer.spawnBounds1 = new Utils.RectBounds { xMin = -5, xMax = 5, yMin = 2, yMax = 50 };
@@ -33,8 +32,7 @@ public static class WaterPack
         racer.bullet = shot.gameObject.AddComponent<HShooterBullet>();
         racer.bullet.vel = new Vector3(0, 10, 0);
         shot.gameObject.SetActive(false);
-        racer.explodeObj = Sprite(root, "Explosion").gameObject;
-        racer.explodeObj.SetActive(false);
+        racer.explodeObj = Hidden(Sprite(root, "Explosion").gameObject);
         racer.endPosition = Child(root, "Finish", 0, 12).transform;
         racer.shoot = Clip("shoot");
         racer.destroy = Clip("destroy");

@@ -3,7 +3,6 @@
 // enemy templates (spike balls, icicles, the fireball and the ghost) that drop or fly in on layer 9.
 using System.Linq;
 using UnityEngine;
-using UnityEngine.UI;
 using static Build;
 
 public static class WreckingPack
@@ -55,8 +54,7 @@ public static class WreckingPack
         system.playerPunchAnimation = Animation(system.player.gameObject, "punch", 0.05f);
         system.playerUpAnimation = Frames(root, "Climb");
         system.playerDownAnimation = Frames(root, "Drop");
-        system.playerDead = Sprite(root, "PlayerDead").gameObject;
-        system.playerDead.SetActive(false);
+        system.playerDead = Hidden(Sprite(root, "PlayerDead").gameObject);
         system.bom = Sprite(root, "Bom").gameObject;
         system.target = Child(root, "Target").transform;
         system.cornerPositions = new[] { Child(root, "CornerBL", -5f / 3, -2), Child(root, "CornerTR", 5f / 3, 4f / 3) };
@@ -71,18 +69,18 @@ public static class WreckingPack
         system.bombVBlock = Block(root, "BombV", system.bombUpDownBlock, WreckingBlock.SpecialBlockType.VBomb);
         system.blastBlock = Block(root, "Pow", system.powBlock, WreckingBlock.SpecialBlockType.Pow);
 
-        system.enemySpikeBall = Enemy(root, "SpikeBall").AddComponent<WreckingEnemySpike>().gameObject;
+        system.enemySpikeBall = Piece(root, "SpikeBall", 9).AddComponent<WreckingEnemySpike>().gameObject;
         system.enemySpikeBall.GetComponent<WreckingEnemySpike>().sfx = system.audioSource;
-        system.enemyIcicle = Enemy(root, "Icicle").AddComponent<WreckingEnemyIcicle>().gameObject;
+        system.enemyIcicle = Piece(root, "Icicle", 9).AddComponent<WreckingEnemyIcicle>().gameObject;
         system.enemyIcicle.GetComponent<WreckingEnemyIcicle>().sfx = system.audioSource;
-        system.fireball = Enemy(root, "Fireball").AddComponent<WreckingFireball>().gameObject;
-        system.ghost = Enemy(root, "Ghost");
+        system.fireball = Piece(root, "Fireball", 9).AddComponent<WreckingFireball>().gameObject;
+        system.ghost = Piece(root, "Ghost", 9);
 
-        system.uiImages = new[] { Child<Image>(root, "UI0"), Child<Image>(root, "UI1") };
+        system.uiImages = Images(root, "UI", 2);
         system.mainQty = Child(root, "MainQty");
         system.ratioQty = Child(root, "RatioQty");
-        system.ratioLeft = new[] { Child<Image>(root, "RatioL0"), Child<Image>(root, "RatioL1") };
-        system.ratioRight = new[] { Child<Image>(root, "RatioR0"), Child<Image>(root, "RatioR1") };
+        system.ratioLeft = Images(root, "RatioL", 2);
+        system.ratioRight = Images(root, "RatioR", 2);
         return root;
     }
 
@@ -117,14 +115,6 @@ public static class WreckingPack
         block.explode = Clip("explode");
         ren.gameObject.SetActive(false);
         return ren.gameObject;
-    }
-
-    static GameObject Enemy(GameObject root, string name)
-    {
-        var enemy = Box(root, name, 0, 0, 0.5f, 0.5f, 9).gameObject;
-        enemy.AddComponent<SpriteRenderer>().sprite = Blank(name);
-        enemy.SetActive(false);
-        return enemy;
     }
 
     // The player's place on the wall, or that it is falling after a hit.

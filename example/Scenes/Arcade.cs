@@ -30,7 +30,7 @@ public static class ArcadeScene
         sys.ticketsBase = Child(sys.canvas, "Tickets");
         sys.coinImages = Images(sys.coinsBase, "Coin", 2);
         sys.ticketsImages = Images(sys.ticketsBase, "Ticket", 6);
-        sys.scoreSprites = Enumerable.Range(0, 10).Select(i => Blank(i.ToString())).ToArray();
+        sys.scoreSprites = Blanks("", 10);
         sys.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
         sys.coin = Clip("coin");
         sys.ticket = Clip("ticket");
@@ -66,9 +66,6 @@ public static class ArcadeScene
         return current = sys;
     }
 
-    static Image[] Images(GameObject parent, string name, int n) =>
-        Enumerable.Range(0, n).Select(i => Child<Image>(parent, name + i)).ToArray();
-
     static string Digits(Image[] images) => string.Concat(images.Select(i => i.sprite == null ? "0" : i.sprite.name));
 
     // What the cabinet shows: its attract screen (title, insert coin, the high-score table, game over with the tickets
@@ -79,9 +76,9 @@ public static class ArcadeScene
         var attract = current.arcadeGames[0].arcadeGame;
         string s = "";
         if (!attract.gameObject.activeSelf) s = "screen=play";
-        else if (attract.gameover.gameObject.activeSelf) s = "screen=game-over " + Read(attract.gameover, 0, 5, 14).Trim().Replace(' ', '_');
+        else if (attract.gameover.gameObject.activeSelf) s = "screen=game-over " + Text(attract.gameover, 0, 5, 14).Replace(' ', '_');
         else if (attract.hiScore.gameObject.activeSelf)
-            s = "screen=hiscores " + string.Join(",", Enumerable.Range(0, 10).Select(i => Regex.Replace(Read(attract.hiScore, 0, 9 - i, 12).Trim(), " +", ":")));
+            s = "screen=hiscores " + string.Join(",", Enumerable.Range(0, 10).Select(i => Regex.Replace(Text(attract.hiScore, 0, 9 - i, 12), " +", ":")));
         else s = "screen=title";
         s += current.coinsBase.activeSelf ? " coins=" + Digits(current.coinImages) : " tickets=" + Digits(current.ticketsImages);
         s += " score=" + Digits(current.scoreImages);
