@@ -9,7 +9,6 @@ using UnityEngine.SceneManagement;
 
 public class Host
 {
-    public InputManager input;
     public SaveSystem save;
     public GameInputHandler handler;
     public GameInputHandler handler2;
@@ -23,26 +22,26 @@ public class Host
 
         var im = new GameObject("InputManager");
         im.SetActive(false);
-        host.input = im.AddComponent<InputManager>();
-        host.input.numbers = Build.Blanks("number", 10);
-        host.input.numbersTransparent = Build.Blanks("numberT", 10);
-        host.input.smallNumbers = Build.Blanks("small", 12);
-        host.input.letters = Build.Blanks("letter", 26);
-        host.input.lettersTransparent = Build.Blanks("letterT", 26);
-        host.input.smallLetters = Build.Blanks("smallLetter", 26);
-        host.input.additionalFonts = new InputManager.FontSprite[0];
-        host.input.additionalSmallFonts = new InputManager.FontSprite[0];
-        host.input.globalBlankSprite = Build.Blank("blank");
-        host.input.globalReplaceSprite = Build.Blank("replace");
-        host.input.coinClip = Build.Clip("coin");
-        host.input.progression = new List<InputManager.GameProgression>(Registry.Progression);
-        host.input.arcadeData = new List<InputManager.ArcadeData>(Registry.Arcades);
-        host.input.gameIcons = Registry.Icons.ToArray();
+        var input = im.AddComponent<InputManager>();
+        input.numbers = Build.Blanks("number", 10);
+        input.numbersTransparent = Build.Blanks("numberT", 10);
+        input.smallNumbers = Build.Blanks("small", 12);
+        input.letters = Build.Blanks("letter", 26);
+        input.lettersTransparent = Build.Blanks("letterT", 26);
+        input.smallLetters = Build.Blanks("smallLetter", 26);
+        input.additionalFonts = new InputManager.FontSprite[0];
+        input.additionalSmallFonts = new InputManager.FontSprite[0];
+        input.globalBlankSprite = Build.Blank("blank");
+        input.globalReplaceSprite = Build.Blank("replace");
+        input.coinClip = Build.Clip("coin");
+        input.progression = new List<InputManager.GameProgression>(Registry.Progression);
+        input.arcadeData = new List<InputManager.ArcadeData>(Registry.Arcades);
+        input.gameIcons = Registry.Icons.ToArray();
 
         var score = EngineHost.Prefab("Score");
         var popup = score.AddComponent<Score>();
         popup.digit = Build.Child<SpriteRenderer>(score, "Digit");
-        host.input.scorePrefab = score;
+        input.scorePrefab = score;
         im.SetActive(true);
 
         host.save = new GameObject("SaveSystem").AddComponent<SaveSystem>();
