@@ -27,8 +27,6 @@ public static class PenguinMazePack
     }
 
     // Pieces are small beside the penguin: only those it passes over are picked up.
-    static GameObject Small(GameObject parent, string name, int layer) => Piece(parent, name, layer, 0.3f, 0.3f);
-
     static GameObject Treasure(GameObject parent, string name, int score)
     {
         var piece = Pickup(parent, name, score, 0.3f, 0.3f).gameObject;
@@ -68,17 +66,17 @@ public static class PenguinMazePack
         for (int p = 0; p < 5; p++)
             sys.puzzle6x6.SetTile(new Vector3Int(p * 6 + (p == 4 ? 5 : 0), 0, 0), Tile(Blank("picture" + p)));
         sys.baseCollectable = Child(root, "Collected").transform;
-        sys.puzzleH = Flashing(Small(root, "GemH", 7));
-        sys.puzzleV = Flashing(Small(root, "GemV", 7));
+        sys.puzzleH = Flashing(Piece(root, "GemH", 7, 0.3f));
+        sys.puzzleV = Flashing(Piece(root, "GemV", 7, 0.3f));
         sys.puzzleFill = Flashing(Piece(root, "Fill"));
 
         sys.collectSmall = Treasure(root, "Small", 10);
         sys.collectMedium = Treasure(root, "Medium", 50);
         sys.collectLarge = Treasure(root, "Large", 200);
-        sys.collectStar = Small(root, "Star", 7);
-        sys.enemyBomb = Small(root, "Bomb", 9);
-        sys.enemySpikeObj = Small(root, "Spike", 9);
-        sys.enemyBounce = Small(root, "Bouncer", 9);
+        sys.collectStar = Piece(root, "Star", 7, 0.3f);
+        sys.enemyBomb = Piece(root, "Bomb", 9, 0.3f);
+        sys.enemySpikeObj = Piece(root, "Spike", 9, 0.3f);
+        sys.enemyBounce = Piece(root, "Bouncer", 9, 0.3f);
         return root;
     }
 

@@ -19,8 +19,6 @@ public static class TruckMazePack
     }
 
     // Pieces are small beside the truck: only those on the road it drives are met.
-    static GameObject Small(GameObject parent, string name, int layer) => Piece(parent, name, layer, 0.3f, 0.3f);
-
     static GameObject Bag(GameObject parent, string name, int score, string message = null)
     {
         var bag = Pickup(parent, name, score, 0.3f, 0.3f);
@@ -52,7 +50,7 @@ public static class TruckMazePack
         sys.player = sys.playerRen.transform;
         sys.playerTruck = Blanks("truck", 12);
         sys.enemyTruck = Blanks("enemyTruck", 9);
-        sys.enemy = Small(root, "EnemyTruck", 9);
+        sys.enemy = Piece(root, "EnemyTruck", 9, 0.3f);
         sys.collisionExplosion = Piece(root, "Crash");
         sys.explosion = Piece(root, "Explosion");
         sys.baseCollectable = Child(root, "Pickups").transform;
@@ -63,8 +61,8 @@ public static class TruckMazePack
         sys.giantCollectable = Bag(root, "GiantBag", 500);
         sys.starCollectable = Bag(root, "Star", 100, "Invincible");
         sys.pinballStarCollectable = Bag(root, "PinballStar", 100, "Invincible");
-        sys.boostH = Small(root, "BoostH", 7);
-        sys.boostV = Small(root, "BoostV", 7);
+        sys.boostH = Piece(root, "BoostH", 7, 0.3f);
+        sys.boostV = Piece(root, "BoostV", 7, 0.3f);
         sys.dog = Piece(root, "Dog");
 
         sys.missileLeft = Piece(root, "MissileLeft");
