@@ -12,6 +12,8 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+        // The live colliders (enabled, on active objects of the scene), kept as they come and go, for the physics queries.
+        internal static readonly List<Collider2D> colliders = new List<Collider2D>();
         internal static readonly List<Object> pendingDestroy = new List<Object>();
         internal static readonly List<Action> later = new List<Action>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
@@ -83,6 +85,7 @@ namespace UnityEngine
             }
             objects.Clear();
             behaviours.Clear();
+            colliders.Clear();
             pendingDestroy.Clear();
             later.Clear();
             resources.Clear();
@@ -148,6 +151,7 @@ namespace UnityEngine
                 if (mb.awoken) Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
             }
+            if (c is Collider2D collider) colliders.Remove(collider);
             c.destroyed = true;
         }
 
@@ -170,6 +174,11 @@ namespace UnityEngine
                     mb.enabledState = live;
                     Call(mb, live ? "OnEnable" : "OnDisable");
                 }
+            }
+            foreach (var c in go.components.OfType<Collider2D>())
+            {
+                colliders.Remove(c);
+                if (active && c.enabled) colliders.Add(c);
             }
             foreach (Transform child in go.transform.children.ToList()) Refresh(child.gameObject);
         }

@@ -11,6 +11,9 @@ namespace UnityEngine
         internal bool activeSelfValue = true;
         internal bool keepOnLoad;
         internal bool isAsset;
+        // The order of creation, which is the order of the host's objects.
+        internal readonly int order = made++;
+        static int made;
 
         public int layer { get; set; }
         public Transform transform { get; }

@@ -52,8 +52,10 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = ~(1 << 2);
 
+        // The live colliders on the mask's layers, in the order of their objects and of the components on each.
         static IEnumerable<Collider2D> Colliders(int layerMask) =>
-            EngineHost.Live<Collider2D>().Where(c => ((1 << c.gameObject.layer) & layerMask) != 0);
+            EngineHost.colliders.Where(c => ((1 << c.gameObject.layer) & layerMask) != 0)
+                .OrderBy(c => c.gameObject.order).ThenBy(c => c.gameObject.components.IndexOf(c)).ToList();
 
         // Edges are inclusive: touching counts as overlapping, as Unity counts contact.
         public static Collider2D[] OverlapBoxAll(Vector2 point, Vector2 size, float angle, int layerMask = DefaultRaycastLayers)
