@@ -9,10 +9,7 @@ public class BarrelClimberTests : GameTest
     [Fact]
     public void ABarrelKnocksThePlayerDownAndBackThenTheLadderLeadsToTheGem()
     {
-        MainGameScene.Hand(new[] { "BarrelClimber" });
-        SceneManager.LoadScene("MainGame");
-        Frames(61);
-        var player = EngineHost.Live<BarrelClimberSystem>().Single().player.transform;
+        var player = Climber();
         Vector3 start = player.position;
 
         Type("wait 150");
@@ -23,6 +20,30 @@ public class BarrelClimberTests : GameTest
         Type("right", "right", "up", "up", "left", "left");
         Assert.Equal(100, MainGameSystem.score);
         Assert.True(player.position.y > start.y + 3); // on the ledge
+    }
+
+    // The floors reach as far as the climber may walk each side of the view: it stays on them, barrels or not.
+    [Fact]
+    public void TheClimberWalkingOnAtEitherEndStaysOnTheFloor()
+    {
+        var player = Climber();
+        float floor = player.position.y;
+
+        Type("right", "wait 600");
+        Assert.Equal(6.5f, player.position.x, 1);
+        Assert.Equal(floor, player.position.y, 1);
+        Type("left", "wait 600");
+        Assert.Equal(-6.5f, player.position.x, 1);
+        Assert.Equal(floor, player.position.y, 1);
+    }
+
+    // A main session of BarrelClimber, a second in: its climber.
+    static Transform Climber()
+    {
+        MainGameScene.Hand(new[] { "BarrelClimber" });
+        SceneManager.LoadScene("MainGame");
+        Frames(61);
+        return EngineHost.Live<BarrelClimberSystem>().Single().player.transform;
     }
 
     // Arcade: after one room above the first, the finish area; its goal ends the level.

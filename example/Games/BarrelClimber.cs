@@ -1,7 +1,8 @@
 // The BarrelClimber micro-game (climb past barrels and logs): BarrelClimberSystem lays rooms upward from the sections
 // of its source tilemap (cells of two thirds of a unit, a separator row between sections; ladders are drawn, the rest
-// is solid on layer 6). The first room: a floor with a barrel spawner at the left, a ladder up to a ledge with a gem;
-// then a room with a spring and a spark, and one with a log spawner.
+// is solid on layer 6). The floors reach past the 6.5 units each side of the camera that the climber may walk. The
+// first room: a floor with a barrel spawner at the left, a ladder up to a ledge with a gem; then a room with a spring
+// and a spark, and one with a log spawner.
 using System.Linq;
 using UnityEngine;
 using static Build;
@@ -30,7 +31,7 @@ public static class BarrelClimberPack
         MainArcadeScene.Frame(root, system.game, new GeneralArcade.Level { levelName = "CLIMB", param1 = 1, timer = 60 });
         Sprite goalMark = Blank("goalMark");
         var finish = Grid(root, "Finish", Cell);
-        Fill(finish, Blank("brick"), -9, 0, 8, 0);
+        Fill(finish, Blank("brick"), -10, 0, 9, 0);
         Fill(finish, system.ladderTop, -6, 0, -6, 0);
         Fill(finish, goalMark, -3, 1, -3, 1);
         Fill(finish, system.separator, 0, 10, 0, 10);
@@ -67,19 +68,19 @@ public static class BarrelClimberPack
         Sprite brick = Blank("brick"), gemMark = Blank("gemMark"), barrelMark = Blank("barrelMark"),
             springMark = Blank("springMark"), sparkMark = Blank("sparkMark"), logMark = Blank("logMark");
         var source = Grid(root, "Source", Cell);
-        Fill(source, brick, -9, 0, 8, 0);
-        Fill(source, brick, -9, 5, 8, 5);
+        Fill(source, brick, -10, 0, 9, 0);
+        Fill(source, brick, -10, 5, 9, 5);
         Fill(source, system.ladderTop, 4, 5, 4, 5);
         Fill(source, system.ladder, 4, 1, 4, 4);
         Fill(source, gemMark, 0, 6, 0, 6);
         Fill(source, barrelMark, -9, 1, -9, 1);
         Fill(source, system.separator, 0, 11, 0, 11);
-        Fill(source, brick, -9, 12, 8, 12);
+        Fill(source, brick, -10, 12, 9, 12);
         Fill(source, springMark, 2, 13, 2, 13);
-        Fill(source, brick, 0, 16, 8, 16);
+        Fill(source, brick, 0, 16, 9, 16);
         Fill(source, sparkMark, 6, 17, 6, 17);
         Fill(source, system.separator, 0, 22, 0, 22);
-        Fill(source, brick, -9, 23, 8, 23);
+        Fill(source, brick, -10, 23, 9, 23);
         Fill(source, logMark, -9, 28, -9, 28);
         Fill(source, system.separator, 0, 33, 0, 33);
         // The long ladder at the left, from floor to floor through every room.
