@@ -37,6 +37,13 @@ public static class Registry
     // A micro-game: its Gamepack, its place in the player's progression and its icons; shows says what its screen shows.
     public static void Game(string name, int unlockLevel, GameObject prefab, Func<Game, string> shows = null, string genre = "Action")
     {
+        Gamepack(name, prefab, shows);
+        Progression.Add(new InputManager.GameProgression { gameName = name, genre = genre, unlockLevel = unlockLevel });
+    }
+
+    // A micro-game's Gamepack and icons, out of the progression: no session deals it.
+    public static void Gamepack(string name, GameObject prefab, Func<Game, string> shows)
+    {
         Prefab("Gamepacks/" + name, prefab);
         // Its camera carries what every micro-game's camera does: the pixel-perfect view and the listener, which Game
         // turns off when the game plays on one screen of a two-player session.
@@ -46,7 +53,6 @@ public static class Registry
             cam.gameObject.AddComponent<UnityEngine.U2D.PixelPerfectCamera>();
             cam.gameObject.AddComponent<AudioListener>();
         }
-        Progression.Add(new InputManager.GameProgression { gameName = name, genre = genre, unlockLevel = unlockLevel });
         Icons.Add(new InputManager.GameIcons
         {
             gameName = name, sprite = Build.Blank(name), arcade = Build.Blank(name + "Arcade"),

@@ -257,4 +257,16 @@ public class RacingTests : GameTest
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.Single(EngineHost.Live<RacingTemplate>());
     }
+
+    // So it is out of the progression: the daily challenge (level 10, as the hub's) deals it on no day of the year.
+    [Fact]
+    public void NoDayOfTheDailyChallengeDealsTheRacingTemplate()
+    {
+        var progression = new GameObject("Progression").AddComponent<GameProgression>();
+        for (int day = 9497; day < 9862; day++) // 2026
+        {
+            progression.GetChallengeGameList(out string racing, day, 10);
+            Assert.NotEqual("Race_Template", racing);
+        }
+    }
 }
