@@ -1,7 +1,8 @@
 // The start: `dotnet run --project example -- [SCENE [GAME...]]`. It builds the game's first scene (InputManager,
 // SaveSystem, player 1's GameInputHandler) with every scene and prefab registered, then loads SCENE (the first scene,
 // SlotSelect, when none is named); `MainGame GAME...` hands the named games on to the session as the hub's pipes do; `MainArcade GAME` hands
-// an arcade run of GAME on as the hall's cabinet does; `ArcadeMode GAME...` gives the save those games' cabinets.
+// an arcade run of GAME on as the hall's cabinet does; `ArcadeMode GAME...` adds those games' cabinets to the
+// save's.
 // It then plays PlayerInput's part: each line typed on standard input (left, right, up, down, stop, button, pause,
 // wait N, p2 LINE) becomes input to GameInputHandler, frames advance at 60 a second, and the state the player sees is
 // printed whenever it changes. The save folder is $ARCADE_DATA, or a temporary folder.
@@ -24,7 +25,7 @@ class Example
         string scene = args.Length > 0 ? args[0] : "SlotSelect";
         if (scene.StartsWith("MainGame")) MainGameScene.Hand(args.Skip(1).ToArray());
         if (scene == "MainArcade" && args.Length > 1) MainArcadeScene.Hand(args[1]);
-        if (scene == "ArcadeMode") ArcadeModeScene.Own(args.Skip(1).ToArray());
+        if (scene == "ArcadeMode" && args.Length > 1) ArcadeModeScene.Own(args.Skip(1).ToArray());
         SceneManager.LoadScene(scene);
         if (scene == "MainGameMP") MainGameMPScene.Hand(args.Skip(1).ToArray());
 

@@ -182,11 +182,11 @@ public class ArcadeModeScene
         return hud;
     }
 
-    // The start's hand-on for `ArcadeMode GAME...`: the save owns those games' cabinets (besides the ones unlocked).
+    // The start's hand-on for `ArcadeMode GAME...`: those games' cabinets are added to the ones the save owns.
     public static void Own(string[] games)
     {
         var save = SaveSystem.Instance.GetSaveData();
-        save.arcadesBought = games.ToList();
+        save.arcadesBought = (save.arcadesBought ?? Enumerable.Empty<string>()).Union(games).ToList();
     }
 
     // What the player sees: the HUD's total score and next unlock, the coins, where the character stands, each
