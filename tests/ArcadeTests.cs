@@ -116,7 +116,7 @@ public class ArcadeTests : GameTest
     [Fact]
     public void TheCabinetTakesACoinPlaysToGameOverPutsTheScoreInItsTableAndPlaysAgain()
     {
-        SaveSystem.Instance.GetSaveData().numCoins = 2;
+        SaveSystem.Instance.GetSaveData().arcadeCoins = 2;
         MicroGame("Coins").transform.Find("Coin").GetComponent<Collectable>().collectScore = 750;
         ArcadeScene.Create("Coins");
         Frames(2);
@@ -137,6 +137,25 @@ public class ArcadeTests : GameTest
 
         Type("wait 300", "button", "wait 30");
         Assert.Equal("screen=play coins=00 score=000000 lives=3", Registry.ShowScene("Arcade"));
+    }
+
+    // The hall's coin-op cabinet opens the cabinet's scene, where a press with none of the save's coins does nothing
+    // and one with a coin takes it and starts the game.
+    [Fact]
+    public void TheHallsCoinOpCabinetTakesOneOfTheSavesCoinsPerGame()
+    {
+        var save = SaveSystem.Instance.GetSaveData();
+        save.totalScore = 2000;
+        OpenHall("CoinOp");
+        Type("right", "wait 20", "stop", "button", "wait 60");
+        Assert.Equal("Arcade", Scene);
+        Type("button", "wait 30");
+        Assert.Equal("screen=title coins=00 score=000000", Registry.ShowScene(Scene));
+
+        save.arcadeCoins = 1;
+        Type("button", "wait 30");
+        Assert.StartsWith("screen=play coins=00 ", Registry.ShowScene(Scene));
+        Assert.Equal(0, save.arcadeCoins);
     }
 
     [Fact]

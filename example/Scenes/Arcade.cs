@@ -1,6 +1,6 @@
-// The coin-op cabinet (the "Arcade" scene that a hub pipe's sceneToLoad names): ArcadeSystem with the cabinet's coin,
-// ticket, score and life digits, and one ArcadeGame attract screen (title, "insert coin", the table of ten high scores,
-// the game-over screen with the tickets won) for the game it plays, ShootingGallery.
+// The coin-op cabinet (the "Arcade" scene that its cabinet in the arcade hall opens): ArcadeSystem with the cabinet's
+// coin, ticket, score and life digits, and one ArcadeGame attract screen (title, "insert coin", the table of ten high
+// scores, the game-over screen with the tickets won) for the game it plays, ShootingGallery.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -9,7 +9,20 @@ using static Build;
 
 public static class ArcadeScene
 {
-    public static void Register() => Registry.Scene("Arcade", () => Create("ShootingGallery"), Shows);
+    // The cabinet's entry in the arcade catalogue (with its icons): a cabinet of the hall whose entry names this scene
+    // opens it; added before the games' entries, it comes after ShootingGallery's, the first.
+    public static void Register()
+    {
+        Registry.Scene("Arcade", () => Create("ShootingGallery"), Shows);
+        Registry.Arcades.Add(new InputManager.ArcadeData
+        {
+            gameName = "CoinOp", arcadePrefabName = "scene:Arcade", topScore = 1000, gameplayLevel = 20, pregameTransition = "", progression = ""
+        });
+        Registry.Icons.Add(new InputManager.GameIcons
+        {
+            gameName = "CoinOp", sprite = Blank("CoinOp"), arcade = Blank("CoinOpArcade"), arcadeScreen1 = Blank("CoinOpScreen1"), arcadeScreen2 = Blank("CoinOpScreen2")
+        });
+    }
 
     static ArcadeSystem current;
 

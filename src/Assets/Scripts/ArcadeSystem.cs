@@ -181,7 +181,7 @@ public class ArcadeSystem : InputListener
         UpdateNum(scoreImages, (Int32)MainGameSystem.score);
         if (SaveSystem.Instance != null)
         {
-            UpdateNum(coinImages, (Int32)SaveSystem.Instance.GetSaveData().numCoins);
+            UpdateNum(coinImages, (Int32)SaveSystem.Instance.GetSaveData().arcadeCoins);
 
         }
         if (pendingTickets > 0)

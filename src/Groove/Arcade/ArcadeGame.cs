@@ -59,12 +59,12 @@ public class ArcadeGame : InputListener
         base.ButtonPressed();
         if (state == State.titleScreen || state == State.highScoreShown)
         {
-            if (SaveSystem.Instance.GetSaveData().numCoins > 0)
+            if (SaveSystem.Instance.GetSaveData().arcadeCoins > 0)
             {
                 InputManager.PlaySFX(system.coin, false);
                 state = State.insertCoin;
                 timerV = 0;
-                SaveSystem.Instance.GetSaveData().numCoins--;
+                SaveSystem.Instance.GetSaveData().arcadeCoins--;
                 savePending = true;
             }
         }
