@@ -15,7 +15,7 @@ public static class HShooterPack
         Registry.Shows("HShooterArcade", ShowsArcade);
         Registry.Arcades.Add(new InputManager.ArcadeData
         {
-            gameName = "HShooter", arcadePrefabName = "HShooterArcade", gameplayLevel = 100, pregameTransition = "HShooter"
+            gameName = "HShooter", arcadePrefabName = "HShooterArcade", gameplayLevel = 100, pregameTransition = "HShooter", progression = "3Lives"
         });
     }
 
