@@ -35,8 +35,8 @@ public class BreakoutTests : GameTest
         Assert.Equal(expected, names);
     }
 
-    // The arcade form: the first round gives two balls, one a life; with the paddle left still, both are lost and
-    // the game is over, handing on to the arcade's end screen.
+    // The arcade form: the first round gives two balls, one a life; with the paddle left still, both are lost (the
+    // last one played too, released as the first) and the game is over, handing on to the arcade's end screen.
     [Fact]
     public void InArcadeLosingEveryBallEndsTheGame()
     {
@@ -45,13 +45,14 @@ public class BreakoutTests : GameTest
         Assert.Contains("arcade=play level=ROUND_1", Host.State());
 
         Type("up", "stop");
-        bool gameOver = false;
+        bool lastBall = false, gameOver = false;
         for (int i = 0; i < 200 && SceneManager.GetActiveScene().name == "MainArcade"; i++)
         {
-            Frames(10);
+            Type("up", "stop", "wait 10");
+            lastBall |= Host.State().Contains("lives=0 arcade=play") && Host.State().Contains(" balls=0 ");
             gameOver |= Host.State().Contains("lives=0 arcade=game over");
         }
-        Assert.True(gameOver);
+        Assert.True(lastBall && gameOver);
         Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }
 

@@ -57,6 +57,7 @@ public static class BreakoutPack
         var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
             new GeneralArcade.Level { levelName = "ROUND 1", gameLevelIdx = 0, param1 = 1, param2 = 1, param3 = 2 },
             new GeneralArcade.Level { levelName = "ROUND 2", gameLevelIdx = 1, param1 = 2, param2 = 20, param3 = 3 });
+        frame.gameOverOnNoLives = false;
         frame.playerBase = system.player.gameObject;
         return root;
     }
