@@ -28,15 +28,15 @@ public class DragonShooterTests : GameTest
         Assert.Contains("gems=1 powerups=1", Host.State());
     }
 
-    // Arcade: nothing in the game sets arcadeSuccessFinish, so a level flown up at full speed still ends by its
-    // timer, as game over.
+    // Arcade: the level flown up at full speed reaches its finish area, whose goal in the dragon's column completes
+    // it before its timer ends.
     [Fact]
-    public void InArcadeTheLevelEndsByItsTimerAsGameOver()
+    public void InArcadeTheLevelCompletesAtTheGoalOfItsFinishArea()
     {
         PlayArcade("DragonShooter");
-        Type("wait 30", "button", "wait 260", "up", "up", "up", "up", "up", "up", "stop", "wait 600");
+        Type("wait 30", "button", "wait 260", "up", "wait 400", "stop");
         var frame = EngineHost.Live<GeneralArcade>().Single();
-        Assert.True(frame.gameOver.activeSelf);
-        Assert.False(frame.levelCompleteScreen.activeSelf);
+        Assert.True(frame.levelCompleteScreen.activeSelf);
+        Assert.False(frame.gameOver.activeSelf);
     }
 }

@@ -20,14 +20,20 @@ public static class DragonShooterPack
     }
 
     // The arcade form: the Gamepack in the GeneralArcade frame, one timed level: param1 rooms of the town, then its
-    // finish area (the level's arcadeEnd: open grass) again and again. Nothing in the game finishes the level.
+    // finish area (the level's arcadeEnd: open grass) again and again, with a goal in the dragon's column that sends
+    // "FinishLevel" to the game, which the frame receives.
     static GameObject Arcade()
     {
         var root = Create("DragonShooter_Arcade");
         var sys = root.GetComponent<DragonShooterSystem>();
+        Sprite goalMark = Blank("goalMark");
         var finish = Tiles(root, "FinishArea", sys.grass, -7, 0, 7, 19);
         finish.SetTile(new Vector3Int(0, 20, 0), Tile(sys.separator));
+        finish.SetTile(new Vector3Int(-1, 2, 0), Tile(goalMark));
         sys.levels[0].arcadeEnd = finish;
+        var goal = Pickup(root, "Goal", 500);
+        goal.message = "FinishLevel";
+        sys.objectReplace = sys.objectReplace.Append(new Utils.ObjectAndTileReplace { sprite = goalMark, newTileSprite = sys.grass, obj = goal.gameObject }).ToArray();
         var frame = MainArcadeScene.Frame(root, root.GetComponent<Game>(),
             new GeneralArcade.Level { levelName = "TOWN", gameLevelIdx = 0, param1 = 1, timer = 10 });
         frame.startingLives = 0;
