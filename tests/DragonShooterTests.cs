@@ -14,7 +14,7 @@ public class DragonShooterTests : GameTest
 
         Type("button", "button");
         Assert.Equal(720, MainGameSystem.score);
-        Assert.Contains("enemies=1", Host.State());
+        Assert.Contains("enemies=3", Host.State());
     }
 
     // While a power-up waits on screen, a broken crate leaves a gem: one power-up at a time.

@@ -1,6 +1,6 @@
 // The DragonShooter Gamepack: the dragon flies up over a town built from one room of the level map, again and again:
 // buildings that its shots burn (20 a tile), a crate that leaves a gem or a power-up, and a tank, a tower that shoots,
-// a boat and a plane, each worth its score.
+// a boat and a plane, each worth its score, and a pair of Tesla towers that lays sparks between them.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -62,6 +62,7 @@ public static class DragonShooterPack
 
         // One room of twenty rows of grass: a building in the dragon's column, two crates near it, and the enemies.
         Sprite tank = Blank("tank"), tower = Blank("tower"), boat = Blank("boat"), plane = Blank("plane");
+        Sprite teslaLeft = Blank("teslaLeft"), teslaRight = Blank("teslaRight");
         var room = Tiles(root, "Town", sys.grass, -7, 0, 7, 19);
         room.SetTile(new Vector3Int(0, 20, 0), Tile(sys.separator));
         room.SetTile(new Vector3Int(-1, 4, 0), Tile(sys.buildings[0]));
@@ -71,6 +72,8 @@ public static class DragonShooterPack
         room.SetTile(new Vector3Int(-1, 12, 0), Tile(tower));
         room.SetTile(new Vector3Int(4, 15, 0), Tile(boat));
         room.SetTile(new Vector3Int(-1, 18, 0), Tile(plane));
+        room.SetTile(new Vector3Int(2, 7, 0), Tile(teslaLeft));
+        room.SetTile(new Vector3Int(6, 7, 0), Tile(teslaRight));
         sys.levels = new[] { new DragonShooterSystem.DragonShooterLevel { source = room, source2 = room, arcadeEnd = room } };
         sys.target = Tiles(root, "Target");
         sys.target.transform.localPosition = new Vector3(0, -4, 0);
@@ -89,10 +92,20 @@ public static class DragonShooterPack
             Enemy<DragonShooterTower>(root, sys, "Tower", tower, 300, 3),
             Enemy<DragonShooterBoat>(root, sys, "Boat", boat, 200, 2),
             Enemy<DragonShooterPlane>(root, sys, "Plane", plane, 200, 1),
+            Enemy<DragonShooterTesla>(root, sys, "TeslaLeft", teslaLeft, 200, 2, 6),
+            Enemy<DragonShooterTesla>(root, sys, "TeslaRight", teslaRight, 200, 2, 6),
         };
         var towerEnemy = sys.objectReplace[1].obj.GetComponent<DragonShooterTower>();
         towerEnemy.startShootTimer = 1;
         towerEnemy.shootIntervalTimer = 2;
+        // The Tesla pair (on the walls' layer, which each one's ray looks along for the other) and the spark between.
+        var spark = Piece(root, "TeslaSpark", 9, 0.8f);
+        foreach (var tesla in sys.objectReplace.Skip(4).Select(pair => pair.obj.GetComponent<DragonShooterTesla>()))
+        {
+            tesla.teslaSpark = spark;
+            tesla.downSprite = Blank("teslaDown");
+        }
+        sys.objectReplace[4].obj.GetComponent<DragonShooterTesla>().leftTesla = true;
 
         sys.player = Child(root, "Dragon", -0.5f, -3);
         sys.playerRen = sys.player.AddComponent<SpriteRenderer>();
@@ -102,9 +115,9 @@ public static class DragonShooterPack
     }
 
 
-    static Utils.ObjectAndTileReplace Enemy<T>(GameObject root, DragonShooterSystem sys, string name, Sprite sprite, int score, int hp) where T : DragonShooterEnemy, new()
+    static Utils.ObjectAndTileReplace Enemy<T>(GameObject root, DragonShooterSystem sys, string name, Sprite sprite, int score, int hp, int layer = 9) where T : DragonShooterEnemy, new()
     {
-        var go = Piece(root, name, 9, 0.8f);
+        var go = Piece(root, name, layer, 0.8f);
         var enemy = go.AddComponent<T>();
         enemy.system = sys;
         enemy.score = score;
@@ -113,14 +126,15 @@ public static class DragonShooterPack
         return new Utils.ObjectAndTileReplace { sprite = sprite, newTileSprite = sys.grass, obj = go };
     }
 
-    // The enemies, gems and power-ups on the way, the buildings burned, and where the dragon is.
+    // The enemies, gems and power-ups on the way, the Tesla pair's sparks, the buildings burned, and where the dragon is.
     static string Shows(Game game)
     {
         var sys = game.GetComponent<DragonShooterSystem>();
-        int enemies = 0, gems = 0, powerups = 0, burned = 0;
+        int enemies = 0, gems = 0, powerups = 0, sparks = 0, burned = 0;
         foreach (Transform t in sys.objectBase.transform)
         {
             if (t.GetComponent<DragonShooterEnemy>() != null) enemies++;
+            if (t.name.StartsWith("TeslaSpark")) sparks++;
             if (t.GetComponent<Collectable>() != null) gems++;
             else if (t.gameObject.layer == 7) powerups++;
         }
@@ -128,6 +142,6 @@ public static class DragonShooterPack
         for (int x = cells.xMin; x < cells.xMax; x++)
             for (int y = cells.yMin; y < cells.yMax; y++)
                 if (sys.target.GetTile<Tile>(new Vector3Int(x, y, 0))?.sprite == sys.concrete) burned++;
-        return $"enemies={enemies} gems={gems} powerups={powerups} burned={burned} x={Mathf.RoundToInt(sys.player.transform.position.x)}";
+        return $"enemies={enemies} gems={gems} powerups={powerups} sparks={sparks} burned={burned} x={Mathf.RoundToInt(sys.player.transform.position.x)}";
     }
 }
