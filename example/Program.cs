@@ -4,7 +4,8 @@
 // an arcade run of GAME on as the hall's cabinet does; `ArcadeMode GAME...` gives the save those games' cabinets.
 // It then plays PlayerInput's part: each line typed on standard input (left, right, up, down, stop, button, pause,
 // wait N, p2 LINE) becomes input to GameInputHandler, frames advance at 60 a second, and the state the player sees is
-// printed whenever it changes. The save folder is $ARCADE_DATA, or a temporary folder.
+// printed whenever it changes, until the input ends or the game quits (Application.Quit). The save folder is
+// $ARCADE_DATA, or a temporary folder.
 using System;
 using System.IO;
 using System.Linq;
@@ -31,7 +32,7 @@ class Example
         string last = null;
         void Frames(int n)
         {
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < n && !EngineHost.Quitting; i++)
             {
                 EngineHost.Step();
                 string state = Host.State();
@@ -40,7 +41,7 @@ class Example
         }
         Frames(1);
         string line;
-        while ((line = Console.ReadLine()) != null)
+        while (!EngineHost.Quitting && (line = Console.ReadLine()) != null)
             foreach (int frames in host.Command(line)) Frames(frames);
     }
 

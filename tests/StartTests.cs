@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -109,6 +110,17 @@ public class StartTests : GameTest
         Assert.Equal("MainMenu", MainGameSystem.returnGameScene);
         Frames(60);
         Assert.Contains("game=", State);
+    }
+
+    [Fact]
+    public void TheHubsQuitPipeSavesAndQuits()
+    {
+        Load("MainMenu");
+        Assert.False(File.Exists(Path.Combine(dataPath, "gamesave-retro.data")));
+        Type("right", "right", "right", "stop", "wait 60");
+
+        Assert.True(EngineHost.Quitting);
+        Assert.True(File.Exists(Path.Combine(dataPath, "gamesave-retro.data")));
     }
 
     [Fact]

@@ -65,7 +65,7 @@ public class MainMenuScene
             Box(root, "Ground", x, -0.5f, 14, 1, 6);
 
         // The start room: the intro door on the left wall, the session pipe, the character who talks, the pipe to the
-        // worlds room, the mall in its window.
+        // worlds room, the quit pipe in the right wall (ExitPipe: it saves and quits), the mall in its window.
         var door = Box(root, "IntroDoor", StartRoom - 6.25f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<IntroDoor>();
         door.area1 = Sprite(door.gameObject, "DoorClosed").gameObject;
         doorOpen = door.area2 = Sprite(door.gameObject, "DoorOpen").gameObject;
@@ -82,6 +82,8 @@ public class MainMenuScene
         var worlds = Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
         worlds.signalObject = mom.gameObject;
         worlds.signalMessage = "CancelEvent";
+        var exit = Collectable<ExitPipe>("ExitPipe", StartRoom + 6.25f, 0.5f, 0.5f);
+        exit.menuManager = manager;
         Mall();
         Child<PlaySFXOnAwake>(root, "HubJingle").audioClip = Clip("hub");
         Sprite(root, "Sky", StartRoom, 3).gameObject.AddComponent<FollowCamera>().cam = cam.transform;

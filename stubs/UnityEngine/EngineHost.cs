@@ -27,6 +27,9 @@ namespace UnityEngine
         /// <summary>Application.persistentDataPath.</summary>
         public static string DataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "unity-standin");
 
+        /// <summary>Set by Application.Quit: the host ends its run.</summary>
+        public static bool Quitting { get; internal set; }
+
         /// <summary>A prefab: an object outside the scene that gets no messages; build its children under it, then components.</summary>
         public static GameObject Prefab(string name) => new GameObject(name) { isAsset = true };
 
@@ -90,6 +93,7 @@ namespace UnityEngine
             Exceptions.Clear();
             pendingScene = null;
             activeScene = "";
+            Quitting = false;
             Time.timeScale = 1;
             Steamworks.SteamUserStats.Clear();
         }

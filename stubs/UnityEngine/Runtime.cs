@@ -47,7 +47,7 @@ namespace UnityEngine
     public static class Application
     {
         public static string persistentDataPath => EngineHost.DataPath;
-        public static void Quit() { }
+        public static void Quit() => EngineHost.Quitting = true;
     }
 
     public static class Screen
