@@ -116,7 +116,7 @@ public class MainMenuScene
         SaveState("World2Sold", EnableOnSaveState.CheckState.WorldPurchased, 1, EnableOnSaveState.EnableState.DisableOn, world2Sale);
         world2Pipe.SetActive(false);
 
-        manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 1, 0.5f, 2, 6).gameObject;
+        manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 3, 0.5f, 6, 6).gameObject;
         manager.arcadeUnlock = Hidden(Sprite(root, "ArcadeUnlock", WorldsRoom + 5.75f, 2.5f).gameObject);
         Pipe("DuoPipe", WorldsRoom + 6.25f, 1, HUDManager.HUDMode.Multiplayer, right: true);
 
