@@ -123,6 +123,31 @@ public class StartTests : GameTest
         Assert.True(File.Exists(Path.Combine(dataPath, "gamesave-retro.data")));
     }
 
+    // The store's cabinet for sale is refused for fewer than 25 coins and sold for 25; the owned cabinet's run ends back
+    // in the store, at the cabinet.
+    [Fact]
+    public void TheHubsStoreSellsACabinetForCoinsAndItsRunReturnsToTheStore()
+    {
+        MainMenuManager.returnState = 1;
+        SaveSystem.Instance.GetSaveData().arcadeCoins = 24;
+        Load("MainMenu");
+        Type("button", "wait 480", "right", "stop", "button", "wait 30");
+        Assert.Contains("room=store level=1 next= score=0 coins=24 x=123 sale@122=ShootingGallery sale@125=Breakout", State);
+
+        SaveSystem.Instance.GetSaveData().arcadeCoins = 25;
+        Type("button", "wait 30");
+        Assert.Contains("coins=00 x=123 cabinet@127=ShootingGallery sale@122=Breakout sale@125=Dungeon", State);
+        Assert.Equal(new[] { "ShootingGallery" }, SaveSystem.Instance.GetSaveData().arcadesBought);
+
+        Type("right", "stop", "right", "stop", "button", "wait 200");
+        Assert.Equal("MainArcade", Scene);
+        Type("wait 30", "button", "wait 2400");
+        for (int i = 0; i < 6 && Scene != "MainMenu"; i++) Type("button", "wait 10");
+        Type("wait 60");
+        Assert.Contains("room=store", State);
+        Assert.True(State.Contains("x=128 cabinet@127=ShootingGallery,help sale@122=Breakout sale@125=Dungeon"), State);
+    }
+
     [Fact]
     public void TheDisableRoomsGateOpensAtLevelSix()
     {

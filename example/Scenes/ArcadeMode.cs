@@ -34,10 +34,7 @@ public class ArcadeModeScene
         character = Character(root, cam);
 
         // The attendant, who says what arcade mode holds and celebrates a new cabinet.
-        speak = Child<Speak>(root, "Speak", 0, 5);
-        speak.baseDialog = Child(speak.gameObject, "Dialog");
-        speak.digit = Sprite(speak.gameObject, "Letter");
-        speak.dialogsfx = Child<AudioSource>(speak.gameObject, "Voice");
+        speak = Speaker(root, 0);
         var mom = Box(root, "Attendant", 9.2f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<MomSpeakTrigger>();
         mom.speak = speak;
         mom.speakType = MomSpeakTrigger.SpeakType.ArcadeMode;
@@ -60,6 +57,16 @@ public class ArcadeModeScene
         hud = Hud(root, cam, character);
         root.SetActive(true);
         return this;
+    }
+
+    // The attendant's speech bubble, high over the cabinets (the hall's, and the hub's store's).
+    public static Speak Speaker(GameObject root, float x)
+    {
+        var speak = Child<Speak>(root, "Speak", x, 5);
+        speak.baseDialog = Child(speak.gameObject, "Dialog");
+        speak.digit = Sprite(speak.gameObject, "Letter");
+        speak.dialogsfx = Child<AudioSource>(speak.gameObject, "Voice");
+        return speak;
     }
 
     // The hall's character: the platform character with no game of its own, on a screen that does not scroll.
@@ -115,7 +122,7 @@ public class ArcadeModeScene
 
     // The leaderboard (ChallengeModes, out of the player's way): its global and friends boards, each a column of
     // separator tiles for the title row and the entries.
-    static ChallengeModes Leaderboard(GameObject root, PlatformerCharacter character)
+    public static ChallengeModes Leaderboard(GameObject root, PlatformerCharacter character)
     {
         var board = Child<ChallengeModes>(root, "Leaderboard", 30, 30);
         board.separator = Blank("separator");
@@ -182,6 +189,25 @@ public class ArcadeModeScene
         return hud;
     }
 
+    // Each cabinet of a MainMenuArcade (owned: its game, "locked", "help" when the player stands at it; for sale: its
+    // game or "sold out").
+    public static string Cabinets(MainMenuArcade arcade)
+    {
+        string s = "";
+        foreach (Transform t in arcade.transform)
+        {
+            if (!t.gameObject.activeSelf) continue;
+            var owned = t.GetComponent<ArcadePlayInst>();
+            var sale = t.GetComponent<ArcadeSaleInst>();
+            string game = t.GetComponent<SpriteRenderer>().sprite.name.Replace("Arcade", "");
+            if (owned != null)
+                s += $" cabinet@{(int)t.position.x}={game}" + (owned.locked != null && owned.locked.activeSelf ? ",locked" : "") + (owned.help.activeSelf ? ",help" : "");
+            else if (sale != null)
+                s += $" sale@{(int)t.position.x}=" + (sale.sale.activeSelf ? game : "sold-out");
+        }
+        return s;
+    }
+
     // The start's hand-on for `ArcadeMode GAME...`: the save owns those games' cabinets (besides the ones unlocked).
     public static void Own(string[] games)
     {
@@ -196,17 +222,7 @@ public class ArcadeModeScene
     {
         string s = $"score={Text(hud.HUD, 6, 8, 10)} next={Text(hud.HUD, 5, 9, 8)} " +
                    $"coins={SaveSystem.Instance.GetSaveData().arcadeCoins} x={(int)Math.Round(character.transform.position.x)}";
-        foreach (Transform t in arcade.transform)
-        {
-            if (!t.gameObject.activeSelf) continue;
-            var owned = t.GetComponent<ArcadePlayInst>();
-            var sale = t.GetComponent<ArcadeSaleInst>();
-            string game = t.GetComponent<SpriteRenderer>().sprite.name.Replace("Arcade", "");
-            if (owned != null)
-                s += $" cabinet@{(int)t.position.x}={game}" + (owned.locked.activeSelf ? ",locked" : "") + (owned.help.activeSelf ? ",help" : "");
-            else if (sale != null)
-                s += $" sale@{(int)t.position.x}=" + (sale.sale.activeSelf ? game : "sold-out");
-        }
+        s += Cabinets(arcade);
         if (!hud.IsCloserEnded()) s += " closing";
         if (challenge.leaderboard.gameObject.activeSelf)
             s += " leaderboard=" + string.Join(",", Enumerable.Range(3, 3).Select(i => Regex.Replace(Text(challenge.leaderboard, 0, 20 - i, 24), " +", " ")).Where(r => r != ""));

@@ -3,8 +3,8 @@
 // (MainMenuMom), the session pipe, the intro door, the mall seen through a window, the pipe to the worlds room; the
 // worlds room (the world pipes, a world for sale, the pipes of the settings and of the disable room, this one behind its
 // level gate, the two-player room's pipe behind the arcade lock); the two-player room (MPMainMenu: its left and right
-// pipes); the disable and settings rooms. Credits and the arcade store have their camera and pipe places for their
-// issues to fill. The HUD shows level, next score, score and coins.
+// pipes); the disable and settings rooms; the credits room; the arcade store (its cabinets for sale and the save's own).
+// The HUD shows level, next score, score and coins.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -25,6 +25,7 @@ public class MainMenuScene
     public GameObject doorOpen, disablePipe, world2Pipe;
     public MainMenuSettings settings;
     public MainMenuDisable disable;
+    public MainMenuArcade store;
     Camera cam;
     GameObject root;
 
@@ -156,10 +157,36 @@ public class MainMenuScene
         disable = MainMenuDisable.Create(root, disablePipe.GetComponent<MainMenuPipe>(), disableBack, character, cam, progression, DisableRoom);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
         settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
+        Store();
+
+        // The credits room (its art a blank): in by the pipe two steps left in the start room, back on its left wall.
+        Pipe("CreditsPipe", StartRoom - 2 * Step, 8, HUDManager.HUDMode.Credits);
+        Pipe("CreditsBackPipe", CreditsRoom - 6.25f, 9, HUDManager.HUDMode.Play, down: true);
+        Sprite(root, "Credits", CreditsRoom, 3);
 
         Hud(progression);
         root.SetActive(true);
         return this;
+    }
+
+    // The arcade store, in by the pipe in the middle of the worlds room; the camera follows the character there. Back on
+    // its left wall; the cabinets for sale (ArcadeSaleInst, bought with the save's coins) one and two steps right of the
+    // way in, each under its buy block; the save's own cabinets (ArcadePlayInst) from three steps right on, whose button
+    // starts their arcade run that returns here; the attendant's bubble over them; the arcade hall's templates.
+    void Store()
+    {
+        Pipe("StorePipe", WorldsRoom, 10, HUDManager.HUDMode.Arcade);
+        Pipe("StoreBackPipe", StoreRoom - 6.25f, 11, HUDManager.HUDMode.Play, down: true);
+        Box(root, "StoreGround", StoreRoom + 15, -0.5f, 20, 1, 6);
+        store = Child<MainMenuArcade>(root, "Store");
+        store.sellingStart = Place("SellingStart", StoreRoom + Step, 0);
+        store.ownedStart = Place("OwnedStart", StoreRoom + 3 * Step, 0);
+        store.spacing = Step;
+        store.numSelling = 2;
+        var owned = store.ownedArcade = ArcadeModeScene.Owned(store.gameObject, character, ArcadeModeScene.Leaderboard(root, character));
+        owned.returnScene = "MainMenu";
+        owned.locked = null;
+        store.sellingArcade = ArcadeModeScene.Selling(store.gameObject, ArcadeModeScene.Speaker(root, StoreRoom));
     }
 
     // The hub's character, also SlotSelect's player and the two-player room's template: the platform character with no
@@ -318,6 +345,7 @@ public class MainMenuScene
                  (multiPlay.rightPipeIn.activeSelf ? " right=in" : "");
         if (room == "settings") s += " " + settings.State();
         if (room == "disable") s += " " + disable.State();
+        if (room == "store") s += ArcadeModeScene.Cabinets(store);
         return s;
     }
 }
