@@ -114,7 +114,7 @@ public class SpeedRunTests : GameTest
         Type("right", "stop", "right", "stop", "right", "stop", "left", "stop", "left", "stop", "button", "wait 80");
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.Equal(101, MainGameSystem.curEvent);
-        Assert.Equal("speedrun_intense", ChallengeModes.challengeLeaderboardName);
+        Assert.Equal("intenseSpeedRun", ChallengeModes.challengeLeaderboardName);
     }
 }
 

@@ -65,12 +65,15 @@ public class MainMenuScene
         foreach (float x in new[] { StartRoom, WorldsRoom, DuoRoom, DisableRoom, SettingsRoom, CreditsRoom, StoreRoom })
             Box(root, "Ground", x, -0.5f, 14, 1, 6);
 
-        // The start room: the intro door on the left wall, the session pipe, the character who talks, the pipe to the
-        // worlds room, the quit pipe in the right wall (ExitPipe: it saves and quits), the mall in its window.
+        // The start room: the intro door on the left wall (once open, a jump takes its way in to the story, "Intro"), the
+        // session pipe, the character who talks, the pipe to the worlds room, the quit pipe in the right wall (ExitPipe:
+        // it saves and quits), the mall in its window.
         var door = Box(root, "IntroDoor", StartRoom - 6.25f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<IntroDoor>();
         door.area1 = Sprite(door.gameObject, "DoorClosed").gameObject;
         doorOpen = door.area2 = Sprite(door.gameObject, "DoorOpen").gameObject;
         door.collectAudio = Clip("door");
+        var way = Box(doorOpen, "WayIn", 0, 2, 1, 1, 7).gameObject.AddComponent<MainMenuCollectable>();
+        way.sceneToLoad = "Intro";
         var session = Collectable<MainMenuCollectable>("PlayPipe", StartRoom - Step);
         session.gameProgression = progression;
         session.playList = Child<GameList>(root, "PlayList");
@@ -103,7 +106,7 @@ public class MainMenuScene
         icons.starIconOnly = Sprite(icons.gameObject, "StarIcon").gameObject;
         icons.bothIcons = Sprite(icons.gameObject, "BothIcons").gameObject;
 
-        Pipe("SettingsPipe", WorldsRoom - Step, 6, HUDManager.HUDMode.Play);
+        var settingsPipe = Pipe("SettingsPipe", WorldsRoom - Step, 6, HUDManager.HUDMode.Play);
         World("World1Pipe", WorldsRoom + Step, 0);
 
         world2Pipe = World("World2Pipe", WorldsRoom + 2 * Step, 1).gameObject;
@@ -152,11 +155,13 @@ public class MainMenuScene
         multiPlay.speak.dialogsfx = Child<AudioSource>(multiPlay.speak.gameObject, "Voice");
         Pipe("DuoBackPipe", DuoRoom - 6.25f, 3, HUDManager.HUDMode.Play, down: true);
 
-        // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
+        // The disable and settings rooms: back on the left wall; walking into the settings room shows the daily best.
         var disableBack = Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
         disable = MainMenuDisable.Create(root, disablePipe.GetComponent<MainMenuPipe>(), disableBack, character, cam, progression, DisableRoom);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
         settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
+        settingsPipe.signalObject = settings.daily.gameObject;
+        settingsPipe.signalMessage = "UpdateValues";
         Store();
 
         // The credits room (its art a blank): in by the pipe two steps left in the start room, back on its left wall.

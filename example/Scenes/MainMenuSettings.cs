@@ -13,7 +13,7 @@ using static Build;
 
 public class MainMenuSettings
 {
-    public const string ChallengeBoard = "challenge_1", SpeedRunBoard = "speedrun", IntenseBoard = "speedrun_intense";
+    public const string ChallengeBoard = "challenge_1", SpeedRunBoard = "speedRun", IntenseBoard = "intenseSpeedRun";
     public ChallengeModes daily;
     public RegularChallenge challenge, speedRun, intenseSpeedRun;
     public DisableToggle dailyBoard, sfx, music, challengeBoard;
