@@ -37,6 +37,18 @@ public static class Build
         return go;
     }
 
+    // The pause menu (hidden until paused): its resume and quit choices, the cursor beside the one chosen.
+    public static PauseMenu PauseMenu(GameObject parent)
+    {
+        var menu = Child<PauseMenu>(parent, "PauseMenu");
+        menu.cursors = new[] { Sprite(menu.gameObject, "ResumeCursor", -2, 0.5f).gameObject, Sprite(menu.gameObject, "QuitCursor", -2, -0.5f).gameObject };
+        Hidden(menu.gameObject);
+        return menu;
+    }
+
+    // What the pause menu shows: nothing, or the choice the cursor is at.
+    public static string Paused(PauseMenu menu) => menu.gameObject.activeSelf ? " paused=" + (menu.cursors[1].activeSelf ? "quit" : "resume") : "";
+
     public static BoxCollider2D Box(GameObject parent, string name, float x, float y, float w, float h, int layer)
     {
         var box = Child<BoxCollider2D>(parent, name, x, y, layer);

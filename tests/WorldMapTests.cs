@@ -46,6 +46,24 @@ public class WorldMapTests : GameTest
         Assert.Contains("map x=0", Host.State());
     }
 
+    // The pause menu's quit: in the standalone level it ends the level, back to the home; on the map it returns to the
+    // hub.
+    [Fact]
+    public void ThePauseMenusQuitEndsTheStandaloneLevelAndLeavesTheMapForTheHub()
+    {
+        SceneManager.LoadScene("WorldMap");
+        Type("wait 60", "button", "wait 60", "up", "stop", "button", "wait 10", "button", "wait 100");
+        Type("pause", "wait 10", "down", "stop");
+        Assert.Contains("scene=WorldMap paused=quit game=PlatformerLevel screen=play", Host.State());
+        Type("button", "wait 120");
+        Assert.Contains("home x=0 y=2 text=\"Let's go!\"", Host.State());
+        Assert.DoesNotContain("game=", Host.State());
+
+        Type("button", "wait 10", "pause", "wait 10", "down", "stop", "button", "wait 10");
+        Assert.Equal("MainMenu", Scene);
+        Assert.Equal(1f, Time.timeScale);
+    }
+
     // With the home done, the path leads to the first level, a session of Dungeon; back from it with a trophy, the
     // level is saved with its medal and the path on to the boss opens.
     [Fact]

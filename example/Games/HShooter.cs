@@ -42,7 +42,7 @@ public static class HShooterPack
         hud.toEnable = new GameObject[0];
         hud.tickAudio = Child<AudioSource>(root, "Tick");
         hud.scoreUpAudio = Clip("scoreUp");
-        hud.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        hud.pauseMenu = PauseMenu(root);
         arcade.arcadeBase = hud;
         arcade.canvasOverlay = hud.canvas;
 

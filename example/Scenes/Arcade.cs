@@ -31,7 +31,7 @@ public static class ArcadeScene
         sys.coinImages = Images(sys.coinsBase, "Coin", 2);
         sys.ticketsImages = Images(sys.ticketsBase, "Ticket", 6);
         sys.scoreSprites = Blanks("", 10);
-        sys.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        sys.pauseMenu = PauseMenu(root);
         sys.coin = Clip("coin");
         sys.ticket = Clip("ticket");
 

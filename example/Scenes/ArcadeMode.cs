@@ -185,7 +185,7 @@ public class ArcadeModeScene
         hud.player = character.gameObject;
         hud.gameProgression = Child<GameProgression>(root, "GameProgression");
         hud.music = Child<AudioSource>(root, "Music");
-        hud.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        hud.pauseMenu = PauseMenu(root);
         return hud;
     }
 

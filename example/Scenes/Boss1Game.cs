@@ -27,7 +27,7 @@ public static class Boss1GameScene
         fight.bossProgress = Child(fight.canvas, "BossProgress").transform;
         fight.flashProgress = Child(fight.canvas, "Flash");
         fight.flashProgress2 = Child(fight.canvas, "Flash2");
-        fight.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        fight.pauseMenu = PauseMenu(root);
         root.SetActive(true);
         return fight;
     }
@@ -38,6 +38,6 @@ public static class Boss1GameScene
         var fight = BossGameSystem.Instance;
         if (fight == null) return "";
         return $"bossHP={BossGameSystem.enemyHP} playerHP={BossGameSystem.playerHP}" + (fight.staticScreen.activeSelf ? " static" : "") +
-               (fight.pauseMenu.gameObject.activeSelf ? " paused" : "");
+               Paused(fight.pauseMenu);
     }
 }

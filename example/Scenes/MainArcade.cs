@@ -41,7 +41,7 @@ public static class MainArcadeScene
         run.endAudio = Clip("end");
         run.scoreUpAudio = Clip("scoreUp");
         run.tickAudio = Child<AudioSource>(root, "Tick");
-        run.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        run.pauseMenu = PauseMenu(root);
         root.SetActive(true);
         return run;
     }
@@ -112,7 +112,7 @@ public static class MainArcadeScene
         arcade.scoreSprites = Blanks("", 10);
         arcade.tickAudio = Child<AudioSource>(hud, "Tick");
         arcade.scoreUpAudio = Clip("scoreUp");
-        arcade.pauseMenu = Child<PauseMenu>(hud, "PauseMenu");
+        arcade.pauseMenu = PauseMenu(hud);
         return arcade;
     }
 
@@ -136,6 +136,6 @@ public static class MainArcadeScene
         if (MainArcadeSystem.totalLives > 0) s += " lives=" + MainArcadeSystem.numLives;
         if (run.arcadeEnds[6].activeSelf) s += " time-up";
         foreach (var frame in EngineHost.Live<GeneralArcade>()) s += " " + ShowFrame(frame);
-        return s + (run.pauseMenu.gameObject.activeSelf ? " paused" : "");
+        return s + Paused(run.pauseMenu);
     }
 }

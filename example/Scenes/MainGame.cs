@@ -45,7 +45,7 @@ public static class MainGameScene
         session.speedRunTimerImages = Images(session.speedRunHUD, "Timer", 4);
         session.scoreSprites = Blanks("", 10);
         session.finishAudio = Clip("finish");
-        session.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        session.pauseMenu = PauseMenu(root);
         events = MainMenuMom.Events(root);
         session.speedRunHUD.SetActive(false);
         session.speedRunFinishHUD.SetActive(false);
@@ -80,7 +80,7 @@ public static class MainGameScene
         string digits = string.Concat(session.scoreImages.Select(i => i.sprite == null ? "0" : i.sprite.name));
         string trophy = session.trophyImage.enabled && session.trophyImage.sprite != null ? " trophy=" + session.trophyImage.sprite.name : "";
         return $"score={MainGameSystem.score} digits={digits}{trophy}" + (session.staticScreen.activeSelf ? " static" : "") +
-               (session.pauseMenu.gameObject.activeSelf ? " paused" : "") +
+               Paused(session.pauseMenu) +
                (MainGameSystem.curEvent is > 0 and < 5 ? $" event={MainGameSystem.curEvent} effects={events.collectionBase.transform.childCount}" +
                 (events.hideObject.activeSelf ? " hidden" : "") : "");
     }

@@ -20,7 +20,7 @@ public static class WorldMapScene
         var manager = Manager = root.AddComponent<WorldMapManager>();
         manager.cam = Child<Camera>(root, "Camera").transform;
         manager.music = Child<AudioSource>(root, "Music");
-        manager.pauseMenu = Child<PauseMenu>(root, "PauseMenu");
+        manager.pauseMenu = PauseMenu(root);
         manager.medals = Blanks("medal", 3);
         manager.hudManager = Hud(root, manager);
 
@@ -135,7 +135,7 @@ public static class WorldMapScene
     static string Shows()
     {
         if (Manager == null) return "";
-        if (!Manager.cam.gameObject.activeSelf) return Manager.pauseMenu.gameObject.activeSelf ? "paused" : "";
+        if (!Manager.cam.gameObject.activeSelf) return Paused(Manager.pauseMenu).Trim();
         var map = Manager.worldData[0].map;
         var hud = Manager.hudManager;
         string Row(int y) => string.Join(" ", Read(hud.HUD, 1, y, 70).Split(' ', System.StringSplitOptions.RemoveEmptyEntries));
@@ -155,6 +155,6 @@ public static class WorldMapScene
         int medals = 0;
         foreach (Vector3Int cell in new[] { 0, 2, 4 }.Select(x => over.WorldToCell(new Vector3(x, 0, 0))))
             if (Manager.medals.Contains(over.GetTile<Tile>(cell)?.sprite)) medals++;
-        return s + $" medals={medals}" + (map.postGameHole.activeSelf ? " hole" : "");
+        return s + $" medals={medals}" + (map.postGameHole.activeSelf ? " hole" : "") + Paused(Manager.pauseMenu);
     }
 }

@@ -420,9 +420,9 @@ public class WorldMap : InputListener
             return;
         }
 
-        if (IsPaused())
+        if (IsPaused() || Time.timeScale == 0)
         {
-            // Ignore button during animations
+            // Ignore button during animations and the pause menu
             return;
         }
 
