@@ -60,6 +60,19 @@ public class ChallengeTests : GameTest
         Assert.DoesNotContain("board=", State);
     }
 
+    // A save holding today's best shows it once the settings pipe is walked into from the worlds room.
+    [Fact]
+    public void WalkingIntoTheSettingsRoomShowsTodaysBest()
+    {
+        MainMenuManager.returnState = 1;
+        SceneManager.LoadScene("MainMenu");
+        Frames(10);
+        SaveSystem.Instance.GetSaveData().dailyChallengeHighScore = new Dictionary<string, int> { ["daily_" + Today + "_10"] = 900 };
+        Type("left", "stop", "button", "wait 300");
+        Assert.Contains("room=settings", State);
+        Assert.Contains("daily=900", State);
+    }
+
     [Fact]
     public void TheDailyBoardOfOneDayIsNotAnothersAndANewDayStartsAfresh()
     {

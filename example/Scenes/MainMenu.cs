@@ -116,6 +116,7 @@ public class MainMenuScene
         purchase.worldNo = 1;
         purchase.score = Child<Score>(world2Sale, "Price", 0, 1.5f);
         purchase.score.digit = Sprite(purchase.score.gameObject, "Digit");
+        purchase.score.permanent = true;
         SaveState("World2Bought", EnableOnSaveState.CheckState.WorldPurchased, 1, EnableOnSaveState.EnableState.EnableOn, world2Pipe);
         SaveState("World2Sold", EnableOnSaveState.CheckState.WorldPurchased, 1, EnableOnSaveState.EnableState.DisableOn, world2Sale);
         world2Pipe.SetActive(false);

@@ -30,6 +30,7 @@ public class MainMenuSettings
         daily.character = manager.character;
         daily.score = Child<Score>(daily.gameObject, "Best", 0, 1.5f);
         daily.score.digit = Sprite(daily.score.gameObject, "Digit");
+        daily.score.permanent = true;
         daily.digit = Sprite(daily.gameObject, "TimeLeft", 0, 2);
         daily.leaderboardButton = Sprite(daily.gameObject, "BoardSign", 1, 0).gameObject;
         daily.separator = Blank("separator");
@@ -71,6 +72,7 @@ public class MainMenuSettings
         c.deterministicValue = 1;
         c.score = Child<Score>(c.gameObject, "Best", 0, 1.5f);
         c.score.digit = Sprite(c.score.gameObject, "Digit");
+        c.score.permanent = true;
         return c;
     }
 
