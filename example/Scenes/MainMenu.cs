@@ -191,6 +191,7 @@ public class MainMenuScene
         store.numSelling = 2;
         var owned = store.ownedArcade = ArcadeModeScene.Owned(store.gameObject, character, ArcadeModeScene.Leaderboard(root, character));
         owned.returnScene = "MainMenu";
+        // no cabinet here waits for its turn, and a run comes back through MainMenuManager.returnState 4, not the hall's place
         owned.locked = null;
         store.sellingArcade = ArcadeModeScene.Selling(store.gameObject, ArcadeModeScene.Speaker(root, StoreRoom));
     }
