@@ -60,6 +60,19 @@ public class ChallengeTests : GameTest
         Assert.DoesNotContain("board=", State);
     }
 
+    // A save holding today's best shows it once the settings pipe is walked into from the worlds room.
+    [Fact]
+    public void WalkingIntoTheSettingsRoomShowsTodaysBest()
+    {
+        MainMenuManager.returnState = 1;
+        SceneManager.LoadScene("MainMenu");
+        Frames(10);
+        SaveSystem.Instance.GetSaveData().dailyChallengeHighScore = new Dictionary<string, int> { ["daily_" + Today + "_10"] = 900 };
+        Type("left", "stop", "button", "wait 300");
+        Assert.Contains("room=settings", State);
+        Assert.Contains("daily=900", State);
+    }
+
     [Fact]
     public void TheDailyBoardOfOneDayIsNotAnothersAndANewDayStartsAfresh()
     {
@@ -114,7 +127,7 @@ public class SpeedRunTests : GameTest
         Type("right", "stop", "right", "stop", "right", "stop", "left", "stop", "left", "stop", "button", "wait 80");
         Assert.Equal("MainGame", SceneManager.GetActiveScene().name);
         Assert.Equal(101, MainGameSystem.curEvent);
-        Assert.Equal("speedrun_intense", ChallengeModes.challengeLeaderboardName);
+        Assert.Equal("intenseSpeedRun", ChallengeModes.challengeLeaderboardName);
     }
 }
 

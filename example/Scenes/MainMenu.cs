@@ -3,8 +3,8 @@
 // (MainMenuMom), the session pipe, the intro door, the mall seen through a window, the pipe to the worlds room; the
 // worlds room (the world pipes, a world for sale, the pipes of the settings and of the disable room, this one behind its
 // level gate, the two-player room's pipe behind the arcade lock); the two-player room (MPMainMenu: its left and right
-// pipes); the disable and settings rooms. Credits and the arcade store have their camera and pipe places for their
-// issues to fill. The HUD shows level, next score, score and coins.
+// pipes); the disable and settings rooms; the credits room; the arcade store (its cabinets for sale and the save's own).
+// The HUD shows level, next score, score and coins.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -25,6 +25,7 @@ public class MainMenuScene
     public GameObject doorOpen, disablePipe, world2Pipe;
     public MainMenuSettings settings;
     public MainMenuDisable disable;
+    public MainMenuArcade store;
     Camera cam;
     GameObject root;
 
@@ -64,12 +65,15 @@ public class MainMenuScene
         foreach (float x in new[] { StartRoom, WorldsRoom, DuoRoom, DisableRoom, SettingsRoom, CreditsRoom, StoreRoom })
             Box(root, "Ground", x, -0.5f, 14, 1, 6);
 
-        // The start room: the intro door on the left wall, the session pipe, the character who talks, the pipe to the
-        // worlds room, the mall in its window.
+        // The start room: the intro door on the left wall (once open, a jump takes its way in to the story, "Intro"), the
+        // session pipe, the character who talks, the pipe to the worlds room, the quit pipe in the right wall (ExitPipe:
+        // it saves and quits), the mall in its window.
         var door = Box(root, "IntroDoor", StartRoom - 6.25f, 0.5f, 0.5f, 1, 7).gameObject.AddComponent<IntroDoor>();
         door.area1 = Sprite(door.gameObject, "DoorClosed").gameObject;
         doorOpen = door.area2 = Sprite(door.gameObject, "DoorOpen").gameObject;
         door.collectAudio = Clip("door");
+        var way = Box(doorOpen, "WayIn", 0, 2, 1, 1, 7).gameObject.AddComponent<MainMenuCollectable>();
+        way.sceneToLoad = "Intro";
         var session = Collectable<MainMenuCollectable>("PlayPipe", StartRoom - Step);
         session.gameProgression = progression;
         session.playList = Child<GameList>(root, "PlayList");
@@ -82,6 +86,8 @@ public class MainMenuScene
         var worlds = Pipe("WorldsPipe", StartRoom + Step, 0, HUDManager.HUDMode.Play);
         worlds.signalObject = mom.gameObject;
         worlds.signalMessage = "CancelEvent";
+        var exit = Collectable<ExitPipe>("ExitPipe", StartRoom + 6.25f, 0.5f, 0.5f);
+        exit.menuManager = manager;
         Mall();
         Child<PlaySFXOnAwake>(root, "HubJingle").audioClip = Clip("hub");
         Sprite(root, "Sky", StartRoom, 3).gameObject.AddComponent<FollowCamera>().cam = cam.transform;
@@ -100,7 +106,7 @@ public class MainMenuScene
         icons.starIconOnly = Sprite(icons.gameObject, "StarIcon").gameObject;
         icons.bothIcons = Sprite(icons.gameObject, "BothIcons").gameObject;
 
-        Pipe("SettingsPipe", WorldsRoom - Step, 6, HUDManager.HUDMode.Play);
+        var settingsPipe = Pipe("SettingsPipe", WorldsRoom - Step, 6, HUDManager.HUDMode.Play);
         World("World1Pipe", WorldsRoom + Step, 0);
 
         world2Pipe = World("World2Pipe", WorldsRoom + 2 * Step, 1).gameObject;
@@ -110,11 +116,12 @@ public class MainMenuScene
         purchase.worldNo = 1;
         purchase.score = Child<Score>(world2Sale, "Price", 0, 1.5f);
         purchase.score.digit = Sprite(purchase.score.gameObject, "Digit");
+        purchase.score.permanent = true;
         SaveState("World2Bought", EnableOnSaveState.CheckState.WorldPurchased, 1, EnableOnSaveState.EnableState.EnableOn, world2Pipe);
         SaveState("World2Sold", EnableOnSaveState.CheckState.WorldPurchased, 1, EnableOnSaveState.EnableState.DisableOn, world2Sale);
         world2Pipe.SetActive(false);
 
-        manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 1, 0.5f, 2, 6).gameObject;
+        manager.arcadeLock = Box(root, "ArcadeLock", WorldsRoom + 5.75f, 3, 0.5f, 6, 6).gameObject;
         manager.arcadeUnlock = Hidden(Sprite(root, "ArcadeUnlock", WorldsRoom + 5.75f, 2.5f).gameObject);
         Pipe("DuoPipe", WorldsRoom + 6.25f, 1, HUDManager.HUDMode.Multiplayer, right: true);
 
@@ -149,15 +156,44 @@ public class MainMenuScene
         multiPlay.speak.dialogsfx = Child<AudioSource>(multiPlay.speak.gameObject, "Voice");
         Pipe("DuoBackPipe", DuoRoom - 6.25f, 3, HUDManager.HUDMode.Play, down: true);
 
-        // The disable and settings rooms: back on the left wall (their contents and the pipes' signals are their issue's).
+        // The disable and settings rooms: back on the left wall; walking into the settings room shows the daily best.
         var disableBack = Pipe("DisableBackPipe", DisableRoom - 6.25f, 5, HUDManager.HUDMode.Play, down: true);
         disable = MainMenuDisable.Create(root, disablePipe.GetComponent<MainMenuPipe>(), disableBack, character, cam, progression, DisableRoom);
         Pipe("SettingsBackPipe", SettingsRoom - 6.25f, 7, HUDManager.HUDMode.Play, down: true);
         settings = MainMenuSettings.Create(root, manager, progression, SettingsRoom);
+        settingsPipe.signalObject = settings.daily.gameObject;
+        settingsPipe.signalMessage = "UpdateValues";
+        Store();
+
+        // The credits room (its art a blank): in by the pipe two steps left in the start room, back on its left wall.
+        Pipe("CreditsPipe", StartRoom - 2 * Step, 8, HUDManager.HUDMode.Credits);
+        Pipe("CreditsBackPipe", CreditsRoom - 6.25f, 9, HUDManager.HUDMode.Play, down: true);
+        Sprite(root, "Credits", CreditsRoom, 3);
 
         Hud(progression);
         root.SetActive(true);
         return this;
+    }
+
+    // The arcade store, in by the pipe in the middle of the worlds room; the camera follows the character there. Back on
+    // its left wall; the cabinets for sale (ArcadeSaleInst, bought with the save's coins) one and two steps right of the
+    // way in, each under its buy block; the save's own cabinets (ArcadePlayInst) from three steps right on, whose button
+    // starts their arcade run that returns here; the attendant's bubble over them; the arcade hall's templates.
+    void Store()
+    {
+        Pipe("StorePipe", WorldsRoom, 10, HUDManager.HUDMode.Arcade);
+        Pipe("StoreBackPipe", StoreRoom - 6.25f, 11, HUDManager.HUDMode.Play, down: true);
+        Box(root, "StoreGround", StoreRoom + 15, -0.5f, 20, 1, 6);
+        store = Child<MainMenuArcade>(root, "Store");
+        store.sellingStart = Place("SellingStart", StoreRoom + Step, 0);
+        store.ownedStart = Place("OwnedStart", StoreRoom + 3 * Step, 0);
+        store.spacing = Step;
+        store.numSelling = 2;
+        var owned = store.ownedArcade = ArcadeModeScene.Owned(store.gameObject, character, ArcadeModeScene.Leaderboard(root, character));
+        owned.returnScene = "MainMenu";
+        // no cabinet here waits for its turn, and a run comes back through MainMenuManager.returnState 4, not the hall's place
+        owned.locked = null;
+        store.sellingArcade = ArcadeModeScene.Selling(store.gameObject, ArcadeModeScene.Speaker(root, StoreRoom));
     }
 
     // The hub's character, also SlotSelect's player and the two-player room's template: the platform character with no
@@ -316,6 +352,7 @@ public class MainMenuScene
                  (multiPlay.rightPipeIn.activeSelf ? " right=in" : "");
         if (room == "settings") s += " " + settings.State();
         if (room == "disable") s += " " + disable.State();
+        if (room == "store") s += ArcadeModeScene.Cabinets(store);
         return s;
     }
 }
