@@ -55,6 +55,11 @@ public static class Registry
         if (shows != null) gameShows[name] = shows;
     }
 
+    // A boss stage in the player's progression: "Boss_<Scene>", which GameProgression deals on its own. It goes first in
+    // the list, so that its level unlocks it rather than a game of the same level.
+    public static void Boss(string scene, int unlockLevel) =>
+        Progression.Insert(0, new InputManager.GameProgression { gameName = "Boss_" + scene, genre = "Boss", unlockLevel = unlockLevel });
+
     public static void Shows(string gameName, Func<Game, string> shows) => gameShows[gameName] = shows;
 
     // The micro-game's own part of the state line.

@@ -1,3 +1,5 @@
+using System.Linq;
+using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -58,6 +60,40 @@ public class BossTests : GameTest
         Assert.Empty(host.save.GetSaveData().bossesBeaten);
         Type("wait 150");
         Assert.Equal("MainMenu", Scene);
+    }
+
+    // The letters of what the hub's character has said since the hub loaded.
+    static string MomSays() => new string(MainMenuScene.Current.mom.transform.Cast<Transform>()
+        .Select(t => t.GetComponent<SpriteRenderer>()?.sprite?.name).Where(n => n != null && n.StartsWith("smallLetter"))
+        .Select(n => (char)('A' + int.Parse(n.Substring("smallLetter".Length)))).ToArray());
+
+    // A boss stage dealt by the player's progression: the banked score raises the level to the one that unlocks
+    // Boss_Boss1, and the character announces it; the session pipe loads the stage, whose won fight returns to the
+    // hub, where the character speaks of the beaten boss, and the boss's 10000 raise the level to the next game.
+    [Fact]
+    public void TheLevelThatUnlocksABossStageSendsTheSessionPipeToItAndTheHubShowsItBeaten()
+    {
+        var data = host.save.GetSaveData();
+        data.unlockIndex = data.levelUpIndex = 2;
+        data.unlockNextScore = 10000;
+        SceneManager.LoadScene("MainMenu");
+        Type("wait 300");
+        Assert.Contains("level=4 next=10000", Host.State());
+        Assert.Equal("Boss_Boss1", InputManager.Instance.GetUnlockedLevelName());
+        Assert.EndsWith("ABOSSISWAITINGFORYOUGOODLUCK", MomSays());
+
+        Type("left", "stop", "button", "wait 200");
+        Assert.Equal("scene=Boss1 intro text=\"A boss is waiting for you. Good luck!\"", Host.State());
+        Type("button", "wait 260");
+        Fight(host, true);
+        Type("wait 100", "button", "wait 10");
+        Assert.Equal("MainMenu", Scene);
+        Frames(10);
+        Assert.StartsWith("YOUBEATTHEBOSSAMAZING", MomSays());
+        Assert.Equal(new[] { "Boss1Game" }, data.bossesBeaten);
+        Type("wait 300");
+        Assert.Contains("level=5", Host.State());
+        Assert.EndsWith("ANEWGAMEISUNLOCKED", MomSays());
     }
 
     // The post-game boss: past its intro, the ball beats the virus through the stages, the bombs go off, and the

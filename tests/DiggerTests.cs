@@ -55,4 +55,23 @@ public class DiggerTests : GameTest
         var treasure = sys.transform.Cast<Transform>().Single(t => t.name == "Treasure" && t.gameObject.activeSelf);
         Assert.True(treasure.Find("Burst").gameObject.activeSelf); // its gems fly out
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Digger), seeded: in its final form the boss sinks after the
+    // digger and swings across the shaft, and a bomb's blast as it comes near lowers its HP by 25.
+    [Fact]
+    public void ABombBlastNearTheFinalFormLowersTheBossHP()
+    {
+        BossGameSystem.isFinalForm = true;
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Digger")).GetComponent<Game>().SetSeed(5);
+        var sys = EngineHost.Live<DiggerSystem>().Single();
+        for (int i = 0; i < 20 && sys.player.bombs.Count == 0; i++) Type("down", "stop");
+        float Near() => (sys.boss2.transform.position - sys.player.transform.position).magnitude;
+        for (int i = 0; i < 3000 && sys.player.bombs.Count > 0; i++)
+        {
+            if (Near() < 2.5f && Near() > 1) Type("button"); // a hurt digger keeps its bomb
+            else Frames(1);
+        }
+        Assert.Equal(75, BossGameSystem.enemyHP);
+    }
 }

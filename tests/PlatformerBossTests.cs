@@ -7,8 +7,7 @@ public class PlatformerBossTests : GameTest
     public void AStompOnTheRollingBossCostsItHp()
     {
         MainGameSystem.returnGameScene = "MainMenu";
-        var fight = Boss1GameScene.Create();
-        fight.gameList = fight.secondGameList = new[] { "Boss2Platformer" };
+        var fight = Boss1GameScene.Create("Boss1Game", 30, "Boss2Platformer");
         Type("wait 90", "right", "right", "wait 15", "button", "wait 30");
         Assert.Equal(15, BossGameSystem.enemyHP); // 30 less a stomp's 15
         Assert.Equal(300, BossGameSystem.playerHP);

@@ -76,4 +76,21 @@ public class TruckMazeTests : GameTest
         Type("stop", "wait 30");
         Assert.True(frame.levelCompleteScreen.activeSelf || frame.endScreen.activeSelf);
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/TruckMaze), seeded: a star makes the truck invincible, and
+    // its crash into the boss's truck then lowers the boss's HP by 25.
+    [Fact]
+    public void TheInvincibleTrucksCrashIntoTheBossLowersItsHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Bosspacks/TruckMaze")).GetComponent<Game>().SetSeed(1);
+        Frames(1);
+        sys = EngineHost.Live<TruckMazeSystem>().Single();
+        for (int i = 0; i < 600 && BossGameSystem.enemyHP == 100; i++)
+        {
+            host.handler.OnMove(EngineHost.Input(Toward(BossGameSystem.invisMusic ? "EnemyTruck" : "Star")));
+            Frames(4);
+        }
+        Assert.Equal(75, BossGameSystem.enemyHP);
+    }
 }

@@ -39,4 +39,20 @@ public class WreckingTests : GameTest
         Type("wait 600");
         Assert.Contains("level=WALL_2", Host.State());
     }
+
+    // The boss form as a boss battle loads it (Bosspacks/Wrecking): no wall, the spider roaming over the player; a
+    // punch that meets it takes 75 off the boss's HP.
+    [Fact]
+    public void APunchThatMeetsTheSpiderLowersTheBossHP()
+    {
+        BossGameSystem.enemyHP = 100;
+        Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Wrecking")).GetComponent<Game>().SetSeed(1);
+        var system = EngineHost.Live<WreckingSystem>().Single();
+        for (int i = 0; i < 100 && BossGameSystem.enemyHP == 100; i++)
+        {
+            Vector3 to = system.bossPos.position - system.player.position - new Vector3(0, 2f / 3, 0);
+            Type(Mathf.Abs(to.x) > 0.5f ? (to.x > 0 ? "right" : "left") : Mathf.Abs(to.y) > 0.5f ? (to.y > 0 ? "up" : "down") : "stop", "button");
+        }
+        Assert.Equal(25, BossGameSystem.enemyHP);
+    }
 }

@@ -32,7 +32,8 @@ public static class BomberPack
         return root;
     }
 
-    static GameObject Shot(GameObject root, string name)
+    // A shot of the boss (the Digger's boss shoots the same).
+    public static GameObject Shot(GameObject root, string name)
     {
         var shot = Sprite(root, name, 0, 0, 9).gameObject;
         shot.AddComponent<HShooterEnemyBullet>();

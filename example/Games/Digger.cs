@@ -2,7 +2,7 @@
 // turn), walls that cannot be dug and dirt that can (both solid, as the scene's tilemap colliders), bombs and gems
 // laid in the dirt as it is dug, and the ghost, shooter and worm that the rooms' object tiles become, with the
 // pickups and enemies as templates wired to the system and the player. Its arcade form (Digger_Arcade) plays in the
-// GeneralArcade frame.
+// GeneralArcade frame; its boss form (Bosspacks/Digger) is the same shaft with the boss over the digger.
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using static Build;
@@ -20,6 +20,27 @@ public static class DiggerPack
             gameName = "Digger", arcadePrefabName = "Digger_Arcade", topScore = 2000, gameplayLevel = 20,
             pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/Digger", Boss());
+    }
+
+    // The boss form: the boss swings across the shaft and sinks towards the digger, whose touch costs the player's HP;
+    // a bomb's blast near it raises its shield in its first form and takes its HP in its final form (the final boss's
+    // second form), which shoots at the digger and scatters viruses.
+    static GameObject Boss()
+    {
+        var root = Prefab("Digger_Boss");
+        var sys = root.GetComponent<DiggerSystem>();
+        sys.game.isBossBattle = true;
+        sys.boss1 = Hidden(Sprite(root, "Boss1", 0, 4, 9).gameObject);
+        sys.bossShieldObject = Hidden(Sprite(sys.boss1, "Shield").gameObject);
+        sys.bossSprRen = Sprite(root, "Boss2", 0, 4, 9);
+        sys.boss2 = Hidden(sys.bossSprRen.gameObject);
+        sys.bossAnimCurve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1), new Keyframe(6, 2));
+        sys.boss1AudioClip = Clip("shield");
+        sys.boss2AudioClip = Clip("bossHit");
+        sys.BossBullet = BomberPack.Shot(root, "BossBullet");
+        sys.BossVirus = BomberPack.Shot(root, "BossVirus");
+        return root;
     }
 
     // The arcade form: the first room, then the last with the treasure; the digger is the frame's player.

@@ -1,7 +1,8 @@
 // The TruckMaze micro-game's prefab: the system builds the town itself (roads, buildings, water around it, a bag on
 // every road, boosts on the long roads of the second town, enemy trucks); the prefab holds the tile sprites of its
 // three towns (one a game, in turn as the game is played again), the truck, the pickups, the boosts, the missiles and
-// the dog as templates. Its arcade form (TruckMaze_Arcade) plays in the GeneralArcade frame.
+// the dog as templates. Its arcade form (TruckMaze_Arcade) plays in the GeneralArcade frame; its boss form
+// (Bosspacks/TruckMaze) is a small town with the boss's truck.
 using UnityEngine;
 using static Build;
 
@@ -16,6 +17,18 @@ public static class TruckMazePack
             gameName = "TruckMaze", arcadePrefabName = "TruckMaze_Arcade", topScore = 2000, gameplayLevel = 20,
             pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/TruckMaze", Boss());
+    }
+
+    // The boss form: the system builds a small town with stars on its dead ends and the boss's truck, which flees the
+    // truck made invincible by a star and whose crash then takes the boss's HP (else the player's); in its panic it
+    // fires missiles at the truck.
+    static GameObject Boss()
+    {
+        var root = Prefab("TruckMaze_Boss");
+        var sys = root.GetComponent<TruckMazeSystem>();
+        sys.IsBossBattle = sys.game.isBossBattle = true;
+        return root;
     }
 
     // Pieces are small beside the truck: only those on the road it drives are met.

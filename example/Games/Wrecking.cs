@@ -1,6 +1,7 @@
 // The Wrecking micro-game's prefab: the player with its walk, punch, climb and drop animations, the 6x6 wall that
 // the system fills from its block templates (four plain colours, the star, the two bombs and the pow block), and the
-// enemy templates (spike balls, icicles, the fireball and the ghost) that drop or fly in on layer 9.
+// enemy templates (spike balls, icicles, the fireball and the ghost) that drop or fly in on layer 9. Its boss form
+// (Bosspacks/Wrecking) has no wall: the spider boss roams over the player.
 using System.Linq;
 using UnityEngine;
 using static Build;
@@ -15,6 +16,20 @@ public static class WreckingPack
         {
             gameName = "Wrecking", arcadePrefabName = "Wrecking_Arcade", topScore = 2000, gameplayLevel = 20, pregameTransition = "", progression = "3Lives"
         });
+        Registry.Prefab("Bosspacks/Wrecking", Boss());
+    }
+
+    // The boss form: no wall; the spider bounces between its two corners, and a punch that meets it takes its HP.
+    static GameObject Boss()
+    {
+        var root = Create("Wrecking_Boss");
+        var system = root.GetComponent<WreckingSystem>();
+        root.GetComponent<Game>().isBossBattle = true;
+        system.bossSpiderRen = Sprite(root, "Spider", 0, 0, 9);
+        system.bossPos = system.bossSpiderRen.transform;
+        system.bossBL = Child(root, "SpiderBL", -5f / 3, -4f / 3).transform;
+        system.bossTR = Child(root, "SpiderTR", 5f / 3, 2).transform;
+        return root;
     }
 
     // The arcade form: the Gamepack in the GeneralArcade frame. A level's param1 is the wall's colours (4 or 5),

@@ -1,6 +1,8 @@
-// The boss's stage: BossManager plays the intro on the first visit (a cut scene whose data calls BossManager's music
-// and Boss3IntroNIS.StartMotion, as the scene's timeline would), which flies off into the fight "Boss1Game"; a beaten
-// boss skips it. Back from the fight, a win plays the outro and a loss the fail screen, each then going to the hub.
+// The boss stages: BossManager plays the intro on the first visit (a cut scene whose data calls BossManager's music
+// and Boss3IntroNIS.StartMotion, as the scene's timeline would), which flies off into the stage's fight ("Boss1Game"
+// for "Boss1"); a beaten boss skips it. Back from the fight, a win plays the outro and a loss the fail screen, each
+// then going to the hub. Each stage is in the player's progression ("Boss_<Scene>"): the level that unlocks it makes
+// the hub's session pipe load it.
 using UnityEngine;
 using static Build;
 
@@ -8,14 +10,25 @@ public static class Boss1Scene
 {
     public static BossManager Manager;
 
-    public static void Register() => Registry.Scene("Boss1", () => Create(), Shows);
-
-    public static BossManager Create()
+    public static void Register()
     {
-        var root = new GameObject("Boss1");
+        Stage("Boss1", "Boss1Game", 4);
+        Stage("Boss2", "Boss2Game", 7);
+        Stage("Boss3", "Boss3Game", 9);
+    }
+
+    static void Stage(string name, string fight, int unlockLevel)
+    {
+        Registry.Scene(name, () => Create(name, fight), Shows);
+        Registry.Boss(name, unlockLevel);
+    }
+
+    static BossManager Create(string name, string fight)
+    {
+        var root = new GameObject(name);
         root.SetActive(false);
         var manager = Manager = root.AddComponent<BossManager>();
-        manager.bossScene = "Boss1Game";
+        manager.bossScene = fight;
         manager.music = Child<AudioSource>(root, "Music");
         manager.winMusic = Clip("win");
         manager.gameProgression = Child<GameProgression>(root, "GameProgression");

@@ -1,21 +1,27 @@
-// The boss fight: BossGameSystem switches between the boss micro-games (Bosspacks/) while the boss and the player
+// The boss fights: BossGameSystem switches between the boss micro-games (Bosspacks/) while the boss and the player
 // lose HP, and returns to the scene that started it (MainGameSystem.returnGameScene) when one of them is out of HP.
+// One fight for each boss stage, each with its list of boss forms.
 using UnityEngine;
 using static Build;
 
 public static class Boss1GameScene
 {
-    public static void Register() => Registry.Scene("Boss1Game", () => Create(), Shows);
-
-    public static BossGameSystem Create()
+    public static void Register()
     {
-        var root = new GameObject("Boss1Game");
+        Registry.Scene("Boss1Game", () => Create("Boss1Game", 30, "DungeonBoss1", "Boss2Platformer"), Shows);
+        Registry.Scene("Boss2Game", () => Create("Boss2Game", 300, "Breakout", "Bomber", "Boxing", "Fighter", "Wrecking"), Shows);
+        Registry.Scene("Boss3Game", () => Create("Boss3Game", 300, "HShooter", "ShootingGallery", "Digger", "TruckMaze"), Shows);
+    }
+
+    public static BossGameSystem Create(string name, int enemyHP, params string[] games)
+    {
+        var root = new GameObject(name);
         root.SetActive(false);
         var fight = root.AddComponent<BossGameSystem>();
-        fight.gameList = new[] { "DungeonBoss1", "Boss2Platformer" };
+        fight.gameList = games;
         fight.secondGameList = fight.gameList;
         fight.totalPlayerHP = 300;
-        fight.totalEnemyHP = 30;
+        fight.totalEnemyHP = enemyHP;
         fight.staticScreen = Child(root, "Static");
         fight.mainCamera = Child(root, "MainCamera");
         fight.staticAudio = Child<AudioSource>(root, "StaticAudio");

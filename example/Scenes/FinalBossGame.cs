@@ -9,13 +9,9 @@ public static class FinalBossGameScene
 
     public static BossGameSystem Create()
     {
-        var fight = Boss1GameScene.Create();
-        fight.name = "FinalBossGame";
-        fight.gameList = new[] { "RPG" };
-        fight.secondGameList = fight.gameList;
+        var fight = Boss1GameScene.Create("FinalBossGame", 900, "RPG");
         // the RPG's fight is one long scene: the fight does not switch away from it
         fight.timeBetweenMin = fight.timeBetweenMax = 1000;
-        fight.totalEnemyHP = 900;
         fight.enemyTextBox = Text(fight.gameObject, "EnemyText");
         fight.enemyTextBox.gameObject.SetActive(false);
         return fight;
