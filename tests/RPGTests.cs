@@ -84,19 +84,25 @@ public class RPGTests : GameTest
         Assert.Equal("Map", Field("state"));
     }
 
-    // The boss form in the final boss's fight: the spells that the boss fight scripts (ice, ice, the cat, ice) take
-    // the boss's HP, and the end of its first stage shows the boss's text.
+    // The boss form in the final boss's fight, which switches between it and Asteroids' first form: the spells that
+    // the boss fight scripts (ice, ice, the cat, ice) take the boss's HP, and the end of its first stage shows the
+    // boss's text; a press then starts the second form, the final forms of Asteroids and Digger, the boss's HP whole.
     [Fact]
     public void TheBossFormsSpellsEndItsFirstStageWithTheBossText()
     {
         SceneManager.LoadScene("FinalBossGame");
-        Type("wait 200", "down", "stop", "button", "wait 10", "down", "stop", "down", "stop", "down", "stop", "button", "wait 10", "button", "wait 240");
+        BossTests.PlayRPG(host, "wait 200", "down", "stop", "button", "wait 10", "down", "stop", "down", "stop", "down", "stop", "button", "wait 10", "button", "wait 240");
         Assert.Equal(450, BossGameSystem.enemyHP);
-        Type("button", "wait 10", "button", "wait 10", "button", "wait 240");
-        Type("button", "wait 10", "up", "stop", "button", "wait 10", "button", "wait 400");
-        Type("button", "wait 10", "down", "stop", "button", "wait 10", "button", "wait 400");
+        BossTests.PlayRPG(host, "button", "wait 10", "button", "wait 10", "button", "wait 240");
+        BossTests.PlayRPG(host, "button", "wait 10", "up", "stop", "button", "wait 10", "button", "wait 400");
+        BossTests.PlayRPG(host, "button", "wait 10", "down", "stop", "button", "wait 10", "button", "wait 400");
         Assert.Equal(0, BossGameSystem.enemyHP);
         Assert.Contains("text=\"You think you have won? This is only my first form!\"", Host.State());
+
+        Type("wait 100", "button", "wait 10");
+        Assert.Equal(900, BossGameSystem.enemyHP);
+        for (int i = 0; i < 100 && !Host.State().Contains("game="); i++) Frames(10);
+        Assert.Matches("game=(Asteroids|Digger_Boss) ", Host.State());
     }
 
     // In arcade, a won battle gives the enemy's gems as well as its points.

@@ -2,7 +2,9 @@
 // and Boss3IntroNIS.StartMotion, as the scene's timeline would), which flies off into the stage's fight ("Boss1Game"
 // for "Boss1"); a beaten boss skips it. Back from the fight, a win plays the outro and a loss the fail screen, each
 // then going to the hub. Each stage is in the player's progression ("Boss_<Scene>"): the level that unlocks it makes
-// the hub's session pipe load it.
+// the hub's session pipe load it. The last, "Boss4", is the final boss's: the character turns evil as it unlocks, and
+// its intro flies off into the post-game boss, which leads on through Boss4Intro, FinalBossGame and FinalBossFinal
+// back to the stage.
 using UnityEngine;
 using static Build;
 
@@ -15,6 +17,7 @@ public static class Boss1Scene
         Stage("Boss1", "Boss1Game", 4);
         Stage("Boss2", "Boss2Game", 7);
         Stage("Boss3", "Boss3Game", 9);
+        Stage("Boss4", "PostGameBoss", 11);
     }
 
     static void Stage(string name, string fight, int unlockLevel)

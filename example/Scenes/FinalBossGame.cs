@@ -1,6 +1,7 @@
-// The final boss's fight: the boss fight of Boss1Game with the RPG's boss form (Bosspacks/RPG) as its game, and the
-// boss's TextBox, which shows the boss fight's text (FBossBat1) when the first stage is over; a press once it is all
-// written goes on to the second form.
+// The final boss's fight: the boss fight of Boss1Game with the RPG's boss form (Bosspacks/RPG) and Asteroids' first
+// form as its games, and the boss's TextBox, which shows the boss fight's text (FBossBat1) when the RPG's fight is
+// over; a press once it is all written goes on to the second form, the final forms of Asteroids and Digger, whose end
+// loads FinalBossFinal.
 using static Build;
 
 public static class FinalBossGameScene
@@ -9,9 +10,10 @@ public static class FinalBossGameScene
 
     public static BossGameSystem Create()
     {
-        var fight = Boss1GameScene.Create("FinalBossGame", 900, "RPG");
-        // the RPG's fight is one long scene: the fight does not switch away from it
-        fight.timeBetweenMin = fight.timeBetweenMax = 1000;
+        var fight = Boss1GameScene.Create("FinalBossGame", 900, "RPG", "Asteroids");
+        fight.secondGameList = new[] { "Asteroids", "Digger" };
+        fight.musicBoss2Start = Clip("boss2Start");
+        fight.musicBoss2Loop = Clip("boss2Loop");
         fight.enemyTextBox = Text(fight.gameObject, "EnemyText");
         fight.enemyTextBox.gameObject.SetActive(false);
         return fight;

@@ -294,7 +294,7 @@ public class MainMenuScene
     }
 
     // What the player sees: the room on screen, the HUD's level, next score, score and coins, where the character
-    // stands, and what that room shows.
+    // stands, and what that room shows (the character who talks is gone once she turns evil).
     public string State()
     {
         var rooms = new[] { ("start", StartRoom), ("worlds", WorldsRoom), ("duo", DuoRoom), ("disable", DisableRoom),
@@ -303,7 +303,8 @@ public class MainMenuScene
         string s = $"room={room} level={Text(hud.HUD, 6, 9, 3)} next={Text(hud.HUD, 15, 9, 6)} score={Text(hud.HUD, 6, 8, 10)} " +
                    $"coins={Text(hud.HUD, 24, 9, 2)} x={(int)Math.Round(character.transform.position.x)}";
         if (room == "start")
-            s += " door=" + (doorOpen.activeSelf ? "open" : "closed") + (mom.baseDialog.activeSelf ? " mom=talks" : "") +
+            s += " door=" + (doorOpen.activeSelf ? "open" : "closed") +
+                 (!mom.baseGameObject.activeSelf ? " mom=evil" : mom.baseDialog.activeSelf ? " mom=talks" : "") +
                  (mom.playreCelebrate.activeSelf ? " level up" : "") +
                  (EngineHost.Live<MomSpeakTrigger>().Any(t => t.speak.IsActive()) ? " near=talks" : "") +
                  (mom.eventSystem.score2xsign.activeSelf ? " sign=2x" : mom.eventSystem.playSign.activeSelf ? " sign=play" : "") +
