@@ -56,7 +56,8 @@ public class BreakoutTests : GameTest
     }
 
     // The boss form as a boss battle loads it (Bosspacks/Breakout): the ball released straight up meets the boss,
-    // which takes GotShot. The game is seeded so that the ball leaves as in the run before.
+    // which takes GotShot; in its panic (no fight to say otherwise) its eyes fire lasers at the paddle. The game is
+    // seeded so that the ball leaves as in the run before.
     [Fact]
     public void TheBallThatMeetsTheBossLowersItsHP()
     {
@@ -64,5 +65,12 @@ public class BreakoutTests : GameTest
         Object.Instantiate(Resources.Load<GameObject>("Bosspacks/Breakout")).GetComponent<Game>().SetSeed(2);
         Type("wait 30", "up", "stop", "wait 60");
         Assert.True(BossGameSystem.enemyHP < 100, "enemyHP " + BossGameSystem.enemyHP);
+        bool lasers = false;
+        for (int i = 0; i < 300 && !lasers; i++)
+        {
+            Frames(1);
+            lasers = EngineHost.Live<HShooterEnemyBullet>().Any(laser => laser.name.StartsWith("EyeLaser") && laser.vel.y < 0);
+        }
+        Assert.True(lasers);
     }
 }

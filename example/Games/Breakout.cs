@@ -23,6 +23,7 @@ public static class BreakoutPack
     {
         var root = Create("Breakout_Boss");
         root.GetComponent<Game>().isBossBattle = true;
+        root.GetComponent<Game>().player = root.GetComponent<BreakoutSystem>().player.gameObject;
         root.GetComponent<BreakoutSystem>().bossBattle = true;
         var ren = Sprite(root, "Boss", 0, 2, 9);
         ren.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2, 1);
@@ -43,7 +44,7 @@ public static class BreakoutPack
         boss.shootPositions = new[] { boss.mouth.transform };
         boss.shootVel = new Vector3(0, -3, 0);
         boss.randomShootAngle = 30;
-        boss.laserShootObject = Piece(root, "EyeLaser", 9);
+        boss.laserShootObject = HShooterPack.Asset("EyeLaser", 9, 0.3f);
         boss.laserShootObject.AddComponent<HShooterEnemyBullet>();
         return root;
     }

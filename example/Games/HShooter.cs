@@ -232,8 +232,8 @@ public static class HShooterPack
         return player;
     }
 
-    // A prefab of its own, which the code clones without activating.
-    static GameObject Asset(string name, int layer, float size)
+    // A prefab of its own, which the code clones without activating (Breakout's boss fires its lasers the same).
+    public static GameObject Asset(string name, int layer, float size)
     {
         var go = EngineHost.Prefab(name);
         go.layer = layer;
