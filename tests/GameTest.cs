@@ -30,6 +30,7 @@ public abstract class GameTest : IDisposable
         MainGameSystem.isArcadeMode = false;
         ArcadeModeArcade.atArcadePos = false;
         BossGameSystem.isFinalForm = false;
+        WorldMapManager.worldNo = -1;
         host = Host.Start(dataPath);
     }
 

@@ -14,10 +14,10 @@ public class WorldMapTests : GameTest
     SaveSystem.WorldData World => host.save.GetWorldData(0);
 
     // The save from disk, as the next start reads it.
-    SaveSystem.WorldData Saved()
+    SaveSystem.WorldData Saved(int world = 0)
     {
         var main = host.save.LoadGame();
-        return main.gameDataList[main.defaultSaveIndex].worldData[0];
+        return main.gameDataList[main.defaultSaveIndex].worldData[world];
     }
 
     // A fresh save: the intro, then the home; the controller starts the standalone level, where pause opens the pause
@@ -96,5 +96,31 @@ public class WorldMapTests : GameTest
         SceneManager.LoadScene("WorldMap");
         Frames(2);
         Assert.EndsWith("map x=0 medals=2 hole", Host.State());
+    }
+
+    // The second world, bought with the save's tickets in the hub's worlds room: its pipe shows its own map (levels
+    // 2-1 on), whose home's standalone level opens the path to its first level, a session of Breakout.
+    [Fact]
+    public void TheSecondWorldOnceBoughtShowsItsOwnMapAndPlaysItsLevels()
+    {
+        host.save.GetSaveData().numTickets = 50;
+        MainMenuManager.returnState = 1;
+        SceneManager.LoadScene("MainMenu");
+        Type("wait 10", "right", "stop", "right", "stop");
+        Assert.Contains("world2=open", Host.State());
+        Assert.Equal(0, host.save.GetSaveData().numTickets);
+
+        Type("wait 30", "button", "wait 140");
+        Assert.Contains("hud=\"2 1 HOME\"", Host.State());
+        Type("button", "wait 60", "up", "stop", "button", "wait 10", "button", "wait 100", "right", "wait 65", "button", "wait 300",
+            "stop", "wait 300");
+        Assert.Contains("home x=0 y=2 text=\"Let's go!\"", Host.State());
+        Assert.Equal(1, Saved(1).GetComplete(0));
+        Assert.Equal(0, Saved().GetComplete(0));
+
+        Type("button", "right", "stop", "button", "wait 10", "right", "stop");
+        Assert.Contains("hud=\"2 2 BREAKOUT\"", Host.State());
+        Type("button", "wait 200");
+        Assert.Contains("scene=MainGame score=0 digits=0000 game=Breakout", Host.State());
     }
 }

@@ -1,7 +1,9 @@
 // The world map: WorldMapManager with its HUD (HUDManager: coins, the level's name and hi-score, the closer that wipes
-// the screen before a level) and one world (WorldMap). The world's levels stand on points joined by paths that open as
-// levels are finished: the home (a room walked by a DungeonPlayer, whose controller starts the standalone level
-// PlatformerLevel), a session of Dungeon, and the boss fight Boss1Game. Its intro, boss intro and outros are cut scenes.
+// the screen before a level) and two worlds (WorldMap), the one the hub's pipe names shown. A world's levels stand on
+// points joined by paths that open as levels are finished: the home (a room walked by a DungeonPlayer, whose
+// controller starts the standalone level PlatformerLevel), sessions of one game, and a boss fight: a session of Dungeon
+// and Boss1Game in the first world, sessions of Breakout and Asteroids and Boss2Game in the second, which the first
+// world's ticket machine (or the hub) sells. Its intro, boss intro and outros are cut scenes.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Tilemaps;
@@ -24,38 +26,60 @@ public static class WorldMapScene
         manager.medals = Blanks("medal", 3);
         manager.hudManager = Hud(root, manager);
 
-        var map = Child<WorldMap>(root, "World1");
+        var world1 = World(root, manager, 0, "Boss1Game", Level("Dungeon", "DUNGEON", 0.05f));
+        var world2 = World(root, manager, 1, "Boss2Game", Level("Breakout", "BREAKOUT", 1), Level("Asteroids", "ASTEROIDS", 1));
+        manager.worldData = new[] { new WorldMapManager.WorldData { map = world1 }, new WorldMapManager.WorldData { map = world2 } };
+        manager.hudManager.player = world1.playerMap;
+
+        // The first world's home holds a ticket machine that sells the next world.
+        var ticketMachine = Box(world1.homeScene, "TicketMachine", 0, -2.5f, 1, 0.5f, 7).gameObject.AddComponent<PurchaseWorldTrigger>();
+        ticketMachine.cost = 10;
+        ticketMachine.worldNo = 1;
+        ticketMachine.score = Child<Score>(ticketMachine.gameObject, "Cost");
+        ticketMachine.score.digit = Child<SpriteRenderer>(ticketMachine.score.gameObject, "Digit");
+        ticketMachine.score.permanent = true;
+
+        root.SetActive(true);
+        return manager;
+    }
+
+    // A level of a world: a session of one game.
+    static WorldMap.LevelData Level(string game, string displayName, float scoringScale) => new WorldMap.LevelData
+    {
+        entryName = game, displayName = displayName,
+        gameplayEntries = new GameList.GameplayEntries
+        {
+            maingameList = new[] { game }, racingList = new string[0], numGames = 1, numIterations = 1,
+            timeBetweenMin = 5, timeBetweenMax = 5, scoringScale = scoringScale, deterministic = true
+        }
+    };
+
+    // A world: its home, then its levels, then its boss fight, on points two apart along a path that opens as each is
+    // finished; the home and the cut scenes as the first world has them.
+    static WorldMap World(GameObject root, WorldMapManager manager, int worldNo, string bossFight, params WorldMap.LevelData[] levels)
+    {
+        var map = Child<WorldMap>(root, "World" + (worldNo + 1));
         map.manager = manager;
-        map.worldMapNo = 0;
-        manager.worldData = new[] { new WorldMapManager.WorldData { map = map } };
+        map.worldMapNo = worldNo;
         var water = Blanks("water", 3);
         map.spriteAnims = new[] { new WorldMap.SpriteAnim { sprites = water } };
-        map.overMaps = new[] { Tiles(map.gameObject, "Over", water[0], -1, -1, 5, 1) };
+        map.overMaps = new[] { Tiles(map.gameObject, "Over", water[0], -1, -1, 2 * levels.Length + 3, 1) };
         map.moveAudio = Clip("move");
         map.doorAudio = Clip("door");
 
-        var home = Child(map.gameObject, "HomePoint", 0, 0);
-        var level1 = Child(map.gameObject, "Level1Point", 2, 0);
-        var boss = Child(map.gameObject, "BossPoint", 4, 0);
-        map.levelData = new[]
+        var home = new WorldMap.LevelData { entryName = "home", displayName = "HOME" };
+        var boss = new WorldMap.LevelData { entryName = bossFight, displayName = "BOSS" };
+        map.levelData = levels.Prepend(home).Append(boss).ToArray();
+        var points = map.levelData.Select((level, i) => Child(map.gameObject, i == 0 ? "HomePoint" : level == boss ? "BossPoint" : "Level" + i + "Point", 2 * i, 0)).ToArray();
+        for (int i = 0; i < points.Length; i++)
         {
-            new WorldMap.LevelData { entryName = "home", displayName = "HOME", pointPairs = new[] { home, level1 }, mapPathData = Path(map, "PathHome", 1) },
-            new WorldMap.LevelData
-            {
-                entryName = "Dungeon", displayName = "DUNGEON", pointPairs = new[] { level1, boss }, mapPathData = Path(map, "Path1", 3),
-                gameplayEntries = new GameList.GameplayEntries
-                {
-                    maingameList = new[] { "Dungeon" }, racingList = new string[0], numGames = 1, numIterations = 1,
-                    timeBetweenMin = 5, timeBetweenMax = 5, scoringScale = 0.05f, deterministic = true
-                }
-            },
-            new WorldMap.LevelData { entryName = "Boss1Game", displayName = "BOSS", pointPairs = new[] { boss } },
-        };
+            map.levelData[i].pointPairs = i + 1 < points.Length ? new[] { points[i], points[i + 1] } : new[] { points[i] };
+            if (i + 1 < points.Length) map.levelData[i].mapPathData = Path(map, i == 0 ? "PathHome" : "Path" + i, 2 * i + 1);
+        }
         map.playerMap = Sprite(map.gameObject, "PlayerMap", 0, 0.25f).gameObject;
-        manager.hudManager.player = map.playerMap;
 
         // The home: the robot and the door speak, the controller starts the standalone level, the door opens the map
-        // once that level is done; a ticket machine sells the next world.
+        // once that level is done.
         map.homeScene = Child(map.gameObject, "Home");
         var player = Child<DungeonPlayer>(map.homeScene, "Player", 0, -1);
         player.sprRen = player.gameObject.AddComponent<SpriteRenderer>();
@@ -71,12 +95,6 @@ public static class WorldMapScene
         map.robot = Sprite(map.homeScene, "Robot", -3, 1.5f).gameObject;
         map.door = Sprite(map.homeScene, "Door", 3, 1.5f).gameObject;
         map.controller = Sprite(map.homeScene, "Controller", 0, 2).gameObject;
-        var ticketMachine = Box(map.homeScene, "TicketMachine", 0, -2.5f, 1, 0.5f, 7).gameObject.AddComponent<PurchaseWorldTrigger>();
-        ticketMachine.cost = 10;
-        ticketMachine.worldNo = 1;
-        ticketMachine.score = Child<Score>(ticketMachine.gameObject, "Cost");
-        ticketMachine.score.digit = Child<SpriteRenderer>(ticketMachine.score.gameObject, "Digit");
-        ticketMachine.score.permanent = true;
         map.textBox = Text(map.gameObject, "TextBox");
         map.textBox.gameObject.SetActive(false);
         map.robotText = "Play the game on the controller!";
@@ -87,20 +105,16 @@ public static class WorldMapScene
         map.introScene = Child(map.gameObject, "Intro");
         Cut(map.introScene, Say(map.introScene, "Welcome to the world map!"), Off(map.introScene));
         map.bossIntro = Child(map.gameObject, "BossIntro");
-        Cut(map.bossIntro, Say(map.bossIntro, "Boss"), Entry(CutScene.CutSceneType.SwitchToScene, param: "Boss1Game"));
+        Cut(map.bossIntro, Say(map.bossIntro, "Boss"), Entry(CutScene.CutSceneType.SwitchToScene, param: bossFight));
         map.bossOuttroLong = Child(map.gameObject, "BossOuttroLong");
         Cut(map.bossOuttroLong, Say(map.bossOuttroLong, "BossBeaten"), Off(map.bossOuttroLong));
         map.bossOuttroShort = Child(map.gameObject, "BossOuttroShort");
         Cut(map.bossOuttroShort, Say(map.bossOuttroShort, "BossBeaten"), Off(map.bossOuttroShort));
         map.bossFailed = Child(map.gameObject, "BossFailed");
         Cut(map.bossFailed, Say(map.bossFailed, "Try again!"), Off(map.bossFailed));
-        map.postGameHole = Sprite(map.gameObject, "PostGameHole", 5, -1).gameObject;
-        map.postGameHole2 = Sprite(map.gameObject, "PostGameHole2", 5, 1).gameObject;
-        map.postGameHole.SetActive(false);
-        map.postGameHole2.SetActive(false);
-
-        root.SetActive(true);
-        return manager;
+        map.postGameHole = Hidden(Sprite(map.gameObject, "PostGameHole", 2 * points.Length - 1, -1).gameObject);
+        map.postGameHole2 = Hidden(Sprite(map.gameObject, "PostGameHole2", 2 * points.Length - 1, 1).gameObject);
+        return map;
     }
 
     // The HUD: coin and ticket marks on its tilemap, the closer's corners on another.
@@ -136,7 +150,7 @@ public static class WorldMapScene
     {
         if (Manager == null) return "";
         if (!Manager.cam.gameObject.activeSelf) return Manager.pauseMenu.gameObject.activeSelf ? "paused" : "";
-        var map = Manager.worldData[0].map;
+        var map = Manager.worldData[WorldMapManager.worldNo].map;
         var hud = Manager.hudManager;
         string Row(int y) => string.Join(" ", Read(hud.HUD, 1, y, 70).Split(' ', System.StringSplitOptions.RemoveEmptyEntries));
         string s = $"hud=\"{Row(2)}\" \"{Row(1)}\" \"{Row(0)}\"";
@@ -153,7 +167,7 @@ public static class WorldMapScene
             }
         var over = map.overMaps[0];
         int medals = 0;
-        foreach (Vector3Int cell in new[] { 0, 2, 4 }.Select(x => over.WorldToCell(new Vector3(x, 0, 0))))
+        foreach (Vector3Int cell in map.levelData.Select(level => over.WorldToCell(level.pointPairs[0].transform.position)))
             if (Manager.medals.Contains(over.GetTile<Tile>(cell)?.sprite)) medals++;
         return s + $" medals={medals}" + (map.postGameHole.activeSelf ? " hole" : "");
     }
