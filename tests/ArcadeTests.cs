@@ -126,7 +126,7 @@ public class ArcadeTests : GameTest
         Assert.Equal("screen=play coins=01 score=000000 lives=3", Registry.ShowScene("Arcade"));
         var game = EngineHost.Live<Game>().Single();
         game.transform.Find("Coin").GetComponent<Collectable>().Collect(new GameObject("Character"));
-        game.numLives = 0;
+        MainArcadeSystem.numLives = 0;
         Type("wait 60");
         Assert.Equal("screen=game-over YOU_WON_7 coins=01 score=000750", Registry.ShowScene("Arcade"));
 

@@ -1,6 +1,7 @@
 // The coin-op cabinet (the "Arcade" scene that its cabinet in the arcade hall opens): ArcadeSystem with the cabinet's
 // coin, ticket, score and life digits, and one ArcadeGame attract screen (title, "insert coin", the table of ten high
-// scores, the game-over screen with the tickets won) for the game it plays, ShootingGallery.
+// scores, the game-over screen with the tickets won) for the game it plays, HShooter, whose player loses the lives
+// that the cabinet counts.
 using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -13,7 +14,7 @@ public static class ArcadeScene
     // opens it; added before the games' entries, it comes after ShootingGallery's, the first.
     public static void Register()
     {
-        Registry.Scene("Arcade", () => Create("ShootingGallery"), Shows);
+        Registry.Scene("Arcade", () => Create("HShooter"), Shows);
         Registry.Arcades.Add(new InputManager.ArcadeData
         {
             gameName = "CoinOp", arcadePrefabName = "scene:Arcade", topScore = 1000, gameplayLevel = 20, pregameTransition = "", progression = ""

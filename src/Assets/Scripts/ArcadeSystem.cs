@@ -160,12 +160,12 @@ public class ArcadeSystem : InputListener
             case State.Play:
                 for(Int32 i = 0; i < timerImages.Length; i++)
                 {
-                    if (currentGame.numLives >= (i + 1))
+                    if (MainArcadeSystem.numLives >= (i + 1))
                         timerImages[i].gameObject.SetActive(true);
                     else
                         timerImages[i].gameObject.SetActive(false);
                 }
-                if(currentGame.numLives <= 0)
+                if(MainArcadeSystem.numLives <= 0)
                 {
                     currentGame.gameObject.SetActive(false);
                     def.arcadeGame.gameObject.SetActive(true);
@@ -230,6 +230,7 @@ public class ArcadeSystem : InputListener
         MainGameSystem.score = 0;
         if (currentGame != null)
             currentGame.SetupNextIteration(0, false);
+        MainArcadeSystem.numLives = currentGame.numLives;
         currentGame.gameObject.SetActive(true);
         def.arcadeGame.gameObject.SetActive(false);
         state = State.Play;
