@@ -4,18 +4,18 @@ using Xunit;
 
 public class HShooterTests : GameTest
 {
+    // With this seed a fish reaches the sub before it shoots; then its shots score, and the rock costs a life.
     [Fact]
     public void ShootingFishScoresAndAHitOrTheRockCostsALife()
     {
         PlaySeeded(3, 30, "HShooter");
         int lives = MainArcadeSystem.numLives;
-        Type("wait 60");
-        for (int i = 0; i < 17; i++) Type("button");
-        Assert.Equal(100, MainGameSystem.score);
+        Type("wait 220");
         Assert.Equal(lives - 1, MainArcadeSystem.numLives);
 
-        for (int i = 0; i < 7; i++) Type("button");
-        Assert.Equal(200, MainGameSystem.score);
+        Type("wait 120");
+        for (int i = 0; i < 8; i++) Type("button");
+        Assert.Equal(100, MainGameSystem.score);
         Type("up");
         Assert.Equal(lives - 2, MainArcadeSystem.numLives);
     }
@@ -32,12 +32,13 @@ public class HShooterTests : GameTest
         Assert.Equal(75, BossGameSystem.enemyHP);
     }
 
-    // The arcade frame as the arcade loads it (Gamepacks/HShooterArcade): the title, the intro and the stage screen,
-    // then the rock costs its three lives and the game over hands on to the arcade's end screen.
+    // The arcade frame as the hall's cabinet starts it (MainArcade HShooter, seeded): the title, the intro and the stage
+    // screen; the stage's cave sections hold fish, so that the first shots score them and the stage goes on; then the
+    // rock costs its three lives and the game over hands on to the arcade's end screen.
     [Fact]
-    public void TheArcadeFrameEndsWhenTheLastLifeIsLost()
+    public void TheArcadeStagePlaysThroughItsFishAndEndsWhenTheLastLifeIsLost()
     {
-        Object.Instantiate(Resources.Load<GameObject>("Gamepacks/HShooterArcade"));
+        PlayArcade("HShooter", 3);
         Type("wait 10");
         Assert.Contains("screen=title score=0 lives=3", Host.State());
         Type("button", "wait 100");
@@ -45,10 +46,13 @@ public class HShooterTests : GameTest
         Type("button");
         Assert.Contains("screen=stage 001", Host.State());
 
-        Type("wait 60", "up", "wait 300");
-        Assert.Contains("screen=play score=0 lives=1", Host.State());
+        Type("wait 120");
+        Type(Shots(10));
+        Assert.Contains("screen=play score=150 lives=3", Host.State());
+        Type("up", "wait 300");
+        Assert.Contains("screen=play score=150 lives=1", Host.State());
         Type("wait 300");
-        Assert.Contains("screen=game over score=0 lives=0", Host.State());
+        Assert.Contains("screen=game over score=150 lives=0", Host.State());
         Type("wait 300");
         Assert.Equal("EndGameArcade", SceneManager.GetActiveScene().name);
     }

@@ -147,7 +147,7 @@ public static class HShooterPack
         Sprite rock = Blank("rock"), fish = Blank("fish"), shooter = Blank("shooter"), gem = Blank("gem");
         var source = Tiles(at, "Cave", rock, 0, 4, 40, 4);
         Fill(source, rock, 0, -5, 40, -5);
-        Fill(source, gen.separator, 20, -5, 20, 4);
+        source.SetTile(new Vector3Int(20, 4, 0), Tile(gen.separator));
         source.SetTile(new Vector3Int(10, 0, 0), Tile(fish));
         source.SetTile(new Vector3Int(30, 2, 0), Tile(fish));
         source.SetTile(new Vector3Int(35, -2, 0), Tile(shooter));
