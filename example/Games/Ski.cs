@@ -54,6 +54,7 @@ public static class SkiPack
         racer.playerSprites = Blanks("skier", 7);
         racer.playerCrash = Sprite(racer.player, "Crash").gameObject;
         racer.explodeObj = Sprite(racer.player, "Explosion").gameObject;
+        racer.explodeObj.SetActive(false);
         racer.playerCrash.SetActive(false);
         racer.endPosition = Child(root, "Finish", 0, -12).transform;
         racer.startEndPosition = Child(root, "FinishStart", 0, 0).transform;
