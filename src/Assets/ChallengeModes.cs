@@ -138,6 +138,9 @@ public class ChallengeModes : Collectable
         if (failure)
         {
             Debug.LogError("Leaderboard Failure!");
+            leaderboardList = new List<LeaderboardEntry>();
+            playerLeaderboardList = new List<LeaderboardEntry>();
+            ShowLeaderboard(InputManager.Instance.GetLoc("LeaderboardErrorGet"));
         }
         else
         {
@@ -150,7 +153,7 @@ public class ChallengeModes : Collectable
             // Get human leaderboard entries.
             SteamAPICall_t leaderboardScores = SteamUserStats.DownloadLeaderboardEntries(
                 leaderboardID, leaderboardMode == 0 ? ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal :
-                ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser,
+                ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends,
                 0,
                 leaderboardMode == 0 ? 9 : 17);
             downloadResult.Set(leaderboardScores, OnDownloadResult);
@@ -166,7 +169,7 @@ public class ChallengeModes : Collectable
 
             SteamAPICall_t leaderboardScores = SteamUserStats.DownloadLeaderboardEntries(
                 leaderboardID, leaderboardMode == 0 ? ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal :
-                ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser,
+                ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends,
                 0,
                 leaderboardMode == 0 ? 9 : 17);
             downloadResult.Set(leaderboardScores, OnDownloadResult);
@@ -229,9 +232,9 @@ public class ChallengeModes : Collectable
             Debug.Log("Find Result 2");
             leaderboardID = pCallback.m_hSteamLeaderboard;
             SteamAPICall_t leaderboardScores = SteamUserStats.DownloadLeaderboardEntries(
-                leaderboardID, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal,
-                0,
-                4);
+                leaderboardID, ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobalAroundUser,
+                -2,
+                2);
             downloadResult2.Set(leaderboardScores, OnDownloadResult2);
         }
     }
@@ -616,6 +619,8 @@ public class ChallengeModes : Collectable
 
             if (serverDateTime.Day != curServerTime.Day)
             {
+                serverDateTime = curServerTime;
+                localDateTime = DateTime.Now;
                 UpdateValues();
             }
             else

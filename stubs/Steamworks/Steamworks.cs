@@ -21,6 +21,7 @@ namespace Steamworks
     {
         k_ELeaderboardDataRequestGlobal = 0,
         k_ELeaderboardDataRequestGlobalAroundUser = 1,
+        k_ELeaderboardDataRequestFriends = 2,
     }
 
     public enum ELeaderboardDisplayType { k_ELeaderboardDisplayTypeNumeric = 1 }
@@ -139,12 +140,13 @@ namespace Steamworks
         }
 
         // Global: ranks nRangeStart..nRangeEnd (1-based, inclusive). GlobalAroundUser: offsets from the user's own rank.
-        // The user's entry is rank 1, offset 0.
+        // Friends: the range is not used. The user's entry is rank 1, offset 0, and the user is the only friend.
         public static SteamAPICall_t DownloadLeaderboardEntries(SteamLeaderboard_t hSteamLeaderboard, ELeaderboardDataRequest eLeaderboardDataRequest, int nRangeStart, int nRangeEnd)
         {
             int own = eLeaderboardDataRequest == ELeaderboardDataRequest.k_ELeaderboardDataRequestGlobal ? 1 : 0;
             ulong entriesId = s_NextHandle++;
-            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? score) && score is object && nRangeStart <= own && own <= nRangeEnd)
+            if (s_Boards.TryGetValue(hSteamLeaderboard.m_SteamLeaderboard, out int? score) && score is object &&
+                (eLeaderboardDataRequest == ELeaderboardDataRequest.k_ELeaderboardDataRequestFriends || nRangeStart <= own && own <= nRangeEnd))
                 s_Downloads[entriesId] = score.Value;
             return NewCall(new LeaderboardScoresDownloaded_t
             {
