@@ -13,11 +13,10 @@ public class FighterTests : GameTest
         Frames(150);
         var player = EngineHost.Live<FighterPlayer>().Single(f => !f.enemy);
 
-        Type("right", "stop");
         Type(Enumerable.Repeat("button", 8).ToArray());
 
         Assert.Equal(200, MainGameSystem.score);
-        Assert.Equal(1, player.hp);
+        Assert.Equal(2, player.hp);
     }
 
     // The arcade form: the first stage's thug beats the player left standing still, a life each knock-out, and the

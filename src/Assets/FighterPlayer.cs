@@ -199,6 +199,7 @@ public class FighterPlayer : InputListener
                 else
                 {
                     aiState = AIState.MoveLeftAway;
+                    ResetAIPositions();
                 }
                 if (playerX < thisX)
                 {
