@@ -340,7 +340,7 @@ public class DiggerSystem : MonoBehaviour
             {
                 idx = game.GetRandInt(1, s.Count);
             }
-            while (idx == prevIdx);
+            while (idx == prevIdx && s.Count > 2);
         }
         prevIdx = idx;
         if (!first)
