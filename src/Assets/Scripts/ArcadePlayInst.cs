@@ -165,7 +165,7 @@ public class ArcadePlayInst : MonoBehaviour
 
                     HUDManager.instance.StartCloser();
 
-                    if (prefabName.StartsWith("scene:"))
+                    if (prefabName != null && prefabName.StartsWith("scene:"))
                     {
                         string scene = prefabName.Replace("scene:", "");
                         sceneName = scene;
