@@ -15,6 +15,7 @@ public class BoostManGhostEnemy : BoostManEnemy {
 	void OnDisable(){
 		ghost.SetActive(false);
 		transform.position = origin;
+		moving = false;
 	}
 	
 	void Awake(){
