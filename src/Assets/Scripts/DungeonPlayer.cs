@@ -229,14 +229,14 @@ public class DungeonPlayer : InputListener
             if (c != null) {
                 c.Collect(gameObject);
                 if (coll[i].gameObject.name.ToLower().Contains("blue")) {
-                    system.numGems += 1;
+                    if (system != null) system.numGems += 1;
                 }
                 if (coll[i].gameObject.name.ToLower().Contains("green")) {
-                    system.numGems += 3;
+                    if (system != null) system.numGems += 3;
                 }
             }
             if (coll[i].gameObject.name.ToLower().Contains("heart")) {
-                system.LifeUp();
+                if (system != null) system.LifeUp();
                 Destroy(coll[i].gameObject);
             }
         }
@@ -247,7 +247,7 @@ public class DungeonPlayer : InputListener
                 hurtTimer = 1.5f;
                 MainArcadeSystem.numLives--;
                 InputManager.PlaySFX(hurt);
-                if (system.game.isBossBattle) {
+                if (system != null && system.game.isBossBattle) {
                     BossGameSystem.playerHP -= 50;
                 }
             }
