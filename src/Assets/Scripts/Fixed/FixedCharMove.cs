@@ -101,8 +101,10 @@ public class FixedCharMove : Player {
                 switch (moveState) {
                     case MoveState.Up:
                         if (upAnim != null) {
-                            upAnim.enabled = true;
-                            upAnim.Restart();
+                            if (!upAnim.enabled) {
+                                upAnim.enabled = true;
+                                upAnim.Restart();
+                            }
                         }
                         else {
                             playerRen.sprite = upIdleSprite;
@@ -110,8 +112,10 @@ public class FixedCharMove : Player {
                         break;
                     case MoveState.Down:
                         if (downAnim != null) {
-                            downAnim.enabled = true;
-                            downAnim.Restart();
+                            if (!downAnim.enabled) {
+                                downAnim.enabled = true;
+                                downAnim.Restart();
+                            }
                         }
                         else {
                             playerRen.sprite = downIdleSprite;
