@@ -202,6 +202,7 @@ public class SlimeFallSystem : MonoBehaviour
 
         CopyTilemapV(_source, _sections, idx, target, _x, y, null, checkObjects);
         CopyTilemapV(_source, _sections, idx, targetCollision, _x, y, collisionSprites, null);
+        CopyTilemapV(_source, _sections, idx, targetCollision2, _x, y, collision2Sprites, null);
 
         ReplaceObjectsV(_source, target, _sections, idx, objectReplace, _x, y, objectBase.transform, replaceObjects);
 
