@@ -135,7 +135,7 @@ public class MainMenuCollectable : Collectable
         MainGameSystem.returnGameScene = "MainMenu";
         MainGameSystem.rewardCoins = true;
         MainGameSystem.progressionScore = true;
-        MainGameSystem.isDailyChallenge = false;
+        MainGameSystem.isDailyChallenge = isDailyChallenge;
         SceneManager.LoadScene("MainGame");
     }
 
