@@ -43,7 +43,7 @@ public class HShooterPlayer : InputListener
         playPos = new Vector3(-3.5f, 0f);
         InputManager.Instance.listeners.Add(this);
         ren = GetComponent<SpriteRenderer>();
-        switch (game.subGameNo)
+        switch (game != null ? game.subGameNo : -1)
         {
             case 0:
                 scrollSpeed = 2f;
