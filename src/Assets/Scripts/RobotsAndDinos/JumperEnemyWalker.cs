@@ -28,11 +28,16 @@ public class JumperEnemyWalker : MonoBehaviour
         if(dist < 0)
         {
             transform.position += new Vector3(0, -dist, 0);
+            yVel = 0;
         }
         else if(dist > 0.01f)
         {
             yVel -= deltaTime * 5;
             transform.position += new Vector3(0, yVel * deltaTime, 0); 
+        }
+        else
+        {
+            yVel = 0;
         }
     }
 }
