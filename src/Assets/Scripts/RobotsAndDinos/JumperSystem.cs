@@ -29,6 +29,7 @@ public class JumperSystem : MonoBehaviour
     List<Utils.SectionData> sections2;
 
     List<Utils.SectionData> finishArea;
+    Tilemap finishAreaSource;
 
     int startY;
     int x, y, x2;
@@ -135,8 +136,9 @@ public class JumperSystem : MonoBehaviour
         roomIdx = 0;
         Init();
 
-        if (finishArea == null)
+        if (finishArea == null || finishAreaSource != arcadeEnd)
         {
+            finishAreaSource = arcadeEnd;
             arcadeEnd.gameObject.SetActive(false);
             finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out int startYT);
         }
@@ -168,7 +170,7 @@ public class JumperSystem : MonoBehaviour
             {
                 idx = game.GetRandInt(1, sectionDatas.Count);
             }
-            while (idx == prevIdx);
+            while (idx == prevIdx && sectionDatas.Count > 2);
         }
         prevIdx = idx;
 
