@@ -54,6 +54,17 @@ public class StartTests : GameTest
         Assert.True(File.Exists(Path.Combine(dataPath, "gamesave-retro.data")));
     }
 
+    // A save file left empty (the program stopped while writing it): the next start offers fresh slots.
+    [Fact]
+    public void AnEmptySaveFileStartsWithFreshSlots()
+    {
+        File.WriteAllBytes(Path.Combine(dataPath, "gamesave-retro.data"), new byte[0]);
+        EngineHost.Reset();
+        Host.Start(dataPath);
+        Load("SlotSelect");
+        Assert.Contains("slot1=LV1 00 00 slot2=LV1 00 00 slot3=LV1 00 00", State);
+    }
+
     [Fact]
     public void TheArcadeOnlySlotsPipeLoadsArcadeMode()
     {

@@ -302,8 +302,19 @@ public class SaveSystem : MonoBehaviour
             BinaryFormatter formatter = new BinaryFormatter();
             FileStream stream = new FileStream(loadPath, FileMode.Open);
 
-            MainSaveData main = formatter.Deserialize(stream) as MainSaveData;
-            stream.Close();
+            MainSaveData main = null;
+            try
+            {
+                main = formatter.Deserialize(stream) as MainSaveData;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Could not read save file " + loadPath + ": " + e.Message);
+            }
+            finally
+            {
+                stream.Close();
+            }
 
             return main;
         }
