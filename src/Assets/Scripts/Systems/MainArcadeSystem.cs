@@ -439,6 +439,16 @@ public class MainArcadeSystem : InputListener
 
         currentGame = gameRunOrder[curIdx].instancedObj.GetComponent<Game>();
 
+        for (int i = 0; i < InputManager.Instance.arcadeData.Count; ++i)
+        {
+            if (InputManager.Instance.arcadeData[i].gameName == gameRunOrder[curIdx].gameName)
+            {
+                arcadeData = InputManager.Instance.arcadeData[i];
+                pregameType = InputManager.Instance.arcadeData[i].pregameTransition;
+                progressionType = InputManager.Instance.arcadeData[i].progression;
+            }
+        }
+
         initSpawnedGame = true;
 
         totalTimer = 0f;
