@@ -60,6 +60,17 @@ public class ChallengeTests : GameTest
         Assert.DoesNotContain("board=", State);
     }
 
+    // Back through the left wall's pipe to the worlds room: the hub, loaded again (as from a world's map), opens there.
+    [Fact]
+    public void BackFromTheSettingsRoomTheHubOpensOnTheWorldsRoomNextTime()
+    {
+        Type("left", "left", "left", "stop", "wait 400");
+        Assert.Contains("room=worlds", State);
+        SceneManager.LoadScene("MainMenu");
+        Frames(10);
+        Assert.Contains("room=worlds", State);
+    }
+
     // A save holding today's best shows it once the settings pipe is walked into from the worlds room.
     [Fact]
     public void WalkingIntoTheSettingsRoomShowsTodaysBest()

@@ -157,6 +157,7 @@ public class MainMenuManager : MonoBehaviour
             case 7:
                 endCam = worldCamPos.position;
                 startCam = settingsCamPos.position;
+                returnState = 1;
                 character.transform.position = settingsPipeReturnPos.position;
                 charDest = character.transform.position;
                 
@@ -191,6 +192,7 @@ public class MainMenuManager : MonoBehaviour
                 jumpScale = 0;
                 endCam = worldCamPos.position;
                 startCam = storeArcadeCamPos.position;
+                returnState = 1;
                 character.transform.position = storeArcadePipeReturnPos.position;
                 charDest = character.transform.position;
                 scrollState = ScrollState.None;
