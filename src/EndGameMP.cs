@@ -249,15 +249,16 @@ public class EndGameMP : MonoBehaviour
                     }
 
                     curIdx = 0;
-                    foreach (var values in InputManager.Instance.lastScoreTrackerMP[right])
+                    foreach (var values in InputManager.Instance.lastScoreTrackerMP[left])
                     {
+                        int rightValue = InputManager.Instance.lastScoreTrackerMP[right][values.Key];
                         if (curIdx <= scoreIdx)
                         {
-                            totalRightTmp += values.Value;
+                            totalRightTmp += rightValue;
                         }
                         if (curIdx == scoreIdx)
                         {
-                            scoreAB += values.Value;
+                            scoreAB += rightValue;
                             gameB = values.Key;
                         }
                         curIdx++;
