@@ -136,6 +136,8 @@ public class BossGameSystem : InputListener
         InstantiateGames();
         isFinalForm = true;
         stopSwitch = false;
+        idx = 0;
+        SpawnNextGame();
 
         playerHP = totalPlayerHP;
         enemyHP = totalEnemyHP;
