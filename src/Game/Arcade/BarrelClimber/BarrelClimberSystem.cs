@@ -117,7 +117,7 @@ public class BarrelClimberSystem : MonoBehaviour
             do
             {
                 randIdx = game.GetRandInt(1, currSectionList.Count);
-            } while (randIdx == prevIdx);
+            } while (randIdx == prevIdx && currSectionList.Count > 2);
         }
         prevIdx = randIdx;
         var list = Utils.GetSpriteList(objectReplace);
