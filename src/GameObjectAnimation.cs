@@ -88,7 +88,8 @@ public class GameObjectAnimation : MonoBehaviour
             timer += timeBetween;
             if (loop)
             {
-                idx = ((idx + 1) % obj.Length);
+                if (idx < obj.Length)
+                    idx = ((idx + 1) % obj.Length);
             }
             else
             {
