@@ -192,7 +192,7 @@ public class DragonShooterSystem : MonoBehaviour
 			{
 				num2 = game.GetRandInt(1, list.Count);
 			}
-			while (num2 == prevIdx);
+			while (num2 == prevIdx && list.Count > 2);
 		}
 		prevIdx = num2;
 		List<Sprite> spriteList = Utils.GetSpriteList(objectReplace);
