@@ -12,9 +12,15 @@ public class WreckingFireball : MonoBehaviour
         Vector3 pos = transform.position + dir.normalized * speed * Time.deltaTime;
         Vector3 centre = transform.parent.position;
         if (Mathf.Abs(pos.x - centre.x) > halfSize.x)
-            dir.x = -dir.x;
+        {
+            dir.x = -Mathf.Sign(pos.x - centre.x) * Mathf.Abs(dir.x);
+            pos.x = Mathf.Clamp(pos.x, centre.x - halfSize.x, centre.x + halfSize.x);
+        }
         if (Mathf.Abs(pos.y - centre.y) > halfSize.y)
-            dir.y = -dir.y;
+        {
+            dir.y = -Mathf.Sign(pos.y - centre.y) * Mathf.Abs(dir.y);
+            pos.y = Mathf.Clamp(pos.y, centre.y - halfSize.y, centre.y + halfSize.y);
+        }
         transform.position = pos;
     }
 }
