@@ -528,7 +528,7 @@ public static class Utils
         {
             SectionData section = new SectionData();
             section.min = cellYMin;
-            section.max = cellTrueMax;
+            section.max = cellTrueMax+1;
             section.startY = minY;
             ret.Add(section);
         }
@@ -589,6 +589,7 @@ public static class Utils
                     if (setTileRotation)
                     {
                         Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
                     targetMap.SetTile(newPos, tile);
