@@ -184,7 +184,9 @@ public class BoostManSystem : MonoBehaviour
         secInfos.Add(startingSection);
         curSecInfo = startingSection;
         ProcessNextSection(xx, 0, Direction.Right, Direction.None, 0, 0);
-        if (ProcessNextSection(leftX - 1, 0, Direction.Left, Direction.None, 0, 0))
+        bool leftOpen = ProcessNextSection(leftX - 1, 0, Direction.Left, Direction.None, 0, 0);
+        generateSecInfo = startingSection;
+        if (leftOpen)
         {
             SpawnRoom(leftX, 0, Sections[0].HLeftSideOpen, Sections[0].secHLeftSideOpen, true);
         }
