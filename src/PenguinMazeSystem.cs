@@ -396,7 +396,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                     pd.gems.Add(col);
                 }
-                if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
+                else if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
                 {
                     PenguinMazeCollect col = Instantiate(puzzleH);
                     col.puzzleNo = index;
@@ -438,7 +438,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                     pd.gems.Add(col);
                 }
-                if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x-1, y]))
+                else if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x-1, y]))
                 {
                     PenguinMazeCollect col = Instantiate(puzzleV);
                     col.puzzleNo = index;
@@ -758,7 +758,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    if ((spr2[x, y] != null && y == 0) || (y > 0 && spr2[x, y] != spr2[x, y - 1]))
+                    else if ((spr2[x, y] != null && y == 0) || (y > 0 && spr2[x, y] != spr2[x, y - 1]))
                     {
                         PenguinMazeCollect col = Instantiate(puzzleH);
                         col.puzzleNo = index;
@@ -800,7 +800,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    if ((spr2[x, y] != null && x == 0) || (x > 0 && spr2[x, y] != spr2[x - 1, y]))
+                    else if ((spr2[x, y] != null && x == 0) || (x > 0 && spr2[x, y] != spr2[x - 1, y]))
                     {
                         PenguinMazeCollect col = Instantiate(puzzleV);
                         col.puzzleNo = index;

@@ -7,7 +7,7 @@ public class PenguinMazeTests : GameTest
     PenguinMazeSystem sys;
 
     // Seeded: the picture of the penguin's own square is a single tile where it starts, at (11, 12), with its outline
-    // of gems, two on each side.
+    // of gems, one on each side.
     void Play(int seed)
     {
         PlaySeeded(seed, 30, "PenguinMaze");
@@ -33,18 +33,18 @@ public class PenguinMazeTests : GameTest
         Play(22);
         Steer(0, 1, 11, 13);
         Steer(1, 0, 12, 13);
-        Assert.Equal(2 * 50, MainGameSystem.score);
+        Assert.Equal(50, MainGameSystem.score);
 
         Steer(0, -1, 12, 11);
         Steer(-1, 0, 10, 11);
         Steer(0, 1, 10, 12);
         Steer(1, 0, 12, 12);
         Steer(0, -1, 12, 11);
-        Assert.Equal(6 * 50, MainGameSystem.score);
+        Assert.Equal(3 * 50, MainGameSystem.score);
 
         Steer(-1, 0, 11, 11);
         Steer(0, 1, 11, 13);
-        Assert.Equal(8 * 50 + 500, MainGameSystem.score);
+        Assert.Equal(4 * 50 + 500, MainGameSystem.score);
     }
 
     // Seeded so that above the start lie a star at (11, 14) and a bomb just beyond it at (11, 15).
@@ -61,7 +61,7 @@ public class PenguinMazeTests : GameTest
         Assert.DoesNotContain(sys.baseCollectable.Cast<Transform>(), t => (t.position - new Vector3(11 + 1f / 3f, 15 + 1f / 3f, 0)).magnitude < 0.1f);
     }
 
-    // The arcade level: the picture, one tile at the point (2, 2) or (7, 2) (seven or eight gems round it), painted all
+    // The arcade level: the picture, one tile at the point (2, 2) or (7, 2) (four gems round it), painted all
     // round ends the level.
     [Fact]
     public void InArcadeThePictureFinishedEndsTheLevel()
