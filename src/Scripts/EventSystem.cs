@@ -44,6 +44,8 @@ public class EventSystem : MonoBehaviour
     public void CancelEvent()
     {
         hideObject.SetActive(false);
+        if (hideObject2 != null)
+            hideObject2.SetActive(false);
         MainGameSystem.curEvent = 0;
         if (playSign != null)
         {
