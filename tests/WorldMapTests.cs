@@ -69,6 +69,33 @@ public class WorldMapTests : GameTest
     [Fact]
     public void TheMapOpensTheNextLevelAfterOneIsFinished()
     {
+        StartTheFirstLevel();
+        EndTheSession();
+
+        Assert.Contains("medals=1", Host.State());
+        Assert.True(Saved().GetComplete(1) > 0);
+        Assert.Equal(100, Saved().GetScore(1));
+        Type("right", "stop", "right", "stop");
+        Assert.Contains("hud=\"1 3 BOSS\"", Host.State());
+    }
+
+    // A replay that beats neither the level's medals nor its score still saves the coins its trophy earns.
+    [Fact]
+    public void AReplayThatBeatsNoRecordStillSavesItsCoins()
+    {
+        StartTheFirstLevel();
+        World.SetComplete(1, 3);
+        World.SetScore(1, 100000);
+        EndTheSession();
+
+        int coins = host.save.GetSaveData().arcadeCoins;
+        Assert.True(coins > 0);
+        Assert.Equal(coins, host.save.LoadGame().gameDataList[0].arcadeCoins);
+    }
+
+    // The home done, the path to the first level, a session of Dungeon.
+    void StartTheFirstLevel()
+    {
         World.watchedIntro = 1;
         World.SetComplete(0, 1);
         SceneManager.LoadScene("WorldMap");
@@ -78,17 +105,16 @@ public class WorldMapTests : GameTest
         for (int i = 0; i < 100 && Scene != "MainGame"; i++) Frames(1);
         Frames(40);
         Assert.Contains("game=Dungeon room=0,0 enemies=1", Host.State());
+    }
+
+    // A shot, the session's end, then back on the map.
+    void EndTheSession()
+    {
         Type("button");
         for (int i = 0; i < 100 && Scene == "MainGame"; i++) Frames(10);
         Assert.Equal("EndGame", Scene);
         for (int i = 0; i < 20 && Scene == "EndGame"; i++) Type("button", "wait 30");
         Assert.Equal("WorldMap", Scene);
-
-        Assert.Contains("medals=1", Host.State());
-        Assert.True(Saved().GetComplete(1) > 0);
-        Assert.Equal(100, Saved().GetScore(1));
-        Type("right", "stop", "right", "stop");
-        Assert.Contains("hud=\"1 3 BOSS\"", Host.State());
     }
 
     // The boss's point: the first visit plays the boss intro into the fight; won, the map plays the long outro, the

@@ -125,6 +125,7 @@ public class WorldMap : InputListener
                 {
                     SaveSystem.Instance.AddCoins(numGotTrophies);
                     manager.IncrementCoinsShow(numGotTrophies, playerMap.transform);
+                    dosave = true;
                 }
 
                 if (dosave)
