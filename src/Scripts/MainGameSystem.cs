@@ -270,6 +270,10 @@ public class MainGameSystem : InputListener
         {
             UnityEngine.Random.InitState(deterministicValue);
             randomSeed = deterministicValue;
+            if (gameplayListData != null && gameplayListData.racingList.Length > 0)
+            {
+                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)].ToString();
+            }
         }
         else
         {
@@ -511,7 +515,7 @@ public class MainGameSystem : InputListener
         Debug.Log("Load: " + gameName);
 
         int tt = 0;
-        SaveSystem.GameData sd = SaveSystem.Instance.GetSaveData();
+        SaveSystem.GameData sd = SaveSystem.Instance != null ? SaveSystem.Instance.GetSaveData() : null;
         if(sd != null)
         {
             if(sd.eachGamePlayed != null)
