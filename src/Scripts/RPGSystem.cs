@@ -2212,13 +2212,13 @@ public class RPGSystem : InputListener
                 }
                 else if (movement.magnitude > 0.1f)
                 {
-                    if (movement.y < -0.5f && (Mathf.Abs(movement.x) < 0.1f) || moveState == MoveState.Down)
+                    if (movement.y < -0.5f && (Mathf.Abs(movement.x) < 0.1f || moveState == MoveState.Down))
                         MoveTo(0, -1, MoveState.Down);
-                    if (movement.y > 0.5f && (Mathf.Abs(movement.x) < 0.1f) || moveState == MoveState.Up)
+                    if (movement.y > 0.5f && (Mathf.Abs(movement.x) < 0.1f || moveState == MoveState.Up))
                         MoveTo(0, 1, MoveState.Up);
-                    if (movement.x < -0.5f && (Mathf.Abs(movement.y) < 0.1f) || moveState == MoveState.Left)
+                    if (movement.x < -0.5f && (Mathf.Abs(movement.y) < 0.1f || moveState == MoveState.Left))
                         MoveTo(-1, 0, MoveState.Left);
-                    if (movement.x > 0.5f && (Mathf.Abs(movement.y) < 0.1f) || moveState == MoveState.Right)
+                    if (movement.x > 0.5f && (Mathf.Abs(movement.y) < 0.1f || moveState == MoveState.Right))
                         MoveTo(1, 0, MoveState.Right);
                 }
                 lastDir = movement;
