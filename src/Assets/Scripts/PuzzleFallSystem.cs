@@ -41,7 +41,7 @@ public class PuzzleFallSystem : MonoBehaviour
             do
             {
                 i = game.GetRandInt(1, sections.Count, roomRandVal++);
-            } while (i == prevIdx);
+            } while (i == prevIdx && sections.Count > 2);
         }
 
         prevIdx = i;

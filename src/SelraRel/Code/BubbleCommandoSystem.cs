@@ -157,7 +157,7 @@ public class BubbleCommandoSystem : MonoBehaviour
                 idx = game.GetRandInt(1, sectionsToUse.Count, roomRandIdx++);
 
             }
-            while (idx == prevIdx);
+            while (idx == prevIdx && sectionsToUse.Count > 2);
         }
         prevIdx = idx;
         List<Sprite> sourceSprites = Utils.GetSpriteList(objectReplace);

@@ -162,7 +162,7 @@ public class SlimeFallSystem : MonoBehaviour
                 {
                     idx = game.GetRandInt(1, _sections.Count);
                 }
-                while (idx == prevIdx)
+                while (idx == prevIdx && _sections.Count > 2)
                     ;
             }
         }
@@ -180,7 +180,7 @@ public class SlimeFallSystem : MonoBehaviour
                 {
                     idx = game.GetRandInt(1, _sections.Count);
                 }
-                while (idx == prevIdx)
+                while (idx == prevIdx && _sections.Count > 2)
                     ;
             }
         }

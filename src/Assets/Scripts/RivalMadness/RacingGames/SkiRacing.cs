@@ -262,7 +262,7 @@ public class SkiRacing : GeneralRacing
             {
                 idxS = game.GetRandInt(1, sections.Count);
             }
-            while (idxS == prevIdx);
+            while (idxS == prevIdx && sections.Count > 2);
         }
 
         if (startObst)
