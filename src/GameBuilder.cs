@@ -175,7 +175,7 @@ public class GameBuilder : MonoBehaviour
                             do
                             {
                                 j = game.GetRandInt(b.valuesi[1], b.valuesi[1] + b.valuesi[3]);
-                            } while (lastValue.Contains(j) && lastValue.Count < b.indexes[2]);
+                            } while (lastValue.Contains(j) && lastValue.Count < b.valuesi[3]);
                             lastValue.Add(j);
                             Tile newTile = (Tile)ScriptableObject.CreateInstance("Tile");
                             newTile.sprite = s;
