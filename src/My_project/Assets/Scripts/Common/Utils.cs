@@ -397,6 +397,7 @@ public static class Utils
                     if (setTileRotation)
                     {
                         Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
 
@@ -631,6 +632,7 @@ public static class Utils
                     if (setTileRotation)
                     {
                         Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
                     targetMap.SetTile(newPos, tile);
