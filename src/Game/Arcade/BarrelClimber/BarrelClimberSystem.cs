@@ -22,6 +22,7 @@ public class BarrelClimberSystem : MonoBehaviour
     private List<Utils.SectionData> sections;
     private List<Utils.SectionData> sections2;
     private List<Utils.SectionData> finishArea;
+    private Tilemap finishAreaSource;
     public GameObject objectBase;
     public GameObject greenGem;
     public GameObject walkAnim;
@@ -89,8 +90,9 @@ public class BarrelClimberSystem : MonoBehaviour
         numSectionsLeft = package.param1;
         roomIdx = 0;
         Init();
-        if (finishArea == null)
+        if (finishArea == null || finishAreaSource != arcadeEnd)
         {
+            finishAreaSource = arcadeEnd;
             arcadeEnd.gameObject.SetActive(false);
             finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out int localStartY);
         }

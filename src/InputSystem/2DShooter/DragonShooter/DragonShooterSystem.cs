@@ -39,6 +39,7 @@ public class DragonShooterSystem : MonoBehaviour
 	private List<Utils.SectionData> sections2;
 
 	private List<Utils.SectionData> finishArea;
+	private Tilemap finishAreaSource;
 
 	private int roomIdx;
 
@@ -162,8 +163,9 @@ public class DragonShooterSystem : MonoBehaviour
 		numSectionsLeft = package.param1;
 		roomIdx = 0;
 		Init();
-		if (finishArea == null)
+		if (finishArea == null || finishAreaSource != arcadeEnd)
 		{
+			finishAreaSource = arcadeEnd;
 			arcadeEnd.gameObject.SetActive(value: false);
 			finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out var _);
 		}
