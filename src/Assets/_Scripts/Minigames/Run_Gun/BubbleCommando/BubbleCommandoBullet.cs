@@ -12,10 +12,10 @@ public class BubbleCommandoBullet : MonoBehaviour {
     }
 
     void Update() {
-        float st = Mathf.Min(0.1f, Time.deltaTime);
-        lifetime -= st;
+        float dt = Mathf.Min(0.1f, Time.deltaTime);
+        lifetime -= dt;
 
-        transform.position += vel * st;
+        transform.position += vel * dt;
         if (Utils.IsOutofScreen(game.cam, transform, 9, 6) || lifetime < 0f) {
             Destroy(gameObject);
             return;
