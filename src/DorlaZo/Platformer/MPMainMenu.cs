@@ -237,15 +237,15 @@ public class MPMainMenu : MonoBehaviour
                 {
                     if (aList[i])
                     {
-                        bool isUnique = false;
+                        bool alreadySpawned = false;
                         for (int j = 0; j < charList.Count; j++)
                         {
                             if (charList[j].playerNo == i)
                             {
-                                isUnique = true;
+                                alreadySpawned = true;
                             }
                         }
-                        if (!isUnique && newNo == -1)
+                        if (!alreadySpawned && newNo == -1)
                         {
                             newNo = i;
                         }
@@ -278,9 +278,8 @@ public class MPMainMenu : MonoBehaviour
         pos.z = 0;
         newCharacter.transform.position = pos;
         newCharacter.gameObject.SetActive(true);
-        PlatformerCharacter c = newCharacter.GetComponent <PlatformerCharacter> ();
-        c.playerNo = playerNo;
-        charList.Add(c);
+        newCharacter.playerNo = playerNo;
+        charList.Add(newCharacter);
 
         SpawnPNo(newCharacter);
 
