@@ -76,8 +76,7 @@ public class DungeonEnemyBoss1 : MonoBehaviour
 		{
 			ren.enabled = true;
 		}
-		State b = state;
-		if (b == State.Idle)
+		if (state == State.Idle)
         {
             timer -= Time.deltaTime;
             if (timer < 0f)
@@ -90,11 +89,11 @@ public class DungeonEnemyBoss1 : MonoBehaviour
                 origin = base.transform.position;
             }
         }
-        else if(b == State.Jumping)
+        else if(state == State.Jumping)
         {
             timer -= Time.deltaTime * 0.75f;
-            float num = Mathf.Abs(Mathf.Sin(timer * Mathf.PI)) * 5f;
-            base.transform.position = Vector3.Lerp(origin, target, 1f - timer) + new Vector3(0f, num, 0f);
+            float height = Mathf.Abs(Mathf.Sin(timer * Mathf.PI)) * 5f;
+            base.transform.position = Vector3.Lerp(origin, target, 1f - timer) + new Vector3(0f, height, 0f);
             shadow.transform.position = Vector3.Lerp(origin, target, 1f - timer) + shadowDiff;
             if (timer <= 0f)
             {
@@ -128,11 +127,11 @@ public class DungeonEnemyBoss1 : MonoBehaviour
 			return;
 		}
 		GameObject obj = Object.Instantiate(laserShootObject, eyes[0].transform.position, base.transform.rotation, base.transform.parent);
-		Vector3 vector = (system.player.transform.position - eyes[0].transform.position).normalized;
-		obj.GetComponent<HShooterEnemyBullet>().vel = vector * 12f;
+		Vector3 aimDir = (system.player.transform.position - eyes[0].transform.position).normalized;
+		obj.GetComponent<HShooterEnemyBullet>().vel = aimDir * 12f;
 		GameObject obj2 = Object.Instantiate(laserShootObject, eyes[1].transform.position, base.transform.rotation, base.transform.parent);
-		vector = (system.player.transform.position - eyes[1].transform.position).normalized;
-		obj2.GetComponent<HShooterEnemyBullet>().vel = vector * 12f;
+		aimDir = (system.player.transform.position - eyes[1].transform.position).normalized;
+		obj2.GetComponent<HShooterEnemyBullet>().vel = aimDir * 12f;
 		InputManager.PlaySFX(laserShootAudio);
 		ren.sprite = idle;
 	}
