@@ -34,7 +34,7 @@ public class DungeonSlimeBoss : MonoBehaviour
 
     State state;
 
-    float timer2;
+    float animTimer;
 
     int iter;
 
@@ -61,9 +61,9 @@ public class DungeonSlimeBoss : MonoBehaviour
             ren.enabled = true;
         }
 
-        timer2 += Time.deltaTime;
+        animTimer += Time.deltaTime;
 
-        ren.sprite = slimeSprites[(((totalHP - numHP) * 5 - 1) / totalHP) + (Utils.AlternateWithinTimer(timer2,0.1f) ? 0 : 1)];
+        ren.sprite = slimeSprites[(((totalHP - numHP) * 5 - 1) / totalHP) + (Utils.AlternateWithinTimer(animTimer,0.1f) ? 0 : 1)];
 
         switch (state)
         {
@@ -123,9 +123,9 @@ public class DungeonSlimeBoss : MonoBehaviour
 
     public void Hurt(int hp)
     {
-        GameObject nn = Utils.Spawn(smallSlime, transform.parent, transform.position);
+        GameObject slime = Utils.Spawn(smallSlime, transform.parent, transform.position);
 
-        system.GetRoomObjects().Add(nn);
+        system.GetRoomObjects().Add(slime);
 
         iter++;
 
