@@ -51,30 +51,30 @@ public class DungeonEnemyMud : MonoBehaviour
         switch (state) {
             case State.Idle:
                 timer -= Time.deltaTime;
-                int x = system.game.GetRandInt(0, 6);
+                int rand = system.game.GetRandInt(0, 6);
 
-                if (x == 0 && CanMove(new Vector3(0, -1, 0))) { 
+                if (rand == 0 && CanMove(new Vector3(0, -1, 0))) { 
                     Move(new Vector3(0, -1, 0));
                 }
-                if (x == 1 && CanMove(new Vector3(0, 1, 0))) {
+                if (rand == 1 && CanMove(new Vector3(0, 1, 0))) {
                     Move(new Vector3(0, 1, 0));
                 }
-                if (x == 2 && CanMove(new Vector3(-1, 0, 0))) {
+                if (rand == 2 && CanMove(new Vector3(-1, 0, 0))) {
                     Move(new Vector3(-1, 0, 0));
                 }
-                if (x == 3 && CanMove(new Vector3(1, 0, 0))) {
+                if (rand == 3 && CanMove(new Vector3(1, 0, 0))) {
                     Move(new Vector3(1, 0, 0));
                 }
-                if (x == 4 && CanMove(new Vector3(0, -1, 0)) && system.player.transform.position.y < transform.position.y) {
+                if (rand == 4 && CanMove(new Vector3(0, -1, 0)) && system.player.transform.position.y < transform.position.y) {
                     Move(new Vector3(0, -1, 0));
                 }
-                if (x == 4 && CanMove(new Vector3(0, 1, 0)) && system.player.transform.position.y >= transform.position.y) {
+                if (rand == 4 && CanMove(new Vector3(0, 1, 0)) && system.player.transform.position.y >= transform.position.y) {
                     Move(new Vector3(0, 1, 0));
                 }
-                if (x == 5 && CanMove(new Vector3(-1, 0, 0)) && system.player.transform.position.x < transform.position.x) {
+                if (rand == 5 && CanMove(new Vector3(-1, 0, 0)) && system.player.transform.position.x < transform.position.x) {
                     Move(new Vector3(-1, 0, 0));
                 }
-                if (x == 5 && CanMove(new Vector3(1, 0, 0)) && system.player.transform.position.x >= transform.position.x) {
+                if (rand == 5 && CanMove(new Vector3(1, 0, 0)) && system.player.transform.position.x >= transform.position.x) {
                     Move(new Vector3(1, 0, 0));
                 }
                 break;
