@@ -7,20 +7,20 @@ public class SharkChaseEel : MonoBehaviour
     public Sprite shock;
     public SpriteRenderer ren;
     private float timer;
-    private float timer2;
+    private float shockTimer;
 
     // Start is called before the first frame update
     void Start()
     {
-        timer2 = sys.game.GetRandFloat(0f, 3f, sys.randEelIdx++);
+        shockTimer = sys.game.GetRandFloat(0f, 3f, sys.randEelIdx++);
     }
 
     // Update is called once per frame
     void Update()
     {
-        timer2 -= Time.deltaTime;
-        if (timer2 < 0)
-            timer2 += 3f;
+        shockTimer -= Time.deltaTime;
+        if (shockTimer < 0)
+            shockTimer += 3f;
 
         timer -= Time.deltaTime;
 
@@ -32,7 +32,7 @@ public class SharkChaseEel : MonoBehaviour
             timer += 0.1f;
         }
 
-        if (timer2 < 0.5f && timer < 0.05f)
+        if (shockTimer < 0.5f && timer < 0.05f)
         {
             ren.sprite = shock;
         }
