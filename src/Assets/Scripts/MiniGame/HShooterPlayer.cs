@@ -84,12 +84,12 @@ public class HShooterPlayer : InputListener
             Vector3 pos = cam.transform.position;
             pos.x += scrollSpeed * timemult;
             cam.transform.position = pos;
-            float a = arcadeFinishTimer;
+            float preTimer = arcadeFinishTimer;
             arcadeFinishTimer += Time.deltaTime;
             transform.position += new Vector3(timemult * scrollSpeed, 0f, 0f);
             if(arcadeFinishTimer > 2.5f)
             {
-                if(a < 2.5f)
+                if(preTimer < 2.5f)
                 {
                     InputManager.PlayNoiseSFX(boost);
                 }
