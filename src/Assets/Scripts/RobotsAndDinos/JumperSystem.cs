@@ -116,7 +116,7 @@ public class JumperSystem : MonoBehaviour
         skyObjectInst = new List<GameObject>();
 
         sections = Utils.BreakupTilemapVUp(source, separator, out startY);
-        sections2 = Utils.BreakupTilemapVUp(source2, separator, out int startY2);
+        sections2 = Utils.BreakupTilemapVUp(source2, separator, out _);
         y = startY;
         x = source.cellBounds.xMin;
         x2 = source2.cellBounds.xMin;
@@ -140,7 +140,7 @@ public class JumperSystem : MonoBehaviour
         {
             finishAreaSource = arcadeEnd;
             arcadeEnd.gameObject.SetActive(false);
-            finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out int startYT);
+            finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out _);
         }
     }
 
