@@ -15,39 +15,39 @@ public class DragonShooterTesla : DragonShooterEnemy
 
 	private void Start()
 	{
-		Vector2 vector = new Vector2(1f, 0f);
+		Vector2 dir = new Vector2(1f, 0f);
 		if (!leftTesla)
 		{
-			vector = new Vector2(-1f, 0f);
+			dir = new Vector2(-1f, 0f);
 		}
-		RaycastHit2D[] array = Physics2D.RaycastAll(base.transform.position, vector, 40f, 64);
-		for (int i = 0; i < array.Length; i++)
+		RaycastHit2D[] hits = Physics2D.RaycastAll(base.transform.position, dir, 40f, 64);
+		for (int i = 0; i < hits.Length; i++)
 		{
-			DragonShooterTesla component = array[i].transform.GetComponent<DragonShooterTesla>();
-			if (!(component != null) || !(component.otherTesla == null))
+			DragonShooterTesla tesla = hits[i].transform.GetComponent<DragonShooterTesla>();
+			if (!(tesla != null) || !(tesla.otherTesla == null))
 			{
 				continue;
 			}
-			component.otherTesla = this;
-			otherTesla = component;
+			tesla.otherTesla = this;
+			otherTesla = tesla;
 			Vector3Int cell = system.target.WorldToCell(base.transform.position);
 			Vector3Int cell2 = system.target.WorldToCell(otherTesla.transform.position);
 			if (cell2.x < cell.x)
 			{
-				Vector3Int vector3Int = cell;
+				Vector3Int swap = cell;
 				cell = cell2;
-				cell2 = vector3Int;
+				cell2 = swap;
 			}
-			List<GameObject> list = new List<GameObject>();
+			List<GameObject> sparks = new List<GameObject>();
 			for (int j = cell.x + 1; j < cell2.x; j++)
 			{
-				Vector3Int position = cell;
-				position.x = j;
-				Vector3 cellCenterWorld = system.target.GetCellCenterWorld(position);
-				GameObject item = Utils.Spawn(teslaSpark, system.objectBase.transform, cellCenterWorld);
-				list.Add(item);
+				Vector3Int pos = cell;
+				pos.x = j;
+				Vector3 cellCenterWorld = system.target.GetCellCenterWorld(pos);
+				GameObject spark = Utils.Spawn(teslaSpark, system.objectBase.transform, cellCenterWorld);
+				sparks.Add(spark);
 			}
-			teslaSparks = list;
+			teslaSparks = sparks;
 		}
 	}
 
