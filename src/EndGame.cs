@@ -15,7 +15,7 @@ public class EndGame : MonoBehaviour
     public UnityEngine.Tilemaps.Tilemap tileMap;
     public GameObject staticScreen;
     private float timer;
-    private float timer2;
+    private float colorTimer;
     private bool toggle;
     private bool holdCheck;
     private bool musicPlayed;
@@ -53,7 +53,7 @@ public class EndGame : MonoBehaviour
         props.SetActive(false);
         Time.timeScale = 1;
         timer = 5f;
-        timer2 = 0.5f;
+        colorTimer = 0.5f;
         staticScreen.SetActive(true);
 
         var save = SaveSystem.Instance.GetSaveData();
@@ -79,15 +79,15 @@ public class EndGame : MonoBehaviour
         congrats.SetActive(MainGameSystem.trophyValue>0);
         tryAgain.SetActive(MainGameSystem.trophyValue == 0);
 
-        var v=MainGameSystem.goldScore;
+        var goldScore=MainGameSystem.goldScore;
 
-        scoreGold.score = (v / 100) * 100;
+        scoreGold.score = (goldScore / 100) * 100;
         scoreGold.SetScore();
 
-        scoreSilver.score = (v*3/4 / 100) * 100;
+        scoreSilver.score = (goldScore*3/4 / 100) * 100;
         scoreSilver.SetScore();
 
-        scoreBronze.score = (v / 2 / 100) * 100;
+        scoreBronze.score = (goldScore / 2 / 100) * 100;
         scoreBronze.SetScore();
 
         playerScore.score = (int)MainGameSystem.score;
@@ -159,12 +159,12 @@ public class EndGame : MonoBehaviour
         float d = Mathf.Min(0.1f, Time.deltaTime);
 
         timer-= d;
-        timer2 -= d;
-        if (timer2< 0)
+        colorTimer -= d;
+        if (colorTimer< 0)
         {
             tileMap.color = toggle ? color1 : color2;
             toggle = !toggle;
-            timer2 = .5f;
+            colorTimer = .5f;
         }
 
         if (timer<4)
