@@ -35,7 +35,7 @@ public class DonutPlayer : MonoBehaviour
 	float hitTimer;
 	Vector3Int fallIgnore;
 	float hurtTimer;
-	float invicible;
+	float invincible;
 	bool walkAnimOn;
 	bool hitAnimOn;
 	bool climbAnimOn;
@@ -65,13 +65,13 @@ public class DonutPlayer : MonoBehaviour
 				hitting.gameObject.SetActive(hitAnimOn);
 				climbing.gameObject.SetActive(climbAnimOn);
 				ren.sprite = curSprite;
-				invicible = 2.5f;
+				invincible = 2.5f;
 			}
 			return;
 		}
-		if (invicible > 0f) {
-			invicible -= Time.deltaTime;
-			ren.enabled = Utils.AlternateWithinTimer(invicible, 0.05f);
+		if (invincible > 0f) {
+			invincible -= Time.deltaTime;
+			ren.enabled = Utils.AlternateWithinTimer(invincible, 0.05f);
 		} else {
 			ren.enabled = true;
 		}
@@ -220,7 +220,7 @@ public class DonutPlayer : MonoBehaviour
 	}
 
 	void HurtCheck() {
-		Collider2D[] cols = Utils.FindCollisions(transform.position + new Vector3(0f, 0f, 0f), new Vector2(0.1f, 0.1f), 7);
+		Collider2D[] cols = Utils.FindCollisions(transform.position, new Vector2(0.1f, 0.1f), 7);
 		foreach (Collider2D col in cols) {
 			Collectable collect = col.transform.GetComponent<Collectable>();
 			if (collect != null) {
@@ -228,10 +228,10 @@ public class DonutPlayer : MonoBehaviour
 			}
 		}
 
-		if (invicible > 0f) {
+		if (invincible > 0f) {
 			return;
 		}
-		cols = Utils.FindCollisions(transform.position + new Vector3(0f, 0f, 0f), new Vector2(0.1f, 0.1f), 9);
+		cols = Utils.FindCollisions(transform.position, new Vector2(0.1f, 0.1f), 9);
 		foreach (Collider2D col in cols) {
 			DonutEnemy enemy = col.transform.GetComponent<DonutEnemy>();
 			if (enemy != null && enemy.CanHurt() && hurtTimer <= 0f) {
@@ -298,10 +298,10 @@ public class DonutPlayer : MonoBehaviour
 				return true;
 			}
 		} else if (delta.y < -0.5f) {
-			Tile tile = sys.targetCollision.GetTile<Tile>(cellPos + new Vector3Int(0, -1, 0));
-			Tile colTile = sys.target.GetTile<Tile>(cellPos + new Vector3Int(0, -1, 0));
+			Tile colTile = sys.targetCollision.GetTile<Tile>(cellPos + new Vector3Int(0, -1, 0));
+			Tile tile = sys.target.GetTile<Tile>(cellPos + new Vector3Int(0, -1, 0));
 
-			if ((tile != null && sys.ladder.Contains(tile.sprite)) || (colTile != null && sys.ladder.Contains(colTile.sprite))) {
+			if ((colTile != null && sys.ladder.Contains(colTile.sprite)) || (tile != null && sys.ladder.Contains(tile.sprite))) {
 				// Snap at cell center to avoid issues
 				transform.position = sys.target.GetCellCenterWorld(cellPos);
 
