@@ -84,7 +84,6 @@ public class GameBuilder : MonoBehaviour
             case BuildCommand.ClearTilemap:
                 {
                     Tilemap t = tilemaps[b.indexes[0]];
-                    BoundsInt bound = t.cellBounds;
                     for (int i = b.valuesi[0]; i < b.valuesi[0] + b.valuesi[2]; i++)
                     {
                         for (int j = b.valuesi[1]; j < b.valuesi[1] + b.valuesi[3]; j++)
