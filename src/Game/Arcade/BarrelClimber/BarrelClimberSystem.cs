@@ -77,7 +77,7 @@ public class BarrelClimberSystem : MonoBehaviour
         target.gameObject.SetActive(true);
         targetCollision.gameObject.SetActive(true);
         sections = Utils.BreakupTilemapVUp(source, separator, out startY);
-        sections2 = Utils.BreakupTilemapVUp(source2, separator, out int localStartY);
+        sections2 = Utils.BreakupTilemapVUp(source2, separator, out _);
         y = startY;
         x = source.cellBounds.xMin;
         x2 = source2.cellBounds.xMin;
@@ -94,7 +94,7 @@ public class BarrelClimberSystem : MonoBehaviour
         {
             finishAreaSource = arcadeEnd;
             arcadeEnd.gameObject.SetActive(false);
-            finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out int localStartY);
+            finishArea = Utils.BreakupTilemapVUp(arcadeEnd, separator, out _);
         }
     }
     void SetupRoom()
@@ -122,12 +122,12 @@ public class BarrelClimberSystem : MonoBehaviour
             } while (randIdx == prevIdx && currSectionList.Count > 2);
         }
         prevIdx = randIdx;
-        var list = Utils.GetSpriteList(objectReplace);
-        var list3 = new List<Sprite>();
-        list3.AddRange(nonCollisionSprites);
-        Utils.CopyTilemapV(srcToCopy, currSectionList, randIdx, target, xToCopy, y, list3, null, null, true);
-        Utils.CopyTilemapV(srcToCopy, currSectionList, randIdx, targetCollision, xToCopy, y, null, list3, null, true);
-        Utils.ReplaceObjectsVSetTile(srcToCopy, targetCollision, currSectionList, randIdx, objectReplace, xToCopy, y, objectBase.transform, list);
+        var repl = Utils.GetSpriteList(objectReplace);
+        var nonCollision = new List<Sprite>();
+        nonCollision.AddRange(nonCollisionSprites);
+        Utils.CopyTilemapV(srcToCopy, currSectionList, randIdx, target, xToCopy, y, nonCollision, null, null, true);
+        Utils.CopyTilemapV(srcToCopy, currSectionList, randIdx, targetCollision, xToCopy, y, null, nonCollision, null, true);
+        Utils.ReplaceObjectsVSetTile(srcToCopy, targetCollision, currSectionList, randIdx, objectReplace, xToCopy, y, objectBase.transform, repl);
         y += currSectionList[randIdx].max - currSectionList[randIdx].min;
         roomIdx++;
     }
@@ -165,7 +165,7 @@ public class BarrelClimberSystem : MonoBehaviour
                 playerRen.enabled = Utils.AlternateWithinTimer(hurtCooldown, 0.05f);
             else playerRen.enabled = true;
         }
-        var hydrantDist = CheckCast(new Vector3(0, -0.66666f, 0), player.transform, playerColl, 64);
+        var dist = CheckCast(new Vector3(0, -0.66666f, 0), player.transform, playerColl, 64);
         var x = 0f;
         //ladder check
         if (!isClimbing)
@@ -217,13 +217,13 @@ public class BarrelClimberSystem : MonoBehaviour
                 climbAnim.enabled = false;
             }
 
-            hydrantDist = CheckCast(new Vector3(0.6666f, 0f, 0), player.transform, playerSmallerColl, 64);
-            if (hydrantDist > 0 && mov.x > 0.5f && !didY)
+            dist = CheckCast(new Vector3(0.6666f, 0f, 0), player.transform, playerSmallerColl, 64);
+            if (dist > 0 && mov.x > 0.5f && !didY)
             {
                 endP.x += Time.deltaTime * 5;
             }
-            hydrantDist = CheckCast(new Vector3(-0.6666f, 0f, 0), player.transform, playerSmallerColl, 64);
-            if (hydrantDist > 0 && mov.x < -0.5f && !didY)
+            dist = CheckCast(new Vector3(-0.6666f, 0f, 0), player.transform, playerSmallerColl, 64);
+            if (dist > 0 && mov.x < -0.5f && !didY)
             {
                 endP.x -= Time.deltaTime * 5;
             }
@@ -275,36 +275,36 @@ public class BarrelClimberSystem : MonoBehaviour
         if (!isClimbing)
         {
             player.transform.position += new Vector3(x * Time.deltaTime * 3, 0, 0);
-            if (hydrantDist < 0.05f)
+            if (dist < 0.05f)
             {
                 onGround = 0.05f;
             }
-            if (hydrantDist < 0 && velY < 0.5f)
+            if (dist < 0 && velY < 0.5f)
             {
                 velY = 0;
-                player.transform.position += new Vector3(0, -hydrantDist);
+                player.transform.position += new Vector3(0, -dist);
             }
 
-            hydrantDist = CheckCast(new Vector3(0, 0.6666f, 0), player.transform, playerColl, 64, 2, true);
-            if (hydrantDist < 0)
+            dist = CheckCast(new Vector3(0, 0.6666f, 0), player.transform, playerColl, 64, 2, true);
+            if (dist < 0)
             {
-                player.transform.position += new Vector3(0, hydrantDist);
+                player.transform.position += new Vector3(0, dist);
                 if (velY > 0)
                     velY = -velY * 0.5f;
             }
 
-            hydrantDist = CheckCast(new Vector3(0.6666f, 0f, 0), player.transform, playerSmallerColl, 64, 2, true);
-            if (hydrantDist < 0)
+            dist = CheckCast(new Vector3(0.6666f, 0f, 0), player.transform, playerSmallerColl, 64, 2, true);
+            if (dist < 0)
             {
-                hydrantDist = Mathf.Clamp(hydrantDist, -Time.deltaTime * 5, 0);
-                player.transform.position += new Vector3(hydrantDist, 0);
+                dist = Mathf.Clamp(dist, -Time.deltaTime * 5, 0);
+                player.transform.position += new Vector3(dist, 0);
             }
 
-            hydrantDist = CheckCast(new Vector3(-0.6666f, 0, 0), player.transform, playerSmallerColl, 64, 2, true);
-            if (hydrantDist < 0)
+            dist = CheckCast(new Vector3(-0.6666f, 0, 0), player.transform, playerSmallerColl, 64, 2, true);
+            if (dist < 0)
             {
-                hydrantDist = Mathf.Clamp(hydrantDist, -Time.deltaTime * 5, 0);
-                player.transform.position += new Vector3(-hydrantDist, 0);
+                dist = Mathf.Clamp(dist, -Time.deltaTime * 5, 0);
+                player.transform.position += new Vector3(-dist, 0);
             }
             if (onGround < 0 || velY > 0)
             {
@@ -315,9 +315,9 @@ public class BarrelClimberSystem : MonoBehaviour
         }
         Vector3 view = cam.transform.position;
         Vector3 pos = player.transform.position;
-        var cos = 6.5f;
+        var halfWidth = 6.5f;
         view.y = pos.y + 2.0f;
-        pos.x = Mathf.Clamp(pos.x, view.x - cos, view.x + cos);
+        pos.x = Mathf.Clamp(pos.x, view.x - halfWidth, view.x + halfWidth);
         player.transform.position = pos;
         cam.transform.position = view;
         if (Utils.ButtonPressedThisFrame(game.mpPlayerNo, ref lastButton) && onGround >= 0)
@@ -336,19 +336,19 @@ public class BarrelClimberSystem : MonoBehaviour
         var colliders = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.5f, 0.5f), 0, 1 << 7);
         for (int i = 0; i < colliders.Length; i++)
         {
-            var t1 = colliders[i].gameObject.GetComponent<Collectable>();
-            if (t1 != null)
-                t1.Collect(gameObject);
-            var t2 = colliders[i].gameObject.GetComponent<BarrelClimberObject>();
-            if (t2 != null)
-                t2.PlayerTouch();
+            var collectable = colliders[i].gameObject.GetComponent<Collectable>();
+            if (collectable != null)
+                collectable.Collect(gameObject);
+            var obj = colliders[i].gameObject.GetComponent<BarrelClimberObject>();
+            if (obj != null)
+                obj.PlayerTouch();
         }
         var colliders2 = Physics2D.OverlapBoxAll(player.transform.position + new Vector3(0, -0.16666f), new Vector2(0.6666f, 0.6666f), 0, 1 << 6);
         for (int i = 0; i < colliders2.Length; i++)
         {
-            var t2 = colliders2[i].gameObject.GetComponent<BarrelClimberObject>();
-            if (t2 != null)
-                t2.PlayerTouch();
+            var obj = colliders2[i].gameObject.GetComponent<BarrelClimberObject>();
+            if (obj != null)
+                obj.PlayerTouch();
         }
     }
     public void Spring()
