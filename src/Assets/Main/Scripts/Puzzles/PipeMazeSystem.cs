@@ -87,11 +87,11 @@ public class PipeMazeSystem : InputListener
             }
         }
 
-        var list = FindSprites(mainTilemap, startPipe);
-        waterOrigin = list[0];
+        var starts = FindSprites(mainTilemap, startPipe);
+        waterOrigin = starts[0];
 
-        var list2 = FindSprites(hudTilemap, arrow);
-        hudOrigin = list2[0];
+        var arrows = FindSprites(hudTilemap, arrow);
+        hudOrigin = arrows[0];
 
         cursorOrigin = transform.position;
 
@@ -182,34 +182,34 @@ public class PipeMazeSystem : InputListener
             return pipeData[next];
         }
         
-        int num = game.GetRandInt(0, pipeData.Length);
+        int idx = game.GetRandInt(0, pipeData.Length);
 
-        while(history.Contains(pipeData[num]))
+        while(history.Contains(pipeData[idx]))
         {
-            num = game.GetRandInt(0, pipeData.Length);
+            idx = game.GetRandInt(0, pipeData.Length);
         }
 
         if(pendingLevelNo >= 1 && pendingLevelNo <= 2 && game.GetRandInt(0,3) < 1)
         {
-            num = 7;
+            idx = 7;
         }
 
-        if(num == 1 || num == 3)
+        if(idx == 1 || idx == 3)
         {
-            num = 1;
+            idx = 1;
             nextPendingPiece = 3;
         }
-        if (num == 0 || num == 2)
+        if (idx == 0 || idx == 2)
         {
-            num = 0;
+            idx = 0;
             nextPendingPiece = 2;
         }
 
-        history.Add(pipeData[num]);
+        history.Add(pipeData[idx]);
         if (history.Count > 2)
             history.RemoveAt(0);
 
-        return pipeData[num];
+        return pipeData[idx];
     }
 
     float timer = 0f;
@@ -263,7 +263,7 @@ public class PipeMazeSystem : InputListener
         Direction flowDir = Direction.Left;
 
         numPipesComplete = 0;
-        int spdTravelled = 0;
+        int tilesTravelled = 0;
         bool isFlowing = true;
         bool gameComplete = false;
 
@@ -293,13 +293,13 @@ public class PipeMazeSystem : InputListener
                     {
                         thisTile.sprite = normalToFill[thisTile.sprite];
                         prevFilled.Add(thisTile);
-                        spdTravelled++;
+                        tilesTravelled++;
                     }
                 }
                 if (thisTile.sprite == pipeRight)
                 {
                     pos += new Vector3Int(1, 0, 0);
-                    spdTravelled++;
+                    tilesTravelled++;
                     numPipesComplete++;
                     isFlowing = true;
                 }
@@ -341,10 +341,10 @@ public class PipeMazeSystem : InputListener
                 }
             }
 
-            if (spdTravelled > maxLen)
+            if (tilesTravelled > maxLen)
             {
-                bonusScore += 100 * (spdTravelled - maxLen);
-                maxLen = spdTravelled;
+                bonusScore += 100 * (tilesTravelled - maxLen);
+                maxLen = tilesTravelled;
             }
 
             if (bonusScore > 0)
@@ -402,8 +402,6 @@ public class PipeMazeSystem : InputListener
     {
         if (backTimer > 0f)
             return;
-
-        InputManager.Instance.GetMovement(game.mpPlayerNo);
 
         var deltaTime = Time.deltaTime;
 
