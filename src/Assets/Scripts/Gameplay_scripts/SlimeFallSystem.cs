@@ -85,8 +85,7 @@ public class SlimeFallSystem : MonoBehaviour
 
 
         sections = BreakupTilemapVUp(source, separator, out startY);
-        int _iy;
-        sections2 = BreakupTilemapVUp(source2, separator, out _iy);
+        sections2 = BreakupTilemapVUp(source2, separator, out _);
 
         y = startY;
         x = source.cellBounds.xMin;
@@ -137,8 +136,7 @@ public class SlimeFallSystem : MonoBehaviour
                     {
                         source = levels[arcadeLevelNo].section;
                         x = source.cellBounds.xMin;
-                        int _iy;
-                        sections = BreakupTilemapVUp(source, separator, out _iy);
+                        sections = BreakupTilemapVUp(source, separator, out _);
                     }
                     else
                     {
