@@ -63,13 +63,13 @@ public class SlotSelect : MonoBehaviour
             Utils.OutputString(HUD, loc.x, loc.y, "SLOT "+ (i+1), 6, Color.white);
 
 
-            int seconds = (int)data.totalGameTimePlayed / 60;
+            int mins = (int)data.totalGameTimePlayed / 60;
             Color c = Color.yellow;
             if ((int)data.totalGameTimePlayed == 0)
                 c = new Color(0.5f, 0.5f, 0.5f, 1);
             Utils.OutputString(HUD, loc.x, loc.y - 2, "LV" + (data.unlockIndex + 1)+"  ", 6, c);
 
-            Utils.OutputString(HUD, loc.x, loc.y - 3, (seconds / 60).ToString("00")+":"+(seconds % 60).ToString("00")+"  ", 6, c);
+            Utils.OutputString(HUD, loc.x, loc.y - 3, (mins / 60).ToString("00")+":"+(mins % 60).ToString("00")+"  ", 6, c);
 
         }
 
@@ -78,12 +78,12 @@ public class SlotSelect : MonoBehaviour
         Utils.OutputString(HUD, locx.x, locx.y, "ARCADE", 6, Color.white);
         Utils.OutputString(HUD, locx.x, locx.y-1, " ONLY", 6, Color.white);
 
-        int secondsx = (int)datax.totalGameTimePlayed / 60;
+        int minsx = (int)datax.totalGameTimePlayed / 60;
         Color cx = Color.yellow;
         if ((int)datax.totalGameTimePlayed == 0)
             cx = new Color(0.5f, 0.5f, 0.5f, 1);
 
-        Utils.OutputString(HUD, locx.x, locx.y - 2, (secondsx / 60).ToString("00") + ":" + (secondsx % 60).ToString("00") + "  ", 6, cx);
+        Utils.OutputString(HUD, locx.x, locx.y - 2, (minsx / 60).ToString("00") + ":" + (minsx % 60).ToString("00") + "  ", 6, cx);
 
     }
 
@@ -113,7 +113,7 @@ public class SlotSelect : MonoBehaviour
 
             Color c = Color.white;
             SaveSystem.GameData datax = SaveSystem.Instance.GetSaveDataAtIndex(deleteIndex);
-            int secondsx = (int)datax.totalGameTimePlayed / 60;
+            int minsx = (int)datax.totalGameTimePlayed / 60;
 
             Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y, "ARE YOU SURE", 14, c);
             Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 1, "YOU WANT TO", 14, c);
@@ -125,12 +125,12 @@ public class SlotSelect : MonoBehaviour
             {
                 Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 2, "DELETE SLOT " + (deleteIndex+1), 14, c);
 
-                Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 4, "LV"+ (datax.unlockIndex+1) + "  " + (secondsx / 60).ToString("00") + ":" + (secondsx % 60).ToString("00"), 14, c);
+                Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 4, "LV"+ (datax.unlockIndex+1) + "  " + (minsx / 60).ToString("00") + ":" + (minsx % 60).ToString("00"), 14, c);
             }
             else
             {
                 Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 2, "DELETE ARCADE", 14, c);
-                Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 4, (secondsx / 60).ToString("00") + ":" + (secondsx % 60).ToString("00") , 14, c);
+                Utils.OutputString(Delete, delLoc[0].x, delLoc[0].y - 4, (minsx / 60).ToString("00") + ":" + (minsx % 60).ToString("00") , 14, c);
             }
 
 
