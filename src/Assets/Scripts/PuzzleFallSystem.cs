@@ -31,10 +31,6 @@ public class PuzzleFallSystem : MonoBehaviour
     int prevIdx = -1;
     void SetupRoom()
     {
-        var sections = this.sections;
-        var sourceTilemap = this.source;
-        int x = this.x;
-
         int i = 0;
         if (roomIdx > 0)
         {
@@ -47,10 +43,10 @@ public class PuzzleFallSystem : MonoBehaviour
         prevIdx = i;
 
         {
-            var newList = Utils.GetSpriteList(objectReplace);
+            var repl = Utils.GetSpriteList(objectReplace);
 
-            Utils.CopyTilemapV(sourceTilemap, sections, i, target, x, y, null, newList);
-            Utils.ReplaceObjectsV(sourceTilemap, target, sections, i, objectReplace, x, y, objectBase.transform, newList);
+            Utils.CopyTilemapV(source, sections, i, target, x, y, null, repl);
+            Utils.ReplaceObjectsV(source, target, sections, i, objectReplace, x, y, objectBase.transform, repl);
 
             y += (sections[i].max - sections[i].min);
         }
@@ -99,7 +95,7 @@ public class PuzzleFallSystem : MonoBehaviour
 
             if (IsAvailable(x, curRow))
             {
-                CheckSurrounding(x, curRow, 1);
+                SpawnBlocks(x, curRow, 1);
 
                 blockIdx = (blockIdx + 1) % blocks.Length;
                 break;
@@ -194,7 +190,7 @@ public class PuzzleFallSystem : MonoBehaviour
         cam.transform.position = Vector3.MoveTowards(cam.transform.position, camTarget, Time.deltaTime * 5.0f);
     }
 
-    void CheckSurrounding(int x, int row, int numPieces)
+    void SpawnBlocks(int x, int row, int numPieces)
     {
         while (rows.Count <= row)
         {
@@ -220,29 +216,29 @@ public class PuzzleFallSystem : MonoBehaviour
         if (randVal == 0)
         {
             if (IsAvailable(x + 1, row))
-                CheckSurrounding(x + 1, row, numPieces + 1);
+                SpawnBlocks(x + 1, row, numPieces + 1);
             else if (IsAvailable(x - 1, row))
-                CheckSurrounding(x - 1, row, numPieces + 1);
+                SpawnBlocks(x - 1, row, numPieces + 1);
             else if (IsAvailable(x, row + 1))
-                CheckSurrounding(x, row + 1, numPieces + 1);
+                SpawnBlocks(x, row + 1, numPieces + 1);
         }
         else if (randVal == 1)
         {
             if (IsAvailable(x - 1, row))
-                CheckSurrounding(x - 1, row, numPieces + 1);
+                SpawnBlocks(x - 1, row, numPieces + 1);
             else if (IsAvailable(x + 1, row))
-                CheckSurrounding(x + 1, row, numPieces + 1);
+                SpawnBlocks(x + 1, row, numPieces + 1);
             else if (IsAvailable(x, row + 1))
-                CheckSurrounding(x, row + 1, numPieces + 1);
+                SpawnBlocks(x, row + 1, numPieces + 1);
         }
         else if (randVal == 2)
         {
             if (IsAvailable(x, row + 1))
-                CheckSurrounding(x, row + 1, numPieces + 1);
+                SpawnBlocks(x, row + 1, numPieces + 1);
             else if (IsAvailable(x + 1, row))
-                CheckSurrounding(x + 1, row, numPieces + 1);
+                SpawnBlocks(x + 1, row, numPieces + 1);
             else if (IsAvailable(x - 1, row))
-                CheckSurrounding(x - 1, row, numPieces + 1);
+                SpawnBlocks(x - 1, row, numPieces + 1);
         }
     }
 
