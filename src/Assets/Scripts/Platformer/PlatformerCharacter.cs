@@ -276,7 +276,7 @@ public class PlatformerCharacter : InputListener
         }
         
         int iterNo = numIterDivide;
-        bool jumping = false;
+        bool onGround = false;
         
         for(int i = 0; i < iterNo; i ++)
         {
@@ -337,11 +337,11 @@ public class PlatformerCharacter : InputListener
                 groundTimer += Time.deltaTime;
             }
 
-            jumping = groundTimer < 0.1f;
+            onGround = groundTimer < 0.1f;
 
             float xAcceleration = xAccel * fricMul;
 
-            if (!jumping)
+            if (!onGround)
             {
                 xAcceleration *= 0.5f;
             }
@@ -417,7 +417,7 @@ public class PlatformerCharacter : InputListener
                 }
             }
 
-            if (Mathf.Abs(xVelocity) < xVelMax * 0.75f || !jumping)
+            if (Mathf.Abs(xVelocity) < xVelMax * 0.75f || !onGround)
             {
                 xVelocityAdd = 0;
             }
@@ -469,7 +469,7 @@ public class PlatformerCharacter : InputListener
             }
 
             ducking = false;
-            if (jumping)
+            if (onGround)
             {
                 if (xVelocity > 0 && movement.x < 0.1f && movement.y >= -0.5f)
                 {
@@ -541,22 +541,22 @@ public class PlatformerCharacter : InputListener
             }
         }
 
-        Vector3 enemyCollierAjudst = new Vector3(0, 0.5f);
-        Vector2 enemyCollierSize = new Vector2(0.5f, 1f);
+        Vector3 enemyColliderAdjust = new Vector3(0, 0.5f);
+        Vector2 enemyColliderSize = new Vector2(0.5f, 1f);
         
         if (ducking)
         {
-            enemyCollierAjudst = new Vector3(0, 0.2f);
-            enemyCollierSize = new Vector2(0.5f, 0.4f);
+            enemyColliderAdjust = new Vector3(0, 0.2f);
+            enemyColliderSize = new Vector2(0.5f, 0.4f);
         }
         
-        var enemyCollier = Physics2D.OverlapBoxAll(transform.position + enemyCollierAjudst, enemyCollierSize, 0f, 1<<9);
-        foreach (var enemy in enemyCollier)
+        var enemyCollider = Physics2D.OverlapBoxAll(transform.position + enemyColliderAdjust, enemyColliderSize, 0f, 1<<9);
+        foreach (var enemy in enemyCollider)
         {
             var enem = enemy.gameObject.GetComponent<PlatformerEnemy>();
             if (enem != null)
             {
-                if (jumping) continue;
+                if (onGround) continue;
 
                 if (enem.transform.position.y < transform.position.y || yVelocity < 0)
                 {
@@ -573,20 +573,20 @@ public class PlatformerCharacter : InputListener
             }
         }
 
-        enemyCollierAjudst = new Vector3(0, 0.5f);
-        enemyCollierSize = new Vector2(0.35f, 1f);
+        enemyColliderAdjust = new Vector3(0, 0.5f);
+        enemyColliderSize = new Vector2(0.35f, 1f);
         if (ducking)
         {
-            enemyCollierAjudst = new Vector3(0, 0.2f);
-            enemyCollierSize = new Vector2(0.35f, 0.4f);
+            enemyColliderAdjust = new Vector3(0, 0.2f);
+            enemyColliderSize = new Vector2(0.35f, 0.4f);
         }
-        enemyCollier = Physics2D.OverlapBoxAll(transform.position + enemyCollierAjudst, enemyCollierSize, 0f, 1 << 9);
-        foreach (var enemy in enemyCollier)
+        enemyCollider = Physics2D.OverlapBoxAll(transform.position + enemyColliderAdjust, enemyColliderSize, 0f, 1 << 9);
+        foreach (var enemy in enemyCollider)
         {
             var enem = enemy.gameObject.GetComponent<PlatformerEnemy>();
             if (enem != null)
             {
-                if (jumping || enem.transform.position.y >= transform.position.y)
+                if (onGround || enem.transform.position.y >= transform.position.y)
                 {
                     if (invincibleTimer <= 0)
                     {
