@@ -96,23 +96,23 @@ public class SharkAttackSystem : MonoBehaviour
 
 		int bubbleCount = 10;
 		bubbles = new List<GameObject>();
-		List<float> boel = new List<float>();
+		List<float> xPositions = new List<float>();
 		for (int i = 0; i < bubbleCount; i++)
 		{
-			boel.Add(Mathf.Lerp(-bubbleXDist, bubbleXDist, (float)i / (bubbleCount-1)));
+			xPositions.Add(Mathf.Lerp(-bubbleXDist, bubbleXDist, (float)i / (bubbleCount-1)));
 		}
-		for (int i = 0; i < boel.Count-1; i++)
+		for (int i = 0; i < xPositions.Count-1; i++)
 		{
-			int rand = game.GetRandInt(i, boel.Count, -1);
-			float temp = boel[i];
-			boel[i] = boel[rand];
-			boel[rand] = temp;
+			int rand = game.GetRandInt(i, xPositions.Count, -1);
+			float temp = xPositions[i];
+			xPositions[i] = xPositions[rand];
+			xPositions[rand] = temp;
 		}
 		for (int i = 0; i < bubbleCount; i++)
 		{
 			GameObject spawn = Utils.Spawn(bubble, bubbleBase, bubbleBase.transform.position);
 			float dist = Mathf.Lerp(-bubbleYDist, bubbleYDist, (float)i / (bubbleCount-1));
-			spawn.transform.localPosition = new Vector3(boel[i], dist, 0);
+			spawn.transform.localPosition = new Vector3(xPositions[i], dist, 0);
 			bubbles.Add(spawn);
 		}
 
@@ -227,7 +227,7 @@ public class SharkAttackSystem : MonoBehaviour
 	{
 		if (deathTimer > 0)
 		{
-			UpdatePlayerDir((int)(deathSpiral % 8));
+			UpdatePlayerDir(deathSpiral % 8);
 			deathSpiralTimer -= Time.deltaTime;
 			deathTimer -= Time.deltaTime;
 			if (deathSpiralTimer < 0)
@@ -428,8 +428,8 @@ public class SharkAttackSystem : MonoBehaviour
 		sharkXVel = Mathf.MoveTowards(sharkXVel, Mathf.Clamp(xDist, -1, 1), Time.deltaTime);
 
 		var pos = shark.transform.position;
-		float yMin = yDist > 2 ? 5: 1.5f;
-		pos.x += sharkXVel * Time.deltaTime * yMin;
+		float xSpeed = yDist > 2 ? 5: 1.5f;
+		pos.x += sharkXVel * Time.deltaTime * xSpeed;
 		if (yDist < 0)
 		{
 			pos.y += (yDist * 2 - 1) * Time.deltaTime;
