@@ -228,12 +228,12 @@ public class BubbleCommandoPlayer : MonoBehaviour
 
         if (flashingTimer > 0f)
         {
-            sprRen.GetComponent<SpriteRenderer>().enabled = Utils.AlternateWithinTimer(flashingTimer, 0.05f);
+            sprRen.enabled = Utils.AlternateWithinTimer(flashingTimer, 0.05f);
             flashingTimer -= Time.deltaTime;
         }
         else
         {
-            sprRen.GetComponent<SpriteRenderer>().enabled = true;
+            sprRen.enabled = true;
         }
     }
 
