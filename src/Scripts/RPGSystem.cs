@@ -96,7 +96,7 @@ public class RPGSystem : InputListener
     public Sprite shopSprite;
     public Sprite innSprite;
 
-    const int ms = 128;
+    const int mapSize = 128;
     string[] bossMagicStrings = new string[] { "FIRE", "FIRE", "CAT", "FIRE" };
     bool bossSet = false;
     int numBossesDefeated = 0;
@@ -124,8 +124,8 @@ public class RPGSystem : InputListener
         [HideInInspector] public float iceDamageScale = 1f;
         [HideInInspector] public float fireDamageScale = 1f;
     }
-    int[,] verifyMap = new int[ms + 1, ms + 1];
-    float[,] newMap = new float[ms + 1, ms + 1];
+    int[,] verifyMap = new int[mapSize + 1, mapSize + 1];
+    float[,] newMap = new float[mapSize + 1, mapSize + 1];
     public EnemyData[] enemyData;
 
     public enum MoveState { Up, Left, Right, Down }
@@ -257,7 +257,7 @@ public class RPGSystem : InputListener
 
 	void GenerateMap()
     {
-        srcData = new int[ms, ms];
+        srcData = new int[mapSize, mapSize];
         bool mapIsFine = false;
 
         while (!mapIsFine)
@@ -283,9 +283,9 @@ public class RPGSystem : InputListener
     }
     bool VerifyMap()
     {
-        for (int i = 0; i < ms + 1; i++)
+        for (int i = 0; i < mapSize + 1; i++)
         {
-            for (int j = 0; j < ms + 1; j++)
+            for (int j = 0; j < mapSize + 1; j++)
             {
                 verifyMap[i, j] = 0;
             }
@@ -319,9 +319,9 @@ public class RPGSystem : InputListener
         Tile waterTile = ScriptableObject.CreateInstance<Tile>();
         waterTile.sprite = water;
 
-        for (int i = 1; i < ms - 1; i++)
+        for (int i = 1; i < mapSize - 1; i++)
         {
-            for (int j = 1; j < ms - 1; j++)
+            for (int j = 1; j < mapSize - 1; j++)
             {
                 int val = srcData[i, j];
                 Tile tileV;
@@ -412,7 +412,7 @@ public class RPGSystem : InputListener
     }
     int TraverseMap(int x, int y)
     {
-        if (x + 64 < 0 || y + 64 < 0 || x + 64 >= ms || y + 64 >= ms)
+        if (x + 64 < 0 || y + 64 < 0 || x + 64 >= mapSize || y + 64 >= mapSize)
             return 0;
         if (verifyMap[x + 64, y + 64] > 0)
             return 0;
@@ -499,26 +499,26 @@ public class RPGSystem : InputListener
     void CreateMap()
     {
         newMap[0, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[0, ms] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[ms, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[ms, ms] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        newMap[0, mapSize] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        newMap[mapSize, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        newMap[mapSize, mapSize] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
 
-        DivideMap(ms, ms, 1, 64);
+        DivideMap(mapSize, mapSize, 1, 64);
 
         xc = 0;
         yc = 0;
 
-        for (int i = 0; i < ms; i++)
+        for (int i = 0; i < mapSize; i++)
         {
-            for (int j = 0; j < ms; j++)
+            for (int j = 0; j < mapSize; j++)
             {
-                if (i < 10 || j < 10 || i >= ms - 10 || j >= ms - 10)
+                if (i < 10 || j < 10 || i >= mapSize - 10 || j >= mapSize - 10)
                 {
                     srcData[i, j] = waterVal;
                 }
                 else
                 {
-                    int dist = Mathf.Min(new int[] { i, j, ms - i - 1, ms - j - 1 });
+                    int dist = Mathf.Min(new int[] { i, j, mapSize - i - 1, mapSize - j - 1 });
                     if (dist < 15)
                     {
                         float lerp = dist / 15f;
@@ -539,9 +539,9 @@ public class RPGSystem : InputListener
 
         for (int ii = 0; ii < 5; ii++)
         {
-            for (int i = 1; i < ms - 1; i++)
+            for (int i = 1; i < mapSize - 1; i++)
             {
-                for (int j = 1; j < ms - 1; j++)
+                for (int j = 1; j < mapSize - 1; j++)
                 {
                     int val = srcData[i, j];
                     if (val == waterVal)
@@ -611,20 +611,20 @@ public class RPGSystem : InputListener
     Vector2Int FindBossPoint(int sx, int sy, int xi, int yi, bool revxy)
     {
         bool found1 = false;
-        int bx1= sy;
+        int y= sy;
         int bx = 0, by = 0;
 
-        for (int ii = 0; ii < ms + 1; ii++)
+        for (int ii = 0; ii < mapSize + 1; ii++)
         {
-            int y = sx;
-            for (int jj = 0; jj < ms + 1; jj++)
+            int x = sx;
+            for (int jj = 0; jj < mapSize + 1; jj++)
             {
-                int xx = y;
-                int yy = bx1;
+                int xx = x;
+                int yy = y;
                 if (revxy)
                 {
-                    xx = bx1;
-                    yy = y;
+                    xx = y;
+                    yy = x;
                 }
 
                 if (verifyMap[xx, yy] != 0)
@@ -646,9 +646,9 @@ public class RPGSystem : InputListener
                     }
                 }
 
-                y += xi;
+                x += xi;
             }
-            bx1 += yi;
+            y += yi;
         }
         return Vector2Int.zero;
     }
@@ -672,9 +672,9 @@ public class RPGSystem : InputListener
     void PopulateEnemies()
     {
         int dist = 8;
-        for (int i = 0; i < ms; i += dist)
+        for (int i = 0; i < mapSize; i += dist)
         {
-            for (int j = 0; j < ms; j += dist)
+            for (int j = 0; j < mapSize; j += dist)
             {
                 bool created = false;
                 for (int k = dist; !created && k > 0; k--)
@@ -708,9 +708,9 @@ public class RPGSystem : InputListener
 
         List<Vector2Int> bossPositions = new List<Vector2Int>();
         bossPositions.Add(FindBossPoint(0, 0, 1, 1, true));
-        bossPositions.Add(FindBossPoint(ms, 0, -1, 1, false));
-        bossPositions.Add(FindBossPoint(0, ms, 1, -1, true));
-        bossPositions.Add(FindBossPoint(ms, ms, -1, -1, false));
+        bossPositions.Add(FindBossPoint(mapSize, 0, -1, 1, false));
+        bossPositions.Add(FindBossPoint(0, mapSize, 1, -1, true));
+        bossPositions.Add(FindBossPoint(mapSize, mapSize, -1, -1, false));
 
         int currentBossNo = 0;
         Vector2Int originPos = bossPositions[0];
@@ -765,9 +765,9 @@ public class RPGSystem : InputListener
             List<int> places50 = new List<int>();
             List<int> places70 = new List<int>();
 
-            for (int i = 0; i < ms + 1; i++)
+            for (int i = 0; i < mapSize + 1; i++)
             {
-                for (int j = 0; j < ms + 1; j++)
+                for (int j = 0; j < mapSize + 1; j++)
                 {
                     int xx = i;
                     int yy = j;
@@ -821,9 +821,9 @@ public class RPGSystem : InputListener
         }
 
         int dist = 8*2;
-        for (int i = 0; i < ms; i += dist)
+        for (int i = 0; i < mapSize; i += dist)
         {
-            for (int j = 0; j < ms; j += dist)
+            for (int j = 0; j < mapSize; j += dist)
             {
                 bool created = false;
                 for (int k = 8; !created && k > 0; k--)
@@ -1604,7 +1604,7 @@ public class RPGSystem : InputListener
     }
     void UpdateCursor(List<Utils.SpriteLocations> sprLoc, int numRows, int numCols, ref int rowNo, ref int colNo)
     {
-        Collider2D[] pinged = Physics2D.OverlapBoxAll(playerCursor.transform.position, new Vector2(0.25f, 0.25f), 0, ms);
+        Collider2D[] pinged = Physics2D.OverlapBoxAll(playerCursor.transform.position, new Vector2(0.25f, 0.25f), 0, 1 << 7);
 
         for (int i = 0; i < pinged.Length; i++)
         {
@@ -1955,7 +1955,7 @@ public class RPGSystem : InputListener
         Vector3 move = target.CellToWorld(new Vector3Int(playX, playY, 0));
         Vector3 camPos = cam.transform.position;
 
-        Collider2D[] pinged = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.25f, 0.25f), 0, ms);
+        Collider2D[] pinged = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.25f, 0.25f), 0, 1 << 7);
 
         for (int i = 0; i < pinged.Length; i++)
         {
