@@ -205,15 +205,15 @@ public class BomberSystem : InputListener
         }
 
         Vector3Int intPos = source.WorldToCell(player.transform.position);
-        Vector3 posX = cam.transform.position;
-        Vector3 posY = player.transform.position;
+        Vector3 posCam = cam.transform.position;
+        Vector3 playerPos = player.transform.position;
 
         if (areaSize > 30)
-            posX.x = posY.x + 0.3333f;
+            posCam.x = playerPos.x + 0.3333f;
         if (areaSizeY > 15)
-            posX.y = posY.y;
+            posCam.y = playerPos.y;
 
-        cam.transform.position = posX;
+        cam.transform.position = posCam;
 
         int maxX = areaSize - 20;
         List<Vector3Int> spots = new List<Vector3Int>();
@@ -497,21 +497,21 @@ public class BomberSystem : InputListener
     {
         v = new Vector2Int();
         int dist = -1;
-        int xx = 0;
-        int yy = 0;
+        int dx = 0;
+        int dy = 0;
         switch (moveState)
         {
             case MoveState.Down:
-                yy = -1;
+                dy = -1;
                 break;
             case MoveState.Left:
-                xx = -1;
+                dx = -1;
                 break;
             case MoveState.Right:
-                xx = 1;
+                dx = 1;
                 break;
             case MoveState.Up:
-                yy = 1;
+                dy = 1;
                 break;
         }
 
@@ -521,13 +521,13 @@ public class BomberSystem : InputListener
         
         for (int i = 0; i < 4; i++)
         {
-            Tile t = (Tile)source.GetTile(new Vector3Int(playX + xx * (i + j), playY + yy * (i + j), 0));
+            Tile t = (Tile)source.GetTile(new Vector3Int(playX + dx * (i + j), playY + dy * (i + j), 0));
             if (t != null && t.sprite != null)
                 break;
             dist = i + j-1;
         }
 
-        v = new Vector2Int(playX + xx * (dist +1), playY +yy * (dist + 1));
+        v = new Vector2Int(playX + dx * (dist +1), playY +dy * (dist + 1));
 
         return true;
     }
