@@ -181,11 +181,11 @@ public class DungeonSpiderBoss : MonoBehaviour
 
     void Shoot(Vector3 dir)
     {
-        GameObject nn = GameObject.Instantiate(projectile, transform.parent);
-        nn.gameObject.SetActive(true);
-        nn.transform.position = transform.position;
-        nn.GetComponent<DungeonEnemyProjectile>().dir = dir;
-        system.AddProjectile(nn.gameObject);
+        GameObject proj = GameObject.Instantiate(projectile, transform.parent);
+        proj.gameObject.SetActive(true);
+        proj.transform.position = transform.position;
+        proj.GetComponent<DungeonEnemyProjectile>().dir = dir;
+        system.AddProjectile(proj.gameObject);
         timer = 0f;
     }
 
