@@ -146,9 +146,9 @@ public class ArcadePlayInst : MonoBehaviour
                     try
                     {
                         string stat = "arcade_played_" + gameName;
-                        int num = 0;
-                        SteamUserStats.GetStat(stat, out num);
-                        SteamUserStats.SetStat(stat, num + 1);
+                        int timesPlayed = 0;
+                        SteamUserStats.GetStat(stat, out timesPlayed);
+                        SteamUserStats.SetStat(stat, timesPlayed + 1);
                         SteamUserStats.StoreStats();
                     }
                     catch (Exception)
