@@ -147,7 +147,6 @@ public class ArcadeSystem : InputListener
         {
             return;
         }
-        Single dt = Mathf.Min(.1f, Time.unscaledDeltaTime);
         
         
         switch (state)
@@ -181,7 +180,7 @@ public class ArcadeSystem : InputListener
         UpdateNum(scoreImages, (Int32)MainGameSystem.score);
         if (SaveSystem.Instance != null)
         {
-            UpdateNum(coinImages, (Int32)SaveSystem.Instance.GetSaveData().arcadeCoins);
+            UpdateNum(coinImages, SaveSystem.Instance.GetSaveData().arcadeCoins);
 
         }
         if (pendingTickets > 0)
