@@ -8,7 +8,7 @@ public class FutureJumperRobot : FutureJumperEnemy
     public Sprite[] dirSpr;
     public SpriteRenderer ren;
 
-    private Vector3Int[] vec = new[] {
+    private Vector3Int[] dirs = new[] {
         new Vector3Int(0, 1, 0),
         new Vector3Int(-1, 0, 0),
         new Vector3Int(0, -1, 0),
@@ -34,12 +34,12 @@ public class FutureJumperRobot : FutureJumperEnemy
 
         if (state == 0) {
             int idx = sys.game.GetRandInt(0, 4, sys.randIdx2++);
-            var t = sys.target.GetTile<Tile>(pos + vec[idx]);
+            var t = sys.target.GetTile<Tile>(pos + dirs[idx]);
 
             if (t != null && t.sprite != sys.fallTile) {
                 ren.sprite = dirSpr[idx];
                 state = 1;
-                dest = pos + vec[idx];
+                dest = pos + dirs[idx];
                 timer = 0;
             }
         }
