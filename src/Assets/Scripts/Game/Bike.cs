@@ -495,8 +495,8 @@ public class Bike : InputListener
 
         if (iterationNo == 2)
         {
-            Vector2 pos2 = FindNearestPointOnLine(endPos, endPos2, (Vector2)obj.transform.position);
-            if (obj.transform.position.x > pos2.x)
+            Vector2 finishPoint = FindNearestPointOnLine(endPos, endPos2, (Vector2)obj.transform.position);
+            if (obj.transform.position.x > finishPoint.x)
             {
                 button = false;
                 finished = true;
