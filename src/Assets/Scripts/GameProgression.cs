@@ -23,13 +23,13 @@ public class GameProgression : MonoBehaviour
 
 	public List<string> GetRacingList()
 	{
-		int leveNo = InputManager.Instance.GetPlayerLevelIndex() + 1;
+		int levelNo = InputManager.Instance.GetPlayerLevelIndex() + 1;
 		List<string> subRacingList = new List<string>();
 		List<string> subList = new List<string>();
 		string unlockedLevelName = InputManager.Instance.GetUnlockedLevelName();
 		foreach (InputManager.GameProgression prog in InputManager.Instance.progression)
 		{
-			if (leveNo >= prog.unlockLevel && prog.gameName != unlockedLevelName && !prog.gameName.StartsWith("Boss_") && !prog.gameName.StartsWith("Long_"))
+			if (levelNo >= prog.unlockLevel && prog.gameName != unlockedLevelName && !prog.gameName.StartsWith("Boss_") && !prog.gameName.StartsWith("Long_"))
 			{
 				if (prog.genre == "Racing")
 					subRacingList.Add(prog.gameName);
@@ -43,13 +43,13 @@ public class GameProgression : MonoBehaviour
 
 	public List<string> GetGameList()
 	{
-		int leveNo = InputManager.Instance.GetPlayerLevelIndex() + 1;
+		int levelNo = InputManager.Instance.GetPlayerLevelIndex() + 1;
 		List<string> subRacingList = new List<string>();
 		List<string> subList = new List<string>();
 		string unlockedLevelName = InputManager.Instance.GetUnlockedLevelName();
 		foreach (InputManager.GameProgression prog in InputManager.Instance.progression)
 		{
-			if (leveNo >= prog.unlockLevel && prog.gameName != unlockedLevelName && !prog.gameName.StartsWith("Boss_") && !prog.gameName.StartsWith("Long_"))
+			if (levelNo >= prog.unlockLevel && prog.gameName != unlockedLevelName && !prog.gameName.StartsWith("Boss_") && !prog.gameName.StartsWith("Long_"))
 			{
 				if (prog.genre == "Racing")
 					subRacingList.Add(prog.gameName);
