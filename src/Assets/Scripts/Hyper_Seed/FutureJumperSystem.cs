@@ -81,8 +81,7 @@ public class FutureJumperSystem : MonoBehaviour
         target.gameObject.SetActive(true);
         targetCollision.gameObject.SetActive(true);
         sections = BreakupTilemapVUp(source, separator, out startY);
-        int abc;
-        sections2 = BreakupTilemapVUp(source2, separator, out abc);
+        sections2 = BreakupTilemapVUp(source2, separator, out _);
         y = startY;
         x = source.cellBounds.xMin;
         x2 = source2.cellBounds.xMin;
@@ -131,10 +130,10 @@ public class FutureJumperSystem : MonoBehaviour
         tile.sprite = tileSprDark;
         Tile tile2 = ScriptableObject.CreateInstance<Tile>();
         tile2.sprite = tileSprLight;
-        Tile fallTile2 = ScriptableObject.CreateInstance<Tile>();
-        fallTile2.sprite = roadTile;
-        Tile fallTile3 = ScriptableObject.CreateInstance<Tile>();
-        fallTile3.sprite = roadBlankTile;
+        Tile road = ScriptableObject.CreateInstance<Tile>();
+        road.sprite = roadTile;
+        Tile roadBlank = ScriptableObject.CreateInstance<Tile>();
+        roadBlank.sprite = roadBlankTile;
         for (int i = 0; i < insts.Count; i++)
         {
             Vector3Int instCellPos = target.WorldToCell(insts[i].transform.position);
@@ -143,11 +142,11 @@ public class FutureJumperSystem : MonoBehaviour
             Tile tileUp = target.GetTile<Tile>(instCellPos + new Vector3Int(0, 1, 0));
             if (tileRight != null && tileRight.sprite == roadTile)
             {
-                target.SetTile(instCellPos, fallTile2);
+                target.SetTile(instCellPos, road);
             }
             else if (tileUp != null && tileUp.sprite == roadTile)
             {
-                target.SetTile(instCellPos, fallTile3);
+                target.SetTile(instCellPos, roadBlank);
             }
             else if (tileBelow != null && tileBelow.sprite == tileSprLight)
             {
@@ -264,14 +263,14 @@ public class FutureJumperSystem : MonoBehaviour
 
         Vector3 playerPos; 
 
-        Vector2 dirVal = InputManager.Instance.GetMovement(game.mpPlayerNo);
-        if (dirVal.magnitude < 0.5f)
+        Vector2 movement = InputManager.Instance.GetMovement(game.mpPlayerNo);
+        if (movement.magnitude < 0.5f)
         {
             canMove = true;
         }
         else if (canMove && playTrans <= 0.5f)
         {
-            nextMove = dirVal;
+            nextMove = movement;
         }
         if (ButtonPressedThisFrame(game.mpPlayerNo, ref buttonHeld) && playTrans <= 0.5f)
         {
@@ -455,10 +454,10 @@ public class FutureJumperSystem : MonoBehaviour
         Collider2D[] collectCols = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.25f, 0.25f), 0f, (1 << 7));
         for (int i = 0; i < collectCols.Length; i++)
         {
-            var collecatable = collectCols[i].gameObject.GetComponent<Collectable>();
-            if (collecatable != null)
+            var collectable = collectCols[i].gameObject.GetComponent<Collectable>();
+            if (collectable != null)
             {
-                collecatable.Collect(gameObject);
+                collectable.Collect(gameObject);
             }
         }
     }
