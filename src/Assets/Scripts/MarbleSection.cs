@@ -10,12 +10,11 @@ public class MarbleSection : MonoBehaviour
 
     public Vector3 SetStartPos(Vector3 pos)
     {
-        Vector3 listRet = transform.position;
+        Vector3 newPos = transform.position;
         var points = Utils.FindSprites(mainTilemap, sys.separation);
         Vector3 cellPos = mainTilemap.GetCellCenterWorld(new Vector3Int(points[0].x, points[0].y)) + new Vector3(0.0f, -0.33333f, 0.0f);
-        Vector3 endPos = mainTilemap.GetCellCenterWorld(new Vector3Int(points[1].x, points[1].y)) + new Vector3(0.0f, -0.33333f, 0.0f);
-        listRet.y += (pos - cellPos).y;
-        transform.position = listRet;
+        newPos.y += (pos - cellPos).y;
+        transform.position = newPos;
         return mainTilemap.GetCellCenterWorld(new Vector3Int(points[1].x, points[1].y)) + new Vector3(0.0f, -0.33333f, 0.0f);
     }
 
