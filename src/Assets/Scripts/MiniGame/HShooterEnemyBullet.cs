@@ -24,25 +24,25 @@ public class HShooterEnemyBullet : MonoBehaviour
 
         if(directionalSprites != null && directionalSprites.Length > 0)
         {
-            float directionalsprites0 = Mathf.Sin(Mathf.PI / 10f);
-            float directionalsprites1 = Mathf.Sin(Mathf.PI / 5f);
-            float directionalsprites2 = Mathf.Sin(Mathf.PI / 10f * 3);
-            float directionalsprites3 = Mathf.Sin(Mathf.PI / 5f * 2);
+            float sin18 = Mathf.Sin(Mathf.PI / 10f);
+            float sin36 = Mathf.Sin(Mathf.PI / 5f);
+            float sin54 = Mathf.Sin(Mathf.PI / 10f * 3);
+            float sin72 = Mathf.Sin(Mathf.PI / 5f * 2);
 
             Vector3 normalized = vel.normalized;
-            if(Mathf.Abs(normalized.x) < directionalsprites0)
+            if(Mathf.Abs(normalized.x) < sin18)
             {
                 ren.sprite = directionalSprites[4];
             }
-            else if (Mathf.Abs(normalized.x) < directionalsprites1)
+            else if (Mathf.Abs(normalized.x) < sin36)
             {
                 ren.sprite = directionalSprites[3];
             }
-            else if (Mathf.Abs(normalized.x) < directionalsprites2)
+            else if (Mathf.Abs(normalized.x) < sin54)
             {
                 ren.sprite = directionalSprites[2];
             }
-            else if (Mathf.Abs(normalized.x) < directionalsprites3)
+            else if (Mathf.Abs(normalized.x) < sin72)
             {
                 ren.sprite = directionalSprites[1];
             }
