@@ -24,7 +24,7 @@ public class HShooterRockDrop : MonoBehaviour
             {
                 var p = game.cam.transform.position;
                 p.z = transform.position.z;
-                GameObject obj = Instantiate(shootObject, 
+                Instantiate(shootObject, 
                     p + new Vector3(Random.Range(-5f, 10f), 5f, 0f),
                     transform.rotation, transform.parent);
                 timer = 0;
