@@ -95,13 +95,11 @@ public class HShooterSmallFishEnemy : HShooterEnemy
         if(bubbleEnemies != null)
         {
             bool allDestroyed = true;
-            int numRemain = 0;
             for (int i = 0; i < bubbleEnemies.Count; i++)
             {
                 if (bubbleEnemies[i] != null && bubbleEnemies[i] != this)
                 {
                     allDestroyed = false;
-                    numRemain++;
                 }
             }
 
