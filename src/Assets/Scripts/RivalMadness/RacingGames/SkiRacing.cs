@@ -252,44 +252,39 @@ public class SkiRacing : GeneralRacing
         Tilemap source = startObst ? sourceObstacles[game.subGameNo] : sourceFlags[game.subGameNo];
         int prevIdx = startObst ? prevIdxO : prevIdxF;
 
-        int x2 = x;
-        int idxS = 0;
+        int sectionIdx = 0;
         curAngle = 0;
 
         if (roomIdx > 0)
         {
             do
             {
-                idxS = game.GetRandInt(1, sections.Count);
+                sectionIdx = game.GetRandInt(1, sections.Count);
             }
-            while (idxS == prevIdx && sections.Count > 2);
+            while (sectionIdx == prevIdx && sections.Count > 2);
         }
 
         if (startObst)
         {
-            prevIdxO = idxS;
+            prevIdxO = sectionIdx;
         }
         else
         {
-            prevIdxF = idxS;
+            prevIdxF = sectionIdx;
         }
-
-        prevIdx = idxS;
 
         if (!first)
         {
-            y -= (sections[idxS].max - sections[idxS].min);
+            y -= (sections[sectionIdx].max - sections[sectionIdx].min);
         }
 
-        var min = sections[idxS].min;
-        var max = sections[idxS].max;
-        Debug.Log("SETUP " + x + " " + y + " " + sections[idxS].min + " " + sections[idxS].max);
+        Debug.Log("SETUP " + x + " " + y + " " + sections[sectionIdx].min + " " + sections[sectionIdx].max);
 
-        List<Sprite> objects = new List<Sprite>();
+        List<Sprite> exclude = new List<Sprite>();
         Tile tileBlank = ScriptableObject.CreateInstance<Tile>();
         tileBlank.sprite = blank;
-        Utils.CopyTilemapV(source, sections, idxS, target, x2, y, null, objects);
-        Utils.ReplaceObjectsVSetTile(source, target, tileBlank, sections, idxS, objectReplace, x2, y, spawnParent.transform);
+        Utils.CopyTilemapV(source, sections, sectionIdx, target, x, y, null, exclude);
+        Utils.ReplaceObjectsVSetTile(source, target, tileBlank, sections, sectionIdx, objectReplace, x, y, spawnParent.transform);
     
         roomIdx++;
         startObst = !startObst;
