@@ -265,10 +265,10 @@ public class SaveSystem : MonoBehaviour
     public int AddCoins(int numCoins)
     {
         int coins = GetSaveData().arcadeCoins;
-        int diff = coins;
+        int before = coins;
         coins = Mathf.Min(numCoins + coins, 99);
         GetSaveData().arcadeCoins = coins;
-        return coins - diff;
+        return coins - before;
     }
 
     public void AddTickets(int numTickets)
