@@ -141,7 +141,7 @@ public class MainArcadeSystem : InputListener
         if (mpGameScreen != null)
         {
             // Preserve aspect size on non-16:9
-            float aspect = (float) Screen.width / (float) Screen.height;
+            float aspect = (float) Screen.width / Screen.height;
             aspect /= (16f / 9f);
             Debug.Log("Aspect Ratio from 16:9: " + aspect);
             if (aspect < 0.98f)
@@ -167,12 +167,12 @@ public class MainArcadeSystem : InputListener
             usedList = new string[gameplayListData.maingameList.Length];
             for (int i = 0; i < gameplayListData.maingameList.Length; i++)
             {
-                usedList[i] = gameplayListData.maingameList[i].ToString();
+                usedList[i] = gameplayListData.maingameList[i];
             }
 
             if (gameplayListData.racingList.Length > 0)
             {
-                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)].ToString();
+                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)];
             }
             else
             {
@@ -474,24 +474,24 @@ public class MainArcadeSystem : InputListener
 
         if (!string.IsNullOrEmpty(progressionType))
         {
-            string[] readd = progressionType.Split(' ');
-            foreach (string s in readd)
+            string[] parts = progressionType.Split(' ');
+            foreach (string s in parts)
             {
-                string y = s;
-                if (y == "NegativeLives")
+                string part = s;
+                if (part == "NegativeLives")
                 {
                     negativeLives = true;
                 }
-                else if (y.Contains("Lives"))
+                else if (part.Contains("Lives"))
                 {
-                    y = y.Replace("Lives", "");
-                    totalLives = Convert.ToInt32(y);
+                    part = part.Replace("Lives", "");
+                    totalLives = Convert.ToInt32(part);
                     numLives = totalLives;
                 }
-                else if (y.Contains("Sec"))
+                else if (part.Contains("Sec"))
                 {
-                    y = y.Replace("Sec", "");
-                    totalTimer = Convert.ToInt32(y);
+                    part = part.Replace("Sec", "");
+                    totalTimer = Convert.ToInt32(part);
                 }
             }
         }
@@ -760,31 +760,31 @@ public class MainArcadeSystem : InputListener
         long s = MainGameSystem.score;
         for (int i = 0; i < scoreImages.Length; ++i)
         {
-            long digit = (long)(s % 10);
+            long digit = s % 10;
             scoreImages[i].sprite = scoreSprites[digit];
-            s = (long)(s / 10);
+            s = s / 10;
         }
 
         for (int i = 0; i < timerImages.Length; ++i)
         {
-            long digit = (long)(timer % 10);
+            long digit = timer % 10;
             timerImages[i].sprite = scoreSprites[digit];
-            timer = (long)(timer / 10);
+            timer = timer / 10;
         }
 
     }
 
-    private void CheckTimerEnd(int ss)
+    private void CheckTimerEnd(int panelIdx)
     {
         int numPanels = (int)(timer * 2f);
 
-        if (numPanels < (dailyChallengeLevel - (ss * 2)) && subState == (ss * 2))
+        if (numPanels < (dailyChallengeLevel - (panelIdx * 2)) && subState == (panelIdx * 2))
         {
             tickAudio.Play();
             arcadeEnds[subState / 2].SetActive(true);
             subState += 1;
         }
-        if (numPanels < 9 - (ss * 2) && subState == (ss * 2 + 1))
+        if (numPanels < 9 - (panelIdx * 2) && subState == (panelIdx * 2 + 1))
         {
             arcadeEnds[subState / 2].SetActive(false);
             subState += 1;
