@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class BoostManBounceEnemy : BoostManEnemy
 {
-    float xvel = 3f;
+    float speed = 3f;
     private Vector3 origin;
     private Vector3 vel;
 
@@ -24,19 +24,19 @@ public class BoostManBounceEnemy : BoostManEnemy
         vel = Vector3.zero;
         if (transform.position.x < sys.transform.position.x)
         {
-            vel.x = xvel;
+            vel.x = speed;
         }
         else
         {
-            vel.x = -xvel;
+            vel.x = -speed;
         }
         if (transform.position.y < sys.transform.position.y)
         {
-            vel.y = xvel;
+            vel.y = speed;
         }
         else
         {
-            vel.y = -xvel;
+            vel.y = -speed;
         }
     }
 
@@ -53,7 +53,7 @@ public class BoostManBounceEnemy : BoostManEnemy
             transform.position += new Vector3(-1f, 0f, 0f) * dist;
             if (vel.x < 0)
             {
-                vel.x = xvel;
+                vel.x = speed;
             }
         }
         dist = GetColliderDist(new Vector3(1f, 0f, 0f));
@@ -62,7 +62,7 @@ public class BoostManBounceEnemy : BoostManEnemy
             transform.position += new Vector3(1f, 0f, 0f) * dist;
             if (vel.x > 0)
             {
-                vel.x = -xvel;
+                vel.x = -speed;
             }
         }
 
@@ -72,7 +72,7 @@ public class BoostManBounceEnemy : BoostManEnemy
             transform.position += new Vector3(0f, 1f, 0f) * dist;
             if (vel.y > 0)
             {
-                vel.y = -xvel;
+                vel.y = -speed;
             }
         }
         dist = GetColliderDist(new Vector3(0f, -1f, 0f));
@@ -81,7 +81,7 @@ public class BoostManBounceEnemy : BoostManEnemy
             transform.position += new Vector3(0f, -1f, 0f) * dist;
             if (vel.y < 0)
             {
-                vel.y = xvel;
+                vel.y = speed;
             }
         }
     }
