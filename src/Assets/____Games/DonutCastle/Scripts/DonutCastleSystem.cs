@@ -92,14 +92,14 @@ public class DonutCastleSystem : MonoBehaviour
                             if (timer >= enemies[rand].minTime)
                             {
                                 enemySpawns[i] = Utils.Spawn(enemies[rand].obj, transform, spawnPos);
-                                var comp = enemySpawns[i].GetComponent<DonutEnemy>();
-                                if (comp!=null)
+                                var enemy = enemySpawns[i].GetComponent<DonutEnemy>();
+                                if (enemy!=null)
                                 {
-                                    comp.dir.x *= (game.GetRandInt(0, 2) == 0 ? 1 : -1);
-                                    comp.dir.y *= (game.GetRandInt(0, 2) == 0 ? 1 : -1);
-                                    var scale = comp.transform.localScale;
+                                    enemy.dir.x *= (game.GetRandInt(0, 2) == 0 ? 1 : -1);
+                                    enemy.dir.y *= (game.GetRandInt(0, 2) == 0 ? 1 : -1);
+                                    var scale = enemy.transform.localScale;
                                     scale.x *= (game.GetRandInt(0, 2) == 0 ? 1 : -1);
-                                    comp.transform.localScale = scale;
+                                    enemy.transform.localScale = scale;
                                 }
                                 succ = true;
                             }
