@@ -116,16 +116,14 @@ public class DoorsSystem : MonoBehaviour
     }
 
     void SetupRoom(Tilemap tm, List<Utils.SectionData> sections) {
-        var sects = sections;
-        int _x = x;
         int i = 0;
         List<Sprite> brokenBlockSet = new List<Sprite>();
 
-        Utils.CopyTilemapV(tm, sects, i, target, _x, y, 
+        Utils.CopyTilemapV(tm, sections, i, target, x, y, 
             null, brokenBlockSet,
             null, false);
 
-        y += sects[i].max - sects[i].min;
+        y += sections[i].max - sections[i].min;
     }
 
     void GenerateFirstTwoFloors() {
@@ -155,12 +153,12 @@ public class DoorsSystem : MonoBehaviour
 
         var oldFloorData = floorDatas[floorDatas.Count - 1];
         var floorData  = new FloorData();
-        int prev2fel = -10;
+        int prevPrevElevatorPos = -10;
         if (cnt > 1) {
-            prev2fel = floorDatas[cnt - 2].elevatorPos;
+            prevPrevElevatorPos = floorDatas[cnt - 2].elevatorPos;
         }
         floorData.doorIdx = cnt;
-        floorData.elevatorPos = GetRand(2, 15, oldFloorData.elevatorPos, prev2fel);
+        floorData.elevatorPos = GetRand(2, 15, oldFloorData.elevatorPos, prevPrevElevatorPos);
         if (floorDatas[floorDatas.Count - 2].doorFromPos >= 0) {
             floorData.doorToPos = GetRand(2, 15, oldFloorData.elevatorPos, floorData.elevatorPos);
         } else {
@@ -221,12 +219,12 @@ public class DoorsSystem : MonoBehaviour
 
         if (floorNo > 0) {
 
-            int isRedGemSpot = (floorNo % 10 == 9) ? game.GetRandInt(0, freePos.Count) : -1;
+            int redGemSpot = (floorNo % 10 == 9) ? game.GetRandInt(0, freePos.Count) : -1;
 
             int i = 0;
             foreach (var pair in freePos) {
                 if (pair.Value > 0) {
-                    if (i == isRedGemSpot) {
+                    if (i == redGemSpot) {
                         SpawnProp(redGem, origin + new Vector3Int(pair.Key + game.GetRandInt(0, pair.Value), floorNo*2,0));
                     } else if (pair.Value >= 3 && game.GetRandInt(0, 3) < 2) {
                         var col = Mathf.Min(pair.Value, 5);
@@ -295,7 +293,7 @@ public class DoorsSystem : MonoBehaviour
         }
 
 
-        var col = Utils.FindCollisions(player.transform.position + new Vector3(0, 0,0), new Vector2(0.1f,0.1f), 7);
+        var col = Utils.FindCollisions(player.transform.position, new Vector2(0.1f,0.1f), 7);
         foreach (var o in col) {
             Collectable c = o.transform.GetComponent<Collectable>();
             if (c != null) {
@@ -308,7 +306,7 @@ public class DoorsSystem : MonoBehaviour
         flashTimer -= Time.deltaTime;
         if (flashTimer < 0) {
             if (state == State.Walking || state == State.UpElevator || state == State.DownElevator) {
-                var collisions = Utils.FindCollisions(player.transform.position + new Vector3(0, 0,0), new Vector2(0.1f,0.3f), 9);
+                var collisions = Utils.FindCollisions(player.transform.position, new Vector2(0.1f,0.3f), 9);
                 if (collisions.Length > 0) {
                     deadTimer = 2;
                     playerDead.SetActive(true);
