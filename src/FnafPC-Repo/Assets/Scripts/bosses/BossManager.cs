@@ -65,19 +65,19 @@ public class BossManager : MonoBehaviour
                 SaveSystem.Instance.gameData.nextEventIdx = SaveSystem.Instance.gameData.bossesBeaten.Count - 1;
                 SaveSystem.Instance.gameData.timeToNextEvent = 1;
                 
-                var game = SaveSystem.Instance.GetSaveData();
-                game.gamesSinceBonus += 1;
-                game.numSessionsPlayed += 1;
+                var saveData = SaveSystem.Instance.GetSaveData();
+                saveData.gamesSinceBonus += 1;
+                saveData.numSessionsPlayed += 1;
                 
                 SaveSystem.Instance.GetSaveData().levelUpIndex = SaveSystem.Instance.GetSaveData().unlockIndex;
 
                 int toAdd = 10000;
-                game.unlockNextScore += toAdd;
-                game.totalScore += toAdd;
+                saveData.unlockNextScore += toAdd;
+                saveData.totalScore += toAdd;
 
-                int scoreCoins = game.arcadeCoins;
-                game.arcadeCoins = Mathf.Min(game.arcadeCoins + 4,99);
-                MainGameSystem.extraCoins = game.arcadeCoins - scoreCoins;
+                int before = saveData.arcadeCoins;
+                saveData.arcadeCoins = Mathf.Min(saveData.arcadeCoins + 4,99);
+                MainGameSystem.extraCoins = saveData.arcadeCoins - before;
                 MainGameSystem.rewardCoins = true;
 
                 SaveSystem.Instance.SaveGame();
