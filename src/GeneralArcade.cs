@@ -422,8 +422,6 @@ public class GeneralArcade : MonoBehaviour
     	}
 
 		bool press = Utils.ButtonPressedThisFrame(-1, ref held);
-		bool press0 = InputManager.Instance.GetButton(-1);
-		Vector2 l = InputManager.Instance.GetMovement(-1);
 
     	switch (state)
     	{
