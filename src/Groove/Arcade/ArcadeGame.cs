@@ -29,7 +29,7 @@ public class ArcadeGame : InputListener
     ArcadeSystem system;
 
     State state;
-    float timerV;
+    float timer;
     int idx;
     int numPendingTickets;
     bool savePending;
@@ -63,7 +63,7 @@ public class ArcadeGame : InputListener
             {
                 InputManager.PlaySFX(system.coin, false);
                 state = State.insertCoin;
-                timerV = 0;
+                timer = 0;
                 SaveSystem.Instance.GetSaveData().arcadeCoins--;
                 savePending = true;
             }
@@ -73,7 +73,7 @@ public class ArcadeGame : InputListener
     public void FinishedGame()
     {
         state = State.gameover;
-        timerV = 0;
+        timer = 0;
         InputManager.PlaySFX(gameoverClip, true);
         int numTickets = (int)(MainGameSystem.score / 100);
         Utils.OutputString(gameover, ticketWin[0].x, ticketWin[0].y, "YOU WON " + numTickets + "|!", 30, Color.white);
@@ -125,13 +125,13 @@ public class ArcadeGame : InputListener
     // Update is called once per frame
     void Update()
     {
-        timerV += Time.deltaTime;
+        timer += Time.deltaTime;
         bool showInstruction = false;
         switch (state)
         {
             case State.insertCoin:
-                timerV += Time.deltaTime;
-                if (timerV > 0.5f)
+                timer += Time.deltaTime;
+                if (timer > 0.5f)
                 {
                     state = State.titleScreen;
                     system.PlayGame();
@@ -140,7 +140,7 @@ public class ArcadeGame : InputListener
             case State.titleScreen:
                 title.gameObject.SetActive(true);
                 hiScore.gameObject.SetActive(false);
-                insertCoin.gameObject.SetActive(Utils.AlternateWithinTimer(timerV, 0.25f));
+                insertCoin.gameObject.SetActive(Utils.AlternateWithinTimer(timer, 0.25f));
                 gameover.gameObject.SetActive(false);
                 showInstruction = true;
                 break;
@@ -149,10 +149,10 @@ public class ArcadeGame : InputListener
                 hiScore.gameObject.SetActive(true);
                 insertCoin.gameObject.SetActive(false);
                 gameover.gameObject.SetActive(false);
-                if (timerV > 5)
+                if (timer > 5)
                 {
                     state = State.titleScreen;
-                    timerV = 0;
+                    timer = 0;
                 }
                 showInstruction = true;
                 break;
@@ -161,12 +161,12 @@ public class ArcadeGame : InputListener
                 hiScore.gameObject.SetActive(false);
                 insertCoin.gameObject.SetActive(false);
                 gameover.gameObject.SetActive(true);
-                timerV += Time.deltaTime;
-                if (timerV >= 3)
+                timer += Time.deltaTime;
+                if (timer >= 3)
                 {
                     system.pendingTickets = numPendingTickets;
                     state = State.highScoreShown;
-                    timerV = 0;
+                    timer = 0;
                 }
                 break;
         }
