@@ -210,13 +210,12 @@ public class AsteroidEnemy : MonoBehaviour
             }
         }
         
-		Vector2 v = movement;
-		vel += v * Time.deltaTime * 2.5f;
+		vel += movement * Time.deltaTime * 2.5f;
         float maxSpeed = 1.5f;
         if(speedShip) maxSpeed *= 3;
         vel.x = Mathf.Clamp(vel.x, -maxSpeed, maxSpeed);
         vel.y = Mathf.Clamp(vel.y, -maxSpeed, maxSpeed);
-        Vector2Int dir = new Vector2Int(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y));
+        Vector2Int dir = new Vector2Int(Mathf.RoundToInt(movement.x), Mathf.RoundToInt(movement.y));
 
         bool flaming = false;
 
