@@ -205,13 +205,13 @@ public class RacingRC : GeneralRacing
             int lastGem = -1;
             int dirtTimer = game.GetRandInt(4, 6);
 
-            for (int x = 0; x < segments.Count; x++)
+            for (int i = 0; i < segments.Count; i++)
             {
                 GameObject o = upArea;
 
-                RacingSegment segment2 = segments[x];
+                RacingSegment segment = segments[i];
                 bool collectible = false;
-                switch (segments[x].type)
+                switch (segments[i].type)
                 {
                     case SegType.TurnLeft:
                         o = turnLeft;
@@ -223,10 +223,10 @@ public class RacingRC : GeneralRacing
                         o = endArea;
                         break;
                     case SegType.Straight:
-                        if (segment2.segRemain >= 1 && segment2.idx % 2 == 0)
+                        if (segment.segRemain >= 1 && segment.idx % 2 == 0)
                         {
-                            int boosts = game.GetRandInt(0, boostAreas.Length);
-                            o = boostAreas[boosts];
+                            int boostIdx = game.GetRandInt(0, boostAreas.Length);
+                            o = boostAreas[boostIdx];
                             collectible = true;
                         }
                         else
@@ -235,24 +235,24 @@ public class RacingRC : GeneralRacing
                             if(dirtTimer <= 0)
                             {
                                 dirtTimer = game.GetRandInt(4, 6);
-                                int gems = game.GetRandInt(0, dirtAreas.Length);
-                                o = dirtAreas[gems];
+                                int dirtIdx = game.GetRandInt(0, dirtAreas.Length);
+                                o = dirtAreas[dirtIdx];
                             }
                             else
                             {
-                                int gems = game.GetRandInt(0, gemAreas.Length);
-                                while (gems == lastGem)
+                                int gemIdx = game.GetRandInt(0, gemAreas.Length);
+                                while (gemIdx == lastGem)
                                 {
-                                    gems = game.GetRandInt(0, gemAreas.Length);
+                                    gemIdx = game.GetRandInt(0, gemAreas.Length);
                                 }
-                                lastGem = gems;
-                                o = gemAreas[gems];
+                                lastGem = gemIdx;
+                                o = gemAreas[gemIdx];
                             }
                             collectible = true;
                         }
                         break;
                 }
-                GameObject area = SpawnArea(segments[x].pos.x, segments[x].pos.y, o, segments[x].angle);
+                GameObject area = SpawnArea(segments[i].pos.x, segments[i].pos.y, o, segments[i].angle);
 
                 if (collectible)
                 {
@@ -267,7 +267,7 @@ public class RacingRC : GeneralRacing
                 {
                     for (int y2 = -1; y2 < 2; y2++)
                     {
-                        Vector2Int posC = new Vector2Int(x2 + segments[x].pos.x, y2 + segments[x].pos.y);
+                        Vector2Int posC = new Vector2Int(x2 + segments[i].pos.x, y2 + segments[i].pos.y);
                         if (!takenAreas.Contains(posC))
                         {
                             SpawnArea(posC.x, posC.y, grassArea[Random.Range(0, grassArea.Length)], 0f);
@@ -279,18 +279,18 @@ public class RacingRC : GeneralRacing
     }
     void ReplaceSprites(Tilemap tm, Sprite spr, GameObject o)
     {
-        List<Utils.SpriteLocations> boostPositions = Utils.FindSprites(tm, spr);
-        for (int i = 0; i < boostPositions.Count; i++)
+        List<Utils.SpriteLocations> spritePositions = Utils.FindSprites(tm, spr);
+        for (int i = 0; i < spritePositions.Count; i++)
         {
-            Vector3Int v3 = new Vector3Int(boostPositions[i].x, boostPositions[i].y, 0);
-            Tile tt = tm.GetTile<Tile>(v3);
-            if (tt != null)
+            Vector3Int cellPos = new Vector3Int(spritePositions[i].x, spritePositions[i].y, 0);
+            Tile tile = tm.GetTile<Tile>(cellPos);
+            if (tile != null)
             {
-                tt = ScriptableObject.CreateInstance("Tile") as Tile;
-                tt.sprite = blankRoadSpr;
-                tm.SetTile(v3, tt);
-                GameObject bb = Utils.Spawn(o, baseObjects.transform, tm.GetCellCenterWorld(v3));
-                bb.transform.rotation = tm.gameObject.transform.rotation;
+                tile = ScriptableObject.CreateInstance("Tile") as Tile;
+                tile.sprite = blankRoadSpr;
+                tm.SetTile(cellPos, tile);
+                GameObject inst = Utils.Spawn(o, baseObjects.transform, tm.GetCellCenterWorld(cellPos));
+                inst.transform.rotation = tm.gameObject.transform.rotation;
             }
         }
     }
@@ -375,15 +375,15 @@ public class RacingRC : GeneralRacing
         }
         else if (raceCar != cars[0] && raceCar.turnDelay < 0)
         {
-            Collider2D[] tA = Physics2D.OverlapCircleAll(raceCar.obj.transform.position, 0.33f, 1 << 8);
-            for (int i = 0; i < tA.Length; i++)
+            Collider2D[] turnTiles = Physics2D.OverlapCircleAll(raceCar.obj.transform.position, 0.33f, 1 << 8);
+            for (int i = 0; i < turnTiles.Length; i++)
             {
-                if (tA[i].gameObject.name == "TurnLeft")
+                if (turnTiles[i].gameObject.name == "TurnLeft")
                 {
                     raceCar.startTurnDelay = game.GetRandFloat(0.05f, 0.35f);
-                    raceCar.nextmove = new Vector3(-raceCar.move.y, raceCar.move.x, 0); ;
+                    raceCar.nextmove = new Vector3(-raceCar.move.y, raceCar.move.x, 0);
                 }
-                if (tA[i].gameObject.name == "TurnRight")
+                if (turnTiles[i].gameObject.name == "TurnRight")
                 {
                     raceCar.startTurnDelay = game.GetRandFloat(0.05f, 0.35f);
                     raceCar.nextmove = new Vector3(raceCar.move.y, -raceCar.move.x, 0);
@@ -435,14 +435,14 @@ public class RacingRC : GeneralRacing
             {
                 if (!special || c[i].gameObject.layer == 6)
                 {
-                    Vector2 v2 = c[i].ClosestPoint(car.obj.transform.position);
-                    Vector3 normal = car.obj.transform.position - new Vector3(v2.x, v2.y);
+                    Vector2 closest = c[i].ClosestPoint(car.obj.transform.position);
+                    Vector3 normal = car.obj.transform.position - new Vector3(closest.x, closest.y);
                     normal = normal.normalized;
                     if (Vector3.Dot(normal, car.dir) < 0)
                     {
-                        car.obj.transform.position = new Vector3(v2.x, v2.y, 0) + new Vector3(normal.x, normal.y, 0) * size;
-                        Vector2 v22 = Vector2.Reflect(car.dir, normal);
-                        car.dir = Vector3.Lerp(car.dir, v22, Time.deltaTime * 3);
+                        car.obj.transform.position = new Vector3(closest.x, closest.y, 0) + new Vector3(normal.x, normal.y, 0) * size;
+                        Vector2 reflected = Vector2.Reflect(car.dir, normal);
+                        car.dir = Vector3.Lerp(car.dir, reflected, Time.deltaTime * 3);
                         car.dir = car.dir.normalized;
                     }
                 }
@@ -453,9 +453,9 @@ public class RacingRC : GeneralRacing
     {
         if(isFinalLap)
         {
-            Vector3 ret = InputManager.Instance.GetMovement(playerNo);
-            ret.y = 1;
-            ControlCar(0, ret, true, playerSpr);
+            Vector3 movement = InputManager.Instance.GetMovement(playerNo);
+            movement.y = 1;
+            ControlCar(0, movement, true, playerSpr);
         }
         else
         {
@@ -488,9 +488,6 @@ public class RacingRC : GeneralRacing
 
         cam.transform.position = targetPos;
 
-        bool button = InputManager.Instance.GetButton(playerNo);
-        Vector3 dir = InputManager.Instance.GetMovement(playerNo);
-        float dt = Time.deltaTime;
         if (state == Racing.State.Racing && !finished)
         {
             UpdateGameplay();
