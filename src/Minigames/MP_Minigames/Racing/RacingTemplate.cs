@@ -42,8 +42,6 @@ public class RacingTemplate : GeneralRacing
         UpdateGenericRacingStart();
         GenericStateUpdate();
 
-        bool button = InputManager.Instance.GetButton(playerNo);
-        Vector3 dir = InputManager.Instance.GetMovement(playerNo);
         float dt = Time.deltaTime;
 
         if(crashed)
