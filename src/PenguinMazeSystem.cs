@@ -45,7 +45,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
     public List<Sprite> wallSprites;
 
-    private const int areaSize = 64;
+    private const int largeCollectableOdds = 64;
 
     public GameObject collectable;
     public GameObject bigCollectable;
@@ -82,7 +82,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
     List<EnemyStorage> enemies = new List<EnemyStorage>();
 
-    int[,] map = new int[6, 6];
+    int[,] map = new int[mapSize, mapSize];
 
     const int mapSize = 6;
     const int secTiles = 15;
@@ -336,7 +336,6 @@ public class PenguinMazeSystem : MonoBehaviour
 
     PuzzleData CreatePuzzle(int puzzIdx, int numPuzzles, Vector3 pos, Vector3Int puzzles, List<int> puzzlesUsed)
     {
-        int index = puzzIdx;
         PuzzleData pd = new PuzzleData();
         pd.mainTiles = new List<PenguinMazeCollect>();
         pd.gems = new List<PenguinMazeCollect>();
@@ -377,7 +376,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 if (y == mapSize - 1 && spr[x, y] != null)
                 {
                     PenguinMazeCollect col = Instantiate(puzzleH);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "H";
                     col.gameObject.SetActive(true);
@@ -388,7 +387,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 if (spr[x, y] != last)
                 {
                     PenguinMazeCollect col = Instantiate(puzzleH);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "H";
                     col.gameObject.SetActive(true);
@@ -399,7 +398,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 else if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
                 {
                     PenguinMazeCollect col = Instantiate(puzzleH);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "H";
                     col.gameObject.SetActive(true);
@@ -419,7 +418,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 if (x == mapSize - 1 && spr[x, y] != null)
                 {
                     PenguinMazeCollect col = Instantiate(puzzleV);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "V";
                     col.gameObject.SetActive(true);
@@ -430,7 +429,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 if (spr[x, y] != last)
                 {
                     PenguinMazeCollect col = Instantiate(puzzleV);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "V";
                     col.gameObject.SetActive(true);
@@ -441,7 +440,7 @@ public class PenguinMazeSystem : MonoBehaviour
                 else if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x-1, y]))
                 {
                     PenguinMazeCollect col = Instantiate(puzzleV);
-                    col.puzzleNo = index;
+                    col.puzzleNo = puzzIdx;
                     col.transform.parent = baseCollectable;
                     col.gameObject.name = "V";
                     col.gameObject.SetActive(true);
@@ -477,12 +476,12 @@ public class PenguinMazeSystem : MonoBehaviour
             }
         }
 
-        Tile TL = new Tile(); 
+        Tile FILL = new Tile(); 
         Tile BAR = new Tile();
         Tile[] SIDES = new Tile[4];
         Tile[] CORNERS = new Tile[10];
 
-        TL.sprite = fill;
+        FILL.sprite = fill;
 
         BAR.sprite = bar;
 
@@ -515,7 +514,7 @@ public class PenguinMazeSystem : MonoBehaviour
                             if (xx % 3 == 2 && yy % 3 == 2)
                                 source.SetTile(new Vector3Int(x + xx, y + yy, 0), BAR);
                             else
-                                source.SetTile(new Vector3Int(x + xx, y + yy, 0), TL);
+                                source.SetTile(new Vector3Int(x + xx, y + yy, 0), FILL);
 
                         }
                     }
@@ -613,7 +612,7 @@ public class PenguinMazeSystem : MonoBehaviour
         int randX = 2;
         int randY = 2;
 
-        player.position = source.CellToWorld(new Vector3Int(randX * 15 + 4, randY * 15 + 4, 0));
+        player.position = source.CellToWorld(new Vector3Int(randX * secTiles + 4, randY * secTiles + 4, 0));
 
         playerPos = source.WorldToCell(player.position);
 
@@ -628,7 +627,7 @@ public class PenguinMazeSystem : MonoBehaviour
         List<int> puzzlesUsed = new List<int>();
 
         puzzleData = new PuzzleData[puzzleToMake];
-        bool madeBomb = false;
+        bool madeLarge = false;
 
         for (int p = 0; p < puzzleToMake; p++)
         {
@@ -649,8 +648,8 @@ public class PenguinMazeSystem : MonoBehaviour
             int randY2 = game.GetRandInt(0, 3);
 
 
-            Vector3 pos = source.CellToWorld(new Vector3Int(randPos.x * 15 + 4 + randX2 * 3,
-                randPos.y * 15 + 4 + randY2 * 3
+            Vector3 pos = source.CellToWorld(new Vector3Int(randPos.x * secTiles + 4 + randX2 * 3,
+                randPos.y * secTiles + 4 + randY2 * 3
                 , 0));
 
             randX2 ++;
@@ -669,13 +668,13 @@ public class PenguinMazeSystem : MonoBehaviour
                 {
                     if (i < randX2 || j < randY2 || i > randX2 + 5 || j > randY2 + 5)
                     {
-                        Vector3 pos2 = source.CellToWorld(new Vector3Int(randPos.x * 15 + 1 + i * 3, randPos.y * 15 + 1 + j * 3, 0));
+                        Vector3 pos2 = source.CellToWorld(new Vector3Int(randPos.x * secTiles + 1 + i * 3, randPos.y * secTiles + 1 + j * 3, 0));
                         if (Vector3.Magnitude(player.position - pos2) > 2 && game.GetRandInt(0, 4) == 0)
                         {
-                            if (game.GetRandInt(0, areaSize) == 0 && madeBomb == false)
+                            if (game.GetRandInt(0, largeCollectableOdds) == 0 && madeLarge == false)
                             {
                                 SpawnObj(collectLarge, pos2, "C");
-                                madeBomb = true;
+                                madeLarge = true;
                             }
                             else if (game.GetRandInt(0, 9) == 0)
                                 SpawnObj(collectStar, pos2, "Star");
@@ -693,8 +692,8 @@ public class PenguinMazeSystem : MonoBehaviour
 
                             es.enemyType = 0;
 
-                            es.x = (randPos.x * 15 + 1 + i * 3) / 3;
-                            es.y = (randPos.y * 15 + 1 + j * 3) / 3;
+                            es.x = (randPos.x * secTiles + 1 + i * 3) / 3;
+                            es.y = (randPos.y * secTiles + 1 + j * 3) / 3;
 
                             es.obj = obj;
                             es.dir = -1;
@@ -709,7 +708,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
             pd.scorePos = pos + new Vector3(3, 3, 0);
 
-            Sprite[,] spr2 = new Sprite[mapSize, mapSize];
+            Sprite[,] spr = new Sprite[mapSize, mapSize];
 
             for (int x = 0; x < mapSize; x++)
             {
@@ -724,7 +723,7 @@ public class PenguinMazeSystem : MonoBehaviour
                         col.gameObject.SetActive(true);
                         col.transform.position = pos + new Vector3(x, y, 0);
                         col.ren.sprite = tile.sprite;
-                        spr2[x, y] = tile.sprite;
+                        spr[x, y] = tile.sprite;
                         pd.mainTiles.Add(col);
 
                     }
@@ -736,7 +735,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                 for (int y = 0; y < mapSize; y++)
                 {
-                    if (y == mapSize - 1 && spr2[x, y] != null)
+                    if (y == mapSize - 1 && spr[x, y] != null)
                     {
                         PenguinMazeCollect col = Instantiate(puzzleH);
                         col.puzzleNo = index;
@@ -747,7 +746,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    if (spr2[x, y] != last)
+                    if (spr[x, y] != last)
                     {
                         PenguinMazeCollect col = Instantiate(puzzleH);
                         col.puzzleNo = index;
@@ -758,7 +757,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    else if ((spr2[x, y] != null && y == 0) || (y > 0 && spr2[x, y] != spr2[x, y - 1]))
+                    else if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
                     {
                         PenguinMazeCollect col = Instantiate(puzzleH);
                         col.puzzleNo = index;
@@ -769,7 +768,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    last = spr2[x, y];
+                    last = spr[x, y];
                 }
             }
             for (int y = 0; y < mapSize; y++)
@@ -778,7 +777,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                 for (int x = 0; x < mapSize; x++)
                 {
-                    if (x == mapSize - 1 && spr2[x, y] != null)
+                    if (x == mapSize - 1 && spr[x, y] != null)
                     {
                         PenguinMazeCollect col = Instantiate(puzzleV);
                         col.puzzleNo = index;
@@ -789,7 +788,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    if (spr2[x, y] != last)
+                    if (spr[x, y] != last)
                     {
                         PenguinMazeCollect col = Instantiate(puzzleV);
                         col.puzzleNo = index;
@@ -800,7 +799,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    else if ((spr2[x, y] != null && x == 0) || (x > 0 && spr2[x, y] != spr2[x - 1, y]))
+                    else if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x - 1, y]))
                     {
                         PenguinMazeCollect col = Instantiate(puzzleV);
                         col.puzzleNo = index;
@@ -811,7 +810,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    last = spr2[x, y];
+                    last = spr[x, y];
                 }
             }
 
@@ -819,7 +818,7 @@ public class PenguinMazeSystem : MonoBehaviour
         }
 
 
-        List<int> poses2 = new List<int>(8);
+        List<int> history = new List<int>(8);
 
 
         for (int i = 0; i < mapSize; i++)
@@ -836,8 +835,8 @@ public class PenguinMazeSystem : MonoBehaviour
                         {
                             if (Mathf.Abs(randY - j) >= 2 || Mathf.Abs(randX - i) >= 2)
                             {
-                                poses2.Clear();
-                                Vector3 enePos = GetRandomPos(i, j, ref poses2, out cellPos);
+                                history.Clear();
+                                Vector3 enePos = GetRandomPos(i, j, ref history, out cellPos);
                                 GameObject obj = SpawnObj(enemySpikeObj, enePos, "ENE");
                                 EnemyStorage es = new EnemyStorage();
 
@@ -853,16 +852,16 @@ public class PenguinMazeSystem : MonoBehaviour
                         }
 
                         int max = game.GetRandInt(2, 8);
-                        poses2.Clear();
+                        history.Clear();
                         for (int m = 0; m < max; m++)
                         {
-                            Vector3 pos2 = GetRandomPos(i, j, ref poses2, out cellPos);
+                            Vector3 pos = GetRandomPos(i, j, ref history, out cellPos);
                             if (game.GetRandInt(0, 32) == 0)
-                                SpawnObj(collectLarge, pos2, "C");
+                                SpawnObj(collectLarge, pos, "C");
                             else if (game.GetRandInt(0, 6) == 0)
-                                SpawnObj(collectMedium, pos2, "C");
+                                SpawnObj(collectMedium, pos, "C");
                             else
-                                SpawnObj(collectSmall, pos2, "C");
+                                SpawnObj(collectSmall, pos, "C");
                         }
                     }
                 }
@@ -900,7 +899,7 @@ public class PenguinMazeSystem : MonoBehaviour
 
         v = new Vector2Int(randX, randY);
 
-        return source.CellToWorld(new Vector3Int((mx * 15) + (randX * 3) + 1, (my * 15) + (randY * 3) + 1, 0));
+        return source.CellToWorld(new Vector3Int((mx * secTiles) + (randX * 3) + 1, (my * secTiles) + (randY * 3) + 1, 0));
     }
 
     void Update()
@@ -979,12 +978,12 @@ public class PenguinMazeSystem : MonoBehaviour
                 MainArcadeSystem.arcadeSuccessFinish = true;
         }
 
-        Sprite[] puzzleSprites = playerSprites;
+        Sprite[] curSprites = playerSprites;
 
         if (starPower > 0)
         {
             if (Utils.AlternateWithinTimer(starPower, 0.1f))
-                puzzleSprites = playerSpritesInvul;
+                curSprites = playerSpritesInvul;
             starPower -= Time.deltaTime;
             if (starPower <= 0)
             {
@@ -998,10 +997,10 @@ public class PenguinMazeSystem : MonoBehaviour
             deathTimer += Time.deltaTime;
             player.transform.position += new Vector3(0, -(deathTimer - 0.1f) * Time.deltaTime * 5, 0);
 
-            int newDeath = ((int)(deathTimer * 10)) % 4;
-            playerRen.sprite = puzzleSprites[0];
+            int deathFrame = ((int)(deathTimer * 10)) % 4;
+            playerRen.sprite = curSprites[0];
 
-            switch (newDeath)
+            switch (deathFrame)
             {
                 case 0:
                     player.transform.rotation = Quaternion.AngleAxis(0f, new Vector3(0, 0, 1));
@@ -1032,9 +1031,9 @@ public class PenguinMazeSystem : MonoBehaviour
         {
             moveTrans += Time.deltaTime*10;
 
-            int newBounce = Mathf.Min(playerSprites.Length - 1, 3 + (int)(moveTrans * (playerSprites.Length - 3)));
+            int bounceFrame = Mathf.Min(playerSprites.Length - 1, 3 + (int)(moveTrans * (playerSprites.Length - 3)));
 
-            playerRen.sprite = puzzleSprites[newBounce];
+            playerRen.sprite = curSprites[bounceFrame];
             if(moveTrans > 1)
             {
                 bounce = false;
@@ -1061,7 +1060,7 @@ public class PenguinMazeSystem : MonoBehaviour
         Vector3 m = GetDir(playerDir);
         if (playerDir > 0)
         {
-            Vector3Int m2 = playerPos + new Vector3Int((int)m.x, (int)m.y, 0);
+            Vector3Int nextPos = playerPos + new Vector3Int((int)m.x, (int)m.y, 0);
             moveTrans += Mathf.Clamp01(Time.deltaTime * 5);
 
             if (InputManager.Instance.GetButton(game.mpPlayerNo))
@@ -1069,7 +1068,7 @@ public class PenguinMazeSystem : MonoBehaviour
             if (starPower > 0)
                 moveTrans += Mathf.Clamp01(Time.deltaTime * 2.5f);
 
-            player.position = Vector3.Lerp(GetPos(playerPos), GetPos(m2), moveTrans);
+            player.position = Vector3.Lerp(GetPos(playerPos), GetPos(nextPos), moveTrans);
             if (moveTrans >= 1)
             {
                 playerPos += new Vector3Int((int)m.x, (int)m.y, 0);
@@ -1088,13 +1087,13 @@ public class PenguinMazeSystem : MonoBehaviour
                 playerAnimTimer = 0;
             }
 
-            playerRen.sprite = puzzleSprites[playerAnimTimer > 0.5f ? 1 : 2];
+            playerRen.sprite = curSprites[playerAnimTimer > 0.5f ? 1 : 2];
 
         }
         else
         {
             player.position = GetPos(playerPos);
-            playerRen.sprite = puzzleSprites[0];
+            playerRen.sprite = curSprites[0];
         }   
 
         switch(playerDir)
@@ -1127,12 +1126,12 @@ public class PenguinMazeSystem : MonoBehaviour
 
             playerDir = GetNewPlayerDir(pressed);
 
-            Vector3Int a = source.WorldToCell(player.transform.position + new Vector3(0.05f, 0.05f, 0));
+            Vector3Int cellPos = source.WorldToCell(player.transform.position + new Vector3(0.05f, 0.05f, 0));
 
             Vector3 dir = GetDir(playerDir);
 
-            Tile tile = source.GetTile<Tile>(a + new Vector3Int((int)dir.x, (int)dir.y, 0));
-            Tile tile2 = source.GetTile<Tile>(a + new Vector3Int((int)dir.x - 1, (int)dir.y - 1, 0));
+            Tile tile = source.GetTile<Tile>(cellPos + new Vector3Int((int)dir.x, (int)dir.y, 0));
+            Tile tile2 = source.GetTile<Tile>(cellPos + new Vector3Int((int)dir.x - 1, (int)dir.y - 1, 0));
 
             if ((tile != null && wallSprites.Contains(tile.sprite)) || (tile2 != null && wallSprites.Contains(tile2.sprite)))
             {
@@ -1405,12 +1404,12 @@ public class PenguinMazeSystem : MonoBehaviour
 
         // Check ahead for walls
 
-        Vector3Int a = source.WorldToCell(e.obj.transform.position + new Vector3(0.05f, 0.05f, 0));
+        Vector3Int cellPos = source.WorldToCell(e.obj.transform.position + new Vector3(0.05f, 0.05f, 0));
 
         Vector3 dir2 = GetDir(dir);
 
-        Tile tile = source.GetTile<Tile>(a + new Vector3Int((int)dir2.x, (int)dir2.y, 0));
-        Tile tile2 = source.GetTile<Tile>(a + new Vector3Int((int)dir2.x - 1, (int)dir2.y - 1, 0));
+        Tile tile = source.GetTile<Tile>(cellPos + new Vector3Int((int)dir2.x, (int)dir2.y, 0));
+        Tile tile2 = source.GetTile<Tile>(cellPos + new Vector3Int((int)dir2.x - 1, (int)dir2.y - 1, 0));
 
         if ((tile != null && wallSprites.Contains(tile.sprite)) || (tile2 != null && wallSprites.Contains(tile2.sprite)))
         {
