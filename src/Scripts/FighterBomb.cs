@@ -37,10 +37,10 @@ public class FighterBomb : MonoBehaviour
             }
             if(timer >= 3.0f)
             {
-                int physicsLayerMask = 10;
+                int layer = 10;
                 float margin = 0.75f;
                 Collider2D[] foundObjects = Utils.FindCollisions(transform.position + new Vector3(0.0f, 0.666f, 0.0f),
-                    new Vector2(1f, 1f), physicsLayerMask);
+                    new Vector2(1f, 1f), layer);
 
                 for (int i = 0; i < foundObjects.Length; i++)
                 {
