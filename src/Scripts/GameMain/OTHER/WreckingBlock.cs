@@ -26,9 +26,9 @@ public class WreckingBlock : MonoBehaviour
     private int score;
     private Sprite destroyedBy;
 
-    public void StartWreck(WreckingSystem sys, int x, int y, int score, Sprite spr = null)
+    public void StartWreck(WreckingSystem sys, int x, int y, int score, Sprite destroyedBy = null)
     {
-        this.destroyedBy = spr;
+        this.destroyedBy = destroyedBy;
         this.score = score;
         anim = GetComponent<SpriteAnimation>();
         this.spr = GetComponent<SpriteRenderer>().sprite;
@@ -65,7 +65,7 @@ public class WreckingBlock : MonoBehaviour
         }
 
         // Explode anim
-        if (spr == sys.bombLeftRightBlock || spr == sys.bombUpDownBlock)
+        if (destroyedBy == sys.bombLeftRightBlock || destroyedBy == sys.bombUpDownBlock)
         {
             GetComponent<SpriteAnimation>().spr = sys.explodeAnim;
 
