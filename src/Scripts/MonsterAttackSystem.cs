@@ -81,7 +81,7 @@ public class MonsterAttackSystem : InputListener
     private float moveTrans = 0f;
     private float fireTimer = 0;
     private Vector3 camOrigin;
-    private const int ms = 128;
+    private const int mapSize = 128;
     private bool bossSet = false;
     public bool redGemGiven { get; set; }
     const int deepWaterVal = -1;
@@ -125,7 +125,7 @@ public class MonsterAttackSystem : InputListener
 
     void GenerateMap()
     {
-        srcData = new int[ms, ms];
+        srcData = new int[mapSize, mapSize];
         bool found = false;
         while (!found)
         {
@@ -157,13 +157,13 @@ public class MonsterAttackSystem : InputListener
 
     void RemoveStuff()
     {
-        Tile treeTile = ScriptableObject.CreateInstance("Tile") as Tile;
-        treeTile.sprite = terrain[3];
-        for (int x = 0; x < ms + 1; x++)
+        Tile grassTile = ScriptableObject.CreateInstance("Tile") as Tile;
+        grassTile.sprite = terrain[3];
+        for (int x = 0; x < mapSize + 1; x++)
         {
-            for (int y= 0; y < ms + 1; y++)
+            for (int y= 0; y < mapSize + 1; y++)
             {
-                Vector3Int p = new Vector3Int(x - (ms/2), y - (ms/2));
+                Vector3Int p = new Vector3Int(x - (mapSize/2), y - (mapSize/2));
                 Tile t = target.GetTile<Tile>(p);
                 if (t != null)
                 {
@@ -171,14 +171,14 @@ public class MonsterAttackSystem : InputListener
                     {
                         if (game.GetRandInt(0, 2, -1) < 1)
                         {
-                            target.SetTile(p, treeTile);
+                            target.SetTile(p, grassTile);
                         }
                     }
                     else if (buildings.Contains(t.sprite))
                     {
                         if (game.GetRandInt(0, 3, -1) < 1)
                         {
-                            target.SetTile(p, treeTile);
+                            target.SetTile(p, grassTile);
                         }
                     }
                 }
@@ -195,9 +195,9 @@ public class MonsterAttackSystem : InputListener
             t.sprite = buildings[i];
             buildingTiles.Add(t);
         }
-        for (int x = 0; x < ms + 1; x++)
+        for (int x = 0; x < mapSize + 1; x++)
         {
-            for (int y = 0; y < ms + 1; y++)
+            for (int y = 0; y < mapSize + 1; y++)
             {
                 verifyMap[x, y] = 0;
             }
@@ -215,12 +215,12 @@ public class MonsterAttackSystem : InputListener
 
         for (int numBuildings = 12; numBuildings > 0; numBuildings--)
         {
-            int num = 0;
+            int attempts = 0;
             bool found = false;
             do
             {
                 found = false;
-                num++;
+                attempts++;
 
                 int x = game.GetRandInt(20, 100);
                 int y = game.GetRandInt(20, 100);
@@ -235,12 +235,12 @@ public class MonsterAttackSystem : InputListener
                         found = true;
                     }
                 }
-            } while (!found && num < 1000);
+            } while (!found && attempts < 1000);
         }
     }
     void AddBuildings(int x, int y, int dist)
     {
-        if (x < 10 || y < 10 || x > ms - 8 || y > ms - 8)
+        if (x < 10 || y < 10 || x > mapSize - 8 || y > mapSize - 8)
             return;
         if (verifyMap[x, y] >0)
         {
@@ -263,24 +263,23 @@ public class MonsterAttackSystem : InputListener
     }
     void FixCorners()
     {
-        bool[] wAtSetVal = new bool[8];
         Tile mountain = ScriptableObject.CreateInstance("Tile") as Tile;
         mountain.sprite = terrain[5];
 
-        Tile sand = ScriptableObject.CreateInstance("Tile") as Tile;
-        sand.sprite= terrain[4];
+        Tile trees = ScriptableObject.CreateInstance("Tile") as Tile;
+        trees.sprite= terrain[4];
 
         Tile grass = ScriptableObject.CreateInstance("Tile") as Tile;
         grass.sprite= terrain[3];
 
-        Tile trees = ScriptableObject.CreateInstance("Tile") as Tile;
-        trees.sprite = terrain[2];
-
-        Tile deepWater = ScriptableObject.CreateInstance("Tile") as Tile;
-        deepWater.sprite = terrain[1];
+        Tile sand = ScriptableObject.CreateInstance("Tile") as Tile;
+        sand.sprite = terrain[2];
 
         Tile water = ScriptableObject.CreateInstance("Tile") as Tile;
-        water.sprite = terrain[0];
+        water.sprite = terrain[1];
+
+        Tile deepWater = ScriptableObject.CreateInstance("Tile") as Tile;
+        deepWater.sprite = terrain[0];
 
         Tile[] tBorders = new Tile[borders.Length];
         Tile[] bBorders = new Tile[borders.Length];
@@ -300,85 +299,85 @@ public class MonsterAttackSystem : InputListener
             t.flags = TileFlags.LockTransform;
             bBorders[i] = t;
         }
-        for (int x=1; x<ms-1; x++)
+        for (int x=1; x<mapSize-1; x++)
         {
-            for (int y = 1; y < ms - 1; y++)
+            for (int y = 1; y < mapSize - 1; y++)
             {
                 int h = srcData[x, y];
                 int hWest = srcData[x - 1, y];
                 int hNorth = srcData[x, y - 1];
-                Tile tt;
+                Tile tile;
                 if (h == deepWaterVal)
                 {
-                    tt = water;
+                    tile = deepWater;
                 }
                 else if (h == waterVal)
                 {
-                    tt = deepWater;
+                    tile = water;
                 }
                 else if (h == mountainVal)
                 {
-                    tt = mountain;
+                    tile = mountain;
                 }
                 else if (h == grassVal)
                 {
-                    tt = grass;
+                    tile = grass;
                 }
                 else if (h == sandVal)
                 {
-                    tt = trees;
+                    tile = sand;
                 }
                 else
                 {
-                    tt = sand;
+                    tile = trees;
                 }
-                target.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2), tt);
+                target.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2), tile);
                 if (h == waterVal && hWest == sandVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), tBorders[0]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), tBorders[0]);
                 } if (hWest == waterVal && h == sandVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), bBorders[0]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), bBorders[0]);
                 }
                 if (h == waterVal && hNorth == sandVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2- 1), tBorders[3]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2- 1), tBorders[3]);
                 }
                 if (hNorth == waterVal && h == sandVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2 - 1), bBorders[3]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2 - 1), bBorders[3]);
                 }
 
                 if (h == grassVal && hWest == sandVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), tBorders[2]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), tBorders[2]);
                 } if (hWest == grassVal && h == sandVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), bBorders[2]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), bBorders[2]);
                 }
                 if (h == grassVal && hNorth == sandVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2 - 1), tBorders[5]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2 - 1), tBorders[5]);
                 }
                 if (hNorth == grassVal && h == sandVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2 - 1), bBorders[5]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2 - 1), bBorders[5]);
                 }
 
                 if (h == waterVal && hWest == grassVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), tBorders[1]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), tBorders[1]);
                 } if (hWest == waterVal && h == grassVal)
                 {
-                    hborders.SetTile(new Vector3Int(xc + x - ms / 2 - 1, yc + y - ms / 2), bBorders[1]);
+                    hborders.SetTile(new Vector3Int(xc + x - mapSize / 2 - 1, yc + y - mapSize / 2), bBorders[1]);
                 }
                 if (h == waterVal && hNorth == grassVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2 - 1), tBorders[4]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2 - 1), tBorders[4]);
                 }
                 if (hNorth == waterVal && h == grassVal)
                 {
-                    vborders.SetTile(new Vector3Int(xc + x - ms / 2, yc + y - ms / 2 - 1), bBorders[4]);
+                    vborders.SetTile(new Vector3Int(xc + x - mapSize / 2, yc + y - mapSize / 2 - 1), bBorders[4]);
                 }
             }
         }
@@ -387,9 +386,9 @@ public class MonsterAttackSystem : InputListener
     bool VerifyMap()
     {
 
-        for (int i = 0; i < ms + 1; i++)
+        for (int i = 0; i < mapSize + 1; i++)
         {
-            for (int j = 0; j < ms + 1; j++)
+            for (int j = 0; j < mapSize + 1; j++)
             {
                 verifyMap[i , j ] = 0;
             }
@@ -401,22 +400,22 @@ public class MonsterAttackSystem : InputListener
         return ret > 2500;
     }
 
-    int TraverseMap(int x, int y, int sno)
+    int TraverseMap(int x, int y, int depth)
     {
-        if (x + ms/2 <0 || y + ms / 2 < 0 || x + ms / 2 >= ms || y + ms / 2 >= ms)
+        if (x + mapSize/2 <0 || y + mapSize / 2 < 0 || x + mapSize / 2 >= mapSize || y + mapSize / 2 >= mapSize)
             return 0;
-        if (verifyMap[x+ms/2, y + ms / 2] >0)
+        if (verifyMap[x+mapSize/2, y + mapSize / 2] >0)
             return 0;
-        ++verifyMap[x + ms / 2, y + ms / 2];
+        ++verifyMap[x + mapSize / 2, y + mapSize / 2];
 
-        int h = srcData[x + ms / 2, y + ms / 2];
+        int h = srcData[x + mapSize / 2, y + mapSize / 2];
         if (h != treeVal && h != grassVal && h != waterVal
             && h != sandVal)
             return 0;
-        return 1+TraverseMap(x - 1, y, sno+1)
-             + TraverseMap(x + 1, y, sno + 1)
-             + TraverseMap(x, y - 1, sno + 1)
-             + TraverseMap(x, y + 1, sno + 1);
+        return 1+TraverseMap(x - 1, y, depth+1)
+             + TraverseMap(x + 1, y, depth + 1)
+             + TraverseMap(x, y - 1, depth + 1)
+             + TraverseMap(x, y + 1, depth + 1);
         
 
     }
@@ -429,22 +428,22 @@ public class MonsterAttackSystem : InputListener
     void CreateMap()
     {
         newMap[0, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[0, ms] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[ms, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        newMap[ms, ms] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
-        DivideMap(ms, ms, 1, ms / 2);
+        newMap[0, mapSize] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        newMap[mapSize, 0] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        newMap[mapSize, mapSize] = game.GetRandFloat(-heightMapValues[0], heightMapValues[0]);
+        DivideMap(mapSize, mapSize, 1, mapSize / 2);
         xc = 0;
         yc = 0;
-        for (int x = 0; x < ms; x++)
+        for (int x = 0; x < mapSize; x++)
         {
-            for (int y = 0; y < ms; y++)
+            for (int y = 0; y < mapSize; y++)
             {
                 if (x < 10 || y <10 || x >= 118 || y >= 118)
                 {
                     srcData[x, y] = deepWaterVal;
                 } else
                 {
-                    int dist = Mathf.Min(new int[] { x, y, ms - x - 1, ms - y - 1 });
+                    int dist = Mathf.Min(new int[] { x, y, mapSize - x - 1, mapSize - y - 1 });
                     if (dist < 20)
                     {
                         float r = dist / 20f;
@@ -481,9 +480,9 @@ public class MonsterAttackSystem : InputListener
         }
         for (int i=0; i<5; i++)
         {
-            for (int x = 1; x < ms - 1; x++)
+            for (int x = 1; x < mapSize - 1; x++)
             {
-                for (int y = 1; y < ms - 1; y++)
+                for (int y = 1; y < mapSize - 1; y++)
                 {
                     int h = srcData[x, y];
                     if (h == deepWaterVal)
@@ -566,9 +565,9 @@ public class MonsterAttackSystem : InputListener
     void PopulateEnemies()
     {
         int step = 4;
-        for (int x = 0; x < ms; x+=step)
+        for (int x = 0; x < mapSize; x+=step)
         {
-            for (int y = 0; y < ms; y += step)
+            for (int y = 0; y < mapSize; y += step)
             {
                 bool placed = false;
                 for (int i = 0; !placed && i < 8; i++)
@@ -576,8 +575,8 @@ public class MonsterAttackSystem : InputListener
                     int offX = game.GetRandInt(0, step);
                     int offY = game.GetRandInt(0, step);
 
-                    int actX = xc + x - ms / 2 + offX;
-                    int actY = yc + y - ms / 2 + offY;
+                    int actX = xc + x - mapSize / 2 + offX;
+                    int actY = yc + y - mapSize / 2 + offY;
 
                     if (Mathf.Abs(actX - playX) + Mathf.Abs(actY - playY) > 4)
                     {
@@ -655,9 +654,9 @@ public class MonsterAttackSystem : InputListener
     bool FindStartingPoint()
     {
 
-        for (int x = ms / 2 - 22; x < ms / 2 + 21; x++)
+        for (int x = mapSize / 2 - 22; x < mapSize / 2 + 21; x++)
         {
-            for (int y = ms / 2 - 22; y < ms / 2 + 21; y++)
+            for (int y = mapSize / 2 - 22; y < mapSize / 2 + 21; y++)
             {
                 bool isGood = false;
                 for (int i = -2; i <= 2; i++)
@@ -673,8 +672,8 @@ public class MonsterAttackSystem : InputListener
                 if (!isGood)
                 {
                     Debug.Log("FOUND");
-                    playX = xc + x - ms / 2;
-                    playY = yc + y - ms / 2;
+                    playX = xc + x - mapSize / 2;
+                    playY = yc + y - mapSize / 2;
                     return true;
                 }
             }
