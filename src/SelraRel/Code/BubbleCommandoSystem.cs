@@ -73,8 +73,7 @@ public class BubbleCommandoSystem : MonoBehaviour
 
         sections = Utils.BreakupTilemapVUp(source, separator, out startY);
 
-        int d;
-        sections2 = Utils.BreakupTilemapVUp(source2, separator, out d);
+        sections2 = Utils.BreakupTilemapVUp(source2, separator, out _);
 
         y = startY;
         x = source.cellBounds.xMin;
@@ -111,9 +110,8 @@ public class BubbleCommandoSystem : MonoBehaviour
             arcadeSources[i].gameObject.SetActive(false);
         }
 
-        int d;
         source = arcadeSources[package.levelIdx];
-        sections = Utils.BreakupTilemapVUp(source, separator, out d);
+        sections = Utils.BreakupTilemapVUp(source, separator, out _);
 
         x = source.cellBounds.xMin;
         x2 = source2.cellBounds.xMin;
