@@ -71,9 +71,9 @@ public class ArcadeBase : InputListener
 
     public void Initialize(int lives, bool score, bool timer)
     {
-        foreach (GameObject game in toEnable)
+        foreach (GameObject obj in toEnable)
         {
-            game.SetActive(true);
+            obj.SetActive(true);
         }
 
         SetState(FullArcadeState.GamePaused);
@@ -84,15 +84,15 @@ public class ArcadeBase : InputListener
         MainArcadeSystem.totalLives = lives;
     }
 
-    void CheckTimerEnd(int ss)
+    void CheckTimerEnd(int tickIdx)
     {
         int t = (int)(timer * 2);
-        if (t < 10 - ss*2 && subState == ss*2)
+        if (t < 10 - tickIdx*2 && subState == tickIdx*2)
         {
             tickAudio.Play();
             subState++;
         }
-        if (t < 9 - ss * 2 && subState == ss * 2 + 1)
+        if (t < 9 - tickIdx * 2 && subState == tickIdx * 2 + 1)
         {
             subState++;
         }
@@ -290,8 +290,8 @@ public class ArcadeBase : InputListener
             long qty = Mathf.Max(0, Quantity);
             while (curImage < qtyImages.Length)
             {
-                long curTime = qty % 10;
-                qtyImages[qtyImages.Length - curImage - 1].sprite = scoreSprites[curTime];
+                long curQtyDigit = qty % 10;
+                qtyImages[qtyImages.Length - curImage - 1].sprite = scoreSprites[curQtyDigit];
                 qtyImages[qtyImages.Length - curImage - 1].color = col;
                 qty /= 10;
                 curImage++;
