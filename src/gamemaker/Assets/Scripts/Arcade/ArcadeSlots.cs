@@ -106,7 +106,7 @@ public class ArcadeSlots : InputListener
             {
                 int finalScore = 0;
                 int[] counts = new int[5];
-                bool wake = false;
+                bool matched = false;
                 for (int i = 0; i < 3; i++)
                 {
                     counts[slots[i].slotVal]++;
@@ -120,12 +120,12 @@ public class ArcadeSlots : InputListener
                     if (counts[i] == 2)
                     {
                         finalScore += scores2[i];
-                        wake = true;
+                        matched = true;
                     }
                     if (counts[i] == 3)
                     {
                         finalScore += scores3[i];
-                        wake = true;
+                        matched = true;
                     }
                 }
                 state = State.Results;
@@ -137,7 +137,7 @@ public class ArcadeSlots : InputListener
                     winTilemap.gameObject.SetActive(true);
                 }
                 spinning.Stop();
-                if (wake)
+                if (matched)
                 {
                     if (Time.timeScale > 1.2f)
                     {
