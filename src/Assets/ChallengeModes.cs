@@ -334,7 +334,7 @@ public class ChallengeModes : Collectable
         int numEntries = leaderboardMode == 0 ? 10 : 18;
         List<Utils.SpriteLocations> loc = leaderboardMode == 0 ? lbdLoc : lbdLocFriends;
         Tilemap board = leaderboardMode == 0 ? leaderboard : leaderboardFriends;
-        int color = 29;
+        int maxLen = 29;
         var subStrings = leaderboardToDisplay.Split('_');
 
         // Clear out messages
@@ -368,7 +368,7 @@ public class ChallengeModes : Collectable
         {
             int index = ii + 3;
 
-            Utils.OutputString(board, loc[index].x, loc[index].y, "", color);
+            Utils.OutputString(board, loc[index].x, loc[index].y, "", maxLen);
 
             if (errorMessage == "" && ii < leaderboardList.Count)
             {
@@ -378,11 +378,11 @@ public class ChallengeModes : Collectable
 
         if (errorMessage != "")
         {
-            Utils.OutputString(board, loc[3].x, loc[3].y, errorMessage, color);
+            Utils.OutputString(board, loc[3].x, loc[3].y, errorMessage, maxLen);
         }
         else if (leaderboardList.Count == 0)
         {
-            Utils.OutputString(board, loc[3].x, loc[3].y, InputManager.Instance.GetLoc("LeaderboardNoEntries"), color);
+            Utils.OutputString(board, loc[3].x, loc[3].y, InputManager.Instance.GetLoc("LeaderboardNoEntries"), maxLen);
         }
 
         // Leaderboard Player
@@ -392,7 +392,7 @@ public class ChallengeModes : Collectable
             {
                 int index = ii + 13;
 
-                Utils.OutputString(board, loc[index].x, loc[index].y, "", color);
+                Utils.OutputString(board, loc[index].x, loc[index].y, "", maxLen);
 
                 if (errorMessage == "" && ii < playerLeaderboardList.Count)
                 {
@@ -402,7 +402,7 @@ public class ChallengeModes : Collectable
 
             if (playerLeaderboardList.Count == 0)
             {
-                Utils.OutputString(board, loc[13].x, loc[13].y, InputManager.Instance.GetLoc("LeaderboardNoEntries"), color);
+                Utils.OutputString(board, loc[13].x, loc[13].y, InputManager.Instance.GetLoc("LeaderboardNoEntries"), maxLen);
             }
         }
     }
@@ -411,9 +411,9 @@ public class ChallengeModes : Collectable
     {
         try
         {
-            string illuminati = challengeLeaderboardName;
-            leaderboardToDisplay = illuminati;
-            SteamAPICall_t findleaderboard = SteamUserStats.FindOrCreateLeaderboard(illuminati, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
+            string leaderboardName = challengeLeaderboardName;
+            leaderboardToDisplay = leaderboardName;
+            SteamAPICall_t findleaderboard = SteamUserStats.FindOrCreateLeaderboard(leaderboardName, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
             findResult.Set(findleaderboard, OnLeaderboardFindResultUploadOnly);
         }
         catch (Exception)
