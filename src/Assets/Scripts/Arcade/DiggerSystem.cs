@@ -80,7 +80,7 @@ public class DiggerSystem : MonoBehaviour
 
     GameObject curTreasure;
 
-    bool processedTrasure;
+    bool processedTreasure;
 
     public GameObject BossBullet;
     public GameObject BossVirus;
@@ -125,7 +125,7 @@ public class DiggerSystem : MonoBehaviour
         if (MainGameSystem.isArcadeMode)
         {
             Debug.Log("INIT ARCADE");
-            sections2 = Utils.BreakupTilemapVUp(source2, separator, out var startY2);
+            sections2 = Utils.BreakupTilemapVUp(source2, separator, out _);
             x2 = source2.cellBounds.xMin;
         }
         else
@@ -151,7 +151,7 @@ public class DiggerSystem : MonoBehaviour
         {
             Destroy(curTreasure);
         }
-        processedTrasure = false;
+        processedTreasure = false;
         player = package.player.GetComponent<DiggerPlayer>();
 
         if (objects != null)
@@ -332,7 +332,6 @@ public class DiggerSystem : MonoBehaviour
 
     private void SetupRoom(bool first, List<Utils.SectionData> s, Tilemap tm, bool noCollectables=false)
     {
-        int xBounds = x;
         int idx = 0;
         if (roomIdx > 0 && s.Count > 1)
         {
@@ -354,11 +353,11 @@ public class DiggerSystem : MonoBehaviour
         collisionSpr.AddRange(collisionSprites);
         collisionSpr.AddRange(collision2Sprites);
 
-        Utils.CopyTilemapV(tm, s, idx, target, xBounds, y, null, collisionSpr);
-        Utils.CopyTilemapV(tm, s, idx, targetCollision, xBounds, y, collisionSprites);
-        Utils.CopyTilemapV(tm, s, idx, targetCollision2, xBounds, y, collision2Sprites);
+        Utils.CopyTilemapV(tm, s, idx, target, x, y, null, collisionSpr);
+        Utils.CopyTilemapV(tm, s, idx, targetCollision, x, y, collisionSprites);
+        Utils.CopyTilemapV(tm, s, idx, targetCollision2, x, y, collision2Sprites);
 
-        Utils.ReplaceObjectsV(tm, target, s, idx, objectReplace, xBounds, y, objectBase.transform, spriteList);
+        Utils.ReplaceObjectsV(tm, target, s, idx, objectReplace, x, y, objectBase.transform, spriteList);
 
         roomIdx += 1;
 
@@ -422,7 +421,7 @@ public class DiggerSystem : MonoBehaviour
             if (player.transform.position.y < curTreasure.transform.position.y)
             {
                 MainArcadeSystem.arcadeSuccessFinish = true;
-                if (!processedTrasure)
+                if (!processedTreasure)
                 {
                     foreach (Transform tr in curTreasure.transform)
                     {
@@ -438,7 +437,7 @@ public class DiggerSystem : MonoBehaviour
                             }
                         }
                     }
-                    processedTrasure = true;
+                    processedTreasure = true;
                 }
             }
         }
