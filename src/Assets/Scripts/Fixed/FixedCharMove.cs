@@ -48,20 +48,19 @@ public class FixedCharMove : Player {
         }
 
         if (moveTrans <= 0 && CanMove()) {
-            Vector3 movementVec = movement;
             if (movement.x < -0.5f) {
                 MoveTo(-1, 0, MoveState.Left);
             }
 
-            if (movementVec.x > 0.5f) {
+            if (movement.x > 0.5f) {
                 MoveTo(1, 0, MoveState.Right);
             }
 
-            if (movementVec.y < -0.5f) {
+            if (movement.y < -0.5f) {
                 MoveTo(0, -1, MoveState.Down);
             }
 
-            if (movementVec.y > 0.5f) {
+            if (movement.y > 0.5f) {
                 MoveTo(0, 1, MoveState.Up);
             }
 
