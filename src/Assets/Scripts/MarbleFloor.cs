@@ -98,7 +98,6 @@ public class MarbleFloor : MonoBehaviour
     {
         if (heightValues.Length == cachedPoints.Length)
         {
-            Vector3 p = pw;
             Vector3 p0 = slopePoints[0].position;
             Vector3 p1 = slopePoints[1].position;
             Vector3 p2 = slopePoints[2].position;
@@ -106,13 +105,13 @@ public class MarbleFloor : MonoBehaviour
 
             float r1, r2, r3;
 
-            var setA = GetClosestPoint((Vector2)p, (Vector2)p0, (Vector2)p1, out r1);
+            var setA = GetClosestPoint((Vector2)pw, (Vector2)p0, (Vector2)p1, out r1);
             var h1 = Mathf.Lerp(heightValues[0], heightValues[1], r1);
 
-            var setB = GetClosestPoint((Vector2)p, (Vector2)p2, (Vector2)p3, out r2);
+            var setB = GetClosestPoint((Vector2)pw, (Vector2)p2, (Vector2)p3, out r2);
             var h2 = Mathf.Lerp(heightValues[2], heightValues[3], r2);
 
-            var outPoint = GetClosestPoint((Vector2)p, setA, setB, out r3);
+            GetClosestPoint((Vector2)pw, setA, setB, out r3);
             float f = Mathf.Lerp(h1, h2, r3) + heightOffset;
             return f;
         }
