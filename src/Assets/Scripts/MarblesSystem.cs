@@ -570,7 +570,7 @@ public class MarblesSystem : MonoBehaviour
         bool anyVoid = true;
         if (IsHole(playerPoint.position, true))
         {
-            bool v = true;
+            bool falling = true;
             bool hit = false;
             Vector2 dirTotal = Vector2.zero;
             float dr = 10f;
@@ -587,7 +587,7 @@ public class MarblesSystem : MonoBehaviour
                 if (wallCast > 1f / 20f && wallCast < dr)
                 {
                     dr = wallCast;
-                    v = false;
+                    falling = false;
                     hit = true;
                     dirTotal = point;
                 }
@@ -600,7 +600,7 @@ public class MarblesSystem : MonoBehaviour
                 vel -= dirTotal.normalized * dt * 32f;
             }
 
-            if (v)
+            if (falling)
             {
                 onGround = false;
                 if (heightBeforeRespawn <= 0f)
