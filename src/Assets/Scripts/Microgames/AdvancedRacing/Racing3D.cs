@@ -52,7 +52,7 @@ public class Racing3D : GeneralRacing
 
     public float bgSpeedScale = 0.1f;
 
-    float distancedTraveled = 0;
+    float distanceTraveled = 0;
 
     public SpriteRenderer obstacle;
     public GameObject background;
@@ -95,7 +95,7 @@ public class Racing3D : GeneralRacing
 
         playerFlashing = 0;
 
-        distancedTraveled = 0;
+        distanceTraveled = 0;
 
         distToNext = 75;
         nextObsDist = iterationNo == 0 ? 40 : 5;
@@ -236,9 +236,9 @@ public class Racing3D : GeneralRacing
             {
                 if(obstacles[i].distRemain > obstacles[i+1].distRemain)
                 {
-                    Obstacle lol = obstacles[i+1];
+                    Obstacle tmp = obstacles[i+1];
                     obstacles[i+1] = obstacles[i];
-                    obstacles[i] = lol;
+                    obstacles[i] = tmp;
                     sorted = false;
                 }
             }
@@ -392,19 +392,19 @@ public class Racing3D : GeneralRacing
 
         newObs.gameObject.SetActive(true);
 
-        Obstacle pee = new Obstacle();
-        pee.type = oType;
-        pee.obj = newObs.gameObject;
-        pee.xPos = xPos;
-        pee.distRemain = nextObsDist;
-        pee.ren = newObs;
-        pee.sprites = sprites;
+        Obstacle o = new Obstacle();
+        o.type = oType;
+        o.obj = newObs.gameObject;
+        o.xPos = xPos;
+        o.distRemain = nextObsDist;
+        o.ren = newObs;
+        o.sprites = sprites;
 
         newObs.sprite = sprites[0];
         newObs.enabled = false;
 
-        obstacles.Add(pee);
-        return pee;
+        obstacles.Add(o);
+        return o;
     }
 
     void Update()
@@ -481,12 +481,12 @@ public class Racing3D : GeneralRacing
 
             UpdateGame();
 
-            if(isFinalLap && distancedTraveled > 40)
+            if(isFinalLap && distanceTraveled > 40)
             {
                 nextSectionType = SectionType.Finish;
             }
 
-            if(isFinalLap && distancedTraveled > 120)
+            if(isFinalLap && distanceTraveled > 120)
             {
                 InputManager.Instance.AddScore(player.gameObject, 1000, true);
                 finished = true;
@@ -521,7 +521,7 @@ public class Racing3D : GeneralRacing
         curDist += speed * Time.deltaTime;
         distToNext -= speed * Time.deltaTime;
         nextObsDist -= speed * Time.deltaTime;
-        distancedTraveled += speed * Time.deltaTime;
+        distanceTraveled += speed * Time.deltaTime;
 
         if(curDist >= distBetweenSwitch)
         {
