@@ -185,8 +185,6 @@ public class PlatformerArcade : MonoBehaviour
     void Update()
     {
         bool press = Utils.ButtonPressedThisFrame(-1, ref held);
-        Vector2 dir = InputManager.Instance.GetMovement(-1);
-        bool button = InputManager.Instance.GetButton(-1);
         switch (state)
         {
             case GameState.TitleScreen:
