@@ -29,7 +29,7 @@ public class JumperPlayer : InputListener
     bool springboard;
 
     float hurtTimer;
-    float invulerableTimer;
+    float invulnerableTimer;
 
     float jumpTimer;
     float jumpAllowTimer;
@@ -78,11 +78,11 @@ public class JumperPlayer : InputListener
             }
             return;
         }
-        else if(invulerableTimer > 0)
+        else if(invulnerableTimer > 0)
         {
-            invulerableTimer -= Time.deltaTime;
-            sprRen.enabled = Utils.AlternateWithinTimer(invulerableTimer, 0.05f);
-            if(invulerableTimer <= 0)
+            invulnerableTimer -= Time.deltaTime;
+            sprRen.enabled = Utils.AlternateWithinTimer(invulnerableTimer, 0.05f);
+            if(invulnerableTimer <= 0)
             {
                 sprRen.enabled = true;
             }
@@ -144,8 +144,8 @@ public class JumperPlayer : InputListener
 
         Vector3 pos = transform.position;
 
-        float accel = 5;
-        float maxVel = 20;
+        float maxVel = 5;
+        float accel = 20;
         float xBound = 6.5f;
         float gravity = -15;
 
@@ -157,24 +157,24 @@ public class JumperPlayer : InputListener
 
             if (dirPref.x < -0.5f)
             {
-                xvel = Mathf.Clamp(xvel - dt * maxVel, -accel, accel);
+                xvel = Mathf.Clamp(xvel - dt * accel, -maxVel, maxVel);
             }
             if (dirPref.x > 0.5f)
             {
-                xvel = Mathf.Clamp(xvel + dt * maxVel, -accel, accel);
+                xvel = Mathf.Clamp(xvel + dt * accel, -maxVel, maxVel);
             }
             if(dirPref.x < 0.5f)
             {
                 if(xvel > 0)
                 {
-                    xvel = Mathf.Clamp(xvel - dt * maxVel, -accel, accel);
+                    xvel = Mathf.Clamp(xvel - dt * accel, -maxVel, maxVel);
                 }
             }
             if (dirPref.x > -0.5f)
             {
                 if (xvel < 0)
                 {
-                    xvel = Mathf.Clamp(xvel + dt * maxVel, -accel, accel);
+                    xvel = Mathf.Clamp(xvel + dt * accel, -maxVel, maxVel);
                 }
             }
 
@@ -254,8 +254,8 @@ public class JumperPlayer : InputListener
         system.cam.transform.position = camPos;
 
         {
-            Collider2D[] enemyCol = Utils.FindCollisions(transform.position + new Vector3(0, 0.35f, 0), new Vector2(0.5f, 0.5f), 7);
-            foreach (Collider2D col in enemyCol)
+            Collider2D[] collectableCol = Utils.FindCollisions(transform.position + new Vector3(0, 0.35f, 0), new Vector2(0.5f, 0.5f), 7);
+            foreach (Collider2D col in collectableCol)
             {
                 Collectable collectable = col.gameObject.GetComponent<Collectable>();
                 if (col.gameObject.name.Contains("Springboard") && yvel < -1)
@@ -273,12 +273,12 @@ public class JumperPlayer : InputListener
             }
         }
 
-        if (invulerableTimer <= 0)
+        if (invulnerableTimer <= 0)
         {
             Collider2D[] enemyCol = Utils.FindCollisions(transform.position + new Vector3(0, 0.35f, 0), new Vector2(0.3f, 0.3f), 9);
             if (enemyCol.Length > 0)
             {
-                invulerableTimer = 1.5f;
+                invulnerableTimer = 1.5f;
                 hurtTimer = 1.5f;
                 playerHurt.gameObject.SetActive(true);
                 sprRen.enabled = false;
