@@ -260,15 +260,15 @@ public class TruckMazeSystem : MonoBehaviour {
                 Tile til = (Tile)source.GetTile(new Vector3Int(i, j, 0));
                 if (til != null && til.sprite == roads[0]) {
                     if (i != 0 || j != 0) {
-                        int coll = 0;
-                        coll +=((Tile)source.GetTile(new Vector3Int(i + 1, j, 0))).sprite == roads[0] ? 1 : 0;
-                        coll +=((Tile)source.GetTile(new Vector3Int(i - 1, j, 0))).sprite == roads[0] ? 1 : 0;
-                        coll +=((Tile)source.GetTile(new Vector3Int(i, j - 1, 0))).sprite == roads[0] ? 1 : 0;
-                        coll +=((Tile)source.GetTile(new Vector3Int(i, j + 1, 0))).sprite == roads[0] ? 1 : 0;
+                        int neighbor = 0;
+                        neighbor +=((Tile)source.GetTile(new Vector3Int(i + 1, j, 0))).sprite == roads[0] ? 1 : 0;
+                        neighbor +=((Tile)source.GetTile(new Vector3Int(i - 1, j, 0))).sprite == roads[0] ? 1 : 0;
+                        neighbor +=((Tile)source.GetTile(new Vector3Int(i, j - 1, 0))).sprite == roads[0] ? 1 : 0;
+                        neighbor +=((Tile)source.GetTile(new Vector3Int(i, j + 1, 0))).sprite == roads[0] ? 1 : 0;
                         GameObject prefab = collectable;
                         bool foundLocation = false;
                         bool validSpace = (IsBossBattle == false);
-                        if (coll == 1) {
+                        if (neighbor == 1) {
                             if(game.GetRandInt(0,3,-1) == 0) {
                                 if (game.GetRandInt(0, 3, -1) == 0) {
                                     prefab = starCollectable;
@@ -301,7 +301,7 @@ public class TruckMazeSystem : MonoBehaviour {
                             }
                             DeadEndCheck(i + areaSize, j + areaSize);
                         }
-                        if(coll >= 1 && validSpace == true) {
+                        if(neighbor >= 1 && validSpace == true) {
                             Vector3 coordinate = source.CellToWorld(new Vector3Int(i, j, 0));
                             coordinate += new Vector3(0.33333f, 0.3333f, 0);
                             if(islandList.Contains(i + j*10000) == false) {
@@ -557,7 +557,7 @@ public class TruckMazeSystem : MonoBehaviour {
             }
         }
 
-        float extendd = 0.5f;
+        float extend = 0.5f;
         switch (gameMissileIdx) {
         case 0:
             if (gameMissileTimer > 0) {
@@ -571,10 +571,10 @@ public class TruckMazeSystem : MonoBehaviour {
             break;
         case 5:
         case 6:
-            Vector3 pospos = player.transform.position;
-            pospos.y = player.transform.position.y;
-            pospos.x = player.transform.position.x + (gameMissileIdx == 5 ? warningw : -warningw);
-            missileWarning.transform.position = pospos;
+            Vector3 warningPosH = player.transform.position;
+            warningPosH.y = player.transform.position.y;
+            warningPosH.x = player.transform.position.x + (gameMissileIdx == 5 ? warningw : -warningw);
+            missileWarning.transform.position = warningPosH;
             gameMissileTimer -= Time.deltaTime;
             bool wasOn = missileWarning.activeSelf;
             missileWarning.SetActive(Utils.AlternateWithinTimer(gameMissileTimer, 0.2f));
@@ -584,34 +584,34 @@ public class TruckMazeSystem : MonoBehaviour {
             if (gameMissileTimer < 0) {
                 missileWarning.SetActive(false);
                 gameMissileIdx = gameMissileIdx - 4;
-                missileRight.transform.position = pospos - new Vector3(extendd, 0);
-                missileLeft.transform.position = pospos + new Vector3(extendd, 0);
+                missileRight.transform.position = warningPosH - new Vector3(extend, 0);
+                missileLeft.transform.position = warningPosH + new Vector3(extend, 0);
                 InputManager.PlayNoiseSFX(MissileShootSFX);
             }
             break;
         case 7:
         case 8:
-            Vector3 poppos = player.transform.position;
-            poppos.x = player.transform.position.x;
-            poppos.y = player.transform.position.y + (gameMissileIdx == 7 ? -warningh : warninght);
-            missileWarning.transform.position = poppos;
+            Vector3 warningPosV = player.transform.position;
+            warningPosV.x = player.transform.position.x;
+            warningPosV.y = player.transform.position.y + (gameMissileIdx == 7 ? -warningh : warninght);
+            missileWarning.transform.position = warningPosV;
             gameMissileTimer -= Time.deltaTime;
-            bool wasOff = missileWarning.activeSelf;
+            bool wasActive = missileWarning.activeSelf;
             missileWarning.SetActive(Utils.AlternateWithinTimer(gameMissileTimer, 0.2f));
-            if (missileWarning.activeSelf == true && wasOff == false) {
+            if (missileWarning.activeSelf == true && wasActive == false) {
                 InputManager.PlaySFX(WarningDing, true);
             }
             if (gameMissileTimer < 0) {
                 missileWarning.SetActive(false);
                 gameMissileIdx = gameMissileIdx - 4;
-                missileUp.transform.position = poppos - new Vector3(0, extendd);
-                missileDown.transform.position = poppos + new Vector3(0, extendd);
+                missileUp.transform.position = warningPosV - new Vector3(0, extend);
+                missileDown.transform.position = warningPosV + new Vector3(0, extend);
                 InputManager.PlayNoiseSFX(MissileShootSFX);
             }
             break;
         case 1:
             UpdateMissile(missileLeft.transform, new Vector3(-1, 0, 0));
-            if (missileLeft.transform.position.x < cam.transform.position.x - (warningw + extendd)) {
+            if (missileLeft.transform.position.x < cam.transform.position.x - (warningw + extend)) {
                 missileLeft.SetActive(false);
                 gameMissileIdx = 0;
                 gameMissileTimer = 0.5f;
@@ -619,7 +619,7 @@ public class TruckMazeSystem : MonoBehaviour {
             break;
         case 2:
             UpdateMissile(missileRight.transform, new Vector3(1, 0, 0));
-            if (missileRight.transform.position.x > cam.transform.position.x + (warningw + extendd)) {
+            if (missileRight.transform.position.x > cam.transform.position.x + (warningw + extend)) {
                 missileRight.SetActive(false);
                 gameMissileIdx = 0;
                 gameMissileTimer = 0.5f;
@@ -627,7 +627,7 @@ public class TruckMazeSystem : MonoBehaviour {
             break;
         case 3:
             UpdateMissile(missileUp.transform, new Vector3(0, 1, 0));
-            if (missileUp.transform.position.y > cam.transform.position.y + (warningh + extendd)) {
+            if (missileUp.transform.position.y > cam.transform.position.y + (warningh + extend)) {
                 missileUp.SetActive(false);
                 gameMissileIdx = 0;
                 gameMissileTimer = 0.5f;
@@ -635,7 +635,7 @@ public class TruckMazeSystem : MonoBehaviour {
             break;
         case 4:
             UpdateMissile(missileDown.transform, new Vector3(0, -1, 0));
-            if (missileDown.transform.position.y < cam.transform.position.y - (warningh + extendd)) {
+            if (missileDown.transform.position.y < cam.transform.position.y - (warningh + extend)) {
                 missileDown.SetActive(false);
                 gameMissileIdx = 0;
                 gameMissileTimer = 0.5f;
@@ -651,11 +651,11 @@ public class TruckMazeSystem : MonoBehaviour {
         gameMissileTimer += Time.deltaTime;
         missile.transform.position += dir * Time.deltaTime * 2.0f * gameMissileTimer * gameMissileSpeed;
 
-        float sze = 0.33f;
+        float size = 0.33f;
         if (boosting == true) {
-            sze = 0.66f;
+            size = 0.66f;
         }
-        if ((missile.transform.position - player.transform.position).magnitude < sze && gameMissileOn == true && flashingTimer <= 0 && collisionTimer <= 0) {
+        if ((missile.transform.position - player.transform.position).magnitude < size && gameMissileOn == true && flashingTimer <= 0 && collisionTimer <= 0) {
             gameMissileOn = false;
             missile.gameObject.SetActive(false);
             Utils.Spawn(explosion, this.transform, missile.transform.position);
@@ -898,15 +898,15 @@ public class TruckMazeSystem : MonoBehaviour {
                 flashingTimer = 0;
             }
         }
-        int b = 0;
+        int flashOver = 0;
         if (invincible > 0) {
             if (invincible < 1.5f) {
                 if ((int)(invincible * 20) % 2 == 0) {
-                    b = 3;
+                    flashOver = 3;
                 }
             } else {
                 if ((int)(invincible * 5) % 2 == 0) {
-                    b = 3;
+                    flashOver = 3;
                 }
             }
 
@@ -917,7 +917,7 @@ public class TruckMazeSystem : MonoBehaviour {
             }
         }
         if (collisionTimer > 0) {
-            b = (int)(collisionTimer * 5) % 2 * 3 + 6;
+            flashOver = (int)(collisionTimer * 5) % 2 * 3 + 6;
             collisionTimer -= Time.deltaTime;
             invincible = 0;
             speedup = 0;
@@ -928,18 +928,18 @@ public class TruckMazeSystem : MonoBehaviour {
         // Picks the truck sprite for the current direction.
         switch (moveState) {
         case MoveState.Up:
-            playerRen.sprite = playerTruck[1 + b];
+            playerRen.sprite = playerTruck[1 + flashOver];
             break;
         case MoveState.Down:
-            playerRen.sprite = playerTruck[2 + b];
+            playerRen.sprite = playerTruck[2 + flashOver];
             break;
         case MoveState.Left:
             playerRen.transform.localScale = new Vector3(-1, 1, 1);
-            playerRen.sprite = playerTruck[0 + b];
+            playerRen.sprite = playerTruck[0 + flashOver];
             break;
         case MoveState.Right:
             playerRen.transform.localScale = new Vector3(1, 1, 1);
-            playerRen.sprite = playerTruck[0 + b];
+            playerRen.sprite = playerTruck[0 + flashOver];
             break;
         }
 
