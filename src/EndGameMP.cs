@@ -228,8 +228,6 @@ public class EndGameMP : MonoBehaviour
 
                     int scoreA = 0;
                     int scoreB = 0;
-                    int scoreAA = 0;
-                    int scoreAB = 0;
                     int curIdx = 0;
                     string gameA = "";
                     string gameB = "";
@@ -242,7 +240,7 @@ public class EndGameMP : MonoBehaviour
                         }
                         if (curIdx == scoreIdx)
                         {
-                            scoreAA += values.Value;
+                            scoreA += values.Value;
                             gameA = values.Key;
                         }
                         curIdx++;
@@ -258,7 +256,7 @@ public class EndGameMP : MonoBehaviour
                         }
                         if (curIdx == scoreIdx)
                         {
-                            scoreAB += rightValue;
+                            scoreB += rightValue;
                             gameB = values.Key;
                         }
                         curIdx++;
@@ -266,8 +264,8 @@ public class EndGameMP : MonoBehaviour
 
                     if (scoreIdx<6)
                     {
-                        Utils.OutputString(scoreTileMap, locations[scoreIdx * 2].x, locations[scoreIdx * 2].y, scoreAA.ToString(), 8, GetColor(scoreAA, scoreAB));
-                        Utils.OutputString(scoreTileMap, locations[scoreIdx * 2+1].x, locations[scoreIdx * 2+1].y, scoreAB.ToString(), 8, GetColor(scoreAB, scoreAA));
+                        Utils.OutputString(scoreTileMap, locations[scoreIdx * 2].x, locations[scoreIdx * 2].y, scoreA.ToString(), 8, GetColor(scoreA, scoreB));
+                        Utils.OutputString(scoreTileMap, locations[scoreIdx * 2+1].x, locations[scoreIdx * 2+1].y, scoreB.ToString(), 8, GetColor(scoreB, scoreA));
 
                         var progressionIconLeft=gameProgression.GetIcon(gameA);
                         var progressionIconRight = gameProgression.GetIcon(gameB);
