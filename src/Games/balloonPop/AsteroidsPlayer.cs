@@ -171,17 +171,17 @@ public class AsteroidsPlayer : MonoBehaviour
             }
         }
 
-        Collider2D[] refl = Utils.FindCollisions(transform.position + new Vector3(0, 0.35f), new Vector2(0.5f, 0.5f), 7);
-        for(int i = 0; i < refl.Length; i++)
+        Collider2D[] collectableCol = Utils.FindCollisions(transform.position + new Vector3(0, 0.35f), new Vector2(0.5f, 0.5f), 7);
+        for(int i = 0; i < collectableCol.Length; i++)
         {
-            var item = refl[i].gameObject.GetComponent<Collectable>();
+            var item = collectableCol[i].gameObject.GetComponent<Collectable>();
             if (item != null)
             {
                 item.Collect(this.gameObject);
             }
-            else if (refl[i].gameObject.name.Contains("Double"))
+            else if (collectableCol[i].gameObject.name.Contains("Double"))
             {
-                Destroy(refl[i].gameObject);
+                Destroy(collectableCol[i].gameObject);
                 asteroids.bullets = 2;
                 asteroids.PlaySFX(pickupItem, true);
             }
@@ -193,11 +193,11 @@ public class AsteroidsPlayer : MonoBehaviour
         if(invulnerability <= 0)
         {
             sprRen.enabled = true;
-            Collider2D[] refl2 = Utils.FindCollisions(transform.position, new Vector2(0.15f, 0.15f), 9);
-            for (int i = 0; i < refl2.Length; i++)
+            Collider2D[] enemyCol = Utils.FindCollisions(transform.position, new Vector2(0.15f, 0.15f), 9);
+            for (int i = 0; i < enemyCol.Length; i++)
             {
-                var enemy = refl2[i].gameObject.GetComponent<AsteroidEnemy>();
-                var enemy2 = refl2[i].gameObject.GetComponent<HShooterEnemyBullet>();
+                var enemy = enemyCol[i].gameObject.GetComponent<AsteroidEnemy>();
+                var enemy2 = enemyCol[i].gameObject.GetComponent<HShooterEnemyBullet>();
 
                 if ((enemy != null || enemy2 != null))
                 {
