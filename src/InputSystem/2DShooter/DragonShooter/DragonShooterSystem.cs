@@ -173,37 +173,35 @@ public class DragonShooterSystem : MonoBehaviour
 
 	private void SetupRoom()
 	{
-		List<Utils.SectionData> list = sections;
+		List<Utils.SectionData> currSectionList = sections;
 		Tilemap source = this.source;
-		int num = x;
-		int num2 = 0;
+		int xToCopy = x;
+		int randIdx = 0;
 		if (roomIdx > 3)
 		{
-			list = sections2;
+			currSectionList = sections2;
 			source = source2;
-			num = x2;
+			xToCopy = x2;
 		}
 		if (MainGameSystem.isArcadeMode && numSectionsLeft > 0 && roomIdx > numSectionsLeft)
 		{
-			list = finishArea;
+			currSectionList = finishArea;
 			source = arcadeEnd;
 		}
-		if (roomIdx > 0 && list.Count > 1)
+		if (roomIdx > 0 && currSectionList.Count > 1)
 		{
 			do
 			{
-				num2 = game.GetRandInt(1, list.Count);
+				randIdx = game.GetRandInt(1, currSectionList.Count);
 			}
-			while (num2 == prevIdx && list.Count > 2);
+			while (randIdx == prevIdx && currSectionList.Count > 2);
 		}
-		prevIdx = num2;
+		prevIdx = randIdx;
 		List<Sprite> spriteList = Utils.GetSpriteList(objectReplace);
 		List<Sprite> destinationTileList = new List<Sprite>();
-		Utils.CopyTilemapV(source, list, num2, target, num, y, null, destinationTileList, null, true);
-		Utils.ReplaceObjectsVSetTile(source, target, list, num2, objectReplace, num, y, objectBase.transform, spriteList, null, null);
-		y += list[num2].max - list[num2].min;
-		_ = target.cellBounds.xMin;
-		_ = target.cellBounds.xMax;
+		Utils.CopyTilemapV(source, currSectionList, randIdx, target, xToCopy, y, null, destinationTileList, null, true);
+		Utils.ReplaceObjectsVSetTile(source, target, currSectionList, randIdx, objectReplace, xToCopy, y, objectBase.transform, spriteList, null, null);
+		y += currSectionList[randIdx].max - currSectionList[randIdx].min;
 		roomIdx++;
 	}
 
@@ -244,27 +242,26 @@ public class DragonShooterSystem : MonoBehaviour
 		{
 			playerRen.enabled = true;
 		}
-		Vector3 position = cam.transform.position;
-		Vector3 position2 = player.transform.position;
-		float num = 7.5f;
-		float num2 = 9f;
+		Vector3 camPos = cam.transform.position;
+		Vector3 playerPos = player.transform.position;
+		float xRange = 7.5f;
+		float xSpeed = 9f;
 		if (hurtCooldown > 1f)
 		{
-			num2 = 4f;
+			xSpeed = 4f;
 		}
-		position2.x = Mathf.Clamp(position2.x + movement.x * num2 * Time.deltaTime, playerOrigin.x - num, playerOrigin.x + num);
-		position.x = camOrigin.x + (position2.x - playerOrigin.x) * 0.25f;
-		float num3 = vSpeed;
-		position.y += num3 * Time.deltaTime;
-		position2.y += num3 * Time.deltaTime;
-		player.transform.position = position2;
-		cam.transform.position = position;
-		int num4 = game.mpPlayerNo;
+		playerPos.x = Mathf.Clamp(playerPos.x + movement.x * xSpeed * Time.deltaTime, playerOrigin.x - xRange, playerOrigin.x + xRange);
+		camPos.x = camOrigin.x + (playerPos.x - playerOrigin.x) * 0.25f;
+		camPos.y += vSpeed * Time.deltaTime;
+		playerPos.y += vSpeed * Time.deltaTime;
+		player.transform.position = playerPos;
+		cam.transform.position = camPos;
+		int playerNo = game.mpPlayerNo;
 		cooldown -= Time.deltaTime;
 		buttonHeldTimer -= Time.deltaTime;
-		if (InputManager.Instance.GetButton(num4) || buttonHeldTimer > 0f)
+		if (InputManager.Instance.GetButton(playerNo) || buttonHeldTimer > 0f)
 		{
-			if (InputManager.Instance.GetButton(num4))
+			if (InputManager.Instance.GetButton(playerNo))
 			{
 				buttonHeldTimer = 0.1f;
 			}
@@ -297,25 +294,25 @@ public class DragonShooterSystem : MonoBehaviour
 			numShots = 1;
 			InputManager.PlaySFX(dragonHurt, true);
 		}
-		Collider2D[] array = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.5f, 0.5f), 0f, 128);
-		for (int i = 0; i < array.Length; i++)
+		Collider2D[] cols = Physics2D.OverlapBoxAll(player.transform.position, new Vector2(0.5f, 0.5f), 0f, 128);
+		for (int i = 0; i < cols.Length; i++)
 		{
-			Collectable component = array[i].gameObject.GetComponent<Collectable>();
-			if (component != null)
+			Collectable collectable = cols[i].gameObject.GetComponent<Collectable>();
+			if (collectable != null)
 			{
-				component.Collect(base.gameObject);
+				collectable.Collect(base.gameObject);
 			}
-			if (array[i].gameObject.name.Contains("Double"))
+			if (cols[i].gameObject.name.Contains("Double"))
 			{
 				numShots = 2;
-				Object.Destroy(array[i].gameObject);
+				Object.Destroy(cols[i].gameObject);
 				InputManager.PlayNoiseSFX(itemCollect);
 				break;
 			}
-			if (array[i].gameObject.name.Contains("Triple"))
+			if (cols[i].gameObject.name.Contains("Triple"))
 			{
 				numShots = 3;
-				Object.Destroy(array[i].gameObject);
+				Object.Destroy(cols[i].gameObject);
 				InputManager.PlayNoiseSFX(itemCollect);
 				break;
 			}
@@ -350,8 +347,8 @@ public class DragonShooterSystem : MonoBehaviour
 
 	public void SpawnItem(Vector3 pos)
 	{
-		int num = 0;
-		bool flag = true;
+		int extraShotSpawned = 0;
+		bool canSpawnShot = true;
 		if (extraShot != null)
 		{
 			if (extraShot.transform.position.y < cam.transform.position.y - 8f)
@@ -361,27 +358,27 @@ public class DragonShooterSystem : MonoBehaviour
 			}
 			else
 			{
-				flag = false;
+				canSpawnShot = false;
 			}
 		}
 		GameObject prefab = greenGem;
-		if (game.GetRandInt(0, 4, spawnIdx++) == 1 && flag)
+		if (game.GetRandInt(0, 4, spawnIdx++) == 1 && canSpawnShot)
 		{
 			if (numShots == 1)
 			{
 				prefab = doubleShot;
-				num = 1;
+				extraShotSpawned = 1;
 			}
 			if (numShots == 2 && game.GetRandInt(0, 4, spawnIdx++) == 1)
 			{
 				prefab = tripleShot;
-				num = 1;
+				extraShotSpawned = 1;
 			}
 		}
-		GameObject gameObject = Utils.Spawn(prefab, objectBase.transform, pos);
-		if (num != 0)
+		GameObject obj = Utils.Spawn(prefab, objectBase.transform, pos);
+		if (extraShotSpawned != 0)
 		{
-			extraShot = gameObject;
+			extraShot = obj;
 		}
 	}
 
