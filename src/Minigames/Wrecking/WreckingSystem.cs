@@ -342,13 +342,11 @@ public class WreckingSystem : InputListener
 		enemySpawnTimer -= Time.deltaTime;
 		if (enemySpawnTimer < 0)
 		{
-			int t;
 			if (game.subGameNo == 0)
 			{
 				enemySpawnTimer += 3;
 
-				t = enemySpawnType;
-				switch (t)
+				switch (enemySpawnType)
 				{
 					case 0:
 						int newIdx = GetNewEnemyPos(lastSpikePos);
@@ -528,14 +526,14 @@ public class WreckingSystem : InputListener
 					bom.SetActive(false);
 					SpriteRenderer ren = blocksInst[idx].GetComponent<SpriteRenderer>();
 					Dictionary<int, GameObject> destroyOrder = new Dictionary<int, GameObject> { };
-					for (int y = 0; y < 6; y++)
+					for (int x = 0; x < 6; x++)
 					{
-						for (int x = 0; x < 6; x++)
+						for (int y = 0; y < 6; y++)
 						{
-							int idx2 = y + x * 6;
+							int idx2 = x + y * 6;
 							if (blocksInst[idx2] != null && blocksInst[idx2].GetComponent<SpriteRenderer>().sprite == ren.sprite)
 							{
-								destroyOrder.Add(y + x * 6, blocksInst[idx2]);
+								destroyOrder.Add(x + y * 6, blocksInst[idx2]);
 							}
 						}
 					}
@@ -961,10 +959,10 @@ public class WreckingSystem : InputListener
 						case MoveState.Down:
 							playerDownAnimation.enabled = true;
 							playerDownAnimation.Restart();
-							Vector3 y = GetPos(playXTarget, playYTarget);
-							y = cam.transform.position + y;
-							y.z = 0;
-							player.transform.position = y;
+							Vector3 targetPos = GetPos(playXTarget, playYTarget);
+							targetPos = cam.transform.position + targetPos;
+							targetPos.z = 0;
+							player.transform.position = targetPos;
 							spriteEnableState = false;
 							break;
 					}
