@@ -46,7 +46,7 @@ public class DiggerPlayer : FixedCharMove
 
     void Update()
     {
-        bool diggerFlag = true;
+        bool updateSprite = true;
 
         Vector2 movement = InputManager.Instance.GetMovement(playerNo);
         if (UpdateHurtTime())
@@ -72,10 +72,10 @@ public class DiggerPlayer : FixedCharMove
                     SpawnParticle();
                     SpawnParticle();
                     SpawnParticle();
-                    UpdateMove(sys.target, 12, digdir, diggerFlag);
+                    UpdateMove(sys.target, 12, digdir, updateSprite);
                 }
             }
-            diggerFlag = false;
+            updateSprite = false;
         }
         else
         {
@@ -100,7 +100,7 @@ public class DiggerPlayer : FixedCharMove
                 }
             }
 
-            UpdateMove(sys.target, 12, movement, diggerFlag);
+            UpdateMove(sys.target, 12, movement, updateSprite);
             var pos = sys.cam.transform.position;
             pos.y = transform.position.y;
             sys.cam.transform.position = pos;
