@@ -277,7 +277,7 @@ public class SpeedBikeRacing : GeneralRacing
     {
         UpdateGenericRacingStart();
         GenericStateUpdate();
-        bool up = InputManager.Instance.GetButton(playerNo);
+        bool button = InputManager.Instance.GetButton(playerNo);
         Vector2 movement = InputManager.Instance.GetMovement(playerNo);
         bool alternate = true;
         if(invincible > 0)
@@ -322,7 +322,7 @@ public class SpeedBikeRacing : GeneralRacing
                     player.gameObject.SetActive(true);
                 }
                 // Update boost
-                if (up)
+                if (button)
                 {
                     playerFlame.SetActive(Utils.AlternateWithinTimer(fireCooldown, 0.075f));
                     if (!boosting)
@@ -354,17 +354,16 @@ public class SpeedBikeRacing : GeneralRacing
                 tilemap = endTilemap;
             }
             Vector3Int pos = tilemap.WorldToCell(player.transform.position);
-            TileBase tile = tilemap.GetTile(pos);
 
             if(crashTimer <= 0)
             {
                 player.transform.position += new Vector3(movement.x * dt * hvel, movement.y * dt * hvel, 0);
             }
-            Vector3 pos2 = player.transform.position;
-            pos2 += bounceVel * Time.deltaTime;
-            pos2.x = Mathf.Clamp(pos2.x, cam.transform.position.x - hlimit, cam.transform.position.x + hlimit);
-            pos2.y = Mathf.Clamp(pos2.y, cam.transform.position.y - vlimit + voffset, cam.transform.position.y + vlimitUp + voffset);
-            player.transform.position = pos2;
+            Vector3 playerPos = player.transform.position;
+            playerPos += bounceVel * Time.deltaTime;
+            playerPos.x = Mathf.Clamp(playerPos.x, cam.transform.position.x - hlimit, cam.transform.position.x + hlimit);
+            playerPos.y = Mathf.Clamp(playerPos.y, cam.transform.position.y - vlimit + voffset, cam.transform.position.y + vlimitUp + voffset);
+            player.transform.position = playerPos;
             bounceVel = Vector3.MoveTowards(bounceVel, Vector3.zero, Time.deltaTime * 20);
 
             dt *= speedScale;
@@ -423,10 +422,10 @@ public class SpeedBikeRacing : GeneralRacing
             speedScale = Mathf.MoveTowards(speedScale, 0.5f, Time.deltaTime);
             dt = dt * speedScale;
             speed = Mathf.Max(speed - dt * accel * 2, 0);
-            Vector3 pos2 = player.transform.position;
-            pos2.x = Mathf.Clamp(pos2.x, cam.transform.position.x - hlimit, cam.transform.position.x + hlimit);
-            pos2.y = Mathf.Clamp(pos2.y, cam.transform.position.y - vlimit + voffset, cam.transform.position.y + vlimit + voffset);
-            player.transform.position = pos2;
+            Vector3 playerPos = player.transform.position;
+            playerPos.x = Mathf.Clamp(playerPos.x, cam.transform.position.x - hlimit, cam.transform.position.x + hlimit);
+            playerPos.y = Mathf.Clamp(playerPos.y, cam.transform.position.y - vlimit + voffset, cam.transform.position.y + vlimit + voffset);
+            player.transform.position = playerPos;
             Tilemap tilemap = endTilemap;
             if(generalArcade != null)
             {
