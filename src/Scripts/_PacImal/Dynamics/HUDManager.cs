@@ -493,8 +493,8 @@ public class HUDManager : InputListener
             new Color(255, 203, 186, 255));
     }
 
-    public void SetHiScoreString(string level)
+    public void SetHiScoreString(string hiScore)
     {
-        Utils.OutputString(HUD, coin.x - 20, coin.y, level, 15, Color.white);
+        Utils.OutputString(HUD, coin.x - 20, coin.y, hiScore, 15, Color.white);
     }
 }
