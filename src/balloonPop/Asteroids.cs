@@ -331,7 +331,7 @@ public class Asteroids : MonoBehaviour
         float tileSize = 0.6666f;
 
         Vector3 pos = Vector3.zero;
-        bool horizontalSpawn;
+        bool nearPlayer;
 
         switch (game.GetRandInt(0, 2))
         {
@@ -339,19 +339,19 @@ public class Asteroids : MonoBehaviour
             case 1: pos = new Vector2(game.GetRandFloat(-screenWidthHalf, screenWidthHalf), -tileScreenWidthHalf); break;
         }
 
-        horizontalSpawn = false;
+        nearPlayer = false;
         for (int i = -1; i <= 1; i++)
         {
             for (int j = -1; j <= 1; j++)
             {
                 if ((pos + new Vector3(i * screenWidthHalf * 2, j * tileScreenWidthHalf * 2) - player.transform.position).magnitude < 2)
                 {
-                    horizontalSpawn = true;
+                    nearPlayer = true;
                 }
             }
         }
 
-        if (!horizontalSpawn)
+        if (!nearPlayer)
         {
             enemiesRemaining -= numUnits;
             pos += cam.transform.position;
