@@ -72,7 +72,7 @@ public class BalloonPopBalloonEnemy : BalloonPopEnemy
             if (bulletTime >= shootTime)
             {
                 BalloonPopBullet bullet = Instantiate(this.bullet, system.objectBase.transform).GetComponent<BalloonPopBullet>(); 
-                bullet.gameObject.GetComponent<BalloonPopBullet>().vel.x = 5 * transform.localScale.x;
+                bullet.vel.x = 5 * transform.localScale.x;
                 bullet.gameObject.SetActive(true);
                 bullet.transform.position = shootPoint.transform.position;
                 bullet.transform.localScale = transform.localScale;
