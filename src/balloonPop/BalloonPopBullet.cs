@@ -30,10 +30,10 @@ public class BalloonPopBullet : MonoBehaviour
 
         if(fromPlayer)
         {
-            Collider2D[] reflBalloon = Utils.FindCollisionsLayerMask(transform.position, new Vector2(0.25f, 0.25f), 576);
-            for (int i = 0; i < reflBalloon.Length; i++)
+            Collider2D[] cols = Utils.FindCollisionsLayerMask(transform.position, new Vector2(0.25f, 0.25f), 576);
+            for (int i = 0; i < cols.Length; i++)
             {
-                BalloonPopEnemy enemy = reflBalloon[i].gameObject.GetComponent<BalloonPopEnemy>();
+                BalloonPopEnemy enemy = cols[i].gameObject.GetComponent<BalloonPopEnemy>();
                 if (enemy != null)
                 {
                     enemy.GotShot();
@@ -42,7 +42,7 @@ public class BalloonPopBullet : MonoBehaviour
                 }
             }
 
-            if (reflBalloon.Length > 0)
+            if (cols.Length > 0)
             {
                 Destroy(gameObject);
             }
