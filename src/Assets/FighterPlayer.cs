@@ -100,7 +100,7 @@ public class FighterPlayer : InputListener
         MoveRightAway,
     }
     AIState aiState;
-    float targetDistAI;
+    float aiTargetX;
     float aiFightTimer = 0.0f;
 
     void ResetAIPositions()
@@ -120,16 +120,16 @@ public class FighterPlayer : InputListener
         switch (aiState)
         {
             case AIState.MoveLeftAway:
-                targetDistAI = sys.player.transform.position.x - targetDist;
+                aiTargetX = sys.player.transform.position.x - targetDist;
                 break;
             case AIState.MoveRightAway:
-                targetDistAI = sys.player.transform.position.x + targetDist;
+                aiTargetX = sys.player.transform.position.x + targetDist;
                 break;
             case AIState.MoveLeftTowards:
-                targetDistAI = sys.player.transform.position.x + targetDist2;
+                aiTargetX = sys.player.transform.position.x + targetDist2;
                 break;
             case AIState.MoveRightTowards:
-                targetDistAI = sys.player.transform.position.x - targetDist2;
+                aiTargetX = sys.player.transform.position.x - targetDist2;
                 break;
         }
     }
@@ -144,7 +144,7 @@ public class FighterPlayer : InputListener
         switch (aiState)
         {
             case AIState.MoveLeftAway:
-                if (thisX > targetDistAI && thisX > (camPos.x - maxX))
+                if (thisX > aiTargetX && thisX > (camPos.x - maxX))
                 {
                     thisX -= MOVE_SPEED * Time.deltaTime;
                 }
@@ -160,7 +160,7 @@ public class FighterPlayer : InputListener
                 }
                 break;
             case AIState.MoveRightAway:
-                if (thisX < targetDistAI && thisX < (camPos.x + maxX))
+                if (thisX < aiTargetX && thisX < (camPos.x + maxX))
                 {
                     thisX += MOVE_SPEED * Time.deltaTime;
                 }
@@ -176,7 +176,7 @@ public class FighterPlayer : InputListener
                 }
                 break;
             case AIState.MoveLeftTowards:
-                if (thisX > targetDistAI)
+                if (thisX > aiTargetX)
                 {
                     thisX -= MOVE_SPEED * Time.deltaTime;
                 }
@@ -192,7 +192,7 @@ public class FighterPlayer : InputListener
                 }
                 break;
             case AIState.MoveRightTowards:
-                if (thisX < targetDistAI)
+                if (thisX < aiTargetX)
                 {
                     thisX += MOVE_SPEED * Time.deltaTime;
                 }
