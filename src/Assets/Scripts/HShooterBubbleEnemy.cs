@@ -109,13 +109,11 @@ public class HShooterBubbleEnemy : HShooterEnemy
 		if (bubbleEnemies != null)
 		{
 			bool bubbleDone = true;
-			int destroyed = 0;
 			for (int i = 0; i < bubbleEnemies.Count; i++)
 			{
 				if (bubbleEnemies[i] != null && bubbleEnemies[i] != this)
 				{
 					bubbleDone = false;
-					destroyed += 1;
 				}
 			}
 
