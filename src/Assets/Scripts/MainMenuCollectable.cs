@@ -119,10 +119,10 @@ public class MainMenuCollectable : Collectable
         GameList.GameplayEntries listData = new GameList.GameplayEntries();
         listData.deterministic = false;
         listData.maingameList = new string[list.Length];
-        for (int an = 0; an < list.Length; an++)
+        for (int i = 0; i < list.Length; i++)
         {
-            listData.maingameList[an] = list[an];
-            Debug.Log("Game: " + list[an]);
+            listData.maingameList[i] = list[i];
+            Debug.Log("Game: " + list[i]);
         }
         listData.racingList = new string[1];
         listData.racingList[0] = launch;
