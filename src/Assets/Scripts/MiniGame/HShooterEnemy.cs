@@ -115,8 +115,8 @@ public class HShooterEnemy : MonoBehaviour
                         for (int i = 0; i < shootPositions.Length; i++)
                         {
                             GameObject obj = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
-                            Vector3 normalized = (game.player.transform.position - transform.position).normalized;
-                            obj.GetComponent<HShooterEnemyBullet>().vel = shootVel.magnitude * normalized;
+                            Vector3 dir = (game.player.transform.position - transform.position).normalized;
+                            obj.GetComponent<HShooterEnemyBullet>().vel = shootVel.magnitude * dir;
                             shootRate = shootCooldown;
                             if (onShootAnim != null)
                             {
@@ -132,7 +132,7 @@ public class HShooterEnemy : MonoBehaviour
                     {
                         for (int i = 0; i < shootPositions.Length; i++)
                         {
-                            GameObject obj = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
+                            Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
                             shootRate = shootCooldown;
                             if (onShootAnim != null)
                             {
