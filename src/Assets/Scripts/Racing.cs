@@ -177,12 +177,12 @@ public class Racing : InputListener
             m += dt;
 			
 			speedBoostVal -= dt;
-			var value = (started == true || m >= 0.25f) && InputManager.Instance.buttonHeld == true;
+			var accelerating = (started == true || m >= 0.25f) && InputManager.Instance.buttonHeld == true;
 
             if (iterationNo > 1)
-                value = true;
+                accelerating = true;
 
-			if (scoreAwarded == false && value == true)
+			if (scoreAwarded == false && accelerating == true)
             {
                 if (m < 0.10f)
                 {
@@ -200,7 +200,7 @@ public class Racing : InputListener
                 scoreAwarded = true;
             }
 
-            if (scoreAwarded2 == false && value == true && iterationNo > 0 && isFinalLap == false)
+            if (scoreAwarded2 == false && accelerating == true && iterationNo > 0 && isFinalLap == false)
             {
                 if (m < 0.50f)
                 {
