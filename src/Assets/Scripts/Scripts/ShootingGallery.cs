@@ -297,9 +297,9 @@ public class ShootingGallery : MonoBehaviour
         }
         var cols = Physics2D.OverlapBoxAll( player.transform.position, new Vector2( 0.33f, 0.33f ), 0, 1 << (int)Game.Layer.Misc );
         foreach ( var col in cols ) {
-            var og = col.gameObject.GetComponent<ShootingGalleryTarget>();            
+            var target = col.gameObject.GetComponent<ShootingGalleryTarget>();            
 
-            if ( og != null && og.name != "Spider" ) {
+            if ( target != null && target.name != "Spider" ) {
                 if ( hurtTimer <= 0f ) {
                     hurtTimer = 1.5f;
 
