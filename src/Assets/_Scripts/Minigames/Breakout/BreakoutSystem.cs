@@ -217,14 +217,14 @@ public class BreakoutSystem : InputListener {
     void FillBlock(bool powerBlock, float x, float rowPos, GameObject block, int chance) {
         GameObject newBlock = block;
 
-        bool forceSpwan = false;
+        bool forceSpawn = false;
         if (powerBlock && powerUpAlt % 2 == 0) {
             newBlock = powerUpBlocks[powerUpUsed[powerUpIdx]];
             powerUpIdx = (powerUpIdx + 1) % (powerUpUsed.Length);
-            forceSpwan = true;
+            forceSpawn = true;
         }        
 
-        if (forceSpwan || game.GetRandInt(0, 10, -1) < chance) {
+        if (forceSpawn || game.GetRandInt(0, 10, -1) < chance) {
             GameObject blockTemp = Instantiate(newBlock, new Vector3(x, rowPos), blocksBase.rotation, blocksBase);
             blockTemp.name = newBlock.name;
             blockTemp.SetActive(true);
@@ -372,13 +372,13 @@ public class BreakoutSystem : InputListener {
                 }
             }
             else if (scrollMode) {
-                bool shouldShift = false;
+                bool blockAtBottom = false;
                 for (int i = 0; i < blockList.Count; i++) {
                     if (blockList[i].transform.position.y <= startRow + 0.01f) {
-                        shouldShift = true;
+                        blockAtBottom = true;
                     }
                 }
-                if (!shouldShift) {
+                if (!blockAtBottom) {
                     SpawnRow(startRow + 5f - 0.0000052f);
                     newRowTrans = 1;
                 }
@@ -446,7 +446,7 @@ public class BreakoutSystem : InputListener {
     void SpawnMissiles() {
         for (int i = 0; i < 5; i++) {
             if (blockList.Count - 1 - i >= 0) {
-                GameObject obj = Utils.Spawn(missile, blocksBase, player.transform.position + new Vector3(0, 0, 0));
+                GameObject obj = Utils.Spawn(missile, blocksBase, player.transform.position);
                 obj.GetComponent<BreakoutLaser>().sys = this;
                 obj.GetComponent<BreakoutLaser>().vel = (blockList[i].transform.position - obj.transform.position).normalized * 12f;
                 obj.SetActive(true);
@@ -519,7 +519,7 @@ public class BreakoutSystem : InputListener {
                     newLaser = missile;
                 }
 
-                GameObject obj = Utils.Spawn(newLaser, blocksBase, player.transform.position + new Vector3(0, 0, 0));
+                GameObject obj = Utils.Spawn(newLaser, blocksBase, player.transform.position);
                 obj.GetComponent<BreakoutLaser>().sys = this;
                 obj.SetActive(true);
                 numFires--;
