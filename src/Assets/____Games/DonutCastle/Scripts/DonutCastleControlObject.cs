@@ -136,7 +136,7 @@ public class DonutCastleControlObject : DonutEnemy
                     }
                 }
 
-                foreach (var col in Utils.FindCollisions(transform.position + new Vector3(0, 0, 0), new Vector2(0.5f, 0.25f), 9))
+                foreach (var col in Utils.FindCollisions(transform.position, new Vector2(0.5f, 0.25f), 9))
                 {
                     var other = col.transform.GetComponent<DonutCastleControlObject>();
                     if (other != null && other.IsHurt() && other != this)
