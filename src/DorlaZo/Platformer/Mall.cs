@@ -54,28 +54,28 @@ public class Mall : MonoBehaviour
 
                 timer += Time.deltaTime;
 
-                int no1 = 0;
-                int no2 = 0;
+                int fromArcade = 0;
+                int toArcade = 0;
                 switch (arcadeNo)
                 {
                     case 0:
-                        no1 = 0;
-                        no2 = 2;
+                        fromArcade = 0;
+                        toArcade = 2;
                     break;
                     case 1:
-                        no1 = 2;
-                        no2 = 3;
+                        fromArcade = 2;
+                        toArcade = 3;
                     break;
                     case 2:
-                        no1 = 3;
-                        no2 = 1;
+                        fromArcade = 3;
+                        toArcade = 1;
                     break;
                     case 3:
-                        no1 = 1;
-                        no2 = 0;
+                        fromArcade = 1;
+                        toArcade = 0;
                     break;
                 }
-                if (arcades[no2].transform.position.x >= arcades[no1].transform.position.x)
+                if (arcades[toArcade].transform.position.x >= arcades[fromArcade].transform.position.x)
                 {
                     player.transform.localScale = new Vector3(-1, 1, 1);
                 }
@@ -85,11 +85,11 @@ public class Mall : MonoBehaviour
                 }
 
                 Vector3 pos = player.transform.position;
-                pos.x = Mathf.MoveTowards(pos.x, arcades[no2].transform.position.x, Time.deltaTime*speedToArcade);
+                pos.x = Mathf.MoveTowards(pos.x, arcades[toArcade].transform.position.x, Time.deltaTime*speedToArcade);
                 
                 player.transform.position = pos;
 
-                if (Mathf.Abs(pos.x-arcades[no2].transform.position.x) < float.Epsilon)
+                if (Mathf.Abs(pos.x-arcades[toArcade].transform.position.x) < float.Epsilon)
                 {
                     playerState = 0;
                     timer = 0;
@@ -100,7 +100,7 @@ public class Mall : MonoBehaviour
                         bystander.transform.position = bsOrigin;
                     }
 
-                    arcades[no2].GetComponent <SpriteAnimation>().enabled = true;
+                    arcades[toArcade].GetComponent <SpriteAnimation>().enabled = true;
                 }
             break;
         }
