@@ -31,13 +31,13 @@ public class BossGameSystem : InputListener
 
     public bool IsBossPanic { get {
         if(totalEnemyHP == 0) return true;
-        return ((float)enemyHP / (float)totalEnemyHP) < 0.4f;
+        return ((float)enemyHP / totalEnemyHP) < 0.4f;
     } }
 
     public bool IsBossMidPanic { get {
         // this is 7 when max hp is 10
         if(totalEnemyHP == 0) return true;
-        return ((float)enemyHP/ (float)totalEnemyHP) < 0.7f;
+        return ((float)enemyHP/ totalEnemyHP) < 0.7f;
     } }
 
     public static float roundTimeRemain;
@@ -184,9 +184,9 @@ public class BossGameSystem : InputListener
                     for (int j = 0; j < list.Length; j++)
                     {
                         int tmp = list[j];
-                        int rind = UnityEngine.Random.Range(j, list.Length);
-                        list[j] = list[rind];
-                        list[rind] = tmp;
+                        int rand = UnityEngine.Random.Range(j, list.Length);
+                        list[j] = list[rand];
+                        list[rand] = tmp;
                     }
                 }
                 while (prevLast == list[0]);
@@ -298,9 +298,9 @@ public class BossGameSystem : InputListener
             if(enemyTextBox != null && 
             enemyTextBox.gameObject.activeSelf &&
             Camera.main != null){   
-                var m_pos = Camera.main.transform.position;
-                m_pos.z = 0;
-                enemyTextBox.transform.position = m_pos;
+                var camPos = Camera.main.transform.position;
+                camPos.z = 0;
+                enemyTextBox.transform.position = camPos;
             }
             return;
         }
@@ -358,25 +358,25 @@ public class BossGameSystem : InputListener
                 break;
         }
 
-        var killShot = playerHP * playerHPDivideDisplay;
+        var displayHP = playerHP * playerHPDivideDisplay;
         for (int i = 0; i < heartImages.Length; i++)
         {
-            int xx = i * 100;
+            int heartMin = i * 100;
             heartImages[i].color = new Color(1, 1, 1, 1);
-            if (killShot <= (xx))
+            if (displayHP <= (heartMin))
             {
                 heartImages[i].color = new Color(0, 0, 0, 0);
             }
-            else if (killShot <= (xx + 25))
+            else if (displayHP <= (heartMin + 25))
             {
                 heartImages[i].sprite = heartSprites[0];
             }
-            else if (killShot <= (xx + 50))
+            else if (displayHP <= (heartMin + 50))
             {
                 heartImages[i].sprite = heartSprites[1];
 
             }
-            else if (killShot < (xx + 100))
+            else if (displayHP < (heartMin + 100))
             {
                 heartImages[i].sprite = heartSprites[2];
             }
@@ -386,8 +386,8 @@ public class BossGameSystem : InputListener
             }
         }
 
-        var perLoss = (float)enemyHP / (float)totalEnemyHP;
-        bossProgress.localScale = new Vector3(perLoss, 1f, 1f);
+        var enemyHPLeft = (float)enemyHP / totalEnemyHP;
+        bossProgress.localScale = new Vector3(enemyHPLeft, 1f, 1f);
 
         if(enemyHP <= 0 || playerHP <= 0)
         {
@@ -430,22 +430,22 @@ public class BossGameSystem : InputListener
         if(currentGame != null && hidingObjects){
             if(IsBossPanic){
                 if(!hideObject.activeSelf){
-                    float dir = UnityEngine.Random.Range(0, Mathf.PI*2);
-                    hideObjDir = new Vector2(Mathf.Sin(dir), Mathf.Cos(dir)).normalized;
+                    float angle = UnityEngine.Random.Range(0, Mathf.PI*2);
+                    hideObjDir = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle)).normalized;
                     hideObjOfs = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-2f, 2f), 0);
                     hideObjVal = -1;
                     hideObject.SetActive(true);
                 }
                 hideObjVal += Time.deltaTime;
-                var def = currentGame.cam.transform.position;
-                def.z = 0;
+                var camPos = currentGame.cam.transform.position;
+                camPos.z = 0;
                 Vector3 objPos = hideObjDir * hideObjVal * 10 + hideObjOfs;
                 objPos.x = (int)(objPos.x / 0.3333f) * 0.3333f; 
                 objPos.y = (int)(objPos.y / 0.3333f) * 0.3333f;
-                hideObject.transform.position = def + objPos;
+                hideObject.transform.position = camPos + objPos;
                 if(hideObjVal > 1){
-                    float dir = UnityEngine.Random.Range(0, Mathf.PI*2);
-                    hideObjDir = new Vector2(Mathf.Sin(dir), Mathf.Cos(dir)).normalized;
+                    float angle = UnityEngine.Random.Range(0, Mathf.PI*2);
+                    hideObjDir = new Vector2(Mathf.Sin(angle), Mathf.Cos(angle)).normalized;
                     hideObjOfs = new Vector3(UnityEngine.Random.Range(-2f, 2f), UnityEngine.Random.Range(-2f, 2f), 0);
                     hideObjVal = -1;
                 }
