@@ -181,7 +181,7 @@ public class CardsSystem : MonoBehaviour
                         heldTimer -= 0.4f;
                     }
                 }
-                if ((Vector2Int)cursor != prevCursor)
+                if (cursor != prevCursor)
                 {
                     PlaySFX(audioMove, false);
                     int ind = cursor.x + cursor.y * 5;
@@ -344,15 +344,15 @@ public class CardsSystem : MonoBehaviour
                         flippedCard = -1;
                         flippedCard2 = -1;
 
-                        bool anyFlipped = false;
+                        bool anyUnflipped = false;
                         for (int i = 0; i < flipped.Length; i++)
                         {
                             if (!flipped[i] && i != 7 && cardInstArray[i].gameObject.activeSelf)
                             {
-                                anyFlipped = true;
+                                anyUnflipped = true;
                             }
                         }
-                        if (!anyFlipped)
+                        if (!anyUnflipped)
                         {
                             roundNo++;
                             ShuffleCards();
