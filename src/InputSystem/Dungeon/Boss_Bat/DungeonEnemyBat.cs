@@ -111,8 +111,8 @@ public class DungeonEnemyBat : MonoBehaviour
 
 	private bool CanMove(Vector3 dir)
 	{
-		Vector3 vector = base.transform.position + dir * 2f / 3f;
-		if (vector.x < bounds.x || vector.x > bounds.z || vector.y > bounds.w || vector.y < bounds.y)
+		Vector3 target = base.transform.position + dir * 2f / 3f;
+		if (target.x < bounds.x || target.x > bounds.z || target.y > bounds.w || target.y < bounds.y)
 		{
 			return false;
 		}
