@@ -536,8 +536,8 @@ public class MOMSpeak : MonoBehaviour
 
         if(levelIndex >= 22 && levelIndex <= 27)
         {
-            float rand = (levelIndex - 21) / 6.0f;
-            if (UnityEngine.Random.Range(0.0f, 1.0f) < rand)
+            float chance = (levelIndex - 21) / 6.0f;
+            if (UnityEngine.Random.Range(0.0f, 1.0f) < chance)
             {
                 momFace.sprite = momEvilFace;
                 isEvil = true;
