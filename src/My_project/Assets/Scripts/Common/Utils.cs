@@ -196,10 +196,10 @@ public static class Utils
         float rayOffset = 0.1f;
         for (int i = 0; i < pos.Length; i++)
         {
-            RaycastHit2D[] hits2 = Physics2D.RaycastAll(pos[i] - dir * rayOffset, dir, 2f, layerMask);
-            for (int j = 0; j < hits2.Length; j++)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(pos[i] - dir * rayOffset, dir, 2f, layerMask);
+            for (int j = 0; j < hits.Length; j++)
             {
-                minDist = Mathf.Min(minDist, hits2[j].distance - rayOffset);
+                minDist = Mathf.Min(minDist, hits[j].distance - rayOffset);
             }
         }
 
@@ -212,11 +212,11 @@ public static class Utils
         float rayOffset = 0.1f;
         for (int i = 0; i < pos.Length; i++)
         {
-            RaycastHit2D[] hits2 = Physics2D.RaycastAll(pos[i] - dir * rayOffset, dir, 2f, layerMask);
-            for (int j = 0; j < hits2.Length; j++)
+            RaycastHit2D[] hits = Physics2D.RaycastAll(pos[i] - dir * rayOffset, dir, 2f, layerMask);
+            for (int j = 0; j < hits.Length; j++)
             {
-                minDist = Mathf.Min(minDist, hits2[j].distance - rayOffset);
-                pts.Add(hits2[j].point);
+                minDist = Mathf.Min(minDist, hits[j].distance - rayOffset);
+                pts.Add(hits[j].point);
             }
         }
 
@@ -386,17 +386,17 @@ public static class Utils
 
         SectionData section = sectionData[sectionIdx];
 
-        for (int destX = section.min; destX < section.max; destX++)
+        for (int srcX = section.min; srcX < section.max; srcX++)
         {
-            for (int destY = YMin; destY <= YMax; destY++)
+            for (int srcY = YMin; srcY <= YMax; srcY++)
             {
-                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile!= null && !Reject(tile, include, exclude))
                 {
-                    Vector3Int newPos = new Vector3Int(destX - section.min + x, destY - YMin + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - section.min + x, srcY - YMin + y, 0);
                     if (setTileRotation)
                     {
-                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(srcX, srcY, 0));
                         tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
@@ -415,22 +415,22 @@ public static class Utils
         int YMax = objectMap.cellBounds.yMax;
         SectionData section = sectionData[sectionIdx];
 
-        for (int destX = section.min; destX < section.max; destX++)
+        for (int srcX = section.min; srcX < section.max; srcX++)
         {
-            for (int destY = YMin; destY <= YMax; destY++)
+            for (int srcY = YMin; srcY <= YMax; srcY++)
             {
-                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Sprite destSprite = tile.sprite;
+                    Sprite tileSprite = tile.sprite;
 
                     //output pos to be used for both tilemap and object
-                    Vector3Int newPos = new Vector3Int(destX - section.min + x, destY - YMin + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - section.min + x, srcY - YMin + y, 0);
 
                     for (int i = 0; i < objr.Length; i++)
                     {
 
-                        if (objr[i].sprite == destSprite)
+                        if (objr[i].sprite == tileSprite)
                         {
                             Vector3 worldPos = targetObjectMap.CellToWorld(newPos);
                             worldPos += new Vector3(targetObjectMap.cellSize.x / 2f, targetObjectMap.cellSize.y / 2f, 0f);
@@ -454,22 +454,22 @@ public static class Utils
         int XMin = objectMap.cellBounds.xMin;
         int XMax = objectMap.cellBounds.xMax;
 
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = YMin; destY <= YMax; destY++)
+            for (int srcY = YMin; srcY <= YMax; srcY++)
             {
-                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Sprite destSprite = tile.sprite;
+                    Sprite tileSprite = tile.sprite;
 
                     //output pos to be used for both tilemap and object
-                    Vector3Int newPos = new Vector3Int(destX , destY, 0);
+                    Vector3Int newPos = new Vector3Int(srcX , srcY, 0);
                     
                     for (int i = 0; i < objr.Length; i++)
                     {
 
-                        if (objr[i].sprite == destSprite)
+                        if (objr[i].sprite == tileSprite)
                         {
                             Vector3 worldPos = refMap.CellToWorld(newPos);
                             worldPos += new Vector3(refMap.cellSize.x / 2f, refMap.cellSize.y / 2f, 0f);
@@ -564,20 +564,20 @@ public static class Utils
     
 
         SectionData section = sectionData[sectionIdx];
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = section.min; destY < section.max; destY++)
+            for (int srcY = section.min; srcY < section.max; srcY++)
             {
 
-                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && replace!= null && replace.ContainsKey(tile.sprite))
                 {
                     Tilemaps.Tile newTile = new Tilemaps.Tile();
                     newTile.sprite = replace[tile.sprite];
-                    Vector3Int newPos = new Vector3Int(destX - XMin + x, destY - section.min + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - XMin + x, srcY - section.min + y, 0);
                     if (setTileRotation)
                     {
-                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(srcX, srcY, 0));
                         newTile.transform = mat;
                     }
                     targetMap.SetTile(newPos, newTile);
@@ -586,10 +586,10 @@ public static class Utils
 
                 else if (tile!= null &&!Reject(tile,include,exclude))
                 {
-                    Vector3Int newPos = new Vector3Int(destX - XMin + x, destY - section.min + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - XMin + x, srcY - section.min + y, 0);
                     if (setTileRotation)
                     {
-                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(srcX, srcY, 0));
                         tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
@@ -606,20 +606,20 @@ public static class Utils
         int XMax = sourceMap.cellBounds.xMax;
         int YMin = sourceMap.cellBounds.yMin;
         int YMax = sourceMap.cellBounds.yMax;
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = YMin; destY < YMax; destY++)
+            for (int srcY = YMin; srcY < YMax; srcY++)
             {
 
-                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = sourceMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && replace != null && replace.ContainsKey(tile.sprite))
                 {
                     Tilemaps.Tile newTile = new Tilemaps.Tile();
                     newTile.sprite = replace[tile.sprite];
-                    Vector3Int newPos = new Vector3Int(destX, destY, 0);
+                    Vector3Int newPos = new Vector3Int(srcX, srcY, 0);
                     if (setTileRotation)
                     {
-                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(srcX, srcY, 0));
                         newTile.transform = mat;
                     }
                     targetMap.SetTile(newPos, newTile);
@@ -628,10 +628,10 @@ public static class Utils
 
                 else if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Vector3Int newPos = new Vector3Int(destX, destY, 0);
+                    Vector3Int newPos = new Vector3Int(srcX, srcY, 0);
                     if (setTileRotation)
                     {
-                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(destX, destY, 0));
+                        Matrix4x4 mat = sourceMap.GetTransformMatrix(new Vector3Int(srcX, srcY, 0));
                         tile = Object.Instantiate(tile);
                         tile.transform = mat;
                     }
@@ -642,31 +642,31 @@ public static class Utils
         }
         targetMap.RefreshAllTiles();
     }
-    public static List<GameObject> ReplaceObjectsV(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsV(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap targetObjectMap, List<SectionData> sectionData,int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
         int XMax = objectMap.cellBounds.xMax;
         SectionData section = sectionData[sectionIdx];
 
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = section.min; destY < section.max; destY++)
+            for (int srcY = section.min; srcY < section.max; srcY++)
             {
-                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Sprite destSprite = tile.sprite;
+                    Sprite tileSprite = tile.sprite;
                     //output pos to be used for both tilemap and object
-                    Vector3Int newPos = new Vector3Int(destX - XMin + x, destY - section.min + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - XMin + x, srcY - section.min + y, 0);
 
                     for (int i = 0; i < objr.Length; i++)
                     {
 
-                        if (objr[i].sprite == destSprite)
+                        if (objr[i].sprite == tileSprite)
                         {
-                            Vector3 worldPos = sourceMap.CellToWorld(newPos);
-                            worldPos += new Vector3(sourceMap.cellSize.x / 2f, sourceMap.cellSize.y / 2f, 0f);
+                            Vector3 worldPos = targetObjectMap.CellToWorld(newPos);
+                            worldPos += new Vector3(targetObjectMap.cellSize.x / 2f, targetObjectMap.cellSize.y / 2f, 0f);
                             GameObject g = GameObject.Instantiate(objr[i].obj, worldPos, Quaternion.identity, objectParent);
                             g.SetActive(true);
                             ret.Add(g);
@@ -679,35 +679,35 @@ public static class Utils
 
         return ret;
     }
-    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, Tilemaps.Tile tileToSet, List<SectionData> sectionData, int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include = null, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap targetObjectMap, Tilemaps.Tile tileToSet, List<SectionData> sectionData, int sectionIdx, ObjectReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include = null, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
         int XMax = objectMap.cellBounds.xMax;
         SectionData section = sectionData[sectionIdx];
 
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = section.min; destY < section.max; destY++)
+            for (int srcY = section.min; srcY < section.max; srcY++)
             {
-                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Sprite destSprite = tile.sprite;
+                    Sprite tileSprite = tile.sprite;
                     //output pos to be used for both tilemap and object
-                    Vector3Int newPos = new Vector3Int(destX - XMin + x, destY - section.min + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - XMin + x, srcY - section.min + y, 0);
 
                     for (int i = 0; i < objr.Length; i++)
                     {
 
-                        if (objr[i].sprite == destSprite)
+                        if (objr[i].sprite == tileSprite)
                         {
-                            Vector3 worldPos = sourceMap.CellToWorld(newPos);
-                            worldPos += new Vector3(sourceMap.cellSize.x / 2f, sourceMap.cellSize.y / 2f, 0f);
+                            Vector3 worldPos = targetObjectMap.CellToWorld(newPos);
+                            worldPos += new Vector3(targetObjectMap.cellSize.x / 2f, targetObjectMap.cellSize.y / 2f, 0f);
                             GameObject g = GameObject.Instantiate(objr[i].obj, worldPos, Quaternion.identity, objectParent);
                             g.SetActive(true);
                             ret.Add(g);
-                            sourceMap.SetTile(newPos, tileToSet);
+                            targetObjectMap.SetTile(newPos, tileToSet);
                         }
                     }
 
@@ -717,31 +717,31 @@ public static class Utils
 
         return ret;
     }
-    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap sourceMap, List<SectionData> sectionData, int sectionIdx, ObjectAndTileReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
+    public static List<GameObject> ReplaceObjectsVSetTile(Tilemaps.Tilemap objectMap, Tilemaps.Tilemap targetObjectMap, List<SectionData> sectionData, int sectionIdx, ObjectAndTileReplace[] objr, int x, int y, Transform objectParent, List<Sprite> include, List<Sprite> exclude = null, Dictionary<Sprite, Sprite> replace = null)
     {
         List<GameObject> ret = new List<GameObject>();
         int XMin = objectMap.cellBounds.xMin;
         int XMax = objectMap.cellBounds.xMax;
         SectionData section = sectionData[sectionIdx];
 
-        for (int destX = XMin; destX < XMax; destX++)
+        for (int srcX = XMin; srcX < XMax; srcX++)
         {
-            for (int destY = section.min; destY < section.max; destY++)
+            for (int srcY = section.min; srcY < section.max; srcY++)
             {
-                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(destX, destY, 0));
+                Tilemaps.Tile tile = objectMap.GetTile<Tilemaps.Tile>(new Vector3Int(srcX, srcY, 0));
                 if (tile != null && !Reject(tile, include, exclude))
                 {
-                    Sprite destSprite = tile.sprite;
+                    Sprite tileSprite = tile.sprite;
                     //output pos to be used for both tilemap and object
-                    Vector3Int newPos = new Vector3Int(destX - XMin + x, destY - section.min + y, 0);
+                    Vector3Int newPos = new Vector3Int(srcX - XMin + x, srcY - section.min + y, 0);
 
                     for (int i = 0; i < objr.Length; i++)
                     {
 
-                        if (objr[i].sprite == destSprite)
+                        if (objr[i].sprite == tileSprite)
                         {
-                            Vector3 worldPos = sourceMap.CellToWorld(newPos);
-                            worldPos += new Vector3(sourceMap.cellSize.x / 2f, sourceMap.cellSize.y / 2f, 0f);
+                            Vector3 worldPos = targetObjectMap.CellToWorld(newPos);
+                            worldPos += new Vector3(targetObjectMap.cellSize.x / 2f, targetObjectMap.cellSize.y / 2f, 0f);
                             GameObject g = GameObject.Instantiate(objr[i].obj, worldPos, objr[i].obj.transform.rotation, objectParent);
                             g.SetActive(true);
                             ret.Add(g);
@@ -749,7 +749,7 @@ public static class Utils
                             //create the tile to set
                             Tilemaps.Tile tileToSet = ScriptableObject.CreateInstance<Tilemaps.Tile>();
                             tileToSet.sprite = objr[i].newTileSprite;
-                            sourceMap.SetTile(newPos, tileToSet);
+                            targetObjectMap.SetTile(newPos, tileToSet);
                         }
                     }
 
