@@ -67,18 +67,17 @@ public class BoostManSystem : MonoBehaviour
 
         public void InitSections(Sprite separator)
         {
-            int offset;
-            secHLeftSideOpen = Utils.BreakupTilemapH(HLeftSideOpen, separator, out offset);
-            secHLeftSideClosed = Utils.BreakupTilemapH(HLeftSideClosed, separator, out offset);
-            secHRightSideOpen = Utils.BreakupTilemapH(HRightSideOpen, separator, out offset);
-            secHRightSideClosed = Utils.BreakupTilemapH(HRightSideClosed, separator, out offset);
-            secHMiddle = Utils.BreakupTilemapH(HMiddle, separator, out offset);
-            secVTopSideClosed = Utils.BreakupTilemapH(VTopSideClosed, separator, out offset);
-            secVBottomSideClosed = Utils.BreakupTilemapH(VBottomSideClosed, separator, out offset);
-            secVLeftSideOpen = Utils.BreakupTilemapH(VLeftSideOpen, separator, out offset);
-            secVBothSidesOpen = Utils.BreakupTilemapH(VBothSidesOpen, separator, out offset);
-            secVRightSideOpen = Utils.BreakupTilemapH(VRightSideOpen, separator, out offset);
-            secVMiddle = Utils.BreakupTilemapH(VMiddle, separator, out offset);
+            secHLeftSideOpen = Utils.BreakupTilemapH(HLeftSideOpen, separator, out _);
+            secHLeftSideClosed = Utils.BreakupTilemapH(HLeftSideClosed, separator, out _);
+            secHRightSideOpen = Utils.BreakupTilemapH(HRightSideOpen, separator, out _);
+            secHRightSideClosed = Utils.BreakupTilemapH(HRightSideClosed, separator, out _);
+            secHMiddle = Utils.BreakupTilemapH(HMiddle, separator, out _);
+            secVTopSideClosed = Utils.BreakupTilemapH(VTopSideClosed, separator, out _);
+            secVBottomSideClosed = Utils.BreakupTilemapH(VBottomSideClosed, separator, out _);
+            secVLeftSideOpen = Utils.BreakupTilemapH(VLeftSideOpen, separator, out _);
+            secVBothSidesOpen = Utils.BreakupTilemapH(VBothSidesOpen, separator, out _);
+            secVRightSideOpen = Utils.BreakupTilemapH(VRightSideOpen, separator, out _);
+            secVMiddle = Utils.BreakupTilemapH(VMiddle, separator, out _);
             HLeftSideOpen.gameObject.SetActive(false);
             HLeftSideClosed.gameObject.SetActive(false);
             HRightSideOpen.gameObject.SetActive(false);
@@ -160,30 +159,30 @@ public class BoostManSystem : MonoBehaviour
         startingSection.sectionObjects = new List<GameObject>();
         generateSecInfo = startingSection;
         SetupRoom(StartingArea, secStartingArea, 0, 0, 0);
-        int rightX = -1;
+        int roomNo = -1;
         int leftX = -1;
-        int xx = 1;
+        int rightX = 1;
         if (game.GetRandInt(0, 2) == 0)
         {
-            rightX = game.GetRandInt(1, secStartingArea.Count);
-            SetupRoom(StartingArea, secStartingArea, rightX, -1, 0);
+            roomNo = game.GetRandInt(1, secStartingArea.Count);
+            SetupRoom(StartingArea, secStartingArea, roomNo, -1, 0);
             leftX--;
         }
         if (game.GetRandInt(0, 2) == 0)
         {
-            rightX = RandRangeExcluded(1, secStartingArea.Count, rightX);
-            SetupRoom(StartingArea, secStartingArea, rightX, 1, 0);
-            xx++;
+            roomNo = RandRangeExcluded(1, secStartingArea.Count, roomNo);
+            SetupRoom(StartingArea, secStartingArea, roomNo, 1, 0);
+            rightX++;
         }
         UseRoom(leftX, 0);
-        SpawnRoom(xx++, 0, Sections[0].HRightSideOpen, Sections[0].secHRightSideOpen, true);
+        SpawnRoom(rightX++, 0, Sections[0].HRightSideOpen, Sections[0].secHRightSideOpen, true);
         startingSection.xMin = leftX;
-        startingSection.xMax = xx - 1;
+        startingSection.xMax = rightX - 1;
         startingSection.yMin = 0;
         startingSection.yMax= 0;
         secInfos.Add(startingSection);
         curSecInfo = startingSection;
-        ProcessNextSection(xx, 0, Direction.Right, Direction.None, 0, 0);
+        ProcessNextSection(rightX, 0, Direction.Right, Direction.None, 0, 0);
         bool leftOpen = ProcessNextSection(leftX - 1, 0, Direction.Left, Direction.None, 0, 0);
         generateSecInfo = startingSection;
         if (leftOpen)
@@ -581,16 +580,12 @@ public class BoostManSystem : MonoBehaviour
     }
     public Vector3Int GetRoomPosition(Vector3 pos)
     {
-        int startXX = (startX);
-        int startYY = (startY);
         var cellPos = target.WorldToCell(pos);
-        return new Vector3Int(Mathf.FloorToInt((cellPos.x - startXX) / 20f), Mathf.FloorToInt((cellPos.y - startYY) / 15f), 0);
+        return new Vector3Int(Mathf.FloorToInt((cellPos.x - startX) / 20f), Mathf.FloorToInt((cellPos.y - startY) / 15f), 0);
     }
 
     void SetupRoom(Tilemap source, List<Utils.SectionData> section, int roomNo, int roomX, int roomY)
     {
-        List<Utils.SectionData> useSection = section;
-        Tilemap useSource = source;
         int startXX = (roomX * 20) + startX;
         int startYY = (roomY * 15) + startY;
 
@@ -603,9 +598,9 @@ public class BoostManSystem : MonoBehaviour
         List<Sprite> allBlockingSprites = new List<Sprite>();
         allBlockingSprites.AddRange(blockingSprites);
         allBlockingSprites.AddRange(noCollisionSprites);
-        Utils.CopyTilemapH(useSource, useSection, roomNo, targetCollision, startXX, startYY, null, allBlockingSprites, true);
-        Utils.CopyTilemapH(useSource, useSection, roomNo, target, startXX, startYY, noCollisionSprites, allBlockingSprites, true);
-        List<GameObject> spawnedObjects = Utils.ReplaceObjects(useSource, target, useSection, roomNo, objectReplace, startXX, startYY, objectBase.transform, blockingSprites);
+        Utils.CopyTilemapH(source, section, roomNo, targetCollision, startXX, startYY, null, allBlockingSprites, true);
+        Utils.CopyTilemapH(source, section, roomNo, target, startXX, startYY, noCollisionSprites, allBlockingSprites, true);
+        List<GameObject> spawnedObjects = Utils.ReplaceObjects(source, target, section, roomNo, objectReplace, startXX, startYY, objectBase.transform, blockingSprites);
         if (sprites.ContainsKey(uid))
         {
             sprites.Remove(uid);
