@@ -170,18 +170,18 @@ public class EventSystem : MonoBehaviour
                 }
             }
 
-            int update = -1;
+            int missingIdx = -1;
             for (int i = 0; i < screenObjectPos.Count; i++)
             {
                 screenObjectPos[i] += new Vector3(0.0f, -3.0f * Time.deltaTime, 0.0f);
                 if (screenObjects[i] == null)
-                    update = i;
+                    missingIdx = i;
 
                 if (MainGameSystem.Instance == null && screenObjectPos[i].y > 0.0f)
                     screenObjectPos[i] -= new Vector3(0, halfHeight, 0);
             }
 
-            if (update > -1)
+            if (missingIdx > -1)
             {
                 int idx = UnityEngine.Random.Range(0, 2);
 
@@ -192,11 +192,11 @@ public class EventSystem : MonoBehaviour
                 }
 
                 Vector3 tempPos = new Vector3(UnityEngine.Random.Range(-halfWidth, halfWidth), halfHeight, 0.0f);
-                screenObjectPos[update] = tempPos;
+                screenObjectPos[missingIdx] = tempPos;
                 GameObject gem = Utils.Spawn(gems[idx], collectionBase.transform, tempPos);
                 if (MainGameSystem.Instance != null)
                     gem.GetComponent<SpriteRenderer>().sortingOrder = 100;
-                screenObjects[update] = gem;
+                screenObjects[missingIdx] = gem;
             }
 
             UpdateObjects();
