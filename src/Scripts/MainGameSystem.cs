@@ -170,10 +170,10 @@ public class MainGameSystem : InputListener
         //SETUP
         if (curEvent == 101)
         {
-			int loc = InputManager.Instance.GetPlayerLevelIndex() + 1;
+			int level = InputManager.Instance.GetPlayerLevelIndex() + 1;
 			foreach (var v in InputManager.Instance.progression)
 			{
-				if (loc >= v.unlockLevel)
+				if (level >= v.unlockLevel)
 				{
 					if( !v.gameName.StartsWith("Boss_") &&
 						!v.gameName.StartsWith("Long_") &&
@@ -187,9 +187,9 @@ public class MainGameSystem : InputListener
 			for (int i = 0; i < insaneSpeedRun.Count; i++)
 			{
 				string tmp = insaneSpeedRun[i];
-				int rr = UnityEngine.Random.Range(i, insaneSpeedRun.Count);
-				insaneSpeedRun[i] = insaneSpeedRun[rr];
-				insaneSpeedRun[rr] = tmp;
+				int rand = UnityEngine.Random.Range(i, insaneSpeedRun.Count);
+				insaneSpeedRun[i] = insaneSpeedRun[rand];
+				insaneSpeedRun[rand] = tmp;
 			}
 		}
 
@@ -197,7 +197,7 @@ public class MainGameSystem : InputListener
 
 		if(mpGameScreen != null)
 		{
-			float r = ((float)Screen.width / (float)Screen.height);
+			float r = ((float)Screen.width / Screen.height);
 			r = r / (16.0f/9.0f);
 			prevAspect = r;
 			
@@ -227,12 +227,12 @@ public class MainGameSystem : InputListener
             usedList = new string[gameplayListData.maingameList.Length];
             for(int j = 0; j < gameplayListData.maingameList.Length; j++)
             {
-                usedList[j] = gameplayListData.maingameList[j].ToString();
+                usedList[j] = gameplayListData.maingameList[j];
             }
 
             if(gameplayListData.racingList.Length > 0)
             {
-                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)].ToString();
+                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)];
             }
             else
             {
@@ -272,7 +272,7 @@ public class MainGameSystem : InputListener
             randomSeed = deterministicValue;
             if (gameplayListData != null && gameplayListData.racingList.Length > 0)
             {
-                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)].ToString();
+                usedRacingGame = gameplayListData.racingList[UnityEngine.Random.Range(0, gameplayListData.racingList.Length)];
             }
         }
         else
@@ -340,9 +340,9 @@ public class MainGameSystem : InputListener
                     for (int j = 0; j < oldgame.Length; j++)
                     {
                         int tmp = oldgame[j];
-                        int rr = UnityEngine.Random.Range(j, oldgame.Length);
-                        oldgame[j] = oldgame[rr];
-                        oldgame[rr] = tmp;
+                        int rand = UnityEngine.Random.Range(j, oldgame.Length);
+                        oldgame[j] = oldgame[rand];
+                        oldgame[rand] = tmp;
                     }
                 }
                 while (lastgame == oldgame[0]);
@@ -417,20 +417,20 @@ public class MainGameSystem : InputListener
 
     void InsertGame(GameInstance inst, int runIdx, float gameSpeed, int orderIdx = -1)
     {
-        GameInstance i = new GameInstance();
-        i.gameName = inst.gameName;
-        i.instancedObj = inst.instancedObj;
-        i.instancedObjP2 = inst.instancedObjP2;
-        i.runIdx = runIdx;
-        i.gameSpeed = gameSpeed;
+        GameInstance newInst = new GameInstance();
+        newInst.gameName = inst.gameName;
+        newInst.instancedObj = inst.instancedObj;
+        newInst.instancedObjP2 = inst.instancedObjP2;
+        newInst.runIdx = runIdx;
+        newInst.gameSpeed = gameSpeed;
 
         if (orderIdx == -1)
         {
-            gameRunOrder.Add(i);
+            gameRunOrder.Add(newInst);
             return;
         }
 
-        gameRunOrder.Insert(orderIdx, i);
+        gameRunOrder.Insert(orderIdx, newInst);
     }
 
     public void AddScore(int score)
@@ -514,7 +514,7 @@ public class MainGameSystem : InputListener
 
         Debug.Log("Load: " + gameName);
 
-        int tt = 0;
+        int timesPlayed = 0;
         SaveSystem.GameData sd = SaveSystem.Instance != null ? SaveSystem.Instance.GetSaveData() : null;
         if(sd != null)
         {
@@ -522,12 +522,12 @@ public class MainGameSystem : InputListener
             {
                 if(sd.eachGamePlayed.ContainsKey(gameName))
                 {
-                    tt = sd.eachGamePlayed[gameName];
+                    timesPlayed = sd.eachGamePlayed[gameName];
                 }
             }
         }
 
-        GameObject ret = (GameObject)Instantiate(prefab);
+        GameObject ret = Instantiate(prefab);
         Vector3 ogPos = ret.transform.position;
         ogPos.z = 0;
         ret.transform.position = ogPos;
@@ -541,10 +541,10 @@ public class MainGameSystem : InputListener
         ret.SendMessage("Presetup", SendMessageOptions.DontRequireReceiver);
 
         Game g = ret.GetComponent<Game>();
-        g.numThisGamePlayed = tt;
-        g.SetSubgame(tt);
+        g.numThisGamePlayed = timesPlayed;
+        g.SetSubgame(timesPlayed);
 
-        Debug.Log(tt);
+        Debug.Log(timesPlayed);
 
         if (isMultiplayer)
         {
@@ -583,11 +583,11 @@ public class MainGameSystem : InputListener
                 g.mpScreenNo = 0;
             }
             g.SetSeed(randomSeed);
-            g.numThisGamePlayed = tt;
+            g.numThisGamePlayed = timesPlayed;
 
-            Game h = g;
+            Game gameP1 = g;
 
-            ret = (GameObject)Instantiate(prefab);
+            ret = Instantiate(prefab);
             ogPos = ret.transform.position;
             ogPos.z = 0;
             ogPos.y += MPDistance;
@@ -607,11 +607,11 @@ public class MainGameSystem : InputListener
                 g.mpScreenNo = 1;
             }
             g.SetSeed(randomSeed);
-            g.numThisGamePlayed = tt;
-            g.SetSubgame(tt);
+            g.numThisGamePlayed = timesPlayed;
+            g.SetSubgame(timesPlayed);
 
-            g.otherGameMP = h;
-            h.otherGameMP = g;
+            g.otherGameMP = gameP1;
+            gameP1.otherGameMP = g;
         }
         else
         {
@@ -669,7 +669,7 @@ public class MainGameSystem : InputListener
                 return;
             }
 
-            GameObject ret = (GameObject)Instantiate(prefab);
+            GameObject ret = Instantiate(prefab);
             Vector3 ogPos = ret.transform.position;
             ogPos.z = 0;
             ret.transform.position = ogPos;
@@ -791,7 +791,7 @@ public class MainGameSystem : InputListener
 		if( mpGameScreen != null)
 		{
 			//resize the main screen to fit the monitor's aspect ratio
-			float r = ((float)Screen.width / (float)Screen.height);
+			float r = ((float)Screen.width / Screen.height);
 			r = r / (16.0f / 9.0f);
 			if (Mathf.Abs(prevAspect - r) > float.Epsilon)
 			{
@@ -994,10 +994,10 @@ public class MainGameSystem : InputListener
             trophyValue = t;
 
             speedRunTrophyProgress.localScale = new Vector3(1.0f - timerScale, 1, 1);
-            speedRunRaceProgress.localScale = new Vector3(Mathf.Clamp01((float)score / (float)speedRunTargetScore), 1, 1);
+            speedRunRaceProgress.localScale = new Vector3(Mathf.Clamp01((float)score / speedRunTargetScore), 1, 1);
 
             int timer = ((int)curTime % 60) + (((int)curTime / 60) * 100);
-            int idx2 = 0;
+            int i = 0;
 
             //4 digits
             if (timer > 9959)
@@ -1005,24 +1005,24 @@ public class MainGameSystem : InputListener
                 timer = 9959;
             }
 
-            long pp = timer;
+            long timeDigits = timer;
 
-            for (; idx2 < speedRunTimerImages.Length; idx2++)
+            for (; i < speedRunTimerImages.Length; i++)
             {
-                long digit = ((long)pp % 10);
-                speedRunTimerImages[idx2].sprite = scoreSprites[digit];
+                long digit = (timeDigits % 10);
+                speedRunTimerImages[i].sprite = scoreSprites[digit];
 
-                pp /= 10;
+                timeDigits /= 10;
             }
         }
 
-        long pq = score;
+        long scoreDigits = score;
 		for ( int i = 0; i < scoreImages.Length; i++)
 		{
-			long digit = (pq % 10); //scale 10, 100, 1000, 10,000
+			long digit = (scoreDigits % 10); //scale 10, 100, 1000, 10,000
 			scoreImages[i].sprite = scoreSprites[digit];
 
-			pq /= 10;
+			scoreDigits /= 10;
 		}
 	}
 
