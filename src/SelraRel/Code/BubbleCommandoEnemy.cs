@@ -158,9 +158,9 @@ public class BubbleCommandoEnemy : MonoBehaviour
                             for (int i = 0; i < shootPositions.Length; i++)
                             {
                                 sys.PlaySFX(enemyShoot, false);
-                                GameObject gb = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
-                                gb.SetActive(true);
-                                gb.GetComponent<HShooterEnemyBullet>().vel = Quaternion.Euler(0, 0, game.GetRandFloat(-randomShootAngle, randomShootAngle, rndIdx++)) * shootVel;
+                                GameObject obj = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
+                                obj.SetActive(true);
+                                obj.GetComponent<HShooterEnemyBullet>().vel = Quaternion.Euler(0, 0, game.GetRandFloat(-randomShootAngle, randomShootAngle, rndIdx++)) * shootVel;
                                 shootRate = shootCooldown;
                                 if (onShootAnim != null)
                                 {
@@ -178,11 +178,11 @@ public class BubbleCommandoEnemy : MonoBehaviour
                             sys.PlaySFX(enemyShoot, false);
                             for (int i = 0; i < shootPositions.Length; i++)
                             {
-                                GameObject gb = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
-                                gb.SetActive(true);
+                                GameObject obj = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
+                                obj.SetActive(true);
 
                                 Vector3 dir = (game.player.transform.position - transform.position).normalized;
-                                gb.GetComponent<HShooterEnemyBullet>().vel = shootVel.magnitude * dir;
+                                obj.GetComponent<HShooterEnemyBullet>().vel = shootVel.magnitude * dir;
                                 shootRate = shootCooldown;
                                 if (onShootAnim != null)
                                 {
@@ -199,7 +199,7 @@ public class BubbleCommandoEnemy : MonoBehaviour
                         {
                             for (int i = 0; i < shootPositions.Length; i++)
                             {
-                                GameObject gb = Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
+                                Instantiate(shootObject, shootPositions[i].position, transform.rotation, transform.parent);
                                 shootRate = shootCooldown;
                                 if (onShootAnim != null)
                                 {
