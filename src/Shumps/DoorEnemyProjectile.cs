@@ -24,7 +24,7 @@ public class DoorEnemyProjectile : MonoBehaviour
 
 		// Player shots hit enemies
 		if (isPlayer) {
-			Collider2D[] cols2 = Utils.FindCollisions(transform.position - new Vector3(0f, 0f, 0f), new Vector2(0.1f, 0.1f), 9);
+			Collider2D[] cols2 = Utils.FindCollisions(transform.position, new Vector2(0.1f, 0.1f), 9);
 			foreach (Collider2D col2 in cols2) {
 				DoorsEnemy other = col2.GetComponent<DoorsEnemy>();
 				if (other != null) {
@@ -35,18 +35,18 @@ public class DoorEnemyProjectile : MonoBehaviour
 		}
 
 		// offscreen or hit block
-		Collider2D[] cols = Utils.FindCollisions(transform.position - new Vector3(0f, 0f, 0f), new Vector2(0.15f, 0.15f), 6);
+		Collider2D[] cols = Utils.FindCollisions(transform.position, new Vector2(0.15f, 0.15f), 6);
 		if (cols.Length > 0 || transform.position.x < sys.leftBound.x || transform.position.x > sys.rightBound.x) {
 			if (isPlayer && cols.Length > 0 && cols[0].name.Contains("Block")) {
 				Transform t = cols[0].transform;
 				Utils.Spawn(blockParticles, sys.transform, cols[0].transform.position);
 				for (int i = 1; i < 4; i++) {
-					Transform c2 = t.Find(i + "");
-					if (c2.gameObject.activeSelf) {
-						c2.gameObject.SetActive(false);
-						c2 = t.Find((i + 1) + "");
-						if (c2 != null) {
-							c2.gameObject.SetActive(true);
+					Transform child = t.Find(i + "");
+					if (child.gameObject.activeSelf) {
+						child.gameObject.SetActive(false);
+						child = t.Find((i + 1) + "");
+						if (child != null) {
+							child.gameObject.SetActive(true);
 							InputManager.PlayNoiseSFX(gotHit);
 							break;
 						} else {
