@@ -126,8 +126,6 @@ public class ArenaShooterSystem : MonoBehaviour {
 	}
 	
 	void SetupRoom() {
-		Tilemap source = this.source;
-
 		List<Sprite> sprList = Utils.GetSpriteList(objectReplace);
 		Utils.CopyTilemap(source, targetCollision, null, sprList);
 		List<GameObject> list = Utils.ReplaceObjects( source, targetCollision, objectReplace, objectBase.transform, sprList);
@@ -153,85 +151,85 @@ public class ArenaShooterSystem : MonoBehaviour {
 			playerRen.enabled = true;
 		}
 		
-		float px = CheckCast(new Vector3(-0.6666f, 0, 0), player.transform, playerColl, 64);
-		float py = CheckCast(new Vector3(0.6666f, 0, 0), player.transform, playerColl, 64);
-		float pz = CheckCast(new Vector3(0, -0.6666f, 0), player.transform, playerColl, 64);
-		float pw = CheckCast(new Vector3(0, 0.6666f, 0), player.transform, playerColl, 64);
+		float distLeft = CheckCast(new Vector3(-0.6666f, 0, 0), player.transform, playerColl, 64);
+		float distRight = CheckCast(new Vector3(0.6666f, 0, 0), player.transform, playerColl, 64);
+		float distDown = CheckCast(new Vector3(0, -0.6666f, 0), player.transform, playerColl, 64);
+		float distUp = CheckCast(new Vector3(0, 0.6666f, 0), player.transform, playerColl, 64);
 
-		SpriteAnimation sa = null;
+		SpriteAnimation newAnim = null;
 		int spIdx = -1;
-		float fl = 0;
+		float facing = 0;
 		float speed = 4 * Time.deltaTime;
-		float dd = 1 / Mathf.Sqrt(2);
-		if(mv.x > 0.5f && Mathf.Abs(mv.y) < 0.5f && py > 0) {
+		float diagonal = 1 / Mathf.Sqrt(2);
+		if(mv.x > 0.5f && Mathf.Abs(mv.y) < 0.5f && distRight > 0) {
 			player.transform.position += new Vector3(1, 0, 0) * speed;
-			sa = playerAnims[0];
+			newAnim = playerAnims[0];
 			spIdx = 0;
-			fl = 1;
+			facing = 1;
 		}
-		if(mv.x < -0.5f && Mathf.Abs(mv.y) < 0.5f && px > 0) {
+		if(mv.x < -0.5f && Mathf.Abs(mv.y) < 0.5f && distLeft > 0) {
 			player.transform.position += new Vector3(-1, 0, 0) * speed;
-			sa = playerAnims[0];
+			newAnim = playerAnims[0];
 			spIdx = 0;
-			fl = -1;
+			facing = -1;
 		}
 
-		if(mv.y > 0.5f && Mathf.Abs(mv.x) < 0.5f && pw > 0) {
+		if(mv.y > 0.5f && Mathf.Abs(mv.x) < 0.5f && distUp > 0) {
 			player.transform.position += new Vector3(0, 1, 0) * speed;
-			sa = playerAnims[1];
+			newAnim = playerAnims[1];
 			spIdx = 1;
-			fl = 1;
+			facing = 1;
 		}
-		if(mv.y < -0.5f && Mathf.Abs(mv.x) < 0.5f && pz > 0) {
+		if(mv.y < -0.5f && Mathf.Abs(mv.x) < 0.5f && distDown > 0) {
 			player.transform.position += new Vector3(0, -1, 0) * speed;
-			sa = playerAnims[2];
+			newAnim = playerAnims[2];
 			spIdx = 2;
-			fl = 1;
+			facing = 1;
 		}
 
 		if(mv.x > 0.5f && mv.y > 0.5f) {
-			if(py > 0 || pw > 0) {
-				if(py > 0)
-					player.transform.position += new Vector3(1, 0, 0) * speed * dd; 
-				if(pw > 0)
-					player.transform.position += new Vector3(0, 1, 0) * speed * dd; 
-				sa = playerAnims[3];
+			if(distRight > 0 || distUp > 0) {
+				if(distRight > 0)
+					player.transform.position += new Vector3(1, 0, 0) * speed * diagonal; 
+				if(distUp > 0)
+					player.transform.position += new Vector3(0, 1, 0) * speed * diagonal; 
+				newAnim = playerAnims[3];
 				spIdx = 3;
-				fl = 1;
+				facing = 1;
 			}
 		}
 		if(mv.x < -0.5f && mv.y > 0.5f) {
-			if(px > 0 || pw > 0) {
-				if(px > 0)
-					player.transform.position += new Vector3(-1, 0, 0) * speed * dd; 
-				if(pw > 0)
-					player.transform.position += new Vector3(0, 1, 0) * speed * dd; 
-				sa = playerAnims[3];
+			if(distLeft > 0 || distUp > 0) {
+				if(distLeft > 0)
+					player.transform.position += new Vector3(-1, 0, 0) * speed * diagonal; 
+				if(distUp > 0)
+					player.transform.position += new Vector3(0, 1, 0) * speed * diagonal; 
+				newAnim = playerAnims[3];
 				spIdx = 3;
-				fl = -1;
+				facing = -1;
 			}
 		}
 
 		if(mv.x > 0.5f && mv.y < -0.5f) {
-			if(py > 0 || pz > 0) {
-				if(py > 0)
-					player.transform.position += new Vector3(1, 0, 0) * speed * dd; 
-				if(pz > 0)
-					player.transform.position += new Vector3(0, -1, 0) * speed * dd; 
-				sa = playerAnims[4];
+			if(distRight > 0 || distDown > 0) {
+				if(distRight > 0)
+					player.transform.position += new Vector3(1, 0, 0) * speed * diagonal; 
+				if(distDown > 0)
+					player.transform.position += new Vector3(0, -1, 0) * speed * diagonal; 
+				newAnim = playerAnims[4];
 				spIdx = 4;
-				fl = 1;
+				facing = 1;
 			}
 		}
 		if(mv.x < -0.5f && mv.y < -0.5f) {
-			if(px > 0 || pz > 0) {
-				if(px > 0)
-					player.transform.position += new Vector3(-1, 0, 0) * speed * dd; 
-				if(pz > 0)
-					player.transform.position += new Vector3(0, -1, 0) * speed * dd; 
-				sa = playerAnims[4];
+			if(distLeft > 0 || distDown > 0) {
+				if(distLeft > 0)
+					player.transform.position += new Vector3(-1, 0, 0) * speed * diagonal; 
+				if(distDown > 0)
+					player.transform.position += new Vector3(0, -1, 0) * speed * diagonal; 
+				newAnim = playerAnims[4];
 				spIdx = 4;
-				fl = -1;
+				facing = -1;
 			}
 		}
 
@@ -242,15 +240,15 @@ public class ArenaShooterSystem : MonoBehaviour {
 			if(curIdx != spIdx && spIdx >= 0) {
 				curIdx = spIdx;
 			}
-			if(Mathf.Abs(fl) > 0.5f) {
-				player.transform.localScale = new Vector3(fl, 1, 1);
+			if(Mathf.Abs(facing) > 0.5f) {
+				player.transform.localScale = new Vector3(facing, 1, 1);
 			}
 
-			if(sa != curAnim) {
+			if(newAnim != curAnim) {
 				curAnim.gameObject.SetActive(false);
 			}
-			if(sa != null) {
-				curAnim = sa;
+			if(newAnim != null) {
+				curAnim = newAnim;
 				curAnim.gameObject.SetActive(true);
 			}
 		}
@@ -260,13 +258,13 @@ public class ArenaShooterSystem : MonoBehaviour {
 			playerShootHead.sprite = playerShoots[curIdx];
 			if(bulletCooldown < 0) {
 				InputManager.PlaySFX(shoot, false);
-				ArenaShooterBullet asb = Instantiate(playerBullets[curIdx], objectBase.transform);
-				asb.gameObject.SetActive(true);
-				asb.vel.x *= player.transform.localScale.x;
-				asb.vel *= 2;
-				asb.vel += new Vector3(mv.x, mv.y, 0) * 3;
-				asb.transform.position = shootSource.transform.position;
-				asb.transform.localScale = player.transform.localScale;
+				ArenaShooterBullet bullet = Instantiate(playerBullets[curIdx], objectBase.transform);
+				bullet.gameObject.SetActive(true);
+				bullet.vel.x *= player.transform.localScale.x;
+				bullet.vel *= 2;
+				bullet.vel += new Vector3(mv.x, mv.y, 0) * 3;
+				bullet.transform.position = shootSource.transform.position;
+				bullet.transform.localScale = player.transform.localScale;
 				bulletCooldown = 0.15f;
 			}
 		} else {
