@@ -395,17 +395,6 @@ public class PenguinMazeSystem : MonoBehaviour
 
                     pd.gems.Add(col);
                 }
-                else if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
-                {
-                    PenguinMazeCollect col = Instantiate(puzzleH);
-                    col.puzzleNo = puzzIdx;
-                    col.transform.parent = baseCollectable;
-                    col.gameObject.name = "H";
-                    col.gameObject.SetActive(true);
-                    col.transform.position = pos + new Vector3(x, y - 0.499995f, 0);
-
-                    pd.gems.Add(col);
-                }
                 last = spr[x, y];
             }
         }
@@ -427,17 +416,6 @@ public class PenguinMazeSystem : MonoBehaviour
                     pd.gems.Add(col);
                 }
                 if (spr[x, y] != last)
-                {
-                    PenguinMazeCollect col = Instantiate(puzzleV);
-                    col.puzzleNo = puzzIdx;
-                    col.transform.parent = baseCollectable;
-                    col.gameObject.name = "V";
-                    col.gameObject.SetActive(true);
-                    col.transform.position = pos + new Vector3(x - 0.499995f, y, 0);
-
-                    pd.gems.Add(col);
-                }
-                else if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x-1, y]))
                 {
                     PenguinMazeCollect col = Instantiate(puzzleV);
                     col.puzzleNo = puzzIdx;
@@ -757,17 +735,6 @@ public class PenguinMazeSystem : MonoBehaviour
 
                         pd.gems.Add(col);
                     }
-                    else if ((spr[x, y] != null && y == 0) || (y > 0 && spr[x, y] != spr[x, y - 1]))
-                    {
-                        PenguinMazeCollect col = Instantiate(puzzleH);
-                        col.puzzleNo = index;
-                        col.transform.parent = baseCollectable;
-                        col.gameObject.name = "H";
-                        col.gameObject.SetActive(true);
-                        col.transform.position = pos + new Vector3(x, y - 0.499995f, 0);
-
-                        pd.gems.Add(col);
-                    }
                     last = spr[x, y];
                 }
             }
@@ -789,17 +756,6 @@ public class PenguinMazeSystem : MonoBehaviour
                         pd.gems.Add(col);
                     }
                     if (spr[x, y] != last)
-                    {
-                        PenguinMazeCollect col = Instantiate(puzzleV);
-                        col.puzzleNo = index;
-                        col.transform.parent = baseCollectable;
-                        col.gameObject.name = "V";
-                        col.gameObject.SetActive(true);
-                        col.transform.position = pos + new Vector3(x - 0.499995f, y, 0);
-
-                        pd.gems.Add(col);
-                    }
-                    else if ((spr[x, y] != null && x == 0) || (x > 0 && spr[x, y] != spr[x - 1, y]))
                     {
                         PenguinMazeCollect col = Instantiate(puzzleV);
                         col.puzzleNo = index;
