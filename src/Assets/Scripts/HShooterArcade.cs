@@ -305,9 +305,9 @@ public class HShooterArcade : MonoBehaviour
                 if (timer >= 1.2f)
                 {
                     RestartGame();
-                    SetupStartScreen();
-
                     music.Stop();
+
+                    SetupStartScreen();
                 }
                 break;
             case GameState.Dead:
